@@ -1,0 +1,40 @@
+// Stand-in for devDept.Geometry, the geometry value types of the Eyeshot CAD library (Windows-only,
+// not served by any registry). Only the members the project's code calls, with real arithmetic.
+using System;
+
+namespace devDept.Geometry
+{
+    /// <summary>A point in 3D; equal points have equal coordinates.</summary>
+    public class Point3D : IEquatable<Point3D>, ICloneable
+    {
+        public double X, Y, Z;
+
+        public Point3D() { }
+
+        public Point3D(double x, double y, double z)
+        {
+            X = x; Y = y; Z = z;
+        }
+
+        public object Clone() => new Point3D(X, Y, Z);
+
+        public bool Equals(Point3D other) => other is not null && X == other.X && Y == other.Y && Z == other.Z;
+
+        public override bool Equals(object obj) => Equals(obj as Point3D);
+
+        public override int GetHashCode() => HashCode.Combine(X, Y, Z);
+
+        public override string ToString() => X + ", " + Y + ", " + Z;
+    }
+
+    /// <summary>A triangle given by three vertex indices.</summary>
+    public class IndexTriangle
+    {
+        public int V1, V2, V3;
+
+        public IndexTriangle(int v1, int v2, int v3)
+        {
+            V1 = v1; V2 = v2; V3 = v3;
+        }
+    }
+}
