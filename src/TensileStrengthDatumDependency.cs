@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
 using System.Reactive.Linq;
 using System.Windows;
-using System.Windows.Controls;
 
 namespace RS3
 {

@@ -27,6 +27,31 @@ namespace devDept.Geometry
         public override string ToString() => X + ", " + Y + ", " + Z;
     }
 
+    /// <summary>A direction in 3D.</summary>
+    public class Vector3D
+    {
+        public double X, Y, Z;
+
+        public Vector3D(double x, double y, double z)
+        {
+            X = x; Y = y; Z = z;
+        }
+
+        public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
+
+        /// <summary>Scales the vector to unit length.</summary>
+        public void Normalize()
+        {
+            double length = Length;
+            X /= length; Y /= length; Z /= length;
+        }
+
+        public static Vector3D Cross(Vector3D a, Vector3D b)
+        {
+            return new Vector3D(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
+        }
+    }
+
     /// <summary>A triangle given by three vertex indices.</summary>
     public class IndexTriangle
     {

@@ -1,0 +1,43 @@
+namespace RFC
+{
+    /// <summary>
+    /// Where a material's pore pressures come from: none, a water surface, or a value the user gives
+    /// (a pore pressure or an Ru coefficient).
+    /// </summary>
+    public class PhreaticCondition : IXMLConvertible
+    {
+        public enum WaterType
+        {
+            DISABLED,
+            WATER_SURFACE,
+            USER_DEFINED_VALUE,
+        }
+
+        public enum ParameterType
+        {
+            PORE_PRESSURE,
+            RU,
+        }
+
+        public WaterType Type { get; set; }
+
+        public ParameterType UserDefinedType { get; set; }
+
+        public double UserDefinedValue { get; set; }
+
+        public XObjectElement toXML(XObjectElement xPhreatic, XDocumentWithMetadata xDoc)
+        {
+            xPhreatic.Item("Type", Type);
+            xPhreatic.Item("UserDefinedType", UserDefinedType);
+            xPhreatic.Item("UserDefinedValue", UserDefinedValue);
+            return xPhreatic;
+        }
+
+        public void fromXML(XObjectElement xPhreatic, XDocumentWithMetadata xDoc)
+        {
+            Type = xPhreatic.Item("Type", Type);
+            UserDefinedType = xPhreatic.Item("UserDefinedType", UserDefinedType);
+            UserDefinedValue = xPhreatic.Item("UserDefinedValue", UserDefinedValue);
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using RFC;
+
+namespace RS3
+{
+    /// <summary>
+    /// A stage of an RS3 project, with the groundwater method it uses when the method is set by stage.
+    /// </summary>
+    public class RS3Stage : Stage
+    {
+        private GWMethod _gwMethod = GWMethod.Total;
+
+        public RS3Stage(string name) : base(name)
+        {
+        }
+
+        /// <summary>
+        /// The stage's own groundwater method; Disabled for a stage of another kind.
+        /// </summary>
+        public static GWMethod GetGWMethod(Stage stage)
+        {
+            return stage is RS3Stage s ? s._gwMethod : GWMethod.Disabled;
+        }
+
+        public static void SetGWMethod(Stage stage, GWMethod method)
+        {
+            ((RS3Stage)stage)._gwMethod = method;
+        }
+    }
+}
