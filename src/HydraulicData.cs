@@ -433,8 +433,8 @@ namespace RS3
                         Vector3D v2;
                         // v2 is built perpendicular to v1 by zeroing one component and swapping
                         // the other two; the branch picks which component to zero from the
-                        // relative size of Z and X.
-                        if(v1.Z < v1.X)
+                        // relative size of |Z| and |X|, so the swapped pair is never both zero.
+                        if(Math.Abs(v1.Z) < Math.Abs(v1.X))
                             v2 = new Vector3D(v1.Y, -v1.X, 0);
                         else
                             v2 = new Vector3D(0, -v1.Z, v1.Y);
@@ -443,14 +443,14 @@ namespace RS3
                         // three directions are mutually perpendicular.
                         var v3 = Vector3D.Cross(v1, v2);
                         v3.Normalize();
-                        //technically, they are composed as an outer product, but we adopt the notation where vi are column vectors, then
-                        //this is: kxx = uT A u, where u^T = <1,0,0>, A = [(v1)(v1)^T k1 + (v2)(v2)^T k2 + (v3)(v3)^T k3]
-                        kxx = (tk * v1.X * v1.X) + (kRatio * v1.Y * v1.Y) + (kStar * v1.Z * v1.Z);
-                        kyy = (tk * v2.X * v2.X) + (kRatio * v2.Y * v2.Y) + (kStar * v2.Z * v2.Z);
-                        kzz = (tk * v3.X * v3.X) + (kRatio * v3.Y * v3.Y) + (kStar * v3.Z * v3.Z);
-                        kxy = (tk * v1.X * v2.X) + (kRatio * v1.Y * v2.Y) + (kStar * v1.Z * v2.Z);
-                        kxz = (kRatio * v3.Y * v1.Y) + (kStar * v3.Z * v1.Z) + (tk * v1.X * v3.X);
-                        kyz = (kRatio * v3.Y * v2.Y) + (kStar * v3.Z * v2.Z) + (tk * v2.X * v3.X);
+                        //the tensor is the sum of outer products A = [(v1)(v1)^T k1 + (v2)(v2)^T k2 + (v3)(v3)^T k3], with vi column vectors,
+                        //so kxx = uT A u, where u^T = <1,0,0>, is the sum of ki * vi.X^2
+                        kxx = (tk * v1.X * v1.X) + (kRatio * v2.X * v2.X) + (kStar * v3.X * v3.X);
+                        kyy = (tk * v1.Y * v1.Y) + (kRatio * v2.Y * v2.Y) + (kStar * v3.Y * v3.Y);
+                        kzz = (tk * v1.Z * v1.Z) + (kRatio * v2.Z * v2.Z) + (kStar * v3.Z * v3.Z);
+                        kxy = (tk * v1.X * v1.Y) + (kRatio * v2.X * v2.Y) + (kStar * v3.X * v3.Y);
+                        kxz = (tk * v1.X * v1.Z) + (kRatio * v2.X * v2.Z) + (kStar * v3.X * v3.Z);
+                        kyz = (tk * v1.Y * v1.Z) + (kRatio * v2.Y * v2.Z) + (kStar * v3.Y * v3.Z);
                         bRet = true;
                         break;
                     }
@@ -468,14 +468,14 @@ namespace RS3
                         // product.
                         var v3 = Vector3D.Cross(v1, v2);
                         v3.Normalize();
-                        //technically, they are composed as an outer product, but we adopt the notation where vi are column vectors, then
-                        //this is: kxx = uT A u, where u^T = <1,0,0>, A = [(v1)(v1)^T k1 + (v2)(v2)^T k2 + (v3)(v3)^T k3]
-                        kxx = (tk * v1.X * v1.X) + (k2Ratio * v1.Y * v1.Y) + (k3Ratio * v1.Z * v1.Z);
-                        kyy = (tk * v2.X * v2.X) + (k2Ratio * v2.Y * v2.Y) + (k3Ratio * v2.Z * v2.Z);
-                        kzz = (tk * v3.X * v3.X) + (k2Ratio * v3.Y * v3.Y) + (k3Ratio * v3.Z * v3.Z);
-                        kxy = (tk * v1.X * v2.X) + (k2Ratio * v1.Y * v2.Y) + (k3Ratio * v1.Z * v2.Z);
-                        kxz = (k2Ratio * v3.Y * v1.Y) + (k3Ratio * v3.Z * v1.Z) + (tk * v1.X * v3.X);
-                        kyz = (k2Ratio * v3.Y * v2.Y) + (k3Ratio * v3.Z * v2.Z) + (tk * v2.X * v3.X);
+                        //the tensor is the sum of outer products A = [(v1)(v1)^T k1 + (v2)(v2)^T k2 + (v3)(v3)^T k3], with vi column vectors,
+                        //so kxx = uT A u, where u^T = <1,0,0>, is the sum of ki * vi.X^2
+                        kxx = (tk * v1.X * v1.X) + (k2Ratio * v2.X * v2.X) + (k3Ratio * v3.X * v3.X);
+                        kyy = (tk * v1.Y * v1.Y) + (k2Ratio * v2.Y * v2.Y) + (k3Ratio * v3.Y * v3.Y);
+                        kzz = (tk * v1.Z * v1.Z) + (k2Ratio * v2.Z * v2.Z) + (k3Ratio * v3.Z * v3.Z);
+                        kxy = (tk * v1.X * v1.Y) + (k2Ratio * v2.X * v2.Y) + (k3Ratio * v3.X * v3.Y);
+                        kxz = (tk * v1.X * v1.Z) + (k2Ratio * v2.X * v2.Z) + (k3Ratio * v3.X * v3.Z);
+                        kyz = (tk * v1.Y * v1.Z) + (k2Ratio * v2.Y * v2.Z) + (k3Ratio * v3.Y * v3.Z);
                         bRet = true;
                         break;
                     }

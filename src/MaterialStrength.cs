@@ -6,7 +6,7 @@ namespace RS3
     /// The strength model of a material. Subclasses hold the model's values; this base holds whether
     /// the material is plastic and whether the strength reduction (SSR) applies to it.
     /// </summary>
-    public abstract class MaterialStrength : PropertyChangedRaiser, IRFCProperty
+    public abstract class MaterialStrength : PropertyChangedRaiser, IRFCProperty, IXMLConvertible
     {
         private bool _isPlastic;
         private bool _useSSR = true;
