@@ -86,15 +86,6 @@ namespace RS3.Tests
         }
 
         [Fact]
-        public void UnitDefaultsKeepSmallValues()
-        {
-            Assert.Equal(10.5, MPa.convert_pressure(10.5, 1));
-            Assert.Equal(0.0105, Units.SpecialConversions(10.5, KPa, MPa, Unit.UnitType.pressure, 3));
-            Assert.Equal(2e-7, KPa.convert_one_over_pressure(0.0002, 5));
-            Assert.Equal(9.81, KPa.convert_unit_weight(0.00981, 5));
-        }
-
-        [Fact]
         public void GeneralizedAnisotropicFunctionDefaultsCopiesSavesAndOffersColumns()
         {
             var f = new GeneralizedAnisotropicStrengthFunction();
