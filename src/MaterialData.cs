@@ -4,12 +4,70 @@ using RFC.StageFactors;
 namespace RS3
 {
     /// <summary>
+    /// The strength models a material can use.
+    /// </summary>
+    public enum MaterialStrengthType
+    {
+        ANISOTROPIC_LINEAR,
+        BARCELONA_BASIC,
+        BARTON_BANDIS,
+        BOUNDING_SURFACE_PLASTICITY,
+        CAM_CLAY,
+        CH_SOIL,
+        CY_SOIL,
+        DISCRETE_FUNCTION,
+        DOUBLE_YIELD,
+        DRUCKER_PRAGER,
+        GENERALIZED_ANISOTROPIC,
+        GENERALIZED_HOEK_BROWN,
+        HARDENING_SOIL,
+        HARDENING_SOIL_SMALL_STRAIN_STIFFNESS,
+        HOEK_BROWN,
+        HYPERBOLIC,
+        JOINTED_GENERALIZED_HOEK_BROWN,
+        JOINTED_MOHR_COULOMB,
+        MANZARI_AND_DAFALIAS,
+        MODIFIED_CAM_CLAY,
+        MOHR_COULOMB,
+        MOHR_COULOMB_WITH_CAP,
+        NORSAND,
+        POWER_CURVE,
+        SHANSEP,
+        SHEAR_NORMAL_FUNCTION,
+        SNOWDEN_ANISOTROPIC_FUNCTION_BASE,
+        SNOWDEN_ANISOTROPIC_FUNCTION_JOINT,
+        SNOWDEN_MODIFIED_ANISOTROPIC_LINEAR,
+        SOFTENING_HARDENING_MODEL,
+        SOFT_SOIL,
+        SOFT_SOIL_CREEP,
+        SWELLING_ROCK,
+        VERTICAL_STRESS_RATIO,
+
+        MOHR_COULOMB_ISOTROPIC = MOHR_COULOMB,
+    }
+
+    /// <summary>
     /// The stiffness models a material can use.
     /// </summary>
     public enum MaterialStiffnessType
     {
         ISOTROPIC,
         DUNCAN_CHANG_HYPERBOLIC,
+        TRANSVERSELY_ISOTROPIC,
+        ORTHOTROPIC,
+        NON_LINEAR_ISOTROPIC,
+        ISOTROPIC_FOR_CAMCLAY_STRENGTH,
+        BARCELONA_BASIC,
+        NORSAND_STIFFNESS,
+        MANZARI_AND_DAFALIAS_STIFFNESS,
+        CH_SOIL_STIFFNESS,
+        CY_SOIL_STIFFNESS,
+        DOUBLE_YIELD_STIFFNESS,
+        HARDENING_SOIL_STIFFNESS,
+        HARDENING_SOIL_STIFFNESS_SMALL_STRAIN,
+        SOFT_SOIL,
+        SOFT_SOIL_CREEP,
+        SWELLING_ROCK,
     }
 
     /// <summary>
@@ -44,7 +102,7 @@ namespace RS3
     /// A material of the project: its stiffness, strength and hydraulic properties and their stage
     /// factors.
     /// </summary>
-    public class MaterialData : PropertyData
+    public partial class MaterialData : PropertyData
     {
         public enum MaterialBehaviorTypes
         {
@@ -60,9 +118,24 @@ namespace RS3
 
         public MaterialData(IStagedProject project)
         {
-            StageFactors = new BaseStageDictionary<MaterialStageFactors>(project);
+            StageFactors = new StageFactorDictionary<MaterialStageFactors>(project);
             Hydraulic = new HydraulicData(this);
+            StrengthType = MaterialStrengthType.MOHR_COULOMB;
+            Strength = new MohrCoulombStrength(this);
         }
+
+        /// <summary>
+        /// Gives the strength and hydraulic values their defaults in the unit system.
+        /// </summary>
+        public void restoreDefaults(Units units)
+        {
+            Strength.restoreDefaults(units);
+            Hydraulic.restoreDefaults(units);
+        }
+
+        public MaterialStrengthType StrengthType { get; set; }
+
+        public MaterialStrength Strength { get; set; }
 
         /// <summary>
         /// Whether the strength and stiffness stage factors apply.
@@ -74,7 +147,7 @@ namespace RS3
         /// </summary>
         public bool UseGWStageFactors { get; set; }
 
-        public BaseStageDictionary<MaterialStageFactors> StageFactors { get; private set; }
+        public StageFactorDictionary<MaterialStageFactors> StageFactors { get; private set; }
 
         public MaterialStiffnessType StiffnessType { get; set; }
 

@@ -1,4 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using RFC;
 
 namespace RS3
 {
@@ -9,13 +14,82 @@ namespace RS3
     {
         public static int Main(string[] args)
         {
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             if (args.Length < 2)
             {
-                Console.Error.WriteLine("usage: RS3 <project.rs3v3> <command>...");
+                Console.Error.WriteLine("usage: RS3 <project.rs3v3> <command>... (commands: " + string.Join(", ", Commands.Keys) + ")");
                 return 1;
             }
-            Console.Error.WriteLine("unknown command: " + args[1]);
-            return 1;
+            var runner = new CommandRunner(args[0], Console.Out);
+            try
+            {
+                foreach (string command in args.Skip(1))
+                    runner.Run(command);
+                return 0;
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine("error: " + e.Message);
+                return 1;
+            }
+        }
+
+        /// <summary>
+        /// The commands, each calling the program's own entry point for the job.
+        /// </summary>
+        public static readonly Dictionary<string, Action<CommandRunner>> Commands = new Dictionary<string, Action<CommandRunner>>
+        {
+            ["new"] = r => r.Project = new RS3Project(r.FileName, true, true, r.Handler),
+            ["info"] = r => r.Info(),
+        };
+    }
+
+    /// <summary>
+    /// Runs the start's commands on one project.
+    /// </summary>
+    public class CommandRunner
+    {
+        public CommandRunner(string fileName, TextWriter output)
+        {
+            FileName = fileName;
+            Output = output;
+            Handler = new ConsoleLongActionHandler(output);
+        }
+
+        public string FileName { get; private set; }
+
+        public TextWriter Output { get; private set; }
+
+        public ILongActionHandler Handler { get; private set; }
+
+        public RS3Project Project { get; set; }
+
+        public void Run(string command)
+        {
+            if (!Program.Commands.TryGetValue(command, out Action<CommandRunner> action))
+                throw new ArgumentException("unknown command: " + command);
+            action(this);
+        }
+
+        /// <summary>
+        /// Prints the project's stages, properties, volumes and mesh size.
+        /// </summary>
+        public void Info()
+        {
+            RS3Project p = Project ?? throw new InvalidOperationException("no project: run new or open first");
+            Output.WriteLine("Project: " + FileName);
+            Output.WriteLine("Units: " + p.Units.System);
+            Output.WriteLine("Stages: " + string.Join(", ", p.Stages.Select(s => s.Name)));
+            Output.WriteLine("Properties: " + string.Join(", ", p.PropertyLibrary.Select(d => d.Name)));
+            var graph = p.RS3ModelGraph;
+            foreach (GeometryNode v in graph.getModelLeaves().Where(g => Geometer.IsVolume(g.CleanEntity)))
+            {
+                Output.WriteLine("Volume: " + v.Name + (v.IsExternal ? " (external)" : "") + ", " + v.Role
+                    + ", from " + v.CleanEntity.BoxMin + " to " + v.CleanEntity.BoxMax
+                    + ", " + string.Join(", ", p.Stages.Select(s => v.AppliedProperties[s]?.Name ?? "no property")));
+            }
+            Output.WriteLine("Mesh: " + (graph.HasFEMesh ? graph.FEMeshNode.Msh.Elements.Count + " elements, " + graph.FEMeshNode.Msh.Nodes.Count + " nodes" : "none"));
         }
     }
 }

@@ -5,16 +5,13 @@ using System.Linq;
 using System.Windows.Data;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using CM2Util;
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Windows.Media;
 using RFC;
-using Tooler;
 using System.Xml.Linq;
 using System.Collections.Specialized;
 using EntityOperators;
-using CM2Interop;
 
 namespace RS3
 {
@@ -2707,7 +2704,7 @@ namespace RS3
             gp.RemoveDegenerateTriangles = true;
             gp.RemoveUnusedVertices = true;
             Mesh lineData;
-            Map.KeyedHashset<int, int> markedVertices;
+            EntityOperators.Map.KeyedHashset<int, int> markedVertices;
             LinearPath poly_projected;
             PolylineQueryNode gn = null;
             try

@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace RS3
 {
-    public static class Results
+    public static partial class Results
     {
         /// <summary>
         /// Display names grouped by material. Two entries read differently from

@@ -1,8 +1,6 @@
 using RFC;
 using RFC.IO;
 using RFC.Meshers;
-using RS3.Model;
-using rfc_rs_utility;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -16,6 +16,7 @@ namespace RFC
         Transient = 3,
 
         FullySaturated = Total,
+        Drained = Total,
         STEADY_STATE = SteadyState,
         TRANSIENT = Transient,
     }

@@ -3,7 +3,7 @@ namespace RFC
     /// <summary>
     /// A property of the project's library (a material, a support, a load) that geometry is assigned.
     /// </summary>
-    public class PropertyData : PropertyChangedRaiser
+    public partial class PropertyData : PropertyChangedRaiser
     {
         public string ID { get; set; }
 

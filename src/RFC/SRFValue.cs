@@ -5,6 +5,11 @@ namespace RFC
     /// </summary>
     public class SRFValue
     {
+        /// <summary>
+        /// Stands for results of an ordinary stage, computed without strength reduction.
+        /// </summary>
+        public static readonly SRFValue SRFNONE = new SRFValue(1.0);
+
         public SRFValue(double value)
         {
             Value = value;

@@ -27,7 +27,7 @@ namespace RFC
     /// A project's unit system. Defaults and conversions start from the metric base units: MPa for
     /// pressure, MN/m³ for unit weight, 1/MPa for compressibility and m/s for permeability.
     /// </summary>
-    public class Units
+    public partial class Units
     {
         /// <summary>
         /// The unit systems a project can use.

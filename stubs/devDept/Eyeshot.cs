@@ -19,6 +19,13 @@ namespace devDept.Eyeshot.Entities
     public abstract class Entity : ICloneable
     {
         public abstract object Clone();
+
+        /// <summary>The corners of the entity's axis-aligned bounding box.</summary>
+        public abstract Point3D BoxMin { get; }
+        public abstract Point3D BoxMax { get; }
+
+        /// <summary>Data the program attaches to the entity (the node it belongs to).</summary>
+        public object EntityData { get; set; }
     }
 
     /// <summary>A triangulated surface: vertices and the triangles that index them.</summary>
@@ -33,10 +40,48 @@ namespace devDept.Eyeshot.Entities
             Triangles = triangles.ToArray();
         }
 
+        public override Point3D BoxMin => new Point3D(Vertices.Min(v => v.X), Vertices.Min(v => v.Y), Vertices.Min(v => v.Z));
+
+        public override Point3D BoxMax => new Point3D(Vertices.Max(v => v.X), Vertices.Max(v => v.Y), Vertices.Max(v => v.Z));
+
         public override object Clone()
         {
             return new Mesh(Vertices.Select(v => (Point3D)v.Clone()).ToList(),
                 Triangles.Select(t => new IndexTriangle(t.V1, t.V2, t.V3)).ToList());
         }
+    }
+
+    /// <summary>A polyline through its vertices.</summary>
+    public class LinearPath : Entity
+    {
+        public LinearPath(IList<Point3D> vertices)
+        {
+            Vertices = vertices.ToArray();
+        }
+
+        public Point3D[] Vertices { get; set; }
+
+        public override Point3D BoxMin => new Point3D(Vertices.Min(v => v.X), Vertices.Min(v => v.Y), Vertices.Min(v => v.Z));
+
+        public override Point3D BoxMax => new Point3D(Vertices.Max(v => v.X), Vertices.Max(v => v.Y), Vertices.Max(v => v.Z));
+
+        public override object Clone() => new LinearPath(Vertices.Select(v => (Point3D)v.Clone()).ToList());
+    }
+
+    /// <summary>A single point.</summary>
+    public class Point : Entity
+    {
+        public Point(Point3D position)
+        {
+            Position = position;
+        }
+
+        public Point3D Position { get; set; }
+
+        public override Point3D BoxMin => Position;
+
+        public override Point3D BoxMax => Position;
+
+        public override object Clone() => new Point((Point3D)Position.Clone());
     }
 }

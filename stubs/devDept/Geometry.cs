@@ -25,6 +25,43 @@ namespace devDept.Geometry
         public override int GetHashCode() => HashCode.Combine(X, Y, Z);
 
         public override string ToString() => X + ", " + Y + ", " + Z;
+
+        public static Point3D operator +(Point3D a, Point3D b) => new Point3D(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
+
+        public static Point3D operator -(Point3D a, Vector3D v) => new Point3D(a.X - v.X, a.Y - v.Y, a.Z - v.Z);
+
+        public static Point3D operator *(double f, Point3D p) => new Point3D(f * p.X, f * p.Y, f * p.Z);
+    }
+
+    /// <summary>A point in the plane.</summary>
+    public class Point2D : ICloneable
+    {
+        public double X, Y;
+
+        public Point2D(double x, double y)
+        {
+            X = x; Y = y;
+        }
+
+        /// <summary>A 3D point's projection on the XY plane.</summary>
+        public static explicit operator Point2D(Point3D p) => new Point2D(p.X, p.Y);
+
+        /// <summary>The point in 3D, at Z = 0.</summary>
+        public object Clone() => new Point3D(X, Y, 0);
+    }
+
+    /// <summary>A plane through an origin, with its normal as the Z axis.</summary>
+    public class Plane
+    {
+        public Plane(Point3D origin, Vector3D normal)
+        {
+            Origin = origin;
+            AxisZ = new Vector3D(normal.X, normal.Y, normal.Z);
+            AxisZ.Normalize();
+        }
+
+        public Point3D Origin { get; set; }
+        public Vector3D AxisZ { get; private set; }
     }
 
     /// <summary>A direction in 3D.</summary>

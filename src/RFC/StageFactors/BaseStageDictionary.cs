@@ -3,10 +3,10 @@ using System.Collections.Generic;
 namespace RFC.StageFactors
 {
     /// <summary>
-    /// Per-stage values of a property (stage factors). A stage without an entry of its own reads a
-    /// new default entry, which is then kept.
+    /// Per-stage values of a property. What a stage without an entry of its own reads depends on
+    /// the kind of values (see <see cref="Missing"/>).
     /// </summary>
-    public class BaseStageDictionary<T> where T : new()
+    public class BaseStageDictionary<T>
     {
         private readonly IStagedProject _project;
         private readonly Dictionary<Stage, T> _values = new Dictionary<Stage, T>();
@@ -20,14 +20,22 @@ namespace RFC.StageFactors
         {
             get
             {
-                if (!_values.TryGetValue(stage, out T value))
-                {
-                    value = new T();
-                    _values[stage] = value;
-                }
-                return value;
+                return _values.TryGetValue(stage, out T value) ? value : Missing(stage);
             }
             set { _values[stage] = value; }
+        }
+
+        protected bool TryGetOwn(Stage stage, out T value)
+        {
+            return _values.TryGetValue(stage, out value);
+        }
+
+        /// <summary>
+        /// The value of a stage that has none of its own.
+        /// </summary>
+        protected virtual T Missing(Stage stage)
+        {
+            return default(T);
         }
 
         /// <summary>
@@ -36,6 +44,23 @@ namespace RFC.StageFactors
         public bool ProjectContainsStage(Stage stage)
         {
             return _project != null && _project.Stages.Contains(stage);
+        }
+    }
+
+    /// <summary>
+    /// Stage factors: a stage without its own factors gets new ones (all 1), which are then kept.
+    /// </summary>
+    public class StageFactorDictionary<T> : BaseStageDictionary<T> where T : new()
+    {
+        public StageFactorDictionary(IStagedProject project) : base(project)
+        {
+        }
+
+        protected override T Missing(Stage stage)
+        {
+            T value = new T();
+            this[stage] = value;
+            return value;
         }
     }
 }

@@ -1,0 +1,26 @@
+using System;
+using System.Collections.Generic;
+using RFC;
+
+namespace RS3
+{
+    /// <summary>
+    /// The mesh operation for volumes that do not conform to one another, meshed with TetGen
+    /// (TetMesh2017) instead of CM2.
+    /// </summary>
+    public class MeshOperationNode2017 : MeshOperationNode
+    {
+        public MeshOperationNode2017(string uid, string name, IList<GeometryNode> volumes, MeshSettings options, RS3Project proj, GeomProcArgs gpa = null, RFCBackgroundWorker bw = null)
+            : base(uid, name, volumes, options, proj, gpa, bw)
+        {
+        }
+
+        /// <summary>
+        /// A TetGen mesher (TetMesh2017) of the volumes.
+        /// </summary>
+        protected override Mesher3D setup_mesh()
+        {
+            throw new NotImplementedException("Meshing");
+        }
+    }
+}

@@ -1,0 +1,190 @@
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Linq;
+using devDept.Eyeshot.Entities;
+
+namespace RFC
+{
+    /// <summary>
+    /// A node holding geometry: its entity as given (Entity) and as cleaned for meshing
+    /// (CleanEntity), the properties assigned to it per stage, and the operation that made it.
+    /// </summary>
+    public abstract partial class GeometryNode : CAD3DNode
+    {
+        protected GeometryNode(string uid, string name, Entity origEnt, Entity cleanEnt, CAD3DGraph graph) : base(uid, name, graph)
+        {
+            Entity = origEnt;
+            CleanEntity = cleanEnt ?? origEnt;
+            AppliedProperties = new StageDictionary<PropertyData>(graph?.StagedProject);
+        }
+
+        public Entity Entity { get; private set; }
+
+        public Entity CleanEntity { get; private set; }
+
+        /// <summary>
+        /// The property assigned to the geometry at each stage.
+        /// </summary>
+        public StageDictionary<PropertyData> AppliedProperties { get; private set; }
+
+        /// <summary>
+        /// The operation whose result this node is, or null for geometry the user made. Setting it
+        /// replaces the node's operation parent.
+        /// </summary>
+        public OperationNode ParentOperation
+        {
+            get { return Parents.OfType<OperationNode>().FirstOrDefault(); }
+            set
+            {
+                OperationNode old = ParentOperation;
+                if (old != null)
+                    removeParent(old);
+                if (value != null)
+                    addParent(value);
+            }
+        }
+
+        /// <summary>
+        /// The geometry's faces, edges and their triangles, when it has been divided into them.
+        /// </summary>
+        public SubEntityList Sub { get; set; }
+
+        /// <summary>
+        /// Helper geometry (imprints) that the model tree does not show.
+        /// </summary>
+        public bool hide_from_visibility_tree { get; set; }
+
+        /// <summary>
+        /// Overrides the node's visibility in the views.
+        /// </summary>
+        public bool IsVisibleOverride { get; set; }
+
+        /// <summary>
+        /// Sets the geometry; a null entity clears it.
+        /// </summary>
+        public void setCleanEntity(Entity entity, bool keepOriginal, bool raiseChange)
+        {
+            Entity old = CleanEntity;
+            CleanEntity = entity;
+            if (!keepOriginal)
+                Entity = entity;
+            if (raiseChange)
+                RaisePropertyChanged("CleanEntity", old, entity);
+        }
+
+        /// <summary>
+        /// Gives the node the only role that applies to its kind, when there is exactly one.
+        /// </summary>
+        public void SetOnlyApplicableRole()
+        {
+            List<string> roles = GeomGraph?.GetApplicableRoles(this);
+            if (roles != null && roles.Count == 1)
+                Role = roles[0];
+        }
+
+        /// <summary>
+        /// Hangs an operation on this geometry: the operation becomes a child and this node its parent.
+        /// </summary>
+        public void attachOperation(OperationNode op)
+        {
+            if (!Children.Contains(op))
+                addChild(op);
+            op.addParent(this);
+        }
+
+        public void detachOperation(OperationNode op)
+        {
+            removeChild(op);
+            op.removeParent(this);
+        }
+
+        /// <summary>
+        /// Assigns the properties to the project's stages in order, one each.
+        /// </summary>
+        public void ApplyProperties(IEnumerable<PropertyData> properties)
+        {
+            var stages = GeomGraph.StagedProject.Stages;
+            int i = 0;
+            foreach (PropertyData p in properties)
+            {
+                if (i >= stages.Count)
+                    break;
+                AppliedProperties[stages[i++]] = p;
+            }
+        }
+
+        public void ApplyPropertyForAllStages(PropertyData property)
+        {
+            foreach (Stage s in GeomGraph.StagedProject.Stages)
+                AppliedProperties[s] = property;
+        }
+
+        /// <summary>
+        /// Called before the project's stages change.
+        /// </summary>
+        public virtual void OnPreviewStagesChange(object sender, NotifyCollectionChangedEventArgs args)
+        {
+        }
+
+        /// <summary>
+        /// Called when the display theme changes, for nodes whose look follows it.
+        /// </summary>
+        public virtual void ThemeChange()
+        {
+        }
+    }
+
+    /// <summary>
+    /// Geometry made by an operation from its parents' geometry.
+    /// </summary>
+    public class DerivedGeometryNode : GeometryNode
+    {
+        public DerivedGeometryNode(string uid, string name, Entity origEnt, Entity cleanEnt, OperationNode parent, CAD3DGraph graph,
+            bool requiresSubEntities, bool initializeLater, PropertyData appliedProperty, LabelModel label)
+            : base(uid, name, origEnt, cleanEnt, graph)
+        {
+            if (parent != null)
+                addParent(parent);
+            Label = label;
+            if (appliedProperty != null && graph?.StagedProject != null)
+                ApplyPropertyForAllStages(appliedProperty);
+        }
+
+        /// <summary>
+        /// The text shown with the geometry, if any.
+        /// </summary>
+        public LabelModel Label { get; set; }
+    }
+
+    /// <summary>
+    /// Geometry the user made from a primitive (box, cylinder, imported surface…).
+    /// </summary>
+    public class PrimitiveGeomNode : GeometryNode
+    {
+        public PrimitiveGeomNode(string uid, string name, Entity origEnt, Entity cleanEnt, CAD3DGraph graph, bool requiresSubEntities,
+            bool initializeLater, PrimitiveParameters parameters)
+            : base(uid, name, origEnt, cleanEnt, graph)
+        {
+            Parameters = parameters;
+        }
+
+        /// <summary>
+        /// How the primitive was defined, when it can be edited again.
+        /// </summary>
+        public PrimitiveParameters Parameters { get; private set; }
+    }
+
+    /// <summary>
+    /// The dimensions a primitive was made with.
+    /// </summary>
+    public class PrimitiveParameters
+    {
+    }
+
+    /// <summary>
+    /// A label shown with a node.
+    /// </summary>
+    public class LabelModel
+    {
+    }
+}

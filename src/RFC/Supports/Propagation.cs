@@ -1,0 +1,218 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using devDept.Eyeshot.Entities;
+using devDept.Geometry;
+using EntityOperators.Map;
+
+namespace RFC
+{
+    /// <summary>
+    /// An external volume with the primitives of boundary-condition wizards imprinted on its surface.
+    /// It stands in for its seed (through the graph's imprint lookup) when boundary conditions are
+    /// mapped; it is not itself used as model geometry.
+    /// </summary>
+    public class EmbeddedImprintNode : GeometryNode, IUnusableGeometryNode
+    {
+        /// <summary>
+        /// The imprinted surface of the seed, with the seed triangle each of its triangles was cut from.
+        /// </summary>
+        public EmbeddedImprintNode(string uid, GeometryNode seed, Mesh imprinted, CAD3DGraph graph, IList<int> triangleToSeedTriangle, bool hideFromVisibilityTree)
+            : base(uid, seed.Name, imprinted, imprinted, graph)
+        {
+            Seed = seed;
+            Role = seed.Role;
+            TriangleToSeedTriangle = triangleToSeedTriangle;
+            hide_from_visibility_tree = hideFromVisibilityTree;
+        }
+
+        /// <summary>
+        /// The geometry that was imprinted.
+        /// </summary>
+        public GeometryNode Seed { get; private set; }
+
+        /// <summary>
+        /// For each triangle of the imprinted surface, the seed triangle it lies on.
+        /// </summary>
+        public IList<int> TriangleToSeedTriangle { get; private set; }
+    }
+
+    /// <summary>
+    /// A piece of geometry split from a model brought from RS2 (the 2D program).
+    /// </summary>
+    public class RS2SplittedNode : SplittedGeometryNode
+    {
+        public RS2SplittedNode(string uid, string name, Entity origEnt, Entity cleanEnt, OperationNode parent, CAD3DGraph graph,
+            bool requiresSubEntities, bool initializeLater, PropertyData appliedProperty, LabelModel label)
+            : base(uid, name, origEnt, cleanEnt, parent, graph, requiresSubEntities, initializeLater, appliedProperty, label)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Imprints tool surfaces on a target surface: the target's triangles are split along the tools'
+    /// intersections with it.
+    /// </summary>
+    public class BulkImprint
+    {
+        public BulkImprint(Mesh target, List<Mesh> tools)
+        {
+            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+        }
+
+        /// <summary>
+        /// The imprinted surface.
+        /// </summary>
+        public Mesh output_mesh { get; private set; }
+
+        /// <summary>
+        /// For each triangle of the imprinted surface, the target triangle it lies on.
+        /// </summary>
+        public IList<int> output_mapping { get; private set; }
+    }
+
+    /// <summary>
+    /// Maps the pieces a boundary condition was applied to on original geometry onto the geometry
+    /// that replaced it (an imprinted surface).
+    /// </summary>
+    public class MeshMapping
+    {
+        /// <summary>
+        /// The faces of the imprinted geometry that cover the given faces of the original; in
+        /// boundary-condition mode, those reached along the search direction.
+        /// </summary>
+        public List<EntityPiece> MapFaces(GeometryNode original, List<EntityPiece> faces, EmbeddedImprintNode imprinted, bool bcMode, Vector3D searchDirection)
+        {
+            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+        }
+
+        /// <summary>
+        /// The edges of the mapped geometry that lie on the lines.
+        /// </summary>
+        public List<EntityPiece> MapEdge(GeometryNode original, MultiLinearPath lines, GeometryNode mapped)
+        {
+            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+        }
+
+        /// <summary>
+        /// The vertices of the mapped geometry at the points.
+        /// </summary>
+        public List<EntityPiece> MapVertex(GeometryNode original, FastPointCloud points, GeometryNode mapped)
+        {
+            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+        }
+    }
+
+    /// <summary>
+    /// The boundary faces of a set of geometry nodes, shared between them where they touch, found by
+    /// the nodes' UIDs.
+    /// </summary>
+    public class GeometryBoundaryMap
+    {
+        private GeometryBoundaryMap(IReadOnlyDictionary<string, GeometryNode> uid2ign)
+        {
+            UID2IGN = uid2ign;
+        }
+
+        /// <summary>
+        /// Each node of the map by its UID.
+        /// </summary>
+        public IReadOnlyDictionary<string, GeometryNode> UID2IGN { get; private set; }
+
+        /// <summary>
+        /// The map of the nodes' boundaries, or null when it cannot be built.
+        /// </summary>
+        public static GeometryBoundaryMap Create(HashSet<GeometryNode> nodes)
+        {
+            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+        }
+    }
+
+    /// <summary>
+    /// A geometry operation that records, for each face of its results, the face of its inputs it
+    /// came from (face ids as (node UID, face index) pairs).
+    /// </summary>
+    public abstract class FidMappedOperationNode : OperationNode
+    {
+        protected FidMappedOperationNode(string uid, string name, CAD3DGraph graph) : base(uid, name, graph)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Follows face ids through chains of <see cref="FidMappedOperationNode"/>s.
+    /// </summary>
+    public static class FidMappedOperationNodeExtension
+    {
+        /// <summary>
+        /// Joins the operations' face maps into one; false when they cannot be joined.
+        /// </summary>
+        public static bool ConcatFid2Uidx(this IEnumerable<FidMappedOperationNode> nodes, ref KeyedHashset<(string, int), (string, int)> fid2uidx)
+        {
+            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+        }
+
+        /// <summary>
+        /// Maps the faces of the start node through the face map to the faces of the end nodes (those
+        /// the test accepts); false when the chain does not resolve.
+        /// </summary>
+        public static bool MapFidsToEndNode(GeometryNode start, Dictionary<string, GeometryNode> uid2IGN, KeyedHashset<(string, int), (string, int)> fid2uidx,
+            Func<CAD3DNode, bool> isEndNode, ref KeyedHashset<(string, int), (string, int)> uidx2uidPair)
+        {
+            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+        }
+    }
+
+    /// <summary>
+    /// Helpers for sets.
+    /// </summary>
+    public static class SetExtensions
+    {
+        /// <summary>
+        /// Adds every item to the set.
+        /// </summary>
+        public static void AddRange<T>(this HashSet<T> set, IEnumerable<T> items)
+        {
+            set.UnionWith(items);
+        }
+    }
+
+    /// <summary>
+    /// Geometric helpers of the framework.
+    /// </summary>
+    public static partial class Aux
+    {
+        /// <summary>
+        /// The transformation that places a profile drawn in the XY plane on a path: the profile's
+        /// reference point goes to the point on the path, the path's tangent becomes the profile's
+        /// normal (Z), the profile's Y axis points as far up as it can and its X axis lies
+        /// horizontal (mirrored for a left-handed path).
+        /// </summary>
+        public static Transformation From2DTo3D(Point3D reference, Point3D onPath, Vector3D tangent, bool leftHand)
+        {
+            var z = new Vector3D(tangent.X, tangent.Y, tangent.Z);
+            z.Normalize();
+            Vector3D x = Vector3D.Cross(new Vector3D(0, 0, 1), z);
+            if (x.Length < 1e-12)
+                x = new Vector3D(1, 0, 0);
+            x.Normalize();
+            Vector3D y = Vector3D.Cross(z, x);
+            y.Normalize();
+            if (leftHand)
+                x = new Vector3D(-x.X, -x.Y, -x.Z);
+            var m = new double[4, 4]
+            {
+                { x.X, y.X, z.X, 0 },
+                { x.Y, y.Y, z.Y, 0 },
+                { x.Z, y.Z, z.Z, 0 },
+                { 0, 0, 0, 1 },
+            };
+            for (int r = 0; r < 3; r++)
+            {
+                double origin = r == 0 ? onPath.X : r == 1 ? onPath.Y : onPath.Z;
+                m[r, 3] = origin - (m[r, 0] * reference.X + m[r, 1] * reference.Y + m[r, 2] * reference.Z);
+            }
+            return new Transformation(m);
+        }
+    }
+}
