@@ -180,5 +180,31 @@ namespace RS3.Tests
             graph.SetAffectsFlagsForCommonActions(none, null);
             Assert.False(none.Affects["Mesh"]);
         }
+
+        [Fact]
+        public void PropertyTreesShowTheValuesTheSettingsCallFor()
+        {
+            var project = NewProject();
+            var material = (MaterialData)project.PropertyLibrary.Single();
+            var mc = (MohrCoulombStrength)material.Strength;
+            Func<RFCPropertyTree, string[]> names = t => t.Nodes.Select(n => n.Name).ToArray();
+
+            Assert.Equal(new[] { "IsPlastic", "Peak Strength", "Cohesion", "FrictionAngle", "TensileStrength" }, names(mc.buildTree(project)));
+            Assert.Empty(mc.buildTree(null).Nodes);
+
+            mc.IsPlastic = true;
+            project.SSRSetting.SRF_is_on = true;
+            project.GWSetting.Method = GWMethod.Transient;
+            var tree = names(mc.buildTree(project));
+            Assert.Contains("UseSSR", tree);
+            Assert.Contains("Unsaturated Strength", tree);
+            Assert.DoesNotContain("UnsaturatedShearStrengthPhiB", tree);
+
+            var hydraulic = names(material.Hydraulic.buildTree(project));
+            Assert.Contains("Hydraulic Parameters", hydraulic);
+            Assert.Contains("PermeabilityForLinearIsotropic", hydraulic);
+            Assert.DoesNotContain("K2K1Ratio", hydraulic);
+            Assert.Empty(material.Hydraulic.buildTree(new StagedProject()).Nodes);
+        }
     }
 }
