@@ -26,6 +26,14 @@ namespace devDept.Eyeshot.Entities
 
         /// <summary>Data the program attaches to the entity (the node it belongs to).</summary>
         public object EntityData { get; set; }
+
+        /// <summary>
+        /// Brings the bounding box up to date. Here the box is computed from the vertices whenever it
+        /// is read, so it is always up to date.
+        /// </summary>
+        public void UpdateBoundingBox()
+        {
+        }
     }
 
     /// <summary>A triangulated surface: vertices and the triangles that index them.</summary>

@@ -89,6 +89,17 @@ namespace devDept.Geometry
         }
     }
 
+    /// <summary>A plane X·x + Y·y + Z·z + D = 0.</summary>
+    public class PlaneEquation
+    {
+        public double X, Y, Z, D;
+
+        public PlaneEquation(double a, double b, double c, double d)
+        {
+            X = a; Y = b; Z = c; D = d;
+        }
+    }
+
     /// <summary>A triangle given by three vertex indices.</summary>
     public class IndexTriangle
     {
