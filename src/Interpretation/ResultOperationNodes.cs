@@ -9,12 +9,11 @@ namespace RS3
     #region Queries on a model geometry
 
     /// <summary>
-    /// Makes a query on the facets of a model geometry (its one child, a
-    /// <see cref="ModelFacetQueryNode"/>).
+    /// Makes a result node (its one child) on a model geometry from one result material.
     /// </summary>
-    public class ModelFacetQueryOperationNode : OperationNode
+    public abstract class ModelGeometryResultOperationNode : OperationNode
     {
-        public ModelFacetQueryOperationNode(string uid, string name, GeometryNode geometry, int resultMaterial, RS3ModelGraph graph)
+        protected ModelGeometryResultOperationNode(string uid, string name, GeometryNode geometry, int resultMaterial, RS3ModelGraph graph)
             : base(uid, name, graph)
         {
             Geometry = geometry;
@@ -22,7 +21,7 @@ namespace RS3
         }
 
         /// <summary>
-        /// The geometry whose facets are queried.
+        /// The geometry the result node is made on.
         /// </summary>
         public GeometryNode Geometry { get; private set; }
 
@@ -32,11 +31,22 @@ namespace RS3
         public int ResultMaterial { get; private set; }
 
         /// <summary>
-        /// Makes the facet query of the geometry.
+        /// Makes the result node of the geometry.
         /// </summary>
         public override bool perform()
         {
             throw new NotImplementedException("Result interpretation");
+        }
+    }
+
+    /// <summary>
+    /// Makes a query on the facets of a model geometry (its one child, a <see cref="ModelFacetQueryNode"/>).
+    /// </summary>
+    public class ModelFacetQueryOperationNode : ModelGeometryResultOperationNode
+    {
+        public ModelFacetQueryOperationNode(string uid, string name, GeometryNode geometry, int resultMaterial, RS3ModelGraph graph)
+            : base(uid, name, geometry, resultMaterial, graph)
+        {
         }
     }
 
@@ -53,34 +63,13 @@ namespace RS3
     }
 
     /// <summary>
-    /// Makes the displacement vectors at the nodes of a model geometry (its one child, a
-    /// <see cref="DisplacementVectorsNode"/>).
+    /// Makes the displacement vectors at the nodes of a model geometry (its one child, a <see cref="DisplacementVectorsNode"/>).
     /// </summary>
-    public class DisplacementVectorsOperationNode : OperationNode
+    public class DisplacementVectorsOperationNode : ModelGeometryResultOperationNode
     {
         public DisplacementVectorsOperationNode(string uid, string name, GeometryNode geometry, int resultMaterial, RS3ModelGraph graph)
-            : base(uid, name, graph)
+            : base(uid, name, geometry, resultMaterial, graph)
         {
-            Geometry = geometry;
-            ResultMaterial = resultMaterial;
-        }
-
-        /// <summary>
-        /// The geometry at whose nodes the vectors are drawn.
-        /// </summary>
-        public GeometryNode Geometry { get; private set; }
-
-        /// <summary>
-        /// The result material sampled (a <see cref="Results.Material"/> value).
-        /// </summary>
-        public int ResultMaterial { get; private set; }
-
-        /// <summary>
-        /// Makes the displacement vectors node of the geometry.
-        /// </summary>
-        public override bool perform()
-        {
-            throw new NotImplementedException("Result interpretation");
         }
     }
 
@@ -99,31 +88,11 @@ namespace RS3
     /// <summary>
     /// Makes the deformed shape of a model geometry (its one child, a <see cref="DeformationNode"/>).
     /// </summary>
-    public class DeformationOperationNode : OperationNode
+    public class DeformationOperationNode : ModelGeometryResultOperationNode
     {
         public DeformationOperationNode(string uid, string name, GeometryNode geometry, int resultMaterial, RS3ModelGraph graph)
-            : base(uid, name, graph)
+            : base(uid, name, geometry, resultMaterial, graph)
         {
-            Geometry = geometry;
-            ResultMaterial = resultMaterial;
-        }
-
-        /// <summary>
-        /// The geometry that is deformed.
-        /// </summary>
-        public GeometryNode Geometry { get; private set; }
-
-        /// <summary>
-        /// The result material whose displacements deform it (a <see cref="Results.Material"/> value).
-        /// </summary>
-        public int ResultMaterial { get; private set; }
-
-        /// <summary>
-        /// Makes the deformation node of the geometry.
-        /// </summary>
-        public override bool perform()
-        {
-            throw new NotImplementedException("Result interpretation");
         }
     }
 
@@ -140,34 +109,13 @@ namespace RS3
     }
 
     /// <summary>
-    /// Makes the discharge velocity vectors at the nodes of a model geometry (its one child, a
-    /// <see cref="DischargeVelocityNode"/>).
+    /// Makes the discharge velocity vectors at the nodes of a model geometry (its one child, a <see cref="DischargeVelocityNode"/>).
     /// </summary>
-    public class DischargeVelocityOperationNode : OperationNode
+    public class DischargeVelocityOperationNode : ModelGeometryResultOperationNode
     {
         public DischargeVelocityOperationNode(string uid, string name, GeometryNode geometry, int resultMaterial, RS3ModelGraph graph)
-            : base(uid, name, graph)
+            : base(uid, name, geometry, resultMaterial, graph)
         {
-            Geometry = geometry;
-            ResultMaterial = resultMaterial;
-        }
-
-        /// <summary>
-        /// The geometry at whose nodes the vectors are drawn.
-        /// </summary>
-        public GeometryNode Geometry { get; private set; }
-
-        /// <summary>
-        /// The result material sampled (a <see cref="Results.Material"/> value).
-        /// </summary>
-        public int ResultMaterial { get; private set; }
-
-        /// <summary>
-        /// Makes the discharge velocity node of the geometry.
-        /// </summary>
-        public override bool perform()
-        {
-            throw new NotImplementedException("Result interpretation");
         }
     }
 
