@@ -42,6 +42,7 @@ namespace RS3
         {
             ["new"] = r => r.Project = new RS3Project(r.FileName, true, true, r.Handler),
             ["info"] = r => r.Info(),
+            ["mesh"] = r => r.Mesh(),
         };
     }
 
@@ -70,6 +71,26 @@ namespace RS3
             if (!Program.Commands.TryGetValue(command, out Action<CommandRunner> action))
                 throw new ArgumentException("unknown command: " + command);
             action(this);
+        }
+
+        /// <summary>
+        /// Meshes the model's volumes with the project's mesh settings and prints the mesh's size.
+        /// </summary>
+        public void Mesh()
+        {
+            RS3Project p = Project ?? throw new InvalidOperationException("no project: run new or open first");
+            RS3ModelGraph graph = p.RS3ModelGraph;
+            List<GeometryNode> volumes = graph.getModelLeaves().Where(RS3ModelGraph.IsGeometryNodeMeshable).ToList();
+            MeshOperationNode op = null;
+            string log = "";
+            Handler.SetupLongAction("Meshing", false, true);
+            Handler.DoLongAction((sender, e) => op = graph.addMesh(volumes, p.MeshSetting, out log, null, sender as RFCBackgroundWorker));
+            if (op == null)
+                throw new InvalidOperationException("meshing failed: " + log?.Trim());
+            IMesh3D mesh = op.MeshGeomNode.Msh;
+            Output.WriteLine("Mesh: " + mesh.Nodes.Count + " nodes, " + mesh.Elements.Count + " elements");
+            foreach (GeometryNode v in volumes)
+                Output.WriteLine("  " + v.Name + ": " + (mesh.GetMeshElements(v.UID)?.Count ?? 0) + " elements");
         }
 
         /// <summary>

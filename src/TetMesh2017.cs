@@ -4,8 +4,6 @@ using System.Linq;
 using RFC;
 using RFC.IO;
 using RFC.Meshers;
-using RS3.Model;
-using rfc_rs_utility;
 
 namespace RS3
 {

@@ -1,5 +1,5 @@
-using System;
 using System.Collections.Generic;
+using System.Linq;
 using RFC;
 
 namespace RS3
@@ -20,7 +20,12 @@ namespace RS3
         /// </summary>
         protected override Mesher3D setup_mesh()
         {
-            throw new NotImplementedException("Meshing");
+            Log = "";
+            if (_volumes == null)
+                return null;
+            List<GeometryNode> source_volumes = _volumes.Where(gn => gn != null && !string.Equals(gn.Role, CAD3DGraph.CONSTRUCTION_ROLE)).Select(gn => GeomGraph.GetMapped(gn)).Where(gn => gn != null).ToList();
+            List<MeshRefinementNode> refinements = (GeomGraph as RS3ModelGraph)?.MeshRefinementNodes.OfType<MeshRefinementNode>().ToList();
+            return new TetMesh2017(_proj, _proj, _proj.GeomGraph, source_volumes, _meshSettings, _proj.MeshPreProcessing, refinements);
         }
     }
 }

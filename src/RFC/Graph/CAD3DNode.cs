@@ -85,10 +85,12 @@ namespace RFC
         public bool IsExternalPiece { get; internal set; }
 
         /// <summary>
-        /// Appends a child; a null child holds a place to be filled with <see cref="setChild"/>.
+        /// Appends a child, once; a null child holds a place to be filled with <see cref="setChild"/>.
         /// </summary>
         public void addChild(CAD3DNode child)
         {
+            if (child != null && _children.Contains(child))
+                return;
             _children.Add(child);
             if (child != null && !child._parents.Contains(this))
                 child._parents.Add(this);

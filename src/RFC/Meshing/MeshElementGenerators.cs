@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Linq;
 
 namespace RFC
 {
@@ -66,11 +68,17 @@ namespace RFC
         }
 
         /// <summary>
-        /// Splits the mesh along the joints at each stage; false when it cannot.
+        /// Splits the mesh along the joints at each stage; false when it cannot. A model without
+        /// joint surfaces has nothing to split.
         /// </summary>
         public bool JointMesh()
         {
-            throw new NotImplementedException("Meshing");
+            _jointed_elements.Clear();
+            if (_mesh == null || _mesh.IsEmpty())
+                return false;
+            if (_graph == null || !_graph.Nodes.Any(n => n.Role == CAD3DGraph.JOINTSURFACE_ROLE))
+                return true;
+            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
         }
 
         /// <summary>
@@ -130,6 +138,14 @@ namespace RFC
         {
             throw new NotImplementedException("Project files");
         }
+
+        /// <summary>
+        /// Reads the data from an old project file's binary stream.
+        /// </summary>
+        public void fromSerialObject(System.IO.BinaryReader reader, double version, Dictionary<string, object> idToObjectMap)
+        {
+            throw new NotImplementedException("Project files");
+        }
     }
 
     /// <summary>
@@ -162,6 +178,7 @@ namespace RFC
             _graph = graph;
             _mesh = mesh;
             _jointer = jointer;
+            attach();
         }
 
         /// <summary>
@@ -175,11 +192,16 @@ namespace RFC
         public bool AllowJointingMesh { get; set; } = true;
 
         /// <summary>
+        /// Whether the support elements must be made again before they are used.
+        /// </summary>
+        public bool RegenSupportElements { get; protected set; }
+
+        /// <summary>
         /// Stops following the changes of the graph's supports.
         /// </summary>
         public void detach()
         {
-            throw new NotImplementedException("Meshing");
+            _graph.Nodes.CollectionChanged -= OnGraphNodesChanged;
         }
 
         /// <summary>
@@ -187,7 +209,19 @@ namespace RFC
         /// </summary>
         public void attach()
         {
-            throw new NotImplementedException("Meshing");
+            detach();
+            _graph.Nodes.CollectionChanged += OnGraphNodesChanged;
+        }
+
+        /// <summary>
+        /// A support added to or removed from the graph needs its elements made again.
+        /// </summary>
+        private void OnGraphNodesChanged(object sender, NotifyCollectionChangedEventArgs args)
+        {
+            IEnumerable<CAD3DNode> changed = args.Action == NotifyCollectionChangedAction.Reset ? _graph.Nodes
+                : (args.NewItems?.Cast<CAD3DNode>() ?? Enumerable.Empty<CAD3DNode>()).Concat(args.OldItems?.Cast<CAD3DNode>() ?? Enumerable.Empty<CAD3DNode>());
+            if (changed.Any(n => n != null && CAD3DGraph.IsSupportRole(n.Role)))
+                RegenSupportElements = true;
         }
 
         /// <summary>
@@ -195,7 +229,7 @@ namespace RFC
         /// </summary>
         public void SetRegenAllSupports()
         {
-            throw new NotImplementedException("Meshing");
+            RegenSupportElements = true;
         }
 
         public SerialHierarchicalObjectElement toSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
@@ -204,6 +238,14 @@ namespace RFC
         }
 
         public void fromSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
+        {
+            throw new NotImplementedException("Project files");
+        }
+
+        /// <summary>
+        /// Reads the data from an old project file's binary stream.
+        /// </summary>
+        public void fromSerialObject(System.IO.BinaryReader reader, double version, Dictionary<string, object> idToObjectMap)
         {
             throw new NotImplementedException("Project files");
         }

@@ -45,8 +45,36 @@ namespace RFC
     /// <summary>
     /// Options for preparing the volumes' geometry before they are meshed.
     /// </summary>
-    public partial class MeshPreProcessingOptions
+    public partial class MeshPreProcessingOptions : ISerialHierarchicalConvertible
     {
+        public MeshPreProcessingOptions()
+        {
+        }
+
+        /// <summary>
+        /// A copy of the options.
+        /// </summary>
+        public MeshPreProcessingOptions(MeshPreProcessingOptions other)
+        {
+        }
+
+        public SerialHierarchicalObjectElement toSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
+        {
+            throw new System.NotImplementedException("Project files");
+        }
+
+        public void fromSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
+        {
+            throw new System.NotImplementedException("Project files");
+        }
+
+        /// <summary>
+        /// Reads the options from an old project file's binary stream.
+        /// </summary>
+        public void fromSerialObject(System.IO.BinaryReader reader, double version, System.Collections.Generic.Dictionary<string, object> idToObjectMap)
+        {
+            throw new System.NotImplementedException("Project files");
+        }
     }
 
     /// <summary>
