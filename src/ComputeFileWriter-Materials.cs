@@ -5,8 +5,6 @@ using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using RFC;
-using RFC.Control;
-using Rocscience.RTree;
 
 namespace RS3
 {

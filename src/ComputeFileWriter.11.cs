@@ -1,10 +1,5 @@
-using CM2Util.GraphStructure;
 using RFC;
 using RFC.StageFactors;
-using RFCInteropShim.Abstract;
-using RS2Interop;
-using RS3.PostProcess.StressTransform.Model;
-using RS3_StressTransformRS2_Interop;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,12 +1,8 @@
-using RFCCore;
-using RFCPersistence;
-using RS2.Interop;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Design;
 using System.Linq;
 using System.Windows;
-using System.Windows.Controls;
 using Xceed.Wpf.Toolkit;
 using SMath = System.Math;
 using static RFC.LinerInterfaceElement;

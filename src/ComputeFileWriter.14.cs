@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using RFC;
 using devDept.Geometry;
 using devDept.Eyeshot;
-using RS2Interop;
 using System.Linq;
 
 namespace RS3

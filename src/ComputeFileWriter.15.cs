@@ -1,4 +1,3 @@
-using Settings = RS3.Properties.Settings;
 using RFC;
 using System;
 using System.Collections.Generic;
@@ -6,8 +5,6 @@ using System.Linq;
 using System.Text;
 using System.IO.Compression;
 using System.Windows;
-using UnitManager;
-using RS3_StressTransformRS2_Interop;
 
 namespace RS3
 {

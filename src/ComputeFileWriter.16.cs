@@ -4,16 +4,10 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using devDept.Geometry;
-using devDept.Graphics;
 using RFC;
-using RFC.Serialization;
-using CM2Interop;
-using CM2Util;
 using EntityOperators;
 using static RFC.LoadConditions;
 
-using RFC.Messages;
-using RFC.StateModel;
 
 namespace RS3
 

@@ -6,7 +6,6 @@ using devDept.Geometry;
 
 using RFC;
 using System.Windows;
-using DF.Model;
 
 namespace RS3
 {

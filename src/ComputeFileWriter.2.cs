@@ -1,15 +1,5 @@
 using EntityOperators;
-using Geometry;
 using RFC;
-using RS2Interop.Settings.MeshSizing;
-using RS3_StructuralSupportModel;
-using RS3_StructuralSupportModel.Settings.Firestar;
-using RS3_StructuralSupportModel.Settings.Forepole_Pile;
-using RS3_StructuralSupportModel.Settings.Groundwater_Boundary_Condition;
-using RS3_StructuralSupportModel.Settings.Liner;
-using RS3_StructuralSupportModel.Settings.RS3_Support___Structural;
-using RS3_StructuralSupportModel.SSR.Settings;
-using StageDictionaryTree;
 using System;
 using System.Collections.Generic;
 using System.IO;

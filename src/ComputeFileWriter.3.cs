@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using RFC;
 using devDept.Geometry;
-using DFN;
 using System.IO.Compression;
-using Dallatix.RTree;
-using System.Runtime.Remoting.Channels;
 
 namespace RS3
 {    

@@ -1,14 +1,9 @@
 using System;
 using System.Linq;
 
-using Dallatix.StageDictionaryTree;
-using RFCCore.StageDictionaryTree;
 
-using DoubleCon = CM2Interop.IndexTypes.RangeBasedIndexContainer.DoubleContainer;
 
 using RFC;
-using RS3StressTransform;
-using RFCCore;
 
 namespace RS3
 {

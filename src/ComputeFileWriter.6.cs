@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RFC;
-using UnitConverter = UnitParsingConverter.UnitConversion;
 
 namespace RS3
 {

@@ -5,9 +5,6 @@ using System.IO.Compression;
 using System.Linq;
 using RFC;
 using System.Collections.ObjectModel;
-using RTREEPLUSPLUS;
-using Bolts;
-using RFCInterpolation;
 
 namespace RS3
 {

@@ -5,10 +5,6 @@ using System.Linq;
 using RFC;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using RFCCore;
-using RFCPersistence;
-using RFCMaths;
-using RFCInterpolation;
 using static RS3.RS3Constants;
 
 namespace RS3

@@ -1,4 +1,3 @@
-using CM2Util;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using RFC;
@@ -6,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using static RFC.MultithreadingArguments;
-using Tooler;
 
 namespace RS3
 {

@@ -6,7 +6,6 @@ using EntityOperators.Map;
 using RFC;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using CADToMeshConversions;
 
 namespace RS3
 {
