@@ -5,6 +5,7 @@ using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using RFC;
+using Rocscience.RTree;
 
 namespace RS3
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using RFC;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using static RS3.RS3Constants;
 
 namespace RS3
 {

@@ -4,7 +4,6 @@ using RFC;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static RFC.MultithreadingArguments;
 
 namespace RS3
 {

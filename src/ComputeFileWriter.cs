@@ -8,7 +8,6 @@ using System.Windows;
 using devDept.Geometry;
 using System.Collections.ObjectModel;
 using Alphaleonis.Win32.Filesystem;
-using static RFCPersistence.RS3ReaderWriterEntityNames;
 using static RS3.RS3GWBCData;
 using Serilog;
 using RS3;
@@ -107,7 +106,7 @@ namespace RS3
         private IReadOnlyDictionary<string, ILookup<int, IPFPElement>> pfp_elements;
         private IReadOnlyDictionary<string, ILookup<int, BeamElement>> beam_elements;
         private Dictionary<string, List<Point3D>> anisotropicSurfaceID_to_Ctr = new Dictionary<string, List<Point3D>>();
-        private Dictionary<string, Dallatix.RTree.RTree<List<Point3D>>> anisotropicSurfaceID_to_Tri = new Dictionary<string, Dallatix.RTree.RTree<List<Point3D>>>();
+        private Dictionary<string, Rocscience.RTree.RTree<List<Point3D>>> anisotropicSurfaceID_to_Tri = new Dictionary<string, Rocscience.RTree.RTree<List<Point3D>>>();
         private LoadPointSetBuilder load_pointset_builder = null;
         private PWPPointSetBuilder pwp_pointset_builder = null;
         private StressBuilderForRU initial_stress_bulder_for_Ru;

@@ -13,6 +13,10 @@ namespace RS3
         SHEAR_STRENGTH,
         TENSILE_STRENGTH,
         PORE_PRESSURE,
+        COHESION,
+        FRICTION_ANGLE,
+        YOUNGS_MODULUS,
+        UNLOADING_YOUNGS_MODULUS,
     }
 
     /// <summary>
@@ -26,6 +30,9 @@ namespace RS3
         SHEAR_STRENGTH,
         TENSILE_STRENGTH,
         PORE_PRESSURE_COEFFICIENT,
+        COHESION,
+        FRICTION_ANGLE,
+        YOUNGS_MODULUS,
     }
 
     /// <summary>

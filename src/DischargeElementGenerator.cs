@@ -132,6 +132,19 @@ namespace RS3
         }
 
         /// <summary>
+        /// Cuts the mesh's elements with the model's discharge sections and stores the cuts (see
+        /// storeDischargeSectionElements); a model without discharge sections has none.
+        /// </summary>
+        public List<Tuple<string, int, List<Tuple<int, int, PlaneEquation, double>>>> createAndStoreDischargeSectionElements()
+        {
+            if (this._geometry_graph != null && this._geometry_graph.getLeaves(false).OfType<DischargeSectionGeometryNode>().Any())
+                throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            var ds_elements = new List<Tuple<string, int, List<Tuple<int, int, PlaneEquation, double>>>>();
+            this.storeDischargeSectionElements(ds_elements);
+            return ds_elements;
+        }
+
+        /// <summary>
         /// Input tuples are (uid, int value, cuts), each cut being (section id, element id, plane,
         /// ratio); the map is replaced, not merged.
         /// </summary>

@@ -32,12 +32,43 @@ namespace RS3
         [DisplayName("B1")]
         public double B1 { get; set; }
 
+        [DisplayName("A2")]
+        public double A2 { get; set; }
+
+        [DisplayName("B2")]
+        public double B2 { get; set; }
+
+        /// <summary>
+        /// The UID of the model surface that gives the plane, when the function's planes are given
+        /// by surfaces.
+        /// </summary>
+        public string SurfaceID { get; set; }
+
+        /// <summary>
+        /// The ID of the material that applies within the point's ranges (the joint material).
+        /// </summary>
+        public string MaterialID { get; set; }
+
+        public double GetDip()
+        {
+            return Dip;
+        }
+
+        public double GetDipDirection()
+        {
+            return DipDir;
+        }
+
         public XObjectElement toXML(XObjectElement xPoint, XDocumentWithMetadata xDoc)
         {
             xPoint.Item("Dip", Dip);
             xPoint.Item("DipDir", DipDir);
             xPoint.Item("A1", A1);
             xPoint.Item("B1", B1);
+            xPoint.Item("A2", A2);
+            xPoint.Item("B2", B2);
+            xPoint.Item("SurfaceID", SurfaceID ?? "");
+            xPoint.Item("MaterialID", MaterialID ?? "");
             return xPoint;
         }
 
@@ -47,6 +78,10 @@ namespace RS3
             DipDir = xPoint.Item("DipDir", DipDir);
             A1 = xPoint.Item("A1", A1);
             B1 = xPoint.Item("B1", B1);
+            A2 = xPoint.Item("A2", A2);
+            B2 = xPoint.Item("B2", B2);
+            SurfaceID = xPoint.Item("SurfaceID", SurfaceID ?? "");
+            MaterialID = xPoint.Item("MaterialID", MaterialID ?? "");
         }
 
         /// <summary>
@@ -58,6 +93,8 @@ namespace RS3
             DipDir = Units.SpecialConversions(DipDir, oldUnit, newUnit, Unit.UnitType.angle);
             A1 = Units.SpecialConversions(A1, oldUnit, newUnit, Unit.UnitType.angle);
             B1 = Units.SpecialConversions(B1, oldUnit, newUnit, Unit.UnitType.angle);
+            A2 = Units.SpecialConversions(A2, oldUnit, newUnit, Unit.UnitType.angle);
+            B2 = Units.SpecialConversions(B2, oldUnit, newUnit, Unit.UnitType.angle);
         }
     }
 }

@@ -66,6 +66,17 @@ namespace RS3
             return _values[name];
         }
 
+        /// <summary>
+        /// The value times the material's stage factor of that name when the material's hydraulic
+        /// stage factors apply at the stage; otherwise the value.
+        /// </summary>
+        protected double GetAtStage(string name, Stage s)
+        {
+            if (s == null || _material == null || !_material.UseGWStageFactors || !_material.StageFactors.ProjectContainsStage(s))
+                return _values[name];
+            return _values[name] * _material.StageFactors[s][name];
+        }
+
         protected void Set(string name, double value)
         {
             double old = _values[name];
@@ -151,6 +162,21 @@ namespace RS3
 
         [DisplayProperty("Air Entry Pressure", "[0,inf)", Unit.UnitType.pressure, "AirEntryPressure")]
         public double AirEntryPressure { get { return Get("AirEntryPressure"); } set { Set("AirEntryPressure", value); } }
+
+        public double PoreSizeIndexAtStage(Stage s)
+        {
+            return GetAtStage("PoreSizeIndex", s);
+        }
+
+        public double BubblingPressureAtStage(Stage s)
+        {
+            return GetAtStage("BubblingPressure", s);
+        }
+
+        public double AirEntryPressureAtStage(Stage s)
+        {
+            return GetAtStage("AirEntryPressure", s);
+        }
     }
 
     public class FredlundXingModel : HydraulicModel
@@ -173,6 +199,26 @@ namespace RS3
 
         [DisplayProperty("Air Entry Pressure", "[0,inf)", Unit.UnitType.pressure, "AirEntryPressure")]
         public double AirEntryPressure { get { return Get("AirEntryPressure"); } set { Set("AirEntryPressure", value); } }
+
+        public double FredXingAAtStage(Stage s)
+        {
+            return GetAtStage("FredXingA", s);
+        }
+
+        public double FredXingBAtStage(Stage s)
+        {
+            return GetAtStage("FredXingB", s);
+        }
+
+        public double FredXingCAtStage(Stage s)
+        {
+            return GetAtStage("FredXingC", s);
+        }
+
+        public double AirEntryPressureAtStage(Stage s)
+        {
+            return GetAtStage("AirEntryPressure", s);
+        }
     }
 
     public class GardnerModel : HydraulicModel
@@ -191,6 +237,21 @@ namespace RS3
 
         [DisplayProperty("Air Entry Pressure", "[0,inf)", Unit.UnitType.pressure, "AirEntryPressure")]
         public double AirEntryPressure { get { return Get("AirEntryPressure"); } set { Set("AirEntryPressure", value); } }
+
+        public double GardnerAAtStage(Stage s)
+        {
+            return GetAtStage("GardnerA", s);
+        }
+
+        public double GardnerNAtStage(Stage s)
+        {
+            return GetAtStage("GardnerN", s);
+        }
+
+        public double AirEntryPressureAtStage(Stage s)
+        {
+            return GetAtStage("AirEntryPressure", s);
+        }
     }
 
     /// <summary>
@@ -221,6 +282,26 @@ namespace RS3
 
         [DisplayProperty("Air Entry Pressure", "[0,inf)", Unit.UnitType.pressure, "AirEntryPressure")]
         public double AirEntryPressure { get { return Get("AirEntryPressure"); } set { Set("AirEntryPressure", value); } }
+
+        public double VanGnuAlphaAtStage(Stage s)
+        {
+            return GetAtStage("VanGnuAlpha", s);
+        }
+
+        public double VanGnuNAtStage(Stage s)
+        {
+            return GetAtStage("VanGnuN", s);
+        }
+
+        public double VanGnuMAtStage(Stage s)
+        {
+            return GetAtStage("VanGnuM", s);
+        }
+
+        public double AirEntryPressureAtStage(Stage s)
+        {
+            return GetAtStage("AirEntryPressure", s);
+        }
     }
 
     /// <summary>
@@ -228,12 +309,31 @@ namespace RS3
     /// </summary>
     public class CustomHydraulicModel : HydraulicModel
     {
-        public CustomHydraulicModel(string name) : base(null)
+        public CustomHydraulicModel(string name) : base(null,
+            new Parameter("AirEntryPressure", 0, Unit.UnitType.pressure))
         {
             Name = name;
         }
 
         public string Name { get; set; }
+
+        [DisplayProperty("Air Entry Pressure", "[0,inf)", Unit.UnitType.pressure, "AirEntryPressure")]
+        public double AirEntryPressure { get { return Get("AirEntryPressure"); } set { Set("AirEntryPressure", value); } }
+
+        public double AirEntryPressureAtStage(Stage s)
+        {
+            return GetAtStage("AirEntryPressure", s);
+        }
+
+        /// <summary>
+        /// The permeability against matric suction, from low to high suction.
+        /// </summary>
+        public List<CustomPermeabilityPoint> PermeabilityPoints { get; set; } = new List<CustomPermeabilityPoint>();
+
+        /// <summary>
+        /// The volumetric water content against matric suction, from low to high suction.
+        /// </summary>
+        public List<CustomWaterContentPoint> WaterContentPoints { get; set; } = new List<CustomWaterContentPoint>();
 
         public override bool IsCustom => true;
 
@@ -248,5 +348,25 @@ namespace RS3
             Name = xModel.Item("Name", Name);
             base.fromXML(xModel, xDoc);
         }
+    }
+
+    /// <summary>
+    /// A row of a custom model's permeability table.
+    /// </summary>
+    public class CustomPermeabilityPoint
+    {
+        public double MatricSuction { get; set; }
+
+        public double Permeability { get; set; }
+    }
+
+    /// <summary>
+    /// A row of a custom model's water content table.
+    /// </summary>
+    public class CustomWaterContentPoint
+    {
+        public double MatricSuction { get; set; }
+
+        public double WaterContent { get; set; }
     }
 }

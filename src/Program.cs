@@ -43,6 +43,7 @@ namespace RS3
             ["new"] = r => r.Project = new RS3Project(r.FileName, true, true, r.Handler),
             ["info"] = r => r.Info(),
             ["mesh"] = r => r.Mesh(),
+            ["compute"] = r => r.Compute(),
         };
     }
 
@@ -91,6 +92,21 @@ namespace RS3
             Output.WriteLine("Mesh: " + mesh.Nodes.Count + " nodes, " + mesh.Elements.Count + " elements");
             foreach (GeometryNode v in volumes)
                 Output.WriteLine("  " + v.Name + ": " + (mesh.GetMeshElements(v.UID)?.Count ?? 0) + " elements");
+        }
+
+        /// <summary>
+        /// Writes the project's compute file beside it and prints its path and the warnings.
+        /// </summary>
+        public void Compute()
+        {
+            RS3Project p = Project ?? throw new InvalidOperationException("no project: run new or open first");
+            string file = Path.ChangeExtension(FileName, ".rs3compute");
+            ComputeFileWriterResult result = ComputeFileWriter.SaveComputeFile(file, p);
+            if (!result.Success)
+                throw new InvalidOperationException(result.ErrorMessage);
+            Output.WriteLine("Compute file: " + file);
+            if (!string.IsNullOrEmpty(result.WarningMessage))
+                Output.WriteLine("Warnings: " + result.WarningMessage.Trim());
         }
 
         /// <summary>

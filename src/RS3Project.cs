@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using RFC;
@@ -13,9 +15,46 @@ namespace RS3
     public class SSRProperties
     {
         /// <summary>
+        /// The measures of convergence of the SSR search.
+        /// </summary>
+        public enum SSRConvergeType
+        {
+            ABSOLUTE_ENERGY,
+            ABSOLUTE_FORCE,
+            ABSOLUTE_FORCE_ENERGY,
+        }
+
+        /// <summary>
         /// Whether the analysis searches for the critical strength reduction factor.
         /// </summary>
         public bool SRF_is_on { get; set; }
+
+        /// <summary>
+        /// Whether the search steps the factor itself rather than over the user's range.
+        /// </summary>
+        public bool SRF_auto { get; set; } = true;
+
+        public double SRF_step_size { get; set; } = 0.01;
+
+        public double SRF_min { get; set; } = 1;
+
+        public double SRF_max { get; set; } = 10;
+
+        public int SRF_iterations { get; set; } = 500;
+
+        public double SRF_tolerance { get; set; } = 0.001;
+
+        public double SRF_delta_FOS { get; set; } = 0.01;
+
+        public bool SRF_accelerate { get; set; } = true;
+
+        public bool SRF_userdefined { get; set; }
+
+        public bool SRF_coupled { get; set; }
+
+        public bool SRF_accelerate_advanced { get; set; }
+
+        public SSRConvergeType SRF_convergencetype { get; set; } = SSRConvergeType.ABSOLUTE_ENERGY;
     }
 
     /// <summary>
@@ -32,12 +71,96 @@ namespace RS3
     /// </summary>
     public class AnalysisSettings
     {
-        public AnalysisMethod Method { get; set; }
+        /// <summary>
+        /// The solvers of the stiffness equations.
+        /// </summary>
+        public enum SolverType
+        {
+            DIRECT,
+            ITERATIVE,
+            AUTO,
+            CG_JACOBI,
+        }
+
+        /// <summary>
+        /// The measures of convergence of a load step.
+        /// </summary>
+        public enum ConvergenceCriteria
+        {
+            ENERGY,
+            ABSOLUTE_FORCE,
+            ABSOLUTE_FORCE_ENERGY,
+        }
+
+        /// <summary>
+        /// How the load of a stage is split into steps.
+        /// </summary>
+        public enum LoadStepType
+        {
+            Auto,
+            LoadAdaptive,
+            UserDefined,
+        }
+
+        /// <summary>
+        /// The coupling methods, as <see cref="RS3.AnalysisMethod"/> values.
+        /// </summary>
+        public static class AnalysisMethod
+        {
+            public const RS3.AnalysisMethod GLE = RS3.AnalysisMethod.GLE;
+            public const RS3.AnalysisMethod COUPLED_BIOT = RS3.AnalysisMethod.COUPLED_BIOT;
+        }
+
+        public RS3.AnalysisMethod Method { get; set; }
 
         /// <summary>
         /// The unit system the project's values are in.
         /// </summary>
         public Units Units { get; set; }
+
+        public SolverType Solver { get; set; } = SolverType.AUTO;
+        public int SolverFillLevel { get; set; } = 10;
+        public double SolverTolerance { get; set; } = 1e-5;
+        public ConvergenceCriteria Convergence { get; set; } = ConvergenceCriteria.ENERGY;
+        public LoadStepType load_step_type { get; set; } = LoadStepType.Auto;
+        public int NumberLoadSteps { get; set; } = 1;
+        public bool AccelerateInitialStiffness { get; set; }
+        public int IterationsTrackConvergence { get; set; } = 10;
+        public int Iterations { get; set; } = 500;
+        public int IterationsMin { get; set; } = 1;
+        public double AlphaMax { get; set; } = 1.1;
+        public double AlphaMin { get; set; } = 0.5;
+        public double LoadIncrementMax { get; set; } = 1;
+        public double LoadIncrementMin { get; set; } = 0.001;
+        public double LoadIncrementInitial { get; set; } = 1;
+        public bool ScaleForceIncrementUp { get; set; }
+        public double ScaleForceIncrementUpVal { get; set; } = 1.1;
+        public bool ScaleForceIncrementDown { get; set; }
+        public double ScaleForceIncrementDownVal { get; set; } = 0.5;
+        public bool AbortUponFailure { get; set; }
+        public double Tolerance { get; set; } = 0.001;
+        public bool IsAcceleratedConvergenceActive { get; set; }
+        public bool EnableFileRecovery { get; set; }
+        public bool is_tensile_failure_HoekBrown { get; set; }
+
+        /// <summary>
+        /// Whether the plastic region's elastic copies of advanced materials are the default
+        /// (linear elastic) material rather than copies of their own stiffness.
+        /// </summary>
+        public bool UseDefaultMaterialForAdvancedMaterialsInPlasticRegion { get; set; }
+
+        /// <summary>
+        /// The direction gravity acts in (down the Z axis).
+        /// </summary>
+        public Vector3D GravityDirection { get; set; } = new Vector3D(0, 0, -1);
+
+        /// <summary>
+        /// The acceleration of gravity in the unit system's length per second squared.
+        /// </summary>
+        public double GravityMagnitude()
+        {
+            return Units != null && (Units.System == Units.UnitSystem.IMPERIAL_KSF || Units.System == Units.UnitSystem.IMPERIAL_PSF) ? 32.174 : 9.81;
+        }
     }
 
     /// <summary>
@@ -114,14 +237,166 @@ namespace RS3
         /// </summary>
         public ObservableCollection<PropertyData> PropertyLibrary { get; } = new ObservableCollection<PropertyData>();
 
+        /// <summary>
+        /// The functions (anisotropic, discrete, shear-normal) that materials select by UUID.
+        /// </summary>
+        public RS3PropertyFunctions PropertyFunctions { get; } = new RS3PropertyFunctions();
+
         public RS3ModelGraph RS3ModelGraph { get; private set; }
 
         public CAD3DGraph GeomGraph => RS3ModelGraph;
 
         /// <summary>
+        /// The initial stress of the ground.
+        /// </summary>
+        public FieldStress FldStress { get; } = new FieldStress();
+
+        /// <summary>
+        /// The finite-element mesh, or null while the model has none.
+        /// </summary>
+        public IMesh3D GetFEMesh => RS3ModelGraph?.FEMeshNode?.Msh;
+
+        /// <summary>
+        /// Whether the model has a finite-element mesh with elements.
+        /// </summary>
+        public bool HasFEMesh => RS3ModelGraph != null && RS3ModelGraph.HasFEMesh;
+
+        /// <summary>
+        /// The properties the model uses, in the library's order: those applied to the geometry at
+        /// any stage and those of the property applicators (supports, boundaries, loads).
+        /// </summary>
+        public IEnumerable<PropertyData> UsedProperties
+        {
+            get
+            {
+                var used = new HashSet<PropertyData>();
+                if (RS3ModelGraph != null)
+                {
+                    foreach (GeometryNode g in RS3ModelGraph.getModelLeaves())
+                        foreach (Stage s in Stages)
+                            if (g.AppliedProperties[s] is PropertyData p)
+                                used.Add(p);
+                    foreach (PropertyApplicatorNode a in RS3ModelGraph.Nodes.OfType<PropertyApplicatorNode>())
+                        if (a.AppliedProperty != null)
+                            used.Add(a.AppliedProperty);
+                }
+                return PropertyLibrary.Where(used.Contains).ToList();
+            }
+        }
+
+        /// <summary>
+        /// Whether the custom hydraulic models' compressibility (Mv) and water content table are
+        /// used: some material the model uses has a custom model with a water content table.
+        /// </summary>
+        public bool isHydraulicCustomModel_Mv_And_WaterContentTable_used()
+        {
+            return UsedProperties.OfType<MaterialData>().Any(m => m.Hydraulic?.Model is CustomHydraulicModel c && c.WaterContentPoints.Count > 0);
+        }
+
+        /// <summary>
+        /// Raised when a compute file of the project has been written.
+        /// </summary>
+        public event EventHandler ComputeBuilt;
+
+        /// <summary>
+        /// Tells the listeners that a compute file of the project has been written.
+        /// </summary>
+        public void notifyComputeBuilt()
+        {
+            ComputeBuilt?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
         /// The results read so far, for the result-interpretation nodes.
         /// </summary>
         public ResultsCache CachedResults { get; set; }
+
+        #region Groundwater, loads and dynamics
+
+        private RS3SeismicLoading _seismicLoad;
+        private System.ComponentModel.ICollectionView _gwbcLibrary;
+        private System.ComponentModel.ICollectionView _dynamicLoadLibrary;
+
+        /// <summary>
+        /// The project's seismic load (none until its coefficients are set).
+        /// </summary>
+        public RS3SeismicLoading SeismicLoad
+        {
+            get { return _seismicLoad ?? (_seismicLoad = new RS3SeismicLoading(this)); }
+            set { _seismicLoad = value; }
+        }
+
+        /// <summary>
+        /// The dynamic analysis settings (off by default).
+        /// </summary>
+        public DynamicProperties DynamicSetting { get; set; } = new DynamicProperties();
+
+        /// <summary>
+        /// The groundwater boundary conditions of the property library.
+        /// </summary>
+        public System.ComponentModel.ICollectionView GWBCLibrary
+        {
+            get { return _gwbcLibrary ?? (_gwbcLibrary = LibraryView(p => p is GWBCData)); }
+        }
+
+        /// <summary>
+        /// The dynamic loads of the property library.
+        /// </summary>
+        public System.ComponentModel.ICollectionView DynamicLoadLibrary
+        {
+            get { return _dynamicLoadLibrary ?? (_dynamicLoadLibrary = LibraryView(p => p is DynamicLoadData)); }
+        }
+
+        private System.ComponentModel.ICollectionView LibraryView(Predicate<object> filter)
+        {
+            var view = new System.Windows.Data.CollectionViewSource { Source = PropertyLibrary }.View;
+            view.Filter = filter;
+            return view;
+        }
+
+        /// <summary>
+        /// Where the pore pressures of a volume come from at the stage: the phreatic condition of
+        /// the material it has then (its stage's own when the material's groundwater stage factors
+        /// are used); null when the volume has no material then.
+        /// </summary>
+        public PhreaticCondition GetPhreaticCondition(GeometryNode gn, Stage s)
+        {
+            if (!(gn?.AppliedProperties[s] is MaterialData material))
+                return null;
+            if (material.UseGWStageFactors)
+                return material.StageFactors[s]?.PhreaticCondition;
+            return material.Hydraulic?.Phreatic;
+        }
+
+        /// <summary>
+        /// Whether the water surface gives pore pressures at the stage: some volume's phreatic
+        /// condition then is that surface. Never before the first stage or after the last.
+        /// </summary>
+        public bool isWaterActive(GeometryNode waterSurface, Stage s)
+        {
+            if (waterSurface == null || getIndex(s) < 0)
+                return false;
+            return RS3ModelGraph.getLeaves(false).Any(gn =>
+            {
+                PhreaticCondition pc = GetPhreaticCondition(gn, s);
+                return pc != null && pc.Type == PhreaticCondition.WaterType.WATER_SURFACE && pc.UID == waterSurface.UID;
+            });
+        }
+
+        /// <summary>
+        /// The elevation of a location: its height against the direction of gravity (its z with the
+        /// default gravity).
+        /// </summary>
+        public double GetElevationForLocation(Point3D location)
+        {
+            Vector3D g = AnalysisSetting.GravityDirection;
+            double len = g == null ? 0 : g.Length;
+            if (len == 0)
+                return location.Z;
+            return -(location.X * g.X + location.Y * g.Y + location.Z * g.Z) / len;
+        }
+
+        #endregion
 
         /// <summary>
         /// A closed box of twelve triangles, outward facing.

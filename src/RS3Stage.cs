@@ -25,5 +25,27 @@ namespace RS3
         {
             ((RS3Stage)stage)._gwMethod = method;
         }
+
+        /// <summary>
+        /// The stage's own groundwater method.
+        /// </summary>
+        public GWMethod pwp_method
+        {
+            get { return _gwMethod; }
+            set { _gwMethod = value; }
+        }
+
+        /// <summary>
+        /// Whether the stage is a dynamic one (when the project's dynamic analysis is on).
+        /// </summary>
+        public bool IsDynamic { get; set; }
+
+        /// <summary>
+        /// Whether the stage is a dynamic stage of an RS3 project; false for a stage of another kind.
+        /// </summary>
+        public static bool IsStageDynamic(Stage stage)
+        {
+            return stage is RS3Stage s && s.IsDynamic;
+        }
     }
 }

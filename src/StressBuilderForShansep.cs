@@ -5,7 +5,6 @@ using EntityOperators.Map;
 using RFC;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
-using DF = DFN3D.Model.FractureNetwork;
 
 namespace RS3
 {

@@ -193,6 +193,12 @@ namespace RS3
         /// The number of evenly spaced samples.
         /// </summary>
         public int NumSamples { get; private set; }
+
+        /// <summary>
+        /// The sample locations found by intersecting the query with the mesh, each with the ids
+        /// of the elements at it; none before then.
+        /// </summary>
+        public IEnumerable<Tuple<Point3D, IEnumerable<int>>> SampleLocations { get; protected set; } = new List<Tuple<Point3D, IEnumerable<int>>>();
     }
 
     /// <summary>

@@ -22,5 +22,10 @@ namespace RS3
         /// Makes the joint-element generator, once the mesh has a jointer.
         /// </summary>
         void InitializeJointElementGenerator();
+
+        /// <summary>
+        /// The work done on the mesh once a compute file of it has been written.
+        /// </summary>
+        void postComputefile();
     }
 }

@@ -15,5 +15,34 @@ namespace RFC
             foreach (T item in source)
                 target.Add(item);
         }
+
+        /// <summary>
+        /// Whether the collection has no items (a null one has none).
+        /// </summary>
+        public static bool Empty<T>(IEnumerable<T> source)
+        {
+            if (source == null)
+                return true;
+            using (IEnumerator<T> e = source.GetEnumerator())
+                return !e.MoveNext();
+        }
+
+        /// <summary>
+        /// The items that are not null.
+        /// </summary>
+        public static IEnumerable<T> WhereInstanced<T>(this IEnumerable<T> source)
+        {
+            foreach (T item in source)
+                if (item != null)
+                    yield return item;
+        }
+
+        /// <summary>
+        /// Whether the index is one of the list's.
+        /// </summary>
+        public static bool IsValidIndex<T>(this IList<T> list, int index)
+        {
+            return list != null && index >= 0 && index < list.Count;
+        }
     }
 }

@@ -78,6 +78,14 @@ namespace RFC
         {
             return Enum.Parse(enumType, label);
         }
+
+        /// <summary>
+        /// The text an enum value is shown with: its [Description], or else its name.
+        /// </summary>
+        public static string GetEnumDescription(Enum value)
+        {
+            return value.GetDescription();
+        }
     }
 
     public static class PropertyLabels

@@ -14,10 +14,22 @@ namespace RFC
         SteadyState = 2,
         /// <summary>Transient seepage analysis.</summary>
         Transient = 3,
+        /// <summary>Transient seepage analysis of ground that stays fully saturated.</summary>
+        TRANSIENT_SATURATED = 4,
 
         FullySaturated = Total,
         Drained = Total,
         STEADY_STATE = SteadyState,
         TRANSIENT = Transient,
+        STEADYSTATE = SteadyState,
+        SEEPAGE = SteadyState,
+        NONE_STEADY_STATE = Transient,
+        TRANSIENT_UNSATURATED = Transient,
+        UNCOUPLED = Transient,
+        GWTransient = Transient,
+        GWSteady = SteadyState,
+        DRAINED = Total,
+        DISABLED = Disabled,
+        None = Disabled,
     }
 }

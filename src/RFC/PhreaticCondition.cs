@@ -11,6 +11,8 @@ namespace RFC
             DISABLED,
             WATER_SURFACE,
             USER_DEFINED_VALUE,
+            PWP_POINT_SET,
+            PWP_INTERPOLATION_SURFACE,
         }
 
         public enum ParameterType
@@ -25,11 +27,18 @@ namespace RFC
 
         public double UserDefinedValue { get; set; }
 
+        /// <summary>
+        /// The unique ID of the water surface, point set or interpolation surface the pore
+        /// pressures come from.
+        /// </summary>
+        public string UID { get; set; }
+
         public XObjectElement toXML(XObjectElement xPhreatic, XDocumentWithMetadata xDoc)
         {
             xPhreatic.Item("Type", Type);
             xPhreatic.Item("UserDefinedType", UserDefinedType);
             xPhreatic.Item("UserDefinedValue", UserDefinedValue);
+            xPhreatic.Item("UID", UID ?? "");
             return xPhreatic;
         }
 
@@ -38,6 +47,7 @@ namespace RFC
             Type = xPhreatic.Item("Type", Type);
             UserDefinedType = xPhreatic.Item("UserDefinedType", UserDefinedType);
             UserDefinedValue = xPhreatic.Item("UserDefinedValue", UserDefinedValue);
+            UID = xPhreatic.Item("UID", UID ?? "");
         }
     }
 }

@@ -25,9 +25,41 @@ namespace RFC
         public string Name { get; set; }
 
         /// <summary>
+        /// The time at the end of the stage (for consolidation and dynamic analyses), in the
+        /// project's time unit.
+        /// </summary>
+        public double Time { get; set; }
+
+        /// <summary>
         /// The stage's identity in project files.
         /// </summary>
         public string UID { get; set; }
+
+        /// <summary>
+        /// The project whose stage list holds the stage; null for a stage in none.
+        /// </summary>
+        public IStagedProject Owner { get; internal set; }
+
+        /// <summary>
+        /// The stage's place in the order: below every stage before the first, above every stage
+        /// after the last, otherwise its index in its project's list (-1 for a stage in none).
+        /// </summary>
+        private static long order(Stage stage)
+        {
+            if (stage == BEFORE_FIRST)
+                return long.MinValue;
+            if (stage == AFTER_LAST)
+                return long.MaxValue;
+            return stage?.Owner?.getIndex(stage) ?? -1;
+        }
+
+        public static bool operator <(Stage a, Stage b) => order(a) < order(b);
+
+        public static bool operator >(Stage a, Stage b) => order(a) > order(b);
+
+        public static bool operator <=(Stage a, Stage b) => order(a) <= order(b);
+
+        public static bool operator >=(Stage a, Stage b) => order(a) >= order(b);
 
         private sealed class Sentinel : Stage
         {
@@ -56,6 +88,11 @@ namespace RFC
         /// The stage's place in the order, from 0; -1 for a stage not in the project.
         /// </summary>
         int getIndex(Stage stage);
+
+        /// <summary>
+        /// The stage before the given one, or <see cref="Stage.BEFORE_FIRST"/> before the first.
+        /// </summary>
+        Stage previous(Stage stage);
     }
 
     /// <summary>
@@ -63,6 +100,17 @@ namespace RFC
     /// </summary>
     public partial class StagedProject : Project, IStagedProject
     {
+        public StagedProject()
+        {
+            // Every stage put in the list knows its project, which orders it.
+            Stages.CollectionChanged += (sender, e) =>
+            {
+                if (e.NewItems != null)
+                    foreach (Stage stage in e.NewItems)
+                        stage.Owner = this;
+            };
+        }
+
         public ObservableCollection<Stage> Stages { get; } = new ObservableCollection<Stage>();
 
         public event NotifyCollectionChangedEventHandler PreviewStageCollectionChange;
@@ -87,6 +135,46 @@ namespace RFC
         {
             int index = Stages.IndexOf(stage);
             return index >= 0 && index + 1 < Stages.Count ? Stages[index + 1] : Stage.AFTER_LAST;
+        }
+
+        /// <summary>
+        /// The stage before the given one, or <see cref="Stage.BEFORE_FIRST"/> before the first.
+        /// </summary>
+        public Stage previous(Stage stage) => plus(stage, -1);
+
+        /// <summary>
+        /// The stage the given number of stages after the given one (before it, for a negative
+        /// number); <see cref="Stage.BEFORE_FIRST"/> or <see cref="Stage.AFTER_LAST"/> past the ends.
+        /// </summary>
+        public Stage plus(Stage stage, int count)
+        {
+            int index = order(stage) + count;
+            if (index < 0)
+                return Stage.BEFORE_FIRST;
+            if (index >= Stages.Count)
+                return Stage.AFTER_LAST;
+            return Stages[index];
+        }
+
+        /// <summary>
+        /// The number of stages from b to a (negative when a comes first).
+        /// </summary>
+        public int subtract(Stage a, Stage b) => order(a) - order(b);
+
+        public bool lessThan(Stage a, Stage b) => order(a) < order(b);
+
+        public bool lessThanOrEqual(Stage a, Stage b) => order(a) <= order(b);
+
+        /// <summary>
+        /// The stage's place in the order: -1 before the first stage, the stage count after the last.
+        /// </summary>
+        private int order(Stage stage)
+        {
+            if (stage == Stage.BEFORE_FIRST)
+                return -1;
+            if (stage == Stage.AFTER_LAST)
+                return Stages.Count;
+            return Stages.IndexOf(stage);
         }
     }
 

@@ -81,6 +81,23 @@ namespace RFC
 
         public UnitSystem System { get; private set; }
 
+        /// <summary>
+        /// The unit system's name, as the compute file gives it.
+        /// </summary>
+        public string Name
+        {
+            get
+            {
+                switch (System)
+                {
+                    case UnitSystem.METRIC_MPA: return "Metric, stress as MPa";
+                    case UnitSystem.METRIC_KPA: return "Metric, stress as kPa";
+                    case UnitSystem.IMPERIAL_KSF: return "Imperial, stress as ksf";
+                    default: return "Imperial, stress as psf";
+                }
+            }
+        }
+
         public TimeUnit PermeabilityTime { get; private set; }
 
         /// <summary>
@@ -97,6 +114,23 @@ namespace RFC
         public double convert_pressure(double valueMPa, int digits)
         {
             return Round(valueMPa * _pressurePerMPa, digits);
+        }
+
+        /// <summary>
+        /// A pressure given in the unit that the label names ("MPa", "kPa", "ksf" or "psf", as the
+        /// short label of a <see cref="pressure"/>-like label), in this system's pressure unit.
+        /// </summary>
+        public double convert_pressure(double value, Func<LabelLength, string> unit)
+        {
+            double unitPerMPa;
+            switch (unit(LabelLength.SHORT))
+            {
+                case "kPa": unitPerMPa = 1e3; break;
+                case "ksf": unitPerMPa = 1e3 / NEWTONS_PER_POUND * METRES_PER_FOOT * METRES_PER_FOOT; break;
+                case "psf": unitPerMPa = 1e6 / NEWTONS_PER_POUND * METRES_PER_FOOT * METRES_PER_FOOT; break;
+                default: unitPerMPa = 1; break;
+            }
+            return value / unitPerMPa * _pressurePerMPa;
         }
 
         /// <summary>
@@ -159,6 +193,31 @@ namespace RFC
         public static double PermeabilitySpecialConversions_GlobalUnits(Units projectUnits, double value)
         {
             return value / SecondsPer(projectUnits.PermeabilityTime);
+        }
+
+        /// <summary>
+        /// A permeability from the project's units to the global ones (length per second), or back
+        /// when <paramref name="toProjectUnits"/> is set.
+        /// </summary>
+        public static double PermeabilitySpecialConversions_GlobalUnits(Units projectUnits, double value, bool toProjectUnits)
+        {
+            return toProjectUnits ? value * SecondsPer(projectUnits.PermeabilityTime) : PermeabilitySpecialConversions_GlobalUnits(projectUnits, value);
+        }
+
+        /// <summary>
+        /// The factor that turns a time in the global unit (seconds) into the permeability time unit.
+        /// </summary>
+        public static double getConvFactor_GlobalToPermeabilityTimeUnits(Units projectUnits)
+        {
+            return 1.0 / SecondsPer(projectUnits.PermeabilityTime);
+        }
+
+        /// <summary>
+        /// The factor that turns a time in the permeability time unit into seconds.
+        /// </summary>
+        public static double getConvFactor_permeabilityTimeToSIBaseUnit(Units projectUnits)
+        {
+            return SecondsPer(projectUnits.PermeabilityTime);
         }
 
         #endregion

@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot.Entities;
+using devDept.Geometry;
 using RFC;
+using RFC.StageFactors;
 
 namespace RS3
 {
@@ -49,6 +51,16 @@ namespace RS3
     #region Groundwater boundary conditions
 
     /// <summary>
+    /// A groundwater boundary condition of an RS3 project.
+    /// </summary>
+    public class RS3GWBCData : GWBCData
+    {
+        public RS3GWBCData(RS3Project project) : base(project)
+        {
+        }
+    }
+
+    /// <summary>
     /// Geometry a groundwater boundary condition is applied on.
     /// </summary>
     public class GWBCGeometryNode : BoundaryApplicationGeometryNode
@@ -61,6 +73,14 @@ namespace RS3
             : base(uid, name, geo.Item1, geo.Item1, op, op.GeomGraph, false, initializeLater, op.AppliedProperty, null)
         {
         }
+
+        /// <summary>
+        /// Whether the node ends its branch of the graph: nothing is made from it.
+        /// </summary>
+        public bool IsEndNode()
+        {
+            return !Children.Any();
+        }
     }
 
     #endregion
@@ -72,6 +92,69 @@ namespace RS3
     /// </summary>
     public class DynamicBCData : PropertyData
     {
+        public DynamicBCData(RS3Project project)
+        {
+            Project = project;
+        }
+
+        public DynamicBCData(RS3Project project, string name, DynamicBCType type) : this(project)
+        {
+            Name = name;
+            this.type = type;
+        }
+
+        public RS3Project Project { get; private set; }
+
+        /// <summary>
+        /// The kind of boundary.
+        /// </summary>
+        public DynamicBCType type { get; set; }
+
+        /// <summary>
+        /// A damper's coefficients along x, y and z.
+        /// </summary>
+        public Components Damper { get; set; } = new Components();
+
+        /// <summary>
+        /// The mass at each node along x, y and z.
+        /// </summary>
+        public Components NodalMass { get; set; } = new Components();
+
+        /// <summary>
+        /// The standing water of a hydro mass: its height (x) and its base elevation (y).
+        /// </summary>
+        public Components HydroMass { get; set; } = new Components();
+
+        /// <summary>
+        /// Worked out while the compute file is written: each boundary node's share of the
+        /// boundary's area, by node id.
+        /// </summary>
+        public Dictionary<int, double> areas { get; } = new Dictionary<int, double>();
+
+        /// <summary>
+        /// Worked out while the compute file is written: the element id of each boundary node's
+        /// dashpot (-1 until one is given), by node id.
+        /// </summary>
+        public Dictionary<int, int> ids { get; } = new Dictionary<int, int>();
+
+        /// <summary>
+        /// Forgets what writing a compute file worked out (the node areas and ids).
+        /// </summary>
+        public void RemoveAuxilaryComputeData()
+        {
+            areas.Clear();
+            ids.Clear();
+        }
+
+        /// <summary>
+        /// Three values along x, y and z.
+        /// </summary>
+        public class Components
+        {
+            public double x { get; set; }
+            public double y { get; set; }
+            public double z { get; set; }
+        }
     }
 
     /// <summary>
@@ -79,6 +162,53 @@ namespace RS3
     /// </summary>
     public class DynamicLoadData : PropertyData
     {
+        public DynamicLoadData(RS3Project project)
+        {
+            Project = project;
+        }
+
+        public RS3Project Project { get; private set; }
+
+        /// <summary>
+        /// What the histories give.
+        /// </summary>
+        public DynamicLoadType type { get; set; }
+
+        /// <summary>
+        /// Whether a velocity or acceleration history is corrected for drift.
+        /// </summary>
+        public bool drift_correction { get; set; }
+
+        /// <summary>
+        /// Whether the load acts along the boundary's normal (one history) rather than along the
+        /// axes chosen by is_x, is_y and is_z (one history each).
+        /// </summary>
+        public bool is_normal { get; set; }
+
+        public bool is_x { get; set; }
+
+        public bool is_y { get; set; }
+
+        public bool is_z { get; set; }
+
+        /// <summary>
+        /// Whether the base is compliant: the motion enters through absorbing dashpots.
+        /// </summary>
+        public bool compliant_base { get; set; }
+
+        public DynamicLoadPreference normal_points { get; set; } = new DynamicLoadPreference();
+
+        public DynamicLoadPreference x_points { get; set; } = new DynamicLoadPreference();
+
+        public DynamicLoadPreference y_points { get; set; } = new DynamicLoadPreference();
+
+        public DynamicLoadPreference z_points { get; set; } = new DynamicLoadPreference();
+
+        /// <summary>
+        /// Made while the compute file is written: the absorbing boundary through which a
+        /// compliant load enters; null until then.
+        /// </summary>
+        public DynamicBCData aux_bc { get; set; }
     }
 
     /// <summary>
@@ -119,6 +249,64 @@ namespace RS3
         public DynamicBCGeometryNode(string uid, string name, PropertyApplicatorNode op, Tuple<Entity, EntityLevel, List<int>> geo, bool initializeLater)
             : base(uid, name, geo.Item1, geo.Item1, op, op.GeomGraph, false, initializeLater, op.AppliedProperty, null)
         {
+        }
+
+        /// <summary>
+        /// Worked out while the compute file is written: the boundary's bottom nodes (of a
+        /// transmitting boundary).
+        /// </summary>
+        public List<int> bottom_nodes { get; private set; } = new List<int>();
+
+        /// <summary>
+        /// Worked out while the compute file is written: each bottom node's share of the area.
+        /// </summary>
+        public Dictionary<int, double> area { get; private set; } = new Dictionary<int, double>();
+
+        /// <summary>
+        /// Worked out while the compute file is written: the load boundary a transmitting boundary
+        /// is linked to, or null.
+        /// </summary>
+        public DynamicBCGeometryNode neighbor { get; private set; }
+
+        /// <summary>
+        /// The normal of the linked load boundary.
+        /// </summary>
+        public Vector3D neibhbor_normal { get; private set; }
+
+        /// <summary>
+        /// Forgets what writing a compute file worked out (bottom nodes, areas, link).
+        /// </summary>
+        public void initAux()
+        {
+            bottom_nodes = new List<int>();
+            area = new Dictionary<int, double>();
+            neighbor = null;
+            neibhbor_normal = null;
+        }
+
+        /// <summary>
+        /// Finds the boundary's bottom nodes on its mesh faces and their areas.
+        /// </summary>
+        public void initBottom(IMesh3D mesh, List<List<List<int>>> faces)
+        {
+            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+        }
+
+        /// <summary>
+        /// Links a transmitting boundary to the load boundary whose faces are given, when they
+        /// meet; false when they do not.
+        /// </summary>
+        public bool link(List<List<List<int>>> faces, DynamicBCGeometryNode node, Vector3D normal)
+        {
+            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+        }
+
+        /// <summary>
+        /// The bottom nodes' ids, counted from the given first id, separated by commas.
+        /// </summary>
+        public string bottomNodesToString(int firstID)
+        {
+            return string.Join(",", bottom_nodes.Select(n => n + firstID));
         }
     }
 
@@ -167,6 +355,43 @@ namespace RS3
     /// </summary>
     public class WickDrainAppProperties : PropertyData
     {
+        public WickDrainAppProperties(RS3Project project)
+        {
+            Project = project;
+            StageFactors = new StageFactorDictionary<StageFactor>(project);
+        }
+
+        public RS3Project Project { get; private set; }
+
+        /// <summary>
+        /// Whether the drains hold a pressure or a total head.
+        /// </summary>
+        public WickDrainPressureType PressureType { get; set; }
+
+        public double Pressure { get; set; }
+
+        public double TotalHead { get; set; }
+
+        public double Diameter { get; set; }
+
+        /// <summary>
+        /// The drains' equivalent permeability, used when enabled.
+        /// </summary>
+        public double EquivalentPermeability { get; set; }
+
+        public bool EquivalentPermeabilityEnabled { get; set; }
+
+        /// <summary>
+        /// Whether the drains drain the ground or work as relief wells.
+        /// </summary>
+        public DrainFunction IsReliefWell { get; set; }
+
+        /// <summary>
+        /// Whether the stage factors scale the pressure or head.
+        /// </summary>
+        public bool UseStageFactors { get; set; }
+
+        public StageFactorDictionary<StageFactor> StageFactors { get; private set; }
     }
 
     /// <summary>
@@ -202,6 +427,15 @@ namespace RS3
         public WickDrainGeometryNode(string uid, string name, PropertyApplicatorNode op, Tuple<Entity, EntityLevel, List<int>> geo, bool initializeLater)
             : base(uid, name, geo.Item1, geo.Item1, op, op.GeomGraph, false, initializeLater, op.AppliedProperty, null)
         {
+        }
+
+        /// <summary>
+        /// The pieces of the drains with the given properties inside the mesh's elements: for
+        /// each piece, the element and the piece's two ends.
+        /// </summary>
+        public static void FEMeshIntersect(out List<Tuple<int, Point3D, Point3D>> pieces, RS3Project project, WickDrainAppProperties properties)
+        {
+            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
         }
     }
 

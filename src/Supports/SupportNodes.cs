@@ -4,6 +4,7 @@ using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using RFC;
+using RFC.StageFactors;
 
 namespace RS3
 {
@@ -59,6 +60,33 @@ namespace RS3
     /// </summary>
     public class RS3BoltData : PropertyData
     {
+        private readonly Dictionary<BoltType, object> _boltTypes = new Dictionary<BoltType, object>
+        {
+            { BoltType.END_ANCHORED, new EndAnchoredBolt() },
+            { BoltType.FULLY_BONDED, new FullyBondedBolt() },
+            { BoltType.CABLE_BOLT_PLAIN, new PlainStrandCableBolt() },
+            { BoltType.SWELLEX, new SwellexBolt() },
+            { BoltType.CABLE_BOLT_RESIN_GROUT, new TieBackBolt() },
+        };
+
+        /// <summary>
+        /// The kind of bolt; its values are <see cref="BoltTypeProps"/>.
+        /// </summary>
+        public BoltType BoltType { get; set; } = BoltType.END_ANCHORED;
+
+        /// <summary>
+        /// The values of the chosen kind (an <see cref="EndAnchoredBolt"/>, <see cref="FullyBondedBolt"/>,
+        /// <see cref="PlainStrandCableBolt"/>, <see cref="SwellexBolt"/> or <see cref="TieBackBolt"/>).
+        /// </summary>
+        public object BoltTypeProps => _boltTypes.TryGetValue(BoltType, out object props) ? props : null;
+
+        /// <summary>
+        /// The values of the given kind.
+        /// </summary>
+        public object GetBoltByType(BoltType type)
+        {
+            return _boltTypes.TryGetValue(type, out object props) ? props : null;
+        }
     }
 
     /// <summary>
@@ -153,6 +181,195 @@ namespace RS3
     /// </summary>
     public class PFPData : PropertyData
     {
+        private readonly IStagedProject _project;
+        private readonly ModelValues _values = new ModelValues(
+            new ModelParameter("NormalStiffness", 100000, Unit.UnitType.pressure),
+            new ModelParameter("ShearStiffness", 10000, Unit.UnitType.pressure),
+            new ModelParameter("BaseNormalStiffness", 100000, Unit.UnitType.pressure),
+            new ModelParameter("BaseForceResistance", 1),
+            new ModelParameter("CAndPhiExposedPerimeter", 0),
+            new ModelParameter("Cohesion", 0, Unit.UnitType.pressure),
+            new ModelParameter("FrictionAngle", 30, Unit.UnitType.angle),
+            new ModelParameter("ShearResistanceCutoff", 0, Unit.UnitType.pressure),
+            new ModelParameter("ResidualCohesion", 0, Unit.UnitType.pressure),
+            new ModelParameter("ResidualFrictionAngle", 30, Unit.UnitType.angle),
+            new ModelParameter("MaxTractionTop", 0.1),
+            new ModelParameter("MaxTractionBottom", 0.1),
+            new ModelParameter("ForceDisplacementValue", 0));
+
+        public PFPData(IStagedProject project)
+        {
+            _project = project;
+            StageFactors = new StageFactorDictionary<PFPStageFactors>(project);
+            BeamMaterial = new BeamData(project);
+        }
+
+        public void restoreDefaults(Units units)
+        {
+            _values.RestoreDefaults(units);
+            BeamMaterial.restoreDefaults(units);
+        }
+
+        /// <summary>
+        /// Whether this is a pile (with a base); otherwise a forepole.
+        /// </summary>
+        public bool IsPile { get; set; }
+
+        /// <summary>
+        /// The beam the pile's shaft is made of.
+        /// </summary>
+        public BeamData BeamMaterial { get; set; }
+
+        public SkinResistanceType SkinResistance { get; set; }
+
+        /// <summary>
+        /// How the head is connected to a liner.
+        /// </summary>
+        public ConnectionType Connection { get; set; }
+
+        public bool HasShearResistanceCutoff { get; set; }
+
+        /// <summary>
+        /// The multi-linear skin traction against the distance from the head.
+        /// </summary>
+        public List<PiecewiseLinearPoint> MultiLinearProps { get; set; } = new List<PiecewiseLinearPoint>();
+
+        /// <summary>
+        /// Whether a force or displacement is applied at the head or tip.
+        /// </summary>
+        public bool HasForceDisplacement { get; set; }
+
+        public ForceType ForceDisplacementType { get; set; }
+
+        public ForcePlacementType ForceDisplacementPlacement { get; set; }
+
+        public double ForceDisplacementValue { get { return _values["ForceDisplacementValue"]; } set { _values["ForceDisplacementValue"] = value; } }
+
+        public double ForceDisplacementVectorX { get; set; }
+
+        public double ForceDisplacementVectorY { get; set; }
+
+        public double ForceDisplacementVectorZ { get; set; } = -1;
+
+        /// <summary>
+        /// Whether the stage factors apply.
+        /// </summary>
+        public bool StageProperties { get; set; }
+
+        public StageFactorDictionary<PFPStageFactors> StageFactors { get; private set; }
+
+        private bool IsStagedAt(Stage s)
+        {
+            return StageProperties && s != null && StageFactors.ProjectContainsStage(s);
+        }
+
+        private double AtStage(string name, Stage s)
+        {
+            if (!IsStagedAt(s))
+                return _values[name];
+            return _values[name] * StageFactors[s][name];
+        }
+
+        public double NormalStiffnessAtStage(Stage s) => AtStage("NormalStiffness", s);
+
+        public double ShearStiffnessAtStage(Stage s) => AtStage("ShearStiffness", s);
+
+        public double BaseNormalStiffnessAtStage(Stage s) => AtStage("BaseNormalStiffness", s);
+
+        public double BaseForceResistanceAtStage(Stage s) => AtStage("BaseForceResistance", s);
+
+        public double CAndPhiExposedPerimeterAtStage(Stage s) => AtStage("CAndPhiExposedPerimeter", s);
+
+        public double CohesionAtStage(Stage s) => AtStage("Cohesion", s);
+
+        public double FrictionAngleAtStage(Stage s) => AtStage("FrictionAngle", s);
+
+        public double ShearResistanceCutoffAtStage(Stage s) => AtStage("ShearResistanceCutoff", s);
+
+        public double ResidualCohesionAtStage(Stage s) => AtStage("ResidualCohesion", s);
+
+        public double ResidualFrictionAngleAtStage(Stage s) => AtStage("ResidualFrictionAngle", s);
+
+        public double MaxTractionTopAtStage(Stage s) => AtStage("MaxTractionTop", s);
+
+        public double MaxTractionBottomAtStage(Stage s) => AtStage("MaxTractionBottom", s);
+
+        public double ForceDisplacementValueAtStage(Stage s) => AtStage("ForceDisplacementValue", s);
+
+        /// <summary>
+        /// The change of the force/displacement factor at stage s from the stage before (the whole
+        /// factor at installation, minus the previous one at removal), and whether there is a change
+        /// to apply there.
+        /// </summary>
+        public (bool, double) getChangeInForceDispStageFactor(Stage s, Stage install_stage, Stage remove_stage)
+        {
+            if (s == install_stage)
+                return (true, ForceFactor(s));
+            int i = _project.Stages.IndexOf(s);
+            if (i <= 0)
+                return (false, 0);
+            Stage previous = _project.Stages[i - 1];
+            if (s == remove_stage)
+                return (true, -ForceFactor(previous));
+            double change = ForceFactor(s) - ForceFactor(previous);
+            return (change != 0, change);
+        }
+
+        private double ForceFactor(Stage s)
+        {
+            return IsStagedAt(s) ? StageFactors[s]["ForceDisplacementValue"] : 1;
+        }
+    }
+
+    /// <summary>
+    /// The multipliers of a pile's values at one stage, by the value's name, and of its multi-linear
+    /// skin traction.
+    /// </summary>
+    public class PFPStageFactors : NamedStageFactors
+    {
+        public double MultiLinear_MultiLinear = 1;
+    }
+
+    /// <summary>
+    /// How a pile's skin resists slip. The compute file parts spell the kinds in two ways; the
+    /// second spellings are aliases.
+    /// </summary>
+    public enum SkinResistanceType
+    {
+        Linear,
+        MohrCoulomb,
+        MultiLinear,
+
+        Constant = Linear,
+        Perfectlyplastic = MohrCoulomb,
+        PayloadMatchedMultilinear = MultiLinear,
+    }
+
+    /// <summary>
+    /// How a pile's head is connected to a liner.
+    /// </summary>
+    public enum ConnectionType
+    {
+        HINGED,
+        RIGID,
+    }
+
+    /// <summary>
+    /// Whether a pile is loaded by a force or a displacement.
+    /// </summary>
+    public enum ForceType
+    {
+        Force,
+        Displacement,
+    }
+
+    /// <summary>
+    /// Where on a pile its force or displacement acts.
+    /// </summary>
+    public enum ForcePlacementType
+    {
+        Head,
+        Tip,
     }
 
     /// <summary>
@@ -173,6 +390,14 @@ namespace RS3
         /// Whether the piles form a pattern over faces rather than one pile at one location.
         /// </summary>
         public bool IsPattern { get; set; }
+
+        /// <summary>
+        /// The local y axis (minor axis) of a pile from its head to its end, as for beams.
+        /// </summary>
+        public Vector3D getBeamMinAxisDirection(Point3D head, Point3D end, Vector3D normal)
+        {
+            return BeamApplicationProperties.min_axis_direction(head, end, normal);
+        }
     }
 
     /// <summary>
@@ -230,7 +455,23 @@ namespace RS3
         public PFPGeometryNode(string uid, string name, PFPOperationNode op, Tuple<Entity, EntityLevel, List<int>> geo, bool initializeLater)
             : base(uid, name, geo.Item1, geo.Item1, op, op.GeomGraph, false, initializeLater, op.AppliedProperty, null)
         {
+            PFPAppProps = op.PFPAppProps;
         }
+
+        /// <summary>
+        /// How the piles are placed.
+        /// </summary>
+        public PFPApplicationProperties PFPAppProps { get; private set; }
+
+        /// <summary>
+        /// The heads of the piles, one per pile line.
+        /// </summary>
+        public IList<Point3D> StartLocations => SupportLines.Of(CleanEntity).Select(l => l.Item1).ToList();
+
+        /// <summary>
+        /// The ends of the piles, one per pile line.
+        /// </summary>
+        public IList<Point3D> EndLocations => SupportLines.Of(CleanEntity).Select(l => l.Item2).ToList();
 
         /// <summary>
         /// The number of piles: the locations of the operation that made them.
@@ -259,6 +500,30 @@ namespace RS3
         /// </summary>
         public BeamApplicationProperties(BeamApplicationProperties other)
         {
+        }
+
+        /// <summary>
+        /// The local y axis (minor axis) of a beam segment from one point to the next: the unit
+        /// vector perpendicular to the segment in the plane of the segment and a reference
+        /// direction, which is the normal of the face the beam lies on when there is one, else the
+        /// vertical (the X axis for a vertical segment).
+        /// </summary>
+        public Vector3D getBeamMinAxisDirection(Point3D start, Point3D end, Vector3D normal)
+        {
+            return min_axis_direction(start, end, normal);
+        }
+
+        internal static Vector3D min_axis_direction(Point3D start, Point3D end, Vector3D normal)
+        {
+            var axis = new Vector3D(start, end);
+            axis.Normalize();
+            Vector3D reference = normal != null && Vector3D.Cross(normal, axis).Length > 1e-9 * normal.Length ? normal : new Vector3D(0, 0, 1);
+            if (Vector3D.Cross(reference, axis).Length < 1e-9)
+                reference = new Vector3D(1, 0, 0);
+            double along = reference.X * axis.X + reference.Y * axis.Y + reference.Z * axis.Z;
+            var y = new Vector3D(reference.X - along * axis.X, reference.Y - along * axis.Y, reference.Z - along * axis.Z);
+            y.Normalize();
+            return y;
         }
     }
 

@@ -62,6 +62,20 @@ namespace RS3
             : base(uid, name, entity, entity, op, op.GeomGraph, false, false, op.InterfaceProperty, null)
         {
         }
+
+        /// <summary>
+        /// The joint's interface property, from the operation that made the joint.
+        /// </summary>
+        public InterfaceData InterfaceProperty => (ParentOperation as JointSurfaceOperationNode)?.InterfaceProperty;
+
+        /// <summary>
+        /// Whether the joint is installed at a stage of the project.
+        /// </summary>
+        public bool IsInstalled()
+        {
+            Stage installation = (ParentOperation as JointSurfaceOperationNode)?.InstallationStage;
+            return installation != null && GeomGraph?.StagedProject != null && GeomGraph.StagedProject.Stages.Contains(installation);
+        }
     }
 
     #endregion

@@ -15,6 +15,10 @@ namespace Alphaleonis.Win32.Filesystem
         /// </summary>
         public static bool Exists(string path) => System.IO.File.Exists(path);
 
+        public static void Delete(string path) => System.IO.File.Delete(path);
+
+        public static FileStream Create(string path) => System.IO.File.Create(path);
+
         /// <summary>
         /// Opens the file with the given mode and access, sharing it with no one.
         /// </summary>

@@ -16,7 +16,7 @@ namespace RFC.Meshers
     /// <summary>
     /// The mesher of conforming volumes (CM2), with optional refinement regions.
     /// </summary>
-    public partial class CM2IGLMesher : Mesher3D
+    public partial class CM2IGLMesher : TetrahedralMesher
     {
         /// <summary>
         /// The regions where the mesh is made finer; null for none.
@@ -44,7 +44,7 @@ namespace RFC.Meshers
     /// <summary>
     /// The TetGen mesher, for volumes that do not conform to one another.
     /// </summary>
-    public partial class TetGenMesher : Mesher3D
+    public partial class TetGenMesher : TetrahedralMesher
     {
         /// <summary>
         /// The regions where the mesh is made finer; null for none.

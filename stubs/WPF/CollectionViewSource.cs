@@ -10,6 +10,9 @@ namespace System.ComponentModel
     public interface ICollectionView : IEnumerable
     {
         Predicate<object> Filter { get; set; }
+
+        /// <summary>Brings the view up to date with its source (this view is always up to date).</summary>
+        void Refresh();
     }
 }
 
@@ -28,6 +31,10 @@ namespace System.Windows.Data
             }
 
             public Predicate<object> Filter { get; set; }
+
+            public void Refresh()
+            {
+            }
 
             public IEnumerator GetEnumerator()
             {

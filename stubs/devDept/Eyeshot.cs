@@ -59,6 +59,29 @@ namespace devDept.Eyeshot.Entities
         }
     }
 
+    /// <summary>A closed solid, held as its boundary triangles.</summary>
+    public class Solid : Entity
+    {
+        public Solid(Mesh boundary)
+        {
+            Boundary = boundary;
+        }
+
+        public Mesh Boundary { get; private set; }
+
+        public override Point3D BoxMin => Boundary.BoxMin;
+
+        public override Point3D BoxMax => Boundary.BoxMax;
+
+        public override object Clone() => new Solid((Mesh)Boundary.Clone());
+
+        /// <summary>The solid's boundary as a triangle mesh.</summary>
+        public Mesh ConvertToMesh(bool weld) => Boundary;
+
+        /// <summary>Whether the point lies inside the solid.</summary>
+        public bool IsPointInside(Point3D p) => Boundary.IsPointInside(p);
+    }
+
     /// <summary>A polyline through its vertices.</summary>
     public class LinearPath : Entity
     {

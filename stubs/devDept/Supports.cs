@@ -18,6 +18,9 @@ namespace devDept.Geometry
         {
             X = x; Y = y;
         }
+
+        /// <summary>A 3D vector's projection on the XY plane.</summary>
+        public static explicit operator Vector2D(Vector3D v) => new Vector2D(v.X, v.Y);
     }
 
     /// <summary>A parameter range [t0, t1] of a curve or surface.</summary>
@@ -124,6 +127,74 @@ namespace devDept.Geometry
             return p.X >= min.X - tol && p.X <= max.X + tol && p.Y >= min.Y - tol && p.Y <= max.Y + tol &&
                 p.Z >= min.Z - tol && p.Z <= max.Z + tol;
         }
+
+        /// <summary>The box of the points.</summary>
+        public static void ComputeBoundingBox(IList<Point3D> points, out Point3D min, out Point3D max)
+        {
+            min = new Point3D(points.Min(p => p.X), points.Min(p => p.Y), points.Min(p => p.Z));
+            max = new Point3D(points.Max(p => p.X), points.Max(p => p.Y), points.Max(p => p.Z));
+        }
+
+        /// <summary>Whether two boxes share a point (touching counts).</summary>
+        public static bool DoOverlap(Point3D min1, Point3D max1, Point3D min2, Point3D max2)
+        {
+            return min1.X <= max2.X && min2.X <= max1.X && min1.Y <= max2.Y && min2.Y <= max1.Y && min1.Z <= max2.Z && min2.Z <= max1.Z;
+        }
+
+        /// <summary>
+        /// The plane of the points: through their centroid, normal to their polygon's Newell normal
+        /// (exact for planar points).
+        /// </summary>
+        public static Plane FitPlane(IList<Point3D> points)
+        {
+            double nx = 0, ny = 0, nz = 0, cx = 0, cy = 0, cz = 0;
+            for (int i = 0; i < points.Count; i++)
+            {
+                Point3D a = points[i], b = points[(i + 1) % points.Count];
+                nx += (a.Y - b.Y) * (a.Z + b.Z);
+                ny += (a.Z - b.Z) * (a.X + b.X);
+                nz += (a.X - b.X) * (a.Y + b.Y);
+                cx += a.X; cy += a.Y; cz += a.Z;
+            }
+            if (nx == 0 && ny == 0 && nz == 0)
+                throw new InvalidOperationException("The points do not span a plane.");
+            return new Plane(new Point3D(cx / points.Count, cy / points.Count, cz / points.Count), new Vector3D(nx, ny, nz));
+        }
+
+        /// <summary>The area of the triangle.</summary>
+        public static double TriangleArea(Point3D p0, Point3D p1, Point3D p2)
+        {
+            return 0.5 * Vector3D.Cross(new Vector3D(p1.X - p0.X, p1.Y - p0.Y, p1.Z - p0.Z), new Vector3D(p2.X - p0.X, p2.Y - p0.Y, p2.Z - p0.Z)).Length;
+        }
+
+        /// <summary>
+        /// Merges equal points (the first of them is kept) and drops the triangles that merging
+        /// makes degenerate; <paramref name="point_map"/> gives each original point's index among
+        /// the kept ones.
+        /// </summary>
+        public static void CleanTriangles(IList<IndexTriangle> triangles, IList<Point3D> points, out List<IndexTriangle> clean_triangles, out List<Point3D> clean_points, out int[] point_map)
+        {
+            clean_points = new List<Point3D>();
+            point_map = new int[points.Count];
+            var index_of = new Dictionary<Point3D, int>();
+            for (int i = 0; i < points.Count; i++)
+            {
+                if (!index_of.TryGetValue(points[i], out int index))
+                {
+                    index = clean_points.Count;
+                    index_of.Add(points[i], index);
+                    clean_points.Add(points[i]);
+                }
+                point_map[i] = index;
+            }
+            clean_triangles = new List<IndexTriangle>();
+            foreach (IndexTriangle t in triangles)
+            {
+                int a = point_map[t.V1], b = point_map[t.V2], c = point_map[t.V3];
+                if (a != b && b != c && c != a)
+                    clean_triangles.Add(new IndexTriangle(a, b, c));
+            }
+        }
     }
 
     /// <summary>The members of the library's point, vector and plane types that the support code calls.</summary>
@@ -131,16 +202,6 @@ namespace devDept.Geometry
     {
         extension(Point3D p)
         {
-            /// <summary>The point with its coordinates divided by d.</summary>
-            public static Point3D operator /(Point3D a, double d) => new Point3D(a.X / d, a.Y / d, a.Z / d);
-
-            /// <summary>The distance between two points.</summary>
-            public double DistanceTo(Point3D other)
-            {
-                double dx = p.X - other.X, dy = p.Y - other.Y, dz = p.Z - other.Z;
-                return Math.Sqrt(dx * dx + dy * dy + dz * dz);
-            }
-
             /// <summary>The signed distance from the plane to the point, positive on the normal's side.</summary>
             public double DistanceTo(Plane plane) => plane.DistanceTo(p);
 
@@ -271,6 +332,39 @@ namespace devDept.Eyeshot.Entities
     {
         public Region(IEnumerable<Point3D> contour) : base(contour)
         {
+        }
+
+        /// <summary>The region bounded by the polyline (a closing repeat of the first point is dropped).</summary>
+        public Region(LinearPath contour)
+            : base(contour.Vertices.Length > 1 && contour.Vertices[0].Equals(contour.Vertices[contour.Vertices.Length - 1])
+                ? contour.Vertices.Take(contour.Vertices.Length - 1) : contour.Vertices)
+        {
+        }
+
+        /// <summary>
+        /// Regenerates the region's display data; the stand-in keeps none, its plane and
+        /// containment are computed from its points.
+        /// </summary>
+        public void Regen()
+        {
+        }
+
+        /// <summary>
+        /// Whether the point's projection on the region's plane lies inside its outline (even-odd rule).
+        /// </summary>
+        public bool IsPointInside(Point3D p)
+        {
+            Plane plane = Plane;
+            Point2D q = plane.Project(p);
+            Point2D[] outline = Vertices.Select(v => plane.Project(v)).ToArray();
+            bool inside = false;
+            for (int i = 0, j = outline.Length - 1; i < outline.Length; j = i++)
+            {
+                Point2D a = outline[i], b = outline[j];
+                if ((a.Y > q.Y) != (b.Y > q.Y) && q.X < (b.X - a.X) * (q.Y - a.Y) / (b.Y - a.Y) + a.X)
+                    inside = !inside;
+            }
+            return inside;
         }
 
         /// <summary>The region's plane: through the first contour point, with the contour's (Newell) normal.</summary>

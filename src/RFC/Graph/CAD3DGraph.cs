@@ -288,6 +288,34 @@ namespace RFC
         }
 
         /// <summary>
+        /// The node the model grows from: the first ancestor of the external volume, or the first
+        /// node without parents when there is no external volume.
+        /// </summary>
+        public CAD3DNode getRoot()
+        {
+            CAD3DNode node = _external ?? Nodes.FirstOrDefault(n => n.Parents.Count == 0);
+            while (node != null && node.Parents.Count > 0)
+                node = node.Parents[0];
+            return node;
+        }
+
+        /// <summary>
+        /// The token that names a part of the graph.
+        /// </summary>
+        public SubGraphToken getSubGraphToken(string name)
+        {
+            return new SubGraphToken(name);
+        }
+
+        /// <summary>
+        /// Whether the model has geometry that joints the mesh (a leaf in the joint surface role).
+        /// </summary>
+        public bool AnyIStrictlyJointableNode()
+        {
+            return getLeaves(false).Any(g => g.Role == JOINTSURFACE_ROLE);
+        }
+
+        /// <summary>
         /// Whether any of the nodes has a role whose change affects the given property ("Mesh",
         /// "Results", …); none for no nodes.
         /// </summary>
@@ -745,5 +773,18 @@ namespace RFC
             foreach (CAD3DNode node in (args.NewItems ?? new object[0]).OfType<CAD3DNode>())
                 _shown.Add(node);
         }
+    }
+
+    /// <summary>
+    /// The name of a part of a model graph.
+    /// </summary>
+    public class SubGraphToken
+    {
+        public SubGraphToken(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; private set; }
     }
 }

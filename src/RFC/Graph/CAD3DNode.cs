@@ -4,10 +4,21 @@ using System.Linq;
 namespace RFC
 {
     /// <summary>
+    /// A node of a CAD graph, known by its unique ID.
+    /// </summary>
+    public abstract class CADNode : PropertyChangedRaiser
+    {
+        /// <summary>
+        /// The node's identity, kept in project files.
+        /// </summary>
+        public string UID { get; protected set; }
+    }
+
+    /// <summary>
     /// A node of the model graph: a piece of geometry or an operation on geometry. Nodes are joined
     /// both ways: each child lists its parents.
     /// </summary>
-    public abstract partial class CAD3DNode : PropertyChangedRaiser
+    public abstract partial class CAD3DNode : CADNode
     {
         private readonly List<CAD3DNode> _children = new List<CAD3DNode>();
         private readonly List<CAD3DNode> _parents = new List<CAD3DNode>();
@@ -21,11 +32,6 @@ namespace RFC
             GeomGraph = graph;
             NodeType = "";
         }
-
-        /// <summary>
-        /// The node's identity, kept in project files.
-        /// </summary>
-        public string UID { get; protected set; }
 
         public string Name
         {
@@ -131,6 +137,14 @@ namespace RFC
         public void removeParent(CAD3DNode parent)
         {
             _parents.Remove(parent);
+        }
+
+        /// <summary>
+        /// The part of the graph made of this node and every node below it, named by the token.
+        /// </summary>
+        public ModelGraph.CAD3DGraph getSubGraph(SubGraphToken token)
+        {
+            return new ModelGraph.CAD3DGraph(this, token);
         }
 
         public override string ToString() => Name;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using devDept.Eyeshot.Entities;
+using devDept.Geometry;
 
 namespace RFC
 {
@@ -9,7 +10,15 @@ namespace RFC
     /// A node holding geometry: its entity as given (Entity) and as cleaned for meshing
     /// (CleanEntity), the properties assigned to it per stage, and the operation that made it.
     /// </summary>
-    public abstract partial class GeometryNode : CAD3DNode
+    /// <summary>
+    /// A geometry node of a graph.
+    /// </summary>
+    public interface IGraphGeometryNode
+    {
+        string UID { get; }
+    }
+
+    public abstract partial class GeometryNode : CAD3DNode, IGraphGeometryNode
     {
         protected GeometryNode(string uid, string name, Entity origEnt, Entity cleanEnt, CAD3DGraph graph) : base(uid, name, graph)
         {
@@ -26,6 +35,41 @@ namespace RFC
         /// The property assigned to the geometry at each stage.
         /// </summary>
         public StageDictionary<PropertyData> AppliedProperties { get; private set; }
+
+        /// <summary>
+        /// The property the geometry ends with: the one assigned at the last stage.
+        /// </summary>
+        public PropertyData AppliedMaterial
+        {
+            get
+            {
+                var stages = GeomGraph?.StagedProject?.Stages;
+                return stages == null || stages.Count == 0 ? null : AppliedProperties[stages[stages.Count - 1]];
+            }
+        }
+
+        /// <summary>
+        /// The corners of the box of the geometry's (clean) entity.
+        /// </summary>
+        public Point3D BoxMin => CleanEntity?.BoxMin;
+
+        public Point3D BoxMax => CleanEntity?.BoxMax;
+
+        /// <summary>
+        /// The geometry of the next family up (<paramref name="upward"/>: the geometry the operation
+        /// that made this node worked on) or down (the geometry that the operations on this node
+        /// made); with <paramref name="model_only"/>, only the model's own geometry (no boundary,
+        /// load or support geometry).
+        /// </summary>
+        public List<IGraphGeometryNode> GetNextFamilyGeometry(bool upward, bool model_only = false)
+        {
+            IEnumerable<GeometryNode> family = upward
+                ? Parents.OfType<OperationNode>().SelectMany(op => op.Parents.OfType<GeometryNode>())
+                : Children.OfType<OperationNode>().SelectMany(op => op.Children.OfType<GeometryNode>());
+            if (model_only)
+                family = family.Where(g => !(g is BoundaryApplicationGeometryNode) && !(g is IUnusableGeometryNode));
+            return family.Distinct().Cast<IGraphGeometryNode>().ToList();
+        }
 
         /// <summary>
         /// The operation whose result this node is, or null for geometry the user made. Setting it

@@ -21,6 +21,11 @@ namespace RFC
             : base(uid, name, origEnt, cleanEnt, parent, graph, requiresSubEntities, initializeLater, appliedProperty, label)
         {
         }
+
+        /// <summary>
+        /// Whether the boundary applies on the other side of its faces (against their normals).
+        /// </summary>
+        public bool IsFlipped { get; set; }
     }
 
     /// <summary>
@@ -188,6 +193,36 @@ namespace RFC
         private EventHandler<string> _handler;
 
         /// <summary>
+        /// Arguments with the default partition quality and no progress reporting.
+        /// </summary>
+        public GeomProcArgs()
+        {
+        }
+
+        /// <summary>
+        /// Arguments of an operation that partitions volume skins at the given quality, with the
+        /// mesh settings it may use, reporting its progress to the worker and handler when asked.
+        /// </summary>
+        public GeomProcArgs(VolumeSkin.PartitionSettings.Quality partition_quality, RFCBackgroundWorker worker, EventHandler<string> handler,
+            MeshSettings mesh_settings, bool report_progress)
+        {
+            PartitionQuality = partition_quality;
+            MeshSettings = mesh_settings;
+            if (report_progress)
+                AddRemoveProgressUpdateHandler(worker, handler);
+        }
+
+        /// <summary>
+        /// How finely volume skins are partitioned.
+        /// </summary>
+        public VolumeSkin.PartitionSettings.Quality PartitionQuality { get; set; } = VolumeSkin.PartitionSettings.Quality.Good;
+
+        /// <summary>
+        /// The mesh settings the operation uses, if any.
+        /// </summary>
+        public MeshSettings MeshSettings { get; set; }
+
+        /// <summary>
         /// Where the operation writes its progress messages.
         /// </summary>
         public ProgressMessages Msg { get; } = new ProgressMessages();
@@ -215,6 +250,22 @@ namespace RFC
         {
             _worker?.ReportCooperativeRunningStatus(0, message, null);
             _handler?.Invoke(this, message);
+        }
+
+        /// <summary>
+        /// The progress callback of an operation run by the worker: it reports each step to the
+        /// worker (a progress below 0 reports only the description) and answers whether the worker
+        /// has been asked to cancel. With no worker, steps go nowhere and nothing cancels.
+        /// </summary>
+        public static Misc.UpdateProgressCallBack ProgressUpdateCallBack(RFCBackgroundWorker bw)
+        {
+            return (progress, description) =>
+            {
+                if (bw == null)
+                    return false;
+                bw.ReportCooperativeRunningStatus(progress < 0 ? 0 : progress / 100.0, description, null);
+                return bw.CancellationPending;
+            };
         }
     }
 

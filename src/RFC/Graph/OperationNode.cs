@@ -17,6 +17,16 @@ namespace RFC
         /// Computes the children from the parents; false when the operation fails.
         /// </summary>
         public abstract bool perform();
+
+        /// <summary>
+        /// When the operation's result applies; null for an operation that is not staged (only
+        /// property applicators are).
+        /// </summary>
+        public virtual BoundaryApplicationDuration Duration
+        {
+            get { return null; }
+            set { }
+        }
     }
 
     /// <summary>
@@ -63,7 +73,8 @@ namespace RFC
     }
 
     /// <summary>
-    /// The kinds of sub-entity of a geometry.
+    /// The kinds of sub-entity of a geometry. The files spell some kinds in several ways; each other
+    /// spelling is an alias with the same value.
     /// </summary>
     public enum EntityLevel
     {
@@ -72,13 +83,35 @@ namespace RFC
         FACE,
         VOLUME,
         POINTCLOUD = VERTEX,
+
+        // Other spellings the files use for the same kinds.
+        Vertex = VERTEX,
+        Vertice = VERTEX,
+        Point = VERTEX,
+        POINT = VERTEX,
+        Node = VERTEX,
+        Edge = EDGE,
+        Face = FACE,
+        Volume = VOLUME,
+        Solid = VOLUME,
+    }
+
+    /// <summary>
+    /// An operation done on the model's geometry before it is meshed (applying a property to it);
+    /// its parents are the geometry it works on.
+    /// </summary>
+    public abstract class PreProcessingNode : OperationNode
+    {
+        protected PreProcessingNode(string uid, string name, CAD3DGraph graph) : base(uid, name, graph)
+        {
+        }
     }
 
     /// <summary>
     /// An operation that applies a property (a boundary condition, load or support) to geometry or to
     /// pieces of it for a duration; its children are the geometry the property sits on.
     /// </summary>
-    public abstract partial class PropertyApplicatorNode : OperationNode
+    public abstract partial class PropertyApplicatorNode : PreProcessingNode
     {
         protected PropertyApplicatorNode(string uid, string name, IList<GeometryNode> geometryNodes, IList<EntityPiece> subEntities,
             PropertyData appliedProperty, BoundaryApplicationDuration duration, CAD3DGraph graph)
@@ -97,7 +130,7 @@ namespace RFC
 
         public PropertyData AppliedProperty { get; set; }
 
-        public BoundaryApplicationDuration Duration { get; set; }
+        public override BoundaryApplicationDuration Duration { get; set; }
 
         public IList<EntityPiece> SubEntityPieces { get; private set; }
 

@@ -52,6 +52,11 @@ namespace RFC
         /// </summary>
         protected Dictionary<Stage, Dictionary<int, List<int>>> _jointed_elements = new Dictionary<Stage, Dictionary<int, List<int>>>();
 
+        /// <summary>
+        /// For each stage at which joints split the mesh, the splitting.
+        /// </summary>
+        protected Dictionary<Stage, SolidJointer> _stage_to_solid_jointer = new Dictionary<Stage, SolidJointer>();
+
         protected StagedSolidJointer(Mesher3D mesh, CAD3DGraph graph, RFCBackgroundWorker bw)
         {
             _mesh = mesh;
@@ -74,12 +79,29 @@ namespace RFC
         public bool JointMesh()
         {
             _jointed_elements.Clear();
+            _stage_to_solid_jointer.Clear();
+            CoupledSolidJointNodes.Clear();
             if (_mesh == null || _mesh.IsEmpty())
                 return false;
             if (_graph == null || !_graph.Nodes.Any(n => n.Role == CAD3DGraph.JOINTSURFACE_ROLE))
                 return true;
             throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
         }
+
+        /// <summary>
+        /// The splitting of the mesh at each stage where joints split it; empty for an unjointed mesh.
+        /// </summary>
+        public IReadOnlyDictionary<Stage, SolidJointer> Stage2SolidJointer => _stage_to_solid_jointer;
+
+        /// <summary>
+        /// The node copies that have a node ID in the compute file being written, with that ID.
+        /// </summary>
+        public Dictionary<SolidJointNode, int> CoupledSolidJointNodes { get; } = new Dictionary<SolidJointNode, int>();
+
+        /// <summary>
+        /// The mesh the jointer splits.
+        /// </summary>
+        internal Mesher3D Mesh => _mesh;
 
         /// <summary>
         /// Whether the joints split any element at any stage.
@@ -232,6 +254,120 @@ namespace RFC
             RegenSupportElements = true;
         }
 
+        #region Support elements
+
+        private readonly Dictionary<string, List<ILiningElement>> _liner_elements = new Dictionary<string, List<ILiningElement>>();
+        private readonly Dictionary<string, List<IBoltElement>> _bolt_elements = new Dictionary<string, List<IBoltElement>>();
+        private readonly Dictionary<string, List<IPFPElement>> _pfp_elements = new Dictionary<string, List<IPFPElement>>();
+        private readonly Dictionary<string, List<BeamElement>> _beam_elements = new Dictionary<string, List<BeamElement>>();
+
+        /// <summary>
+        /// The nodes that liner interfaces add to the mesh.
+        /// </summary>
+        private readonly List<JointNode> _interface_nodes = new List<JointNode>();
+
+        /// <summary>
+        /// Where the liner elements stand on interface nodes: the element, the position in its
+        /// node list and the interface node.
+        /// </summary>
+        private readonly List<(ILiningElement, int, JointNode)> _interface_node_uses = new List<(ILiningElement, int, JointNode)>();
+
+        /// <summary>
+        /// The elements of each liner (by the liner geometry's unique ID), every layer's.
+        /// </summary>
+        public IReadOnlyDictionary<string, IEnumerable<ILiningElement>> LinerUID_To_LinerElements =>
+            _liner_elements.ToDictionary(kv => kv.Key, kv => (IEnumerable<ILiningElement>)kv.Value);
+
+        /// <summary>
+        /// The elements of each bolt geometry (by its unique ID), every bolt's in order from the head.
+        /// </summary>
+        public IReadOnlyDictionary<string, IEnumerable<IBoltElement>> BoltUID_To_BoltElements =>
+            _bolt_elements.ToDictionary(kv => kv.Key, kv => (IEnumerable<IBoltElement>)kv.Value);
+
+        /// <summary>
+        /// The elements of each pile or forepole geometry (by its unique ID), every pile's in order
+        /// from the head.
+        /// </summary>
+        public IReadOnlyDictionary<string, IEnumerable<IPFPElement>> PFPUID_To_PFPElements =>
+            _pfp_elements.ToDictionary(kv => kv.Key, kv => (IEnumerable<IPFPElement>)kv.Value);
+
+        /// <summary>
+        /// The elements of each beam geometry (by its unique ID), in order along the beam.
+        /// </summary>
+        public IReadOnlyDictionary<string, IEnumerable<BeamElement>> BeamUID_To_BeamElements =>
+            _beam_elements.ToDictionary(kv => kv.Key, kv => (IEnumerable<BeamElement>)kv.Value);
+
+        /// <summary>
+        /// Makes the elements of the supports of the graph in the mesh; false, with the reason in
+        /// the log, when it cannot. A model without supports has none.
+        /// </summary>
+        public bool ConstructSupportElements(out string log)
+        {
+            log = "";
+            _liner_elements.Clear();
+            _bolt_elements.Clear();
+            _pfp_elements.Clear();
+            _beam_elements.Clear();
+            _interface_nodes.Clear();
+            _interface_node_uses.Clear();
+            if (_graph.Nodes.Any(n => n != null && CAD3DGraph.IsSupportRole(n.Role)))
+                throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            RegenSupportElements = false;
+            Log = log;
+            return true;
+        }
+
+        /// <summary>
+        /// Every node that liner interfaces add to the mesh.
+        /// </summary>
+        public IEnumerable<JointNode> GetAddedInterfaceNodes()
+        {
+            return _interface_nodes.ToList();
+        }
+
+        /// <summary>
+        /// The nodes that the liner layer's interface adds at the stage.
+        /// </summary>
+        public IEnumerable<JointNode> GetNewInterfaceNodes(string linerUID, int layer, Stage s)
+        {
+            return _interface_nodes.Where(jn => jn.linerUID == linerUID && jn.layer == layer && Equals(jn.install_stage, s)).ToList();
+        }
+
+        /// <summary>
+        /// Numbers the nodes that the liner layer's interface adds at the stage, from the first
+        /// free node ID on, and puts the numbers into the liner's elements; gives the next free
+        /// node ID.
+        /// </summary>
+        public int NumberInterfaceNodesAndElements(GeometryNode liner, LiningData lining, int layer, Stage s, int firstFreeNID)
+        {
+            int next = firstFreeNID;
+            foreach (JointNode jn in GetNewInterfaceNodes(liner.UID, layer, s))
+                jn.nID = next++;
+            foreach (var (element, position, jn) in _interface_node_uses)
+            {
+                if (jn.linerUID != liner.UID || jn.layer != layer || !Equals(jn.install_stage, s))
+                    continue;
+                if (element is LinerElement plate)
+                    plate.nIDs[position] = jn.nID;
+                else if (element is LinerInterfaceElement joint)
+                    joint.nIDs[position] = jn.nID;
+            }
+            return next;
+        }
+
+        /// <summary>
+        /// The compute-file ID of the liner element of the layer or interface (by its unique ID)
+        /// on the mesh face; -1 when there is none.
+        /// </summary>
+        public int GetLinerElementNumber(List<int> face_cnx, string guid)
+        {
+            if (face_cnx == null || string.IsNullOrEmpty(guid) || !_liner_elements.Values.Any(l => l.Any()))
+                return -1;
+            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+        }
+
+        #endregion
+
         public SerialHierarchicalObjectElement toSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
         {
             throw new NotImplementedException("Project files");
@@ -267,6 +403,74 @@ namespace RFC
             _graph = graph;
             _mesh = mesh;
             _jointer = jointer;
+        }
+
+        /// <summary>
+        /// The outcome of numbering a node copy.
+        /// </summary>
+        public enum Result
+        {
+            Error,
+            Repeat,
+            Success,
+        }
+
+        private readonly Dictionary<Stage, IEnumerable<JointElement>> _stage_to_new = new Dictionary<Stage, IEnumerable<JointElement>>();
+        private readonly Dictionary<Stage, List<JointElement>> _stage_to_removed = new Dictionary<Stage, List<JointElement>>();
+        private readonly List<JointElement> _active = new List<JointElement>();
+
+        /// <summary>
+        /// The joint elements made new at each stage.
+        /// </summary>
+        public IReadOnlyDictionary<Stage, IEnumerable<JointElement>> Stage2NewJointElements => _stage_to_new;
+
+        /// <summary>
+        /// The joint elements written to the compute file and not removed since.
+        /// </summary>
+        public IEnumerable<JointElement> ActiveJointElements => _active;
+
+        /// <summary>
+        /// Starts a new compute-file write: no joint element is made or written yet; false when
+        /// there is no mesh.
+        /// </summary>
+        public bool Initialize()
+        {
+            _stage_to_new.Clear();
+            _stage_to_removed.Clear();
+            _active.Clear();
+            return _mesh != null && _jointer != null;
+        }
+
+        /// <summary>
+        /// Makes the joint elements of the joint surfaces installed at the stage (the new ones, and
+        /// the ones the stage removes); false when it cannot.
+        /// </summary>
+        public bool ConstructElements(Stage s, StagedJointTracker sjt)
+        {
+            if (s == null || sjt == null || _mesh == null)
+                return false;
+            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+        }
+
+        /// <summary>
+        /// The written joint elements that the stage removes, which stop being active; false when
+        /// there are none.
+        /// </summary>
+        public bool ElementsToRemove(Stage s, out List<JointElement> removed)
+        {
+            removed = s != null && _stage_to_removed.TryGetValue(s, out var jes) ? jes.Where(je => _active.Contains(je)).ToList() : new List<JointElement>();
+            foreach (JointElement je in removed)
+                _active.Remove(je);
+            return removed.Any();
+        }
+
+        /// <summary>
+        /// Marks a joint element as written to the compute file, and so active.
+        /// </summary>
+        public void BufferWrittenElements(JointElement je)
+        {
+            if (je != null && !_active.Contains(je))
+                _active.Add(je);
         }
 
         public SerialHierarchicalObjectElement toSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)

@@ -40,6 +40,14 @@ namespace RFC
         /// Whether only the higher-order regions get quadratic elements, the rest linear ones.
         /// </summary>
         public bool IsHybrid { get; set; }
+
+        /// <summary>
+        /// Whether the elements are tetrahedra (of either order).
+        /// </summary>
+        public bool IsTetMesh()
+        {
+            return ElementType == ElementShape.Tetrahedron || ElementType == ElementShape.QuadraticTetrahedron;
+        }
     }
 
     /// <summary>

@@ -8,9 +8,16 @@ using RFC.IO;
 namespace RFC
 {
     /// <summary>
+    /// Something that holds a mesh of volumes.
+    /// </summary>
+    public interface IMeshable3D
+    {
+    }
+
+    /// <summary>
     /// A finite-element mesh of volumes: its nodes, its elements and its surface faces.
     /// </summary>
-    public interface IMesher3D
+    public interface IMesher3D : IMeshable3D
     {
         /// <summary>
         /// The mesh nodes' positions, by node index.
@@ -32,6 +39,13 @@ namespace RFC
         IReadOnlyDictionary<List<int>, List<int>> FaceNodeIDs_To_AdjElementIDs { get; }
 
         /// <summary>
+        /// The surface faces (see <see cref="FaceNodeIDs_To_AdjElementIDs"/>) next to each edge of
+        /// them; an edge lists its end nodes, then its mid-side node, and any list of the same nodes
+        /// finds it.
+        /// </summary>
+        IReadOnlyDictionary<List<int>, List<List<int>>> EdgeNodeIDs_To_AdjFaceNodeIDs { get; }
+
+        /// <summary>
         /// True while no mesh has been made.
         /// </summary>
         bool IsEmpty();
@@ -40,6 +54,104 @@ namespace RFC
         /// The indices of the elements of the volume with the unique ID, or null when the mesh has none.
         /// </summary>
         List<int> GetMeshElements(string uid);
+
+        /// <summary>
+        /// The settings the mesh was made with.
+        /// </summary>
+        MeshSettings Settings { get; }
+
+        /// <summary>
+        /// The unique ID of the volume each element belongs to, by element index.
+        /// </summary>
+        IReadOnlyDictionary<int, string> ElementID_To_GeometryUID { get; }
+
+        /// <summary>
+        /// The unique ID of the volume the element belongs to; null for an element of none.
+        /// </summary>
+        string GetGeometryNodeUID(int eID);
+
+        /// <summary>
+        /// Whether the elements have mid-side nodes (10-node tetrahedra).
+        /// </summary>
+        bool HasMidSideNodes { get; }
+
+        /// <summary>
+        /// The corners of an element (4 for a tetrahedron).
+        /// </summary>
+        int NumCornersPerElement { get; }
+
+        /// <summary>
+        /// The corners of an element's face (3 for a tetrahedron).
+        /// </summary>
+        int NumCornersPerFace { get; }
+
+        /// <summary>
+        /// The corner node indices of the element.
+        /// </summary>
+        IEnumerable<int> GetElementCorners(int eID);
+
+        /// <summary>
+        /// The centroid of the element's corners.
+        /// </summary>
+        Point3D GetElementCentre(int eID);
+
+        /// <summary>
+        /// The index of the node at each node position.
+        /// </summary>
+        IReadOnlyDictionary<Point3D, int> Vertex_To_NodeIdx { get; }
+
+        /// <summary>
+        /// The elements that hold the node.
+        /// </summary>
+        IReadOnlyList<int> GetElementsConnectedToNode(int nID);
+
+        /// <summary>
+        /// The elements that hold every node of the face.
+        /// </summary>
+        IReadOnlyList<int> GetElementsConnectedToFace(IList<int> face_nids);
+
+        /// <summary>
+        /// The elements next to the surface faces that hold both ends of the edge.
+        /// </summary>
+        IReadOnlyList<int> GetElementsOnBoundaryFacesConnectedToEdge(IList<int> edge_nids);
+
+        /// <summary>
+        /// The nodes of the elements of the volume; false when the volume has no elements.
+        /// </summary>
+        bool GetNodesInVolume(GeometryNode volume, out List<int> nodes);
+
+        /// <summary>
+        /// The surface faces (see <see cref="FaceNodeIDs_To_AdjElementIDs"/>) that lie on the
+        /// geometry's surface; false when the geometry has no surface.
+        /// </summary>
+        bool GetFacesOn(BoundaryApplicationGeometryNode geometry, out List<List<int>> faces);
+
+        /// <summary>
+        /// The surface faces on the geometry, grouped by the plane of the geometry they lie on, with
+        /// each group's unit normal (facing out of the first element of the group's first face);
+        /// false when the geometry has no surface.
+        /// </summary>
+        bool GetFacesAndNormalsOn(BoundaryApplicationGeometryNode geometry, out List<List<List<int>>> faces, out List<Vector3D> normals);
+
+        /// <summary>
+        /// The edges of the surface faces (end nodes, then the mid-side node) that lie on the
+        /// geometry's lines; false when the geometry has no lines.
+        /// </summary>
+        bool GetEdgesOn(BoundaryApplicationGeometryNode geometry, ref List<List<int>> edges);
+
+        /// <summary>
+        /// The surface faces' edges on the geometry, grouped by the geometry's line segment they lie on,
+        /// with each group's normal (the mean normal of the surface faces next to its edges); false
+        /// when the geometry has no lines. The edges are whole element edges, sliced or not.
+        /// </summary>
+        bool GetEdgesAndNormalsOn(BoundaryApplicationGeometryNode geometry, ref List<List<List<int>>> edges, ref List<Vector3D> normals, bool slice = false);
+
+        /// <summary>
+        /// The nodes on the geometry (its surface, its lines or its points), with each node's normal
+        /// (the mean normal of the surface faces at it, or zero); false when the geometry has no
+        /// points. Sliced or not, the nodes are the mesh's own.
+        /// </summary>
+        bool GetNodesAndNormalsOn(BoundaryApplicationGeometryNode geometry, ref List<int> node_ids, ref List<Vector3D> normals, bool slice);
     }
 
     /// <summary>
@@ -135,6 +247,7 @@ namespace RFC
             _elements.Clear();
             _eID_to_uID.Clear();
             _faceNodeIDs_To_AdjElementIDs.Clear();
+            reset_topology();
             List<GeometryNode> volumes = _geometry_nodes?.Where(g => g != null && Geometer.IsVolume(g.CleanEntity)).ToList();
             if (volumes == null || volumes.Count == 0)
             {
@@ -212,6 +325,405 @@ namespace RFC
             errmsg = "";
             return true;
         }
+
+        #region Topology queries
+
+        private List<int>[] _node_to_elements;
+        private Dictionary<Point3D, int> _vertex_to_nodeIdx;
+        private int _vertex_to_nodeIdx_count;
+
+        /// <summary>
+        /// Forgets the lookups built from the mesh, which a new mesh makes stale.
+        /// </summary>
+        private void reset_topology()
+        {
+            _node_to_elements = null;
+            _vertex_to_nodeIdx = null;
+            _edgeNodeIDs_To_AdjFaceNodeIDs = null;
+        }
+
+        private Dictionary<List<int>, List<List<int>>> _edgeNodeIDs_To_AdjFaceNodeIDs;
+        private int _edgeNodeIDs_face_count;
+
+        public IReadOnlyDictionary<List<int>, List<List<int>>> EdgeNodeIDs_To_AdjFaceNodeIDs
+        {
+            get
+            {
+                if (_edgeNodeIDs_To_AdjFaceNodeIDs == null || _edgeNodeIDs_face_count != _faceNodeIDs_To_AdjElementIDs.Count)
+                {
+                    _edgeNodeIDs_face_count = _faceNodeIDs_To_AdjElementIDs.Count;
+                    var map = new Dictionary<List<int>, List<List<int>>>(new FaceNodeIDsComparer());
+                    foreach (List<int> face in _faceNodeIDs_To_AdjElementIDs.Keys)
+                    {
+                        for (int i = 0; i < 3; i++)
+                        {
+                            var edge = new List<int> { face[i], face[(i + 1) % 3] };
+                            if (face.Count > 3)
+                                edge.Add(face[3 + i]);
+                            if (!map.TryGetValue(edge, out List<List<int>> faces))
+                                map.Add(edge, faces = new List<List<int>>());
+                            faces.Add(face);
+                        }
+                    }
+                    _edgeNodeIDs_To_AdjFaceNodeIDs = map;
+                }
+                return _edgeNodeIDs_To_AdjFaceNodeIDs;
+            }
+        }
+
+        public MeshSettings Settings => _settings;
+
+        public IReadOnlyDictionary<int, string> ElementID_To_GeometryUID => _eID_to_uID;
+
+        public string GetGeometryNodeUID(int eID)
+        {
+            return _eID_to_uID.TryGetValue(eID, out string uid) ? uid : null;
+        }
+
+        public bool HasMidSideNodes => _elements.Count > 0 ? _elements[0].Count > 4 : _settings?.ElementType == MeshSettings.ElementShape.QuadraticTetrahedron;
+
+        public int NumCornersPerElement => 4;
+
+        public int NumCornersPerFace => 3;
+
+        public IEnumerable<int> GetElementCorners(int eID)
+        {
+            return _elements[eID].Take(NumCornersPerElement);
+        }
+
+        public Point3D GetElementCentre(int eID)
+        {
+            double x = 0, y = 0, z = 0;
+            foreach (int n in GetElementCorners(eID))
+            {
+                x += _nodes[n].X;
+                y += _nodes[n].Y;
+                z += _nodes[n].Z;
+            }
+            return new Point3D(x / NumCornersPerElement, y / NumCornersPerElement, z / NumCornersPerElement);
+        }
+
+        public IReadOnlyDictionary<Point3D, int> Vertex_To_NodeIdx
+        {
+            get
+            {
+                if (_vertex_to_nodeIdx == null || _vertex_to_nodeIdx_count != _nodes.Count)
+                {
+                    _vertex_to_nodeIdx_count = _nodes.Count;
+                    var map = new Dictionary<Point3D, int>();
+                    for (int n = 0; n < _nodes.Count; n++)
+                        map.TryAdd(_nodes[n], n);
+                    _vertex_to_nodeIdx = map;
+                }
+                return _vertex_to_nodeIdx;
+            }
+        }
+
+        /// <summary>
+        /// The elements of each node, built on first use.
+        /// </summary>
+        private List<int>[] node_to_elements()
+        {
+            if (_node_to_elements == null || _node_to_elements.Length != _nodes.Count)
+            {
+                var map = new List<int>[_nodes.Count];
+                for (int n = 0; n < map.Length; n++)
+                    map[n] = new List<int>();
+                for (int e = 0; e < _elements.Count; e++)
+                    foreach (int n in _elements[e])
+                        map[n].Add(e);
+                _node_to_elements = map;
+            }
+            return _node_to_elements;
+        }
+
+        public IReadOnlyList<int> GetElementsConnectedToNode(int nID)
+        {
+            var map = node_to_elements();
+            return nID >= 0 && nID < map.Length ? map[nID] : new List<int>();
+        }
+
+        public IReadOnlyList<int> GetElementsConnectedToFace(IList<int> face_nids)
+        {
+            if (face_nids == null || face_nids.Count == 0)
+                return new List<int>();
+            IEnumerable<int> elements = GetElementsConnectedToNode(face_nids[0]);
+            foreach (int n in face_nids.Skip(1))
+                elements = elements.Intersect(GetElementsConnectedToNode(n));
+            return elements.ToList();
+        }
+
+        public IReadOnlyList<int> GetElementsOnBoundaryFacesConnectedToEdge(IList<int> edge_nids)
+        {
+            var elements = new List<int>();
+            if (edge_nids == null || edge_nids.Count < 2)
+                return elements;
+            foreach (var face in _faceNodeIDs_To_AdjElementIDs)
+            {
+                if (face.Key.Contains(edge_nids[0]) && face.Key.Contains(edge_nids[1]))
+                    elements.AddRange(face.Value.Where(e => !elements.Contains(e)));
+            }
+            return elements;
+        }
+
+        public bool GetNodesInVolume(GeometryNode volume, out List<int> nodes)
+        {
+            nodes = null;
+            List<int> elements = volume == null ? null : GetMeshElements(volume.UID);
+            if (elements == null)
+                return false;
+            nodes = elements.SelectMany(e => _elements[e]).Distinct().OrderBy(n => n).ToList();
+            return true;
+        }
+
+        public bool GetFacesOn(BoundaryApplicationGeometryNode geometry, out List<List<int>> faces)
+        {
+            faces = null;
+            if (!GetFacesAndNormalsOn(geometry, out List<List<List<int>>> groups, out List<Vector3D> normals))
+                return false;
+            faces = groups.SelectMany(g => g).ToList();
+            return true;
+        }
+
+        public bool GetFacesAndNormalsOn(BoundaryApplicationGeometryNode geometry, out List<List<List<int>>> faces, out List<Vector3D> normals)
+        {
+            faces = new List<List<List<int>>>();
+            normals = new List<Vector3D>();
+            List<Point3D[]> triangles = geometry_triangles(geometry?.CleanEntity);
+            if (triangles.Count == 0)
+                return false;
+            double tol = tolerance();
+
+            // The planes of the geometry: triangles in one plane make one group.
+            var plane_of_triangle = new int[triangles.Count];
+            var planes = new List<(Vector3D normal, double offset)>();
+            for (int t = 0; t < triangles.Count; t++)
+            {
+                Vector3D n = triangle_normal(triangles[t][0], triangles[t][1], triangles[t][2]);
+                double offset = n.X * triangles[t][0].X + n.Y * triangles[t][0].Y + n.Z * triangles[t][0].Z;
+                int found = planes.FindIndex(p => Math.Abs(Math.Abs(p.normal.X * n.X + p.normal.Y * n.Y + p.normal.Z * n.Z) - 1) < 1e-9
+                    && Math.Abs(p.offset - (p.normal.X * n.X + p.normal.Y * n.Y + p.normal.Z * n.Z) * offset) < tol);
+                if (found < 0)
+                {
+                    found = planes.Count;
+                    planes.Add((n, offset));
+                }
+                plane_of_triangle[t] = found;
+            }
+
+            var groups = new Dictionary<int, List<List<int>>>();
+            var order = new List<int>();
+            foreach (List<int> face in _faceNodeIDs_To_AdjElementIDs.Keys)
+            {
+                Point3D a = _nodes[face[0]], b = _nodes[face[1]], c = _nodes[face[2]];
+                var centre = new Point3D((a.X + b.X + c.X) / 3, (a.Y + b.Y + c.Y) / 3, (a.Z + b.Z + c.Z) / 3);
+                int t = triangles.FindIndex(tri => point_on_triangle(centre, tri, tol));
+                if (t < 0 || !face.Take(3).All(n => triangles.Any(tri => point_on_triangle(_nodes[n], tri, tol))))
+                    continue;
+                int plane = plane_of_triangle[t];
+                if (!groups.TryGetValue(plane, out List<List<int>> group))
+                {
+                    groups.Add(plane, group = new List<List<int>>());
+                    order.Add(plane);
+                }
+                group.Add(face);
+            }
+            foreach (int plane in order)
+            {
+                List<int> first = groups[plane][0];
+                faces.Add(groups[plane]);
+                normals.Add(triangle_normal(_nodes[first[0]], _nodes[first[1]], _nodes[first[2]]));
+            }
+            return true;
+        }
+
+        public bool GetEdgesOn(BoundaryApplicationGeometryNode geometry, ref List<List<int>> edges)
+        {
+            List<List<List<int>>> groups = null;
+            List<Vector3D> normals = null;
+            if (!GetEdgesAndNormalsOn(geometry, ref groups, ref normals))
+                return false;
+            edges = groups.SelectMany(g => g).ToList();
+            return true;
+        }
+
+        public bool GetEdgesAndNormalsOn(BoundaryApplicationGeometryNode geometry, ref List<List<List<int>>> edges, ref List<Vector3D> normals, bool slice = false)
+        {
+            List<Point3D[]> segments = geometry_segments(geometry?.CleanEntity);
+            if (segments.Count == 0)
+                return false;
+            double tol = tolerance();
+            edges = new List<List<List<int>>>();
+            normals = new List<Vector3D>();
+
+            // The edges of the surface faces: the lines of the model's geometry lie on its surfaces.
+            var all_edges = EdgeNodeIDs_To_AdjFaceNodeIDs.Keys.ToList();
+            foreach (Point3D[] segment in segments)
+            {
+                var group = all_edges.Where(e => point_on_segment(_nodes[e[0]], segment[0], segment[1], tol) && point_on_segment(_nodes[e[1]], segment[0], segment[1], tol)).ToList();
+                if (group.Count == 0)
+                    continue;
+                edges.Add(group);
+                normals.Add(mean_normal(group.SelectMany(e => EdgeNodeIDs_To_AdjFaceNodeIDs[e]).Distinct()));
+            }
+            return true;
+        }
+
+        public bool GetNodesAndNormalsOn(BoundaryApplicationGeometryNode geometry, ref List<int> node_ids, ref List<Vector3D> normals, bool slice)
+        {
+            Entity entity = geometry?.CleanEntity;
+            Point3D[] points = entity?.Vertices;
+            if (points == null || points.Length == 0)
+                return false;
+            double tol = tolerance();
+            List<Point3D[]> triangles = geometry_triangles(entity);
+            List<Point3D[]> segments = triangles.Count == 0 ? geometry_segments(entity) : new List<Point3D[]>();
+            node_ids = new List<int>();
+            normals = new List<Vector3D>();
+            for (int n = 0; n < _nodes.Count; n++)
+            {
+                Point3D p = _nodes[n];
+                bool on = triangles.Count > 0 ? triangles.Any(t => point_on_triangle(p, t, tol))
+                    : segments.Count > 0 ? segments.Any(s => point_on_segment(p, s[0], s[1], tol))
+                    : points.Any(q => distance(p, q) <= tol);
+                if (!on)
+                    continue;
+                node_ids.Add(n);
+                normals.Add(mean_face_normal(new[] { n }));
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The distance under which two points of the model count as one: a millionth of the size
+        /// of the mesh.
+        /// </summary>
+        private double tolerance()
+        {
+            if (_nodes.Count == 0)
+                return 1e-9;
+            double dx = _nodes.Max(p => p.X) - _nodes.Min(p => p.X);
+            double dy = _nodes.Max(p => p.Y) - _nodes.Min(p => p.Y);
+            double dz = _nodes.Max(p => p.Z) - _nodes.Min(p => p.Z);
+            return Math.Max(1e-9, 1e-6 * Math.Sqrt(dx * dx + dy * dy + dz * dz));
+        }
+
+        /// <summary>
+        /// The mean of the unit normals of the surface faces that hold any of the nodes; zero when
+        /// none does.
+        /// </summary>
+        private Vector3D mean_face_normal(IEnumerable<int> nodes)
+        {
+            var set = new HashSet<int>(nodes);
+            return mean_normal(_faceNodeIDs_To_AdjElementIDs.Keys.Where(face => face.Take(3).Any(set.Contains)));
+        }
+
+        /// <summary>
+        /// The mean of the faces' unit normals; zero for no faces.
+        /// </summary>
+        private Vector3D mean_normal(IEnumerable<List<int>> faces)
+        {
+            double x = 0, y = 0, z = 0;
+            foreach (List<int> face in faces)
+            {
+                Vector3D n = triangle_normal(_nodes[face[0]], _nodes[face[1]], _nodes[face[2]]);
+                x += n.X; y += n.Y; z += n.Z;
+            }
+            var mean = new Vector3D(x, y, z);
+            if (mean.Length > 0)
+                mean.Normalize();
+            return mean;
+        }
+
+        /// <summary>
+        /// The triangles of a surface entity: a mesh's triangles, or a fan over a planar outline.
+        /// </summary>
+        private static List<Point3D[]> geometry_triangles(Entity entity)
+        {
+            var triangles = new List<Point3D[]>();
+            if (entity is Mesh mesh)
+            {
+                foreach (IndexTriangle t in mesh.Triangles)
+                    triangles.Add(new[] { mesh.Vertices[t.V1], mesh.Vertices[t.V2], mesh.Vertices[t.V3] });
+            }
+            else if ((entity is Region || entity is Surface) && entity.Vertices.Length >= 3)
+            {
+                Point3D[] outline = entity.Vertices;
+                for (int i = 1; i + 1 < outline.Length; i++)
+                    triangles.Add(new[] { outline[0], outline[i], outline[i + 1] });
+            }
+            return triangles;
+        }
+
+        /// <summary>
+        /// The line segments of a line entity (a polyline or a curve through its points).
+        /// </summary>
+        private static List<Point3D[]> geometry_segments(Entity entity)
+        {
+            var segments = new List<Point3D[]>();
+            Point3D[] points = entity is LinearPath || entity is Curve ? entity.Vertices : null;
+            if (points != null)
+            {
+                for (int i = 0; i + 1 < points.Length; i++)
+                    segments.Add(new[] { points[i], points[i + 1] });
+            }
+            return segments;
+        }
+
+        private static double distance(Point3D a, Point3D b)
+        {
+            double dx = a.X - b.X, dy = a.Y - b.Y, dz = a.Z - b.Z;
+            return Math.Sqrt(dx * dx + dy * dy + dz * dz);
+        }
+
+        /// <summary>
+        /// The unit normal of the triangle a, b, c (right-handed); zero for a degenerate one.
+        /// </summary>
+        private static Vector3D triangle_normal(Point3D a, Point3D b, Point3D c)
+        {
+            var n = Vector3D.Cross(new Vector3D(b.X - a.X, b.Y - a.Y, b.Z - a.Z), new Vector3D(c.X - a.X, c.Y - a.Y, c.Z - a.Z));
+            if (n.Length > 0)
+                n.Normalize();
+            return n;
+        }
+
+        /// <summary>
+        /// Whether the point lies on the segment, within the tolerance.
+        /// </summary>
+        private static bool point_on_segment(Point3D p, Point3D a, Point3D b, double tol)
+        {
+            double abx = b.X - a.X, aby = b.Y - a.Y, abz = b.Z - a.Z;
+            double len2 = abx * abx + aby * aby + abz * abz;
+            double t = len2 > 0 ? ((p.X - a.X) * abx + (p.Y - a.Y) * aby + (p.Z - a.Z) * abz) / len2 : 0;
+            t = Math.Max(0, Math.Min(1, t));
+            return distance(p, new Point3D(a.X + t * abx, a.Y + t * aby, a.Z + t * abz)) <= tol;
+        }
+
+        /// <summary>
+        /// Whether the point lies on the triangle: within the tolerance of its plane, and inside
+        /// it or within the tolerance of its edges.
+        /// </summary>
+        private static bool point_on_triangle(Point3D p, Point3D[] tri, double tol)
+        {
+            Point3D a = tri[0], b = tri[1], c = tri[2];
+            Vector3D n = triangle_normal(a, b, c);
+            if (n.Length == 0)
+                return point_on_segment(p, a, b, tol) || point_on_segment(p, b, c, tol) || point_on_segment(p, c, a, tol);
+            double d = (p.X - a.X) * n.X + (p.Y - a.Y) * n.Y + (p.Z - a.Z) * n.Z;
+            if (Math.Abs(d) > tol)
+                return false;
+            var q = new Point3D(p.X - d * n.X, p.Y - d * n.Y, p.Z - d * n.Z);
+            bool inside = true;
+            foreach (var (u, v) in new[] { (a, b), (b, c), (c, a) })
+            {
+                Vector3D side = Vector3D.Cross(new Vector3D(v.X - u.X, v.Y - u.Y, v.Z - u.Z), new Vector3D(q.X - u.X, q.Y - u.Y, q.Z - u.Z));
+                if (side.X * n.X + side.Y * n.Y + side.Z * n.Z < 0)
+                    inside = false;
+            }
+            return inside || point_on_segment(q, a, b, tol) || point_on_segment(q, b, c, tol) || point_on_segment(q, c, a, tol);
+        }
+
+        #endregion
 
         /// <summary>
         /// Writes the mesh to a project file's binary stream.

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using devDept.Eyeshot.Entities;
 
 namespace RFC
@@ -124,12 +125,17 @@ namespace RFC
     /// <summary>
     /// A region of the model whose elements are (or are not) allowed to yield.
     /// </summary>
-    public abstract class PlasticRegionNode : GeometryNode
+    public abstract class PlasticRegionNode : GeometryNode, RS3.IPlasticRegion
     {
         protected PlasticRegionNode(string uid, string name, Entity origEnt, Entity cleanEnt, CAD3DGraph graph)
             : base(uid, name, origEnt, cleanEnt, graph)
         {
         }
+
+        /// <summary>
+        /// The unique IDs of the except regions that belong to this region.
+        /// </summary>
+        public IList<string> AssociatedNodeIDs { get; } = new List<string>();
 
         /// <summary>
         /// Whether the region is an exception to the dominant plastic regions rather than one of them.

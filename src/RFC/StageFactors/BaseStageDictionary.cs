@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace RFC.StageFactors
 {
@@ -36,6 +37,21 @@ namespace RFC.StageFactors
         protected virtual T Missing(Stage stage)
         {
             return default(T);
+        }
+
+        /// <summary>
+        /// The stages that have values of their own, with those values.
+        /// </summary>
+        public IEnumerable<KeyValuePair<Stage, T>> StageValues => _values;
+
+        /// <summary>
+        /// <see cref="StageValues"/> of the project's stages, in stage order.
+        /// </summary>
+        public IEnumerable<KeyValuePair<Stage, T>> OrderedStageValues()
+        {
+            if (_project == null)
+                return Enumerable.Empty<KeyValuePair<Stage, T>>();
+            return _project.Stages.Where(s => _values.ContainsKey(s)).Select(s => new KeyValuePair<Stage, T>(s, _values[s])).ToList();
         }
 
         /// <summary>

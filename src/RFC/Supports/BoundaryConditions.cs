@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 
@@ -7,10 +9,44 @@ namespace RFC
 {
     /// <summary>
     /// A groundwater boundary condition of the property library (a total head, a pressure head, a
-    /// flux…) that GWBC operations apply to geometry.
+    /// flux…) that GWBC operations apply to geometry: its kind, its value, how it is applied (at
+    /// nodes, as a flux, as a seepage face) and its stage factors or transient function.
     /// </summary>
     public class GWBCData : PropertyData
     {
+        /// <summary>
+        /// A condition of no project (its stage factors are then found by stage alone).
+        /// </summary>
+        public GWBCData()
+        {
+        }
+
+        public GWBCData(IStagedProject project)
+        {
+            StagedProject = project;
+        }
+
+        public GWBCData(IStagedProject project, string name, GWBCType type) : this(project)
+        {
+            Name = name;
+            this.type = type;
+        }
+
+        /// <summary>
+        /// The project whose stages the condition's stage factors are for.
+        /// </summary>
+        public IStagedProject StagedProject { get; private set; }
+
+        /// <summary>
+        /// The kind of condition.
+        /// </summary>
+        public GWBCType type { get; set; }
+
+        /// <summary>
+        /// The condition's value (a head, a pressure, a flow…) before stage factors.
+        /// </summary>
+        public double Value { get; set; }
+
         /// <summary>
         /// Whether the condition acts only in transient groundwater stages.
         /// </summary>
@@ -20,6 +56,179 @@ namespace RFC
         /// Whether the water of the condition also loads the model, like a water surface.
         /// </summary>
         public bool is_load_applicable { get; set; }
+
+        /// <summary>
+        /// Whether the condition is written as restraints of the nodes it covers.
+        /// </summary>
+        public bool is_nodal { get; set; }
+
+        /// <summary>
+        /// Whether the condition is a seepage face (its nodes are free until water seeps out).
+        /// </summary>
+        public bool is_seepage { get; set; }
+
+        /// <summary>
+        /// Whether the condition gives a flow at its nodes rather than a head or pressure.
+        /// </summary>
+        public bool is_nodal_flow { get; set; }
+
+        /// <summary>
+        /// Whether a nodal flow's value is written as a nodal flow (else the nodes are only marked
+        /// as of unknown flow).
+        /// </summary>
+        public bool is_nodal_flow_true { get; set; }
+
+        /// <summary>
+        /// The settings of a nodal flow rate.
+        /// </summary>
+        public BasicPreference NodalFlowRate { get; set; } = new BasicPreference();
+
+        /// <summary>
+        /// The function of a transient condition, or null.
+        /// </summary>
+        public TransientPreference Transient { get; set; }
+
+        /// <summary>
+        /// The factors the value takes at the stages that have one of their own.
+        /// </summary>
+        public Dictionary<Stage, double> StageFactors { get; } = new Dictionary<Stage, double>();
+
+        /// <summary>
+        /// The stage's own stage factor, when it has one.
+        /// </summary>
+        public bool TryGetStageFactor(Stage s, ref double factor)
+        {
+            if (s == null || !StageFactors.TryGetValue(s, out double f))
+                return false;
+            factor = f;
+            return true;
+        }
+
+        /// <summary>
+        /// The factor in force at the stage: its own, else that of the nearest earlier stage with
+        /// one, else 1.
+        /// </summary>
+        public double getStageFactor(Stage s)
+        {
+            double factor = 1;
+            if (StagedProject == null)
+                return TryGetStageFactor(s, ref factor) ? factor : 1;
+            int index = StagedProject.getIndex(s);
+            for (int i = index; i >= 0; i--)
+            {
+                if (TryGetStageFactor(StagedProject.Stages[i], ref factor))
+                    return factor;
+            }
+            return 1;
+        }
+
+        /// <summary>
+        /// The value before stage factors.
+        /// </summary>
+        public double getDefaultValue(Stage s)
+        {
+            return Value;
+        }
+
+        /// <summary>
+        /// The value at the stage: the value times the stage factor in force.
+        /// </summary>
+        public double getValueAtStage(Stage s)
+        {
+            return Value * getStageFactor(s);
+        }
+
+        /// <summary>
+        /// The settings of a nodal flow rate: whether its nodes form a seepage face.
+        /// </summary>
+        public class BasicPreference
+        {
+            public bool is_seepage { get; set; }
+        }
+
+        /// <summary>
+        /// The function of a transient condition: the kind of value it gives and the (time,
+        /// scale) points of its history.
+        /// </summary>
+        public class TransientPreference
+        {
+            public string uid { get; set; } = Guid.NewGuid().ToString();
+
+            public GWBCType sub_type { get; set; }
+
+            public bool is_seepage { get; set; }
+
+            public ObservableCollection<TransientPoint> points { get; set; } = new ObservableCollection<TransientPoint>();
+        }
+
+        /// <summary>
+        /// The stand-in of a stage where no condition is applied.
+        /// </summary>
+        public class DummyGWBCData : GWBCData
+        {
+            public DummyGWBCData(IStagedProject project) : base(project)
+            {
+            }
+        }
+    }
+
+    /// <summary>
+    /// The kinds of groundwater boundary condition and of transient function values. The files spell
+    /// some kinds in several ways; each other spelling is an alias with the same value.
+    /// </summary>
+    public enum GWBCType
+    {
+        Free,
+        ConstantVelocity,
+        ConstantHead,
+        ConstantDischarge,
+        ConstantPressure,
+        ResBackup,
+        ResRemoved,
+        UnknownBC,
+        FixedPWP_Node,
+        PWP_Boundary,
+        TransientNodal,
+        DRAINSURFACE,
+        EXPORTABLE,
+        THERMAL,
+        POREPRESSURE,
+        WATERFLOW,
+        PHYSICS_HYDRAULIC_GRADIENT,
+        INFILTRATION,
+        SEEPAGE,
+        WICK_DRAINS,
+        UnitLeakage,
+
+        UNKNOWN_FLOW = UnknownBC,
+    }
+
+    /// <summary>
+    /// What a wick drain holds: a pressure or a total head.
+    /// </summary>
+    public enum WickDrainPressureType
+    {
+        Pressure,
+        TotalHead,
+    }
+
+    /// <summary>
+    /// What wick drains do: drain the ground or relieve pressure as wells.
+    /// </summary>
+    public enum DrainFunction
+    {
+        Drain,
+        ReliefWell,
+    }
+
+    /// <summary>
+    /// One point of a transient function: a time and the value (scale) at it.
+    /// </summary>
+    public class TransientPoint
+    {
+        public double time { get; set; }
+
+        public double value { get; set; }
     }
 
     /// <summary>
@@ -90,8 +299,15 @@ namespace RFC
         /// </summary>
         public static string getName(EntityLevel level)
         {
-            string name = level.ToString();
-            return name.Substring(0, 1) + name.Substring(1).ToLowerInvariant();
+            // By value, since the aliases make the enum's own name of a value ambiguous.
+            switch (level)
+            {
+                case EntityLevel.VERTEX: return "Vertex";
+                case EntityLevel.EDGE: return "Edge";
+                case EntityLevel.FACE: return "Face";
+                case EntityLevel.VOLUME: return "Volume";
+                default: return level.ToString();
+            }
         }
     }
 
@@ -148,6 +364,58 @@ namespace RFC
         public LoadGeometryNode(string uid, string name, PropertyApplicatorNode op, Tuple<Entity, EntityLevel, List<int>> geo, bool initializeLater)
             : base(uid, name, geo.Item1, geo.Item1, op, op.GeomGraph, false, initializeLater, op.AppliedProperty, null)
         {
+        }
+
+        /// <summary>
+        /// The direction the load acts in on a boundary with the given outward normal: into the
+        /// boundary (or out of it when the load's normal is reversed), or along the load's own
+        /// vector; a unit vector when isUnit.
+        /// </summary>
+        public static Vector3D getLoadDirection(LoadConditions load, Vector3D normal, bool isUnit)
+        {
+            Vector3D dir;
+            if (load.Orientation == LoadConditions.LoadOrientation.Vector)
+                dir = new Vector3D(load.Direction.X, load.Direction.Y, load.Direction.Z);
+            else if (load.ReverseNormal)
+                dir = new Vector3D(normal.X, normal.Y, normal.Z);
+            else
+                dir = new Vector3D(-normal.X, -normal.Y, -normal.Z);
+            if (isUnit && dir.Length > 0)
+                dir.Normalize();
+            return dir;
+        }
+
+        /// <summary>
+        /// The load point that is highest along the up direction (the first of equals); null for
+        /// no points.
+        /// </summary>
+        public static Point3D getMaximumElevationPtOnLoadPoints(Vector3D up, ObservableCollection<LoadPoint> points)
+        {
+            Point3D top = null;
+            double best = double.MinValue;
+            foreach (LoadPoint lp in points)
+            {
+                double h = lp.Point.X * up.X + lp.Point.Y * up.Y + lp.Point.Z * up.Z;
+                if (top == null || h > best)
+                {
+                    best = h;
+                    top = lp.Point;
+                }
+            }
+            return top;
+        }
+
+        /// <summary>
+        /// The magnitude of an elevation load at p: the top magnitude plus the change per unit
+        /// length times p's depth below the top point along the up direction.
+        /// </summary>
+        public static double getElevationMagnitude(double top, double deltaPerLen, Vector3D up, Point3D topPt, Point3D p)
+        {
+            double len = up.Length;
+            if (len == 0 || topPt == null)
+                return top;
+            double depth = ((topPt.X - p.X) * up.X + (topPt.Y - p.Y) * up.Y + (topPt.Z - p.Z) * up.Z) / len;
+            return top + deltaPerLen * depth;
         }
     }
 
