@@ -193,10 +193,9 @@ namespace RS3
                             }
                             else
                             {// With eStressHistoryTypeMethod.DataPointsFXElevation
-                                // For the elevation method the key is the Y of the element centre
-                                // held by the stress builder, so Y is treated as the vertical axis
-                                // here.
-                                elevation = s_SBs[mat].Locations.Get(i).First().Centre.Y;
+                                // For the elevation method the key is the Z (up) of the element
+                                // centre held by the stress builder.
+                                elevation = s_SBs[mat].Locations.Get(i).First().Centre.Z;
                                 points = ss_shansepStrength.DataPoints.Select(x => new Tuple<double, double>(x.Elevation, ss_shansepStrength.StressHistoryType == eStressHistoryType.OverconsolidationRatio ? x.OverconsolidationRatio : x.Pc)).ToList();
                                 points.Sort((a, b) => a.Item1.CompareTo(b.Item1));
                             }

@@ -91,6 +91,7 @@ namespace RFC
             : base(uid, name, origEnt, cleanEnt, graph)
         {
             InitializeLater = initializeLater;
+            IsExternalPiece = true;
         }
 
         /// <summary>
