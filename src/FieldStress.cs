@@ -1,4 +1,5 @@
 using System;
+using RFC;
 
 namespace RS3
 {
@@ -89,8 +90,24 @@ namespace RS3
     /// <summary>
     /// The initial stress of the ground (the project's, or a material's own).
     /// </summary>
-    public class FieldStress
+    public class FieldStress : IXMLConvertible
     {
+        /// <summary>
+        /// Writes the settings (see <see cref="XMLValues"/>).
+        /// </summary>
+        public XObjectElement toXML(XObjectElement xSettings, XDocumentWithMetadata xDoc)
+        {
+            return XMLValues.WriteMembers(this, xSettings, xDoc);
+        }
+
+        /// <summary>
+        /// Reads the settings <see cref="toXML"/> wrote; a setting the element lacks keeps its value.
+        /// </summary>
+        public void fromXML(XObjectElement xSettings, XDocumentWithMetadata xDoc)
+        {
+            XMLValues.ReadMembers(this, xSettings, xDoc, null);
+        }
+
         public enum FieldStressType
         {
             FIELD_STRESS_CONSTANT,

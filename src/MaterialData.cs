@@ -204,6 +204,16 @@ namespace RS3
     /// </summary>
     public partial class MaterialData : MaterialProperty
     {
+        /// <summary>
+        /// The label of the kind in project files.
+        /// </summary>
+        public override string FileLabel => "Material Property";
+
+        /// <summary>
+        /// The kind, as the import of properties tells it.
+        /// </summary>
+        public override string PropertyType => "Material";
+
         public enum MaterialBehaviorTypes
         {
             DRAINED,
@@ -540,5 +550,110 @@ namespace RS3
         }
 
         public HydraulicData Hydraulic { get; private set; }
+
+        /// <summary>
+        /// Whether the material takes part in a dynamic analysis (the project's dynamic switch when
+        /// the material was made or read).
+        /// </summary>
+        public bool UseDynamic { get; set; }
+
+        /// <summary>
+        /// The members written by name; the strengths, stiffnesses and datum dependencies are
+        /// written by model type.
+        /// </summary>
+        private static readonly string[] OWN_MEMBERS = { "StrengthType", "Strength", "StiffnessType", "Stiffness", "UseSSR", "DatumDependencyList" };
+
+        /// <summary>
+        /// Writes the material: its values, stage factors, hydraulic values and initial conditions,
+        /// the values of every strength and stiffness model it has (the chosen ones and those kept
+        /// while another is chosen) and its datum dependencies.
+        /// </summary>
+        public override XObjectElement toXML(XObjectElement xMaterial, XDocumentWithMetadata xDoc)
+        {
+            XMLValues.WriteMembers(this, xMaterial, xDoc, OWN_MEMBERS);
+            xMaterial.Item("StrengthType", _strengthType);
+            xMaterial.Item("StiffnessType", _stiffnessType);
+            var xStrengths = new XObjectElement("Strengths", typeof(Dictionary<MaterialStrengthType, MaterialStrength>));
+            foreach (var kv in _strengths)
+                xStrengths.Add(kv.Value.toXML(new XObjectElement(kv.Key.ToString(), kv.Value.GetType()), xDoc));
+            xMaterial.Add(xStrengths);
+            var xStiffnesses = new XObjectElement("Stiffnesses", typeof(Dictionary<MaterialStiffnessType, MaterialStiffness>));
+            foreach (var kv in _stiffnesses)
+                xStiffnesses.Add(XMLValues.WriteMembers(kv.Value, new XObjectElement(kv.Key.ToString(), kv.Value.GetType()), xDoc));
+            xMaterial.Add(xStiffnesses);
+            var xDatum = new XObjectElement("DatumDependencyList", typeof(Dictionary<DatumDependencyIndex, DatumDependencyAbstract>));
+            foreach (var kv in DatumDependencyList)
+                xDatum.Add(XMLValues.WriteMembers(kv.Value, new XObjectElement(kv.Key.ToString(), kv.Value.GetType()), xDoc));
+            xMaterial.Add(xDatum);
+            return xMaterial;
+        }
+
+        /// <summary>
+        /// Reads what <see cref="toXML"/> wrote; a value the element lacks keeps its present one.
+        /// </summary>
+        public override void fromXML(XObjectElement xMaterial, XDocumentWithMetadata xDoc)
+        {
+            XMLValues.ReadMembers(this, xMaterial, xDoc, _project, OWN_MEMBERS);
+            MaterialStrengthType strengthType = xMaterial.Item("StrengthType", _strengthType);
+            MaterialStiffnessType stiffnessType = xMaterial.Item("StiffnessType", _stiffnessType);
+            XObjectElement xStrengths = xMaterial.ObjectElement("Strengths");
+            if (xStrengths != null)
+            {
+                foreach (XObjectElement xStrength in xStrengths.ObjectElements())
+                {
+                    StrengthType = (MaterialStrengthType)System.Enum.Parse(typeof(MaterialStrengthType), xStrength.Element.Name.LocalName);
+                    Strength.fromXML(xStrength, xDoc);
+                }
+            }
+            XObjectElement xStiffnesses = xMaterial.ObjectElement("Stiffnesses");
+            if (xStiffnesses != null)
+            {
+                foreach (XObjectElement xStiffness in xStiffnesses.ObjectElements())
+                {
+                    StiffnessType = (MaterialStiffnessType)System.Enum.Parse(typeof(MaterialStiffnessType), xStiffness.Element.Name.LocalName);
+                    XMLValues.ReadMembers(Stiffness, xStiffness, xDoc, _project);
+                }
+            }
+            StrengthType = strengthType;
+            StiffnessType = stiffnessType;
+            XObjectElement xDatum = xMaterial.ObjectElement("DatumDependencyList");
+            if (xDatum != null)
+            {
+                foreach (XObjectElement xDependency in xDatum.ObjectElements())
+                {
+                    var index = (DatumDependencyIndex)System.Enum.Parse(typeof(DatumDependencyIndex), xDependency.Element.Name.LocalName);
+                    if (DatumDependencyList.TryGetValue(index, out DatumDependencyAbstract dependency))
+                        XMLValues.ReadMembers(dependency, xDependency, xDoc, _project);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Takes over all values of a material of another project (see <see cref="copyProperties"/>),
+        /// the ID included; the stage factors of its stages go to the stages of this project at
+        /// the same places in the order (those past this project's last stage are dropped).
+        /// </summary>
+        public void fromDifferentProject(MaterialData other, IReadOnlyList<Stage> otherStages)
+        {
+            copyProperties(other);
+            ID = other.ID;
+            StageFactors = new MaterialStageFactorDictionary(_project, this);
+            UserDefinedMaterialStageFactors = new StageFactorDictionary<NamedStageFactors>(_project);
+            for (int i = 0; i < otherStages.Count && _project != null && i < _project.Stages.Count; i++)
+            {
+                Stage from = otherStages[i];
+                Stage to = _project.Stages[i];
+                if (other.StageFactors.StageValues.Any(kv => kv.Key == from))
+                {
+                    var x = other.StageFactors[from].toXML(new XObjectElement("StageFactors", typeof(MaterialStageFactors)), null);
+                    StageFactors[to].fromXML(x, null);
+                }
+                if (other.UserDefinedMaterialStageFactors.StageValues.Any(kv => kv.Key == from))
+                {
+                    var x = other.UserDefinedMaterialStageFactors[from].toXML(new XObjectElement("StageFactors", typeof(NamedStageFactors)), null);
+                    UserDefinedMaterialStageFactors[to].fromXML(x, null);
+                }
+            }
+        }
     }
 }

@@ -81,16 +81,34 @@ namespace RS3
             return t;
         }
 
+        /// <summary>
+        /// Writes the plastic and SSR switches, the model's values and the model's other settings
+        /// (its switches, tables and selected surfaces or functions).
+        /// </summary>
         public override XObjectElement toXML(XObjectElement xStrength, XDocumentWithMetadata xDoc)
         {
             base.toXML(xStrength, xDoc);
-            return _values.toXML(xStrength);
+            _values.toXML(xStrength);
+            var xSettings = new XObjectElement("Settings", GetType());
+            XMLValues.WriteMembers(this, xSettings, xDoc, SettingsSkipped());
+            xStrength.Add(xSettings);
+            return xStrength;
         }
 
         public override void fromXML(XObjectElement xStrength, XDocumentWithMetadata xDoc)
         {
             base.fromXML(xStrength, xDoc);
             _values.fromXML(xStrength);
+            XMLValues.ReadMembers(this, xStrength.ObjectElement("Settings"), xDoc, null, SettingsSkipped());
+        }
+
+        /// <summary>
+        /// The members that are not settings of their own: the switches of the base and the
+        /// model's values (each written once, by name).
+        /// </summary>
+        private string[] SettingsSkipped()
+        {
+            return _values.Parameters.Select(p => p.Name).Concat(new[] { "IsPlastic", "UseSSR", "values" }).ToArray();
         }
     }
 

@@ -1,15 +1,9 @@
 using Alphaleonis.Win32.Filesystem;
 using devDept.Geometry;
-using FileIOTools;
 using RFC;
-using RFC.GlobalFunctions;
 using RFC.IO;
-using RS3.ComputeFileWriter;
-using RS3.Functions;
 using RS3.IO;
 using RS3.Legacy;
-using RS3.Properties.WickDrainParameters;
-using Dallatix;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -20,9 +14,6 @@ using System.Linq;
 using System.Reflection;
 using System.Timers;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Shapes;
 using System.Xml.Linq;
 using Tooler;
 using File = Alphaleonis.Win32.Filesystem.File;
@@ -510,7 +501,7 @@ namespace RS3
 					fs.Close();
 					if ((File.GetAttributes(newComputeFreqLocation) & FileAttributes.ReadOnly) != FileAttributes.ReadOnly)
 					{
-						var computeFileWriterResult = ComputeFileWriter.ComputeFileWriter.SaveComputeFile(newComputeFreqLocation, project);
+						var computeFileWriterResult = ComputeFileWriter.SaveComputeFile(newComputeFreqLocation, project);
 
 						if (!computeFileWriterResult.Success)
 						{
@@ -734,7 +725,7 @@ namespace RS3
 						project.CachedResults.clearResults();
 						project.CachedResults.invalidate_results_files();
 						project.CheckResultsAvailability();
-						var computeFileWriterResult = ComputeFileWriter.ComputeFileWriter.SaveComputeFile(newComputeFileLocation, project);
+						var computeFileWriterResult = ComputeFileWriter.SaveComputeFile(newComputeFileLocation, project);
 
 						if (!computeFileWriterResult.Success)
 						{

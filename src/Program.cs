@@ -44,6 +44,9 @@ namespace RS3
             ["info"] = r => r.Info(),
             ["mesh"] = r => r.Mesh(),
             ["compute"] = r => r.Compute(),
+            ["computefreq"] = r => r.ComputeFrequency(),
+            ["open"] = r => r.Open(),
+            ["save"] = r => r.Save(),
         };
     }
 
@@ -95,18 +98,57 @@ namespace RS3
         }
 
         /// <summary>
-        /// Writes the project's compute file beside it and prints its path and the warnings.
+        /// Writes the project's compute file beside it (Persister.SaveComputeFile) and prints its
+        /// path and the warnings.
         /// </summary>
         public void Compute()
         {
+            WriteComputeFile(Persister.SaveComputeFile, ".rs3compute");
+        }
+
+        /// <summary>
+        /// Writes the project's natural-frequency compute file beside it (Persister.SaveComputeFrequencyFile).
+        /// </summary>
+        public void ComputeFrequency()
+        {
+            WriteComputeFile(Persister.SaveComputeFrequencyFile, ".rs3computefreq");
+        }
+
+        private delegate bool ComputeFileSaver(RS3Project project, string loc, out string warnings);
+
+        private void WriteComputeFile(ComputeFileSaver save, string extension)
+        {
             RS3Project p = Project ?? throw new InvalidOperationException("no project: run new or open first");
-            string file = Path.ChangeExtension(FileName, ".rs3compute");
-            ComputeFileWriterResult result = ComputeFileWriter.SaveComputeFile(file, p);
-            if (!result.Success)
-                throw new InvalidOperationException(result.ErrorMessage);
-            Output.WriteLine("Compute file: " + file);
-            if (!string.IsNullOrEmpty(result.WarningMessage))
-                Output.WriteLine("Warnings: " + result.WarningMessage.Trim());
+            if (!save(p, FileName, out string warnings))
+                throw new InvalidOperationException(warnings?.Trim() ?? "the compute file was not written");
+            Output.WriteLine("Compute file: " + Path.ChangeExtension(FileName, extension));
+            if (!string.IsNullOrEmpty(warnings))
+                Output.WriteLine("Warnings: " + warnings.Trim());
+        }
+
+        /// <summary>
+        /// Opens the project file (Persister.OpenProject) and prints its log, if any.
+        /// </summary>
+        public void Open()
+        {
+            RS3Project p = Persister.OpenProject(FileName, Handler, out string log);
+            if (p == null)
+                throw new InvalidOperationException("could not open " + FileName + (string.IsNullOrEmpty(log) ? "" : ": " + log.Trim()));
+            Project = p;
+            Output.WriteLine("Opened: " + FileName);
+            if (!string.IsNullOrEmpty(log))
+                Output.WriteLine("Log: " + log.Trim());
+        }
+
+        /// <summary>
+        /// Saves the project into its file (Persister.SaveProject).
+        /// </summary>
+        public void Save()
+        {
+            RS3Project p = Project ?? throw new InvalidOperationException("no project: run new or open first");
+            if (!Persister.SaveProject(p, FileName, out string log))
+                throw new InvalidOperationException("could not save " + FileName + (string.IsNullOrEmpty(log) ? "" : ": " + log.Trim()));
+            Output.WriteLine("Saved: " + FileName);
         }
 
         /// <summary>

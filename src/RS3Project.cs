@@ -12,8 +12,24 @@ namespace RS3
     /// <summary>
     /// The strength reduction (SSR) settings of a project.
     /// </summary>
-    public class SSRProperties
+    public class SSRProperties : IXMLConvertible
     {
+        /// <summary>
+        /// Writes the settings (see <see cref="XMLValues"/>).
+        /// </summary>
+        public XObjectElement toXML(XObjectElement xSettings, XDocumentWithMetadata xDoc)
+        {
+            return XMLValues.WriteMembers(this, xSettings, xDoc);
+        }
+
+        /// <summary>
+        /// Reads the settings <see cref="toXML"/> wrote; a setting the element lacks keeps its value.
+        /// </summary>
+        public void fromXML(XObjectElement xSettings, XDocumentWithMetadata xDoc)
+        {
+            XMLValues.ReadMembers(this, xSettings, xDoc, null);
+        }
+
         /// <summary>
         /// The measures of convergence of the SSR search.
         /// </summary>
@@ -69,8 +85,29 @@ namespace RS3
     /// <summary>
     /// The analysis settings of a project.
     /// </summary>
-    public class AnalysisSettings
+    public class AnalysisSettings : IXMLConvertible
     {
+        /// <summary>
+        /// Writes the settings (see <see cref="XMLValues"/>), the unit system by its system and
+        /// permeability time unit.
+        /// </summary>
+        public XObjectElement toXML(XObjectElement xSettings, XDocumentWithMetadata xDoc)
+        {
+            XMLValues.WriteMembers(this, xSettings, xDoc, "Units");
+            xSettings.Item("UnitSystem", Units.System);
+            xSettings.Item("PermeabilityTime", Units.PermeabilityTime);
+            return xSettings;
+        }
+
+        /// <summary>
+        /// Reads the settings <see cref="toXML"/> wrote; a setting the element lacks keeps its value.
+        /// </summary>
+        public void fromXML(XObjectElement xSettings, XDocumentWithMetadata xDoc)
+        {
+            XMLValues.ReadMembers(this, xSettings, xDoc, null, "Units");
+            Units = new Units(xSettings.Item("UnitSystem", Units.System), xSettings.Item("PermeabilityTime", Units.PermeabilityTime));
+        }
+
         /// <summary>
         /// The solvers of the stiffness equations.
         /// </summary>
@@ -184,7 +221,9 @@ namespace RS3
             FileName = fileName;
             LongActionHandler = longActionHandler;
             AnalysisSetting.Units = new Units(Units.UnitSystem.METRIC_MPA);
-            addStage(new RS3Stage("Stage 1"));
+            // A file being opened brings its own stages.
+            if (createDefaultGeometry || createDefaultProperties)
+                addStage(new RS3Stage("Stage 1"));
             GWSetting = new RS3GroundwaterSettings(this);
             GWSetting.restoreDefaults(Units);
             MeshSetting = new MeshSettings();
@@ -235,7 +274,36 @@ namespace RS3
         /// <summary>
         /// The materials and other properties the project defines.
         /// </summary>
-        public ObservableCollection<PropertyData> PropertyLibrary { get; } = new ObservableCollection<PropertyData>();
+        public PropertyLibraryCollection PropertyLibrary { get; } = new PropertyLibraryCollection();
+
+        /// <summary>
+        /// Adds a property to the end of the library.
+        /// </summary>
+        public void AddPropertyData(PropertyData prop)
+        {
+            PropertyLibrary.Add(prop);
+        }
+
+        /// <summary>
+        /// The borehole logs of the property library.
+        /// </summary>
+        public IEnumerable<BoreholeData> BoreholePropsLibrary => PropertyLibrary.OfType<BoreholeData>().ToList();
+
+        /// <summary>
+        /// The description of the project (title, analysis, author...).
+        /// </summary>
+        public DescriptionSettings DescriptionSetting { get; } = new DescriptionSettings();
+
+        /// <summary>
+        /// When the project was last saved (or opened).
+        /// </summary>
+        public DateTime LastFileSaveTime { get; set; }
+
+        /// <summary>
+        /// The paths of the user's geosynthetic libraries the project uses; their files are saved
+        /// in the project file.
+        /// </summary>
+        public List<string> ProjectUserDefinedGeosyntheticFiles { get; } = new List<string>();
 
         /// <summary>
         /// The functions (anisotropic, discrete, shear-normal) that materials select by UUID.
@@ -309,7 +377,13 @@ namespace RS3
         /// <summary>
         /// The results read so far, for the result-interpretation nodes.
         /// </summary>
-        public ResultsCache CachedResults { get; set; }
+        public ResultsCache CachedResults
+        {
+            get { return _cachedResults ?? (_cachedResults = new ResultsCache(this)); }
+            set { _cachedResults = value; }
+        }
+
+        private ResultsCache _cachedResults;
 
         #region Groundwater, loads and dynamics
 
@@ -414,6 +488,33 @@ namespace RS3
                 triangles.Add(new IndexTriangle(f[0], f[2], f[3]));
             }
             return new Mesh(v, triangles);
+        }
+    }
+
+    /// <summary>
+    /// The property library of a project: read-only to the views that follow it (as the project
+    /// file writes it), added to through the project.
+    /// </summary>
+    public class PropertyLibraryCollection : ReadOnlyObservableCollection<PropertyData>
+    {
+        public PropertyLibraryCollection() : base(new ObservableCollection<PropertyData>())
+        {
+        }
+
+        /// <summary>
+        /// Adds a property to the end of the library.
+        /// </summary>
+        public void Add(PropertyData prop)
+        {
+            Items.Add(prop);
+        }
+
+        /// <summary>
+        /// Puts a property into the library at the index.
+        /// </summary>
+        public void Insert(int index, PropertyData prop)
+        {
+            Items.Insert(index, prop);
         }
     }
 }

@@ -14,6 +14,14 @@ namespace RS3
         }
 
         /// <summary>
+        /// A stage with the given name and UID (a stage read from a file gets both from it).
+        /// </summary>
+        public RS3Stage(string name, string uid) : base(name)
+        {
+            UID = uid;
+        }
+
+        /// <summary>
         /// The stage's own groundwater method; Disabled for a stage of another kind.
         /// </summary>
         public static GWMethod GetGWMethod(Stage stage)

@@ -148,8 +148,24 @@ namespace RS3
     /// <summary>
     /// The project's library of functions that materials select by UUID.
     /// </summary>
-    public class RS3PropertyFunctions
+    public class RS3PropertyFunctions : FunctionLibrary
     {
+        /// <summary>
+        /// Writes every function of the three lists.
+        /// </summary>
+        public override XObjectElement toXML(XObjectElement xLibrary, XDocumentWithMetadata xDoc)
+        {
+            return XMLValues.WriteMembers(this, xLibrary, xDoc);
+        }
+
+        /// <summary>
+        /// Reads the functions <see cref="toXML"/> wrote in place of the lists' present ones.
+        /// </summary>
+        public override void fromXML(XObjectElement xLibrary, XDocumentWithMetadata xDoc)
+        {
+            XMLValues.ReadMembers(this, xLibrary, xDoc, null);
+        }
+
         public ObservableCollection<GeneralizedAnisotropicStrengthFunction> GeneralizedAnisotropicFunctions { get; } = new ObservableCollection<GeneralizedAnisotropicStrengthFunction>();
 
         public List<DiscreteFunctionStrengthFunction> DiscreteFunctions { get; } = new List<DiscreteFunctionStrengthFunction>();

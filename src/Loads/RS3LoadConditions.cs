@@ -18,6 +18,20 @@ namespace RS3
         }
 
         /// <summary>
+        /// The load back to a uniform load with its default values and no stage factors.
+        /// </summary>
+        public void restoreDefaults(Units units)
+        {
+            LoadTypeIndex = LoadType.Uniform;
+            UniformLoad = new UniformLoad();
+            NonUniformLoad = new NonUniformLoad();
+            PondedWaterLoad = new PondedWaterLoad();
+            ElevationLoad = new ElevationLoad();
+            SpringLoad = new SpringLoad();
+            UseStageFactors = false;
+        }
+
+        /// <summary>
         /// The pore pressure at the point under a water surface: the pore fluid's unit weight times
         /// the height of the surface above the point, found straight above it (along +Z); 0 where
         /// the point is above the surface or no part of the surface lies above or below it.
@@ -61,8 +75,24 @@ namespace RS3
     /// The project's seismic load: a body force of the given seismic coefficients (fractions of
     /// gravity along x, y and z) from its start stage on, optionally scaled by stage factors.
     /// </summary>
-    public class RS3SeismicLoading
+    public class RS3SeismicLoading : IXMLConvertible
     {
+        /// <summary>
+        /// Writes the settings (see <see cref="XMLValues"/>).
+        /// </summary>
+        public XObjectElement toXML(XObjectElement xSettings, XDocumentWithMetadata xDoc)
+        {
+            return XMLValues.WriteMembers(this, xSettings, xDoc);
+        }
+
+        /// <summary>
+        /// Reads the settings <see cref="toXML"/> wrote; a setting the element lacks keeps its value.
+        /// </summary>
+        public void fromXML(XObjectElement xSettings, XDocumentWithMetadata xDoc)
+        {
+            XMLValues.ReadMembers(this, xSettings, xDoc, Project);
+        }
+
         public RS3SeismicLoading(RS3Project project)
         {
             Project = project;

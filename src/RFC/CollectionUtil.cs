@@ -46,3 +46,21 @@ namespace RFC
         }
     }
 }
+
+namespace RFC
+{
+    /// <summary>
+    /// A list that can be read by index and tells its observers when it changes.
+    /// </summary>
+    public interface IReadOnlyObservableCollection<T> : System.Collections.Generic.IReadOnlyList<T>,
+        System.Collections.Specialized.INotifyCollectionChanged, System.ComponentModel.INotifyPropertyChanged
+    {
+    }
+
+    /// <summary>
+    /// An observable collection that is also an <see cref="IReadOnlyObservableCollection{T}"/>.
+    /// </summary>
+    public class ObservableList<T> : System.Collections.ObjectModel.ObservableCollection<T>, IReadOnlyObservableCollection<T>
+    {
+    }
+}

@@ -107,4 +107,14 @@ namespace RFC
             list.Add(property.GetCustomAttribute<DisplayNameAttribute>()?.DisplayName ?? propertyName);
         }
     }
+
+    /// <summary>
+    /// The project's library of functions that properties select by UUID; saved in the project file.
+    /// </summary>
+    public abstract class FunctionLibrary : IXMLConvertible
+    {
+        public abstract XObjectElement toXML(XObjectElement xLibrary, XDocumentWithMetadata xDoc);
+
+        public abstract void fromXML(XObjectElement xLibrary, XDocumentWithMetadata xDoc);
+    }
 }

@@ -16,6 +16,10 @@ namespace RFC
         Transient = 3,
         /// <summary>Transient seepage analysis of ground that stays fully saturated.</summary>
         TRANSIENT_SATURATED = 4,
+        /// <summary>Pore pressures from a surface given by location (older files); pushed to every stage after the first on open.</summary>
+        PWP_SurfaceLocation = 5,
+        /// <summary>Pore pressures from a water table surface (older files); pushed to every stage after the first on open unless set by stage.</summary>
+        WaterTableSurface = 6,
 
         FullySaturated = Total,
         Drained = Total,

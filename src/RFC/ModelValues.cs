@@ -90,7 +90,7 @@ namespace RFC
     /// The multipliers of a property's values at one stage, by the value's name; each is 1 until
     /// the user sets it.
     /// </summary>
-    public class NamedStageFactors
+    public class NamedStageFactors : IXMLConvertible
     {
         private readonly Dictionary<string, double> _factors = new Dictionary<string, double>();
 
@@ -108,6 +108,37 @@ namespace RFC
             foreach (var kv in _factors)
                 copy._factors[kv.Key] = kv.Value;
             return copy;
+        }
+
+        /// <summary>
+        /// Writes the members of the factors' own class, then each factor set by name.
+        /// </summary>
+        public XObjectElement toXML(XObjectElement xFactors, XDocumentWithMetadata xDoc)
+        {
+            XMLValues.WriteMembers(this, xFactors, xDoc);
+            var xNamed = new XObjectElement("NamedFactors", typeof(Dictionary<string, double>));
+            foreach (var kv in _factors)
+            {
+                var xFactor = new XObjectElement("Factor", typeof(double));
+                xFactor.Item("Name", kv.Key);
+                xFactor.Item("Value", kv.Value);
+                xNamed.Add(xFactor);
+            }
+            xFactors.Add(xNamed);
+            return xFactors;
+        }
+
+        /// <summary>
+        /// Reads what <see cref="toXML"/> wrote.
+        /// </summary>
+        public void fromXML(XObjectElement xFactors, XDocumentWithMetadata xDoc)
+        {
+            XMLValues.ReadMembers(this, xFactors, xDoc, null);
+            XObjectElement xNamed = xFactors.ObjectElement("NamedFactors");
+            if (xNamed == null)
+                return;
+            foreach (XObjectElement xFactor in xNamed.ObjectElements())
+                _factors[xFactor.Item("Name", "")] = xFactor.Item("Value", 1.0);
         }
     }
 }

@@ -30,6 +30,58 @@ namespace RFC
             return crc ^ ulong.MaxValue;
         }
 
+        /// <summary>
+        /// True if the file starts with a zip local-file-header signature ("PK\x03\x04"); the legacy
+        /// project files were zip archives.
+        /// </summary>
+        public static bool has_zip_signature(string filename)
+        {
+            if (!File.Exists(filename))
+                return false;
+            byte[] header = new byte[4];
+            using (FileStream stream = File.OpenRead(filename))
+            {
+                if (stream.Read(header, 0, 4) != 4)
+                    return false;
+            }
+            return header[0] == 0x50 && header[1] == 0x4B && header[2] == 0x03 && header[3] == 0x04;
+        }
+
+        /// <summary>
+        /// Extracts the first entry of the zip archive whose extension is <paramref name="extension"/>
+        /// (without the dot) into a new temporary folder and returns the extracted file's path; null,
+        /// with the reason in <paramref name="error"/>, when there is no such entry or the archive
+        /// cannot be read.
+        /// </summary>
+        public static string unzip_by_extension(string archive, string extension, ref string error)
+        {
+            try
+            {
+                using (System.IO.Compression.ZipArchive zip = System.IO.Compression.ZipFile.OpenRead(archive))
+                {
+                    foreach (System.IO.Compression.ZipArchiveEntry entry in zip.Entries)
+                    {
+                        if (!string.Equals(Path.GetExtension(entry.Name), "." + extension, System.StringComparison.OrdinalIgnoreCase))
+                            continue;
+                        string folder = Path.Combine(Path.GetTempPath(), "rfc-unzip-" + System.Guid.NewGuid().ToString("N"));
+                        Directory.CreateDirectory(folder);
+                        string target = Path.Combine(folder, entry.Name);
+                        using (Stream source = entry.Open())
+                        using (FileStream destination = File.Create(target))
+                            source.CopyTo(destination);
+                        return target;
+                    }
+                }
+                error = $"The archive has no .{extension} file.";
+                return null;
+            }
+            catch (System.Exception e) when (e is IOException || e is InvalidDataException || e is System.UnauthorizedAccessException)
+            {
+                error = e.Message;
+                return null;
+            }
+        }
+
         private static ulong[] BuildCrc64Table()
         {
             var table = new ulong[256];

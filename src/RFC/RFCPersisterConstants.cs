@@ -5,5 +5,10 @@ namespace RFC
     /// </summary>
     public class RFCPersisterConstants
     {
+        /// <summary>
+        /// The major and minor version of the CAD geometry library whose entity format the geometry
+        /// tables hold, recorded in each project file's versions table.
+        /// </summary>
+        public const double eyeshot_version_major_and_minor = 12.0;
     }
 }

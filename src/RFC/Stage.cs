@@ -8,7 +8,7 @@ namespace RFC
     /// One stage of a staged analysis. Stages are compared by reference and ordered by their place in
     /// the project's stage list.
     /// </summary>
-    public abstract partial class Stage
+    public abstract partial class Stage : IXMLConvertible
     {
         /// <summary>
         /// Stands before the first stage and after the last one, where stage arithmetic runs out.
@@ -61,6 +61,22 @@ namespace RFC
 
         public static bool operator >=(Stage a, Stage b) => order(a) >= order(b);
 
+        /// <summary>
+        /// Writes the stage's name, time, UID and the values of its own kind.
+        /// </summary>
+        public virtual XObjectElement toXML(XObjectElement xStage, XDocumentWithMetadata xDoc)
+        {
+            return XMLValues.WriteMembers(this, xStage, xDoc);
+        }
+
+        /// <summary>
+        /// Reads what <see cref="toXML"/> wrote.
+        /// </summary>
+        public virtual void fromXML(XObjectElement xStage, XDocumentWithMetadata xDoc)
+        {
+            XMLValues.ReadMembers(this, xStage, xDoc, Owner);
+        }
+
         private sealed class Sentinel : Stage
         {
             public Sentinel(string name) : base(name) { }
@@ -111,7 +127,9 @@ namespace RFC
             };
         }
 
-        public ObservableCollection<Stage> Stages { get; } = new ObservableCollection<Stage>();
+        public ObservableList<Stage> Stages { get; } = new ObservableList<Stage>();
+
+        ObservableCollection<Stage> IStagedProject.Stages => Stages;
 
         public event NotifyCollectionChangedEventHandler PreviewStageCollectionChange;
 
@@ -183,5 +201,30 @@ namespace RFC
     /// </summary>
     public abstract class Project
     {
+        /// <summary>
+        /// The user's named groups of model nodes.
+        /// </summary>
+        public System.Collections.ObjectModel.ObservableCollection<GroupModel> Groups { get; } = new System.Collections.ObjectModel.ObservableCollection<GroupModel>();
+    }
+
+    /// <summary>
+    /// A user's named group of model nodes (by node UID).
+    /// </summary>
+    public class GroupModel
+    {
+        /// <summary>
+        /// The group's unique id.
+        /// </summary>
+        public string UID { get; set; } = System.Guid.NewGuid().ToString();
+
+        /// <summary>
+        /// The group's name.
+        /// </summary>
+        public string Name { get; set; } = "";
+
+        /// <summary>
+        /// The UIDs of the group's nodes.
+        /// </summary>
+        public System.Collections.Generic.List<string> MemberUIDs { get; } = new System.Collections.Generic.List<string>();
     }
 }

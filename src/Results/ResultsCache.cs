@@ -25,6 +25,33 @@ namespace RS3
         }
 
         /// <summary>
+        /// False once the result files on disk no longer belong to the project's compute file (a new
+        /// compute file was written); they are then not to be read.
+        /// </summary>
+        public bool ResultsFilesValid { get; private set; } = true;
+
+        /// <summary>
+        /// Drops every result read so far: fresh metadata for each material and no user data.
+        /// </summary>
+        public void clearResults()
+        {
+            SolidsResultsMetaData = new ResultsSolidsMetaData(this);
+            BoltsResultsMetaData = new ResultsBoltsMetaData(this);
+            BeamsForepolesPilesResultsMetaData = new ResultsBeamsForepolesPilesMetaData(this);
+            LinersResultsMetaData = new ResultsLinersMetaData(this);
+            JointsResultsMetaData = new ResultsJointsMetaData(this);
+            UserData.Clear();
+        }
+
+        /// <summary>
+        /// Marks the result files on disk as not belonging to the current compute file.
+        /// </summary>
+        public void invalidate_results_files()
+        {
+            ResultsFilesValid = false;
+        }
+
+        /// <summary>
         /// The project whose results these are.
         /// </summary>
         public RS3Project Project { get; private set; }

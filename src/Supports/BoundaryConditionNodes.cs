@@ -92,6 +92,16 @@ namespace RS3
     /// </summary>
     public class DynamicBCData : PropertyData
     {
+        /// <summary>
+        /// The label of the kind in project files.
+        /// </summary>
+        public override string FileLabel => "Dynamic BC Property";
+
+        /// <summary>
+        /// The kind, as the import of properties tells it.
+        /// </summary>
+        public override string PropertyType => "DynamicBCData";
+
         public DynamicBCData(RS3Project project)
         {
             Project = project;
@@ -162,6 +172,16 @@ namespace RS3
     /// </summary>
     public class DynamicLoadData : PropertyData
     {
+        /// <summary>
+        /// The label of the kind in project files.
+        /// </summary>
+        public override string FileLabel => "Dynamic Load Property";
+
+        /// <summary>
+        /// The kind, as the import of properties tells it.
+        /// </summary>
+        public override string PropertyType => "DynamicLoadData";
+
         public DynamicLoadData(RS3Project project)
         {
             Project = project;
@@ -355,6 +375,16 @@ namespace RS3
     /// </summary>
     public class WickDrainAppProperties : PropertyData
     {
+        /// <summary>
+        /// The label of the kind in project files.
+        /// </summary>
+        public override string FileLabel => "Wick Drain Property";
+
+        /// <summary>
+        /// The kind, as the import of properties tells it.
+        /// </summary>
+        public override string PropertyType => "WickDrain";
+
         public WickDrainAppProperties(RS3Project project)
         {
             Project = project;

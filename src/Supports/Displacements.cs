@@ -11,6 +11,16 @@ namespace RS3
     /// </summary>
     public class DisplacementData : PropertyData
     {
+        /// <summary>
+        /// The label of the kind in project files.
+        /// </summary>
+        public override string FileLabel => "Displacement Property";
+
+        /// <summary>
+        /// The kind, as the import of properties tells it.
+        /// </summary>
+        public override string PropertyType => "DisplacementData";
+
         public DisplacementData(RS3Project project)
         {
             Project = project;

@@ -60,6 +60,23 @@ namespace RS3
     /// </summary>
     public class RS3BoltData : PropertyData
     {
+        /// <summary>
+        /// The label of the kind in project files.
+        /// </summary>
+        public override string FileLabel => "Bolt Property";
+
+        /// <summary>
+        /// The kind, as the import of properties tells it.
+        /// </summary>
+        public override string PropertyType => "Bolt";
+
+        private readonly RS3Project _project;
+
+        public RS3BoltData(RS3Project project)
+        {
+            _project = project;
+        }
+
         private readonly Dictionary<BoltType, object> _boltTypes = new Dictionary<BoltType, object>
         {
             { BoltType.END_ANCHORED, new EndAnchoredBolt() },
@@ -86,6 +103,44 @@ namespace RS3
         public object GetBoltByType(BoltType type)
         {
             return _boltTypes.TryGetValue(type, out object props) ? props : null;
+        }
+
+        /// <summary>
+        /// Every kind of bolt back to its default values.
+        /// </summary>
+        public void restoreDefaults(Units units)
+        {
+            _boltTypes[BoltType.END_ANCHORED] = new EndAnchoredBolt();
+            _boltTypes[BoltType.FULLY_BONDED] = new FullyBondedBolt();
+            _boltTypes[BoltType.CABLE_BOLT_PLAIN] = new PlainStrandCableBolt();
+            _boltTypes[BoltType.SWELLEX] = new SwellexBolt();
+            _boltTypes[BoltType.CABLE_BOLT_RESIN_GROUT] = new TieBackBolt();
+        }
+
+        /// <summary>
+        /// Writes the bolt's own values and those of every kind of bolt.
+        /// </summary>
+        public override XObjectElement toXML(XObjectElement xProperty, XDocumentWithMetadata xDoc)
+        {
+            base.toXML(xProperty, xDoc);
+            var xTypes = new XObjectElement("BoltTypes", typeof(Dictionary<BoltType, object>));
+            foreach (var kv in _boltTypes)
+                xTypes.Add(XMLValues.WriteMembers(kv.Value, new XObjectElement(kv.Key.ToString(), kv.Value.GetType()), xDoc));
+            xProperty.Add(xTypes);
+            return xProperty;
+        }
+
+        /// <summary>
+        /// Reads what <see cref="toXML"/> wrote.
+        /// </summary>
+        public override void fromXML(XObjectElement xProperty, XDocumentWithMetadata xDoc)
+        {
+            base.fromXML(xProperty, xDoc);
+            XObjectElement xTypes = xProperty.ObjectElement("BoltTypes");
+            if (xTypes == null)
+                return;
+            foreach (var kv in _boltTypes)
+                XMLValues.ReadMembers(kv.Value, xTypes.ObjectElement(kv.Key.ToString()), xDoc, _project);
         }
     }
 
@@ -181,6 +236,16 @@ namespace RS3
     /// </summary>
     public class PFPData : PropertyData
     {
+        /// <summary>
+        /// The label of the kind in project files.
+        /// </summary>
+        public override string FileLabel => "Pile and Forepole Property";
+
+        /// <summary>
+        /// The kind, as the import of properties tells it.
+        /// </summary>
+        public override string PropertyType => "Pile";
+
         private readonly IStagedProject _project;
         private readonly ModelValues _values = new ModelValues(
             new ModelParameter("NormalStiffness", 100000, Unit.UnitType.pressure),

@@ -140,11 +140,30 @@ namespace RFC
         public bool load_leaf_nodes_when_changed { get; set; } = true;
 
         /// <summary>
+        /// Frees geometry held only while a project is saved or loaded. Every node here keeps its
+        /// entities in memory for as long as it is in the graph (none is loaded on demand from the
+        /// project file), so no other geometry is held and nothing is freed.
+        /// </summary>
+        public void release_nonpersistent_geometry_in_memory()
+        {
+        }
+
+        /// <summary>
         /// The offset of the model from the global origin.
         /// </summary>
         public Vector3D GlobalOffset { get; set; } = new Vector3D(0, 0, 0);
 
         public abstract BoreholeContainer borehole_container { get; }
+
+        /// <summary>
+        /// The water surface of the boreholes' water levels (one of the library's water surfaces).
+        /// </summary>
+        public WaterSurfaceData borehole_water_settings { get; set; }
+
+        /// <summary>
+        /// The discharge section of the model (one of the library's discharge sections).
+        /// </summary>
+        public DischargeSectionData discharge_property { get; set; }
 
         public IEnumerable<GeometryNode> GeometryNodeEnumerator => Nodes.OfType<GeometryNode>();
 
@@ -367,6 +386,35 @@ namespace RFC
                 parent.Children.Remove(on);
             RemoveWithDescendants(on, nodeIndexInList);
             return true;
+        }
+
+        /// <summary>
+        /// Removes a geometry node and everything below it, and takes it off its parents. The removed
+        /// nodes and their places in the node list are recorded for undo.
+        /// </summary>
+        public virtual bool removeSubTreeFromGraph(GeometryNode gn, ListChanges<CAD3DNode> nodeIndexInList = null)
+        {
+            if (gn == null || !Nodes.Contains(gn))
+                return false;
+            foreach (CAD3DNode parent in gn.Parents.ToList())
+                parent.Children.Remove(gn);
+            RemoveWithDescendants(gn, nodeIndexInList);
+            return true;
+        }
+
+        private readonly List<PrimitiveGeomNode> _surfaceImprints = new List<PrimitiveGeomNode>();
+
+        /// <summary>
+        /// The primitives kept as surfaces to imprint on the model's volumes.
+        /// </summary>
+        public IReadOnlyList<PrimitiveGeomNode> SurfaceImprints => _surfaceImprints;
+
+        /// <summary>
+        /// Takes the primitive off the surfaces to imprint (nothing if it is not one).
+        /// </summary>
+        public void removeSurfaceImprintWritable(PrimitiveGeomNode node)
+        {
+            _surfaceImprints.Remove(node);
         }
 
         /// <summary>
@@ -754,6 +802,39 @@ namespace RFC
     public class GeometryDisplayControl
     {
         private readonly HashSet<CAD3DNode> _shown = new HashSet<CAD3DNode>();
+
+        /// <summary>
+        /// The user's selection groups: each name with the UIDs of the nodes it selects, in order.
+        /// </summary>
+        public Dictionary<string, List<string>> SelectionGroups { get; } = new Dictionary<string, List<string>>();
+
+        /// <summary>
+        /// Writes the selection groups into the archive entry <paramref name="key"/> (as XML).
+        /// </summary>
+        public void save_in_archive(string key, RFC.IO.Archiver archive)
+        {
+            var xml = new System.Xml.Linq.XElement("SelectionGroups",
+                SelectionGroups.Select(g => new System.Xml.Linq.XElement("Group", new System.Xml.Linq.XAttribute("name", g.Key),
+                    g.Value.Select(uid => new System.Xml.Linq.XElement("Node", new System.Xml.Linq.XAttribute("uid", uid))))));
+            using (System.IO.Stream stream = archive.serialize_overwrite(key))
+                xml.Save(stream);
+        }
+
+        /// <summary>
+        /// Reads the selection groups from the archive entry <paramref name="key"/>; with no such
+        /// entry the groups are left empty.
+        /// </summary>
+        public void load_from_archive(Project project, string key, RFC.IO.Archiver archive)
+        {
+            SelectionGroups.Clear();
+            using (System.IO.Stream stream = archive.deserialize(key))
+            {
+                if (stream == null)
+                    return;
+                foreach (var group in System.Xml.Linq.XElement.Load(stream).Elements("Group"))
+                    SelectionGroups[(string)group.Attribute("name")] = group.Elements("Node").Select(n => (string)n.Attribute("uid")).ToList();
+            }
+        }
 
         public IReadOnlyCollection<CAD3DNode> Shown => _shown;
 

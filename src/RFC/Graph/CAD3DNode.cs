@@ -9,9 +9,9 @@ namespace RFC
     public abstract class CADNode : PropertyChangedRaiser
     {
         /// <summary>
-        /// The node's identity, kept in project files.
+        /// The node's identity, kept in project files (and set again when they are read).
         /// </summary>
-        public string UID { get; protected set; }
+        public string UID { get; protected internal set; }
     }
 
     /// <summary>

@@ -126,14 +126,158 @@ namespace RFC
             return null;
         }
 
-        public SerialHierarchicalObjectElement toSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
+        /// <summary>
+        /// Gives the stage the jointed elements and the splitting (null for none).
+        /// </summary>
+        internal void SetStageJoints(Stage s, Dictionary<int, List<int>> jointed_elements, SolidJointer solid_jointer)
         {
-            throw new NotImplementedException("Project files");
+            _jointed_elements[s] = jointed_elements;
+            if (solid_jointer != null)
+                _stage_to_solid_jointer[s] = solid_jointer;
         }
 
+        /// <summary>
+        /// Writes, for each stage (by its place in the project's order), the jointed elements
+        /// (element index, node indices), then for each stage its splitting (see
+        /// <see cref="MeshSerialization.WriteSolidJointNodes"/>).
+        /// </summary>
+        public SerialHierarchicalObjectElement toSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
+        {
+            IStagedProject project = _mesh?.StagedProject;
+            shObject.Write(_jointed_elements.Count);
+            foreach (var stage in _jointed_elements)
+            {
+                shObject.Write(project.getIndex(stage.Key));
+                MeshSerialization.WriteElements(shObject.Write, stage.Value);
+            }
+            shObject.Write(_stage_to_solid_jointer.Count);
+            foreach (var stage in _stage_to_solid_jointer)
+            {
+                shObject.Write(project.getIndex(stage.Key));
+                MeshSerialization.WriteSolidJointNodes(shObject.Write, stage.Value.NID2SolidJointNodes);
+            }
+            return shObject;
+        }
+
+        /// <summary>
+        /// Reads the jointing in the layout of <see cref="toSerialObject"/>, replacing the one held.
+        /// </summary>
         public void fromSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
         {
-            throw new NotImplementedException("Project files");
+            IStagedProject project = _mesh?.StagedProject;
+            _jointed_elements.Clear();
+            _stage_to_solid_jointer.Clear();
+            CoupledSolidJointNodes.Clear();
+            int count = shObject.ReadInt32();
+            for (int i = 0; i < count; i++)
+            {
+                Stage s = project.Stages[shObject.ReadInt32()];
+                _jointed_elements[s] = MeshSerialization.ReadElements(shObject.ReadInt32);
+            }
+            count = shObject.ReadInt32();
+            for (int i = 0; i < count; i++)
+            {
+                Stage s = project.Stages[shObject.ReadInt32()];
+                _stage_to_solid_jointer[s] = new SolidJointer(MeshSerialization.ReadSolidJointNodes(shObject.ReadInt32));
+            }
+        }
+    }
+
+    /// <summary>
+    /// The layouts that the mesh's binary data shares between its parts and between the project
+    /// file's document and the old files read with a <see cref="System.IO.BinaryReader"/>.
+    /// </summary>
+    internal static class MeshSerialization
+    {
+        /// <summary>
+        /// The element count, then each element's index, node count and node indices.
+        /// </summary>
+        internal static void WriteElements(Action<int> write, IReadOnlyDictionary<int, List<int>> elements)
+        {
+            write(elements.Count);
+            foreach (var element in elements)
+            {
+                write(element.Key);
+                WriteInts(write, element.Value);
+            }
+        }
+
+        /// <summary>
+        /// Reads the layout of <see cref="WriteElements"/>.
+        /// </summary>
+        internal static Dictionary<int, List<int>> ReadElements(Func<int> read)
+        {
+            int count = read();
+            var elements = new Dictionary<int, List<int>>(count);
+            for (int i = 0; i < count; i++)
+            {
+                int eID = read();
+                elements[eID] = ReadInts(read);
+            }
+            return elements;
+        }
+
+        /// <summary>
+        /// The split node count, then each node's index, copy count, and each copy's node and its
+        /// elements (count, indices).
+        /// </summary>
+        internal static void WriteSolidJointNodes(Action<int> write, IReadOnlyDictionary<int, List<SolidJointNode>> nodes)
+        {
+            write(nodes.Count);
+            foreach (var node in nodes)
+            {
+                write(node.Key);
+                write(node.Value.Count);
+                foreach (SolidJointNode copy in node.Value)
+                {
+                    write(copy.NID);
+                    WriteInts(write, copy.EIDs);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Reads the layout of <see cref="WriteSolidJointNodes"/>.
+        /// </summary>
+        internal static Dictionary<int, List<SolidJointNode>> ReadSolidJointNodes(Func<int> read)
+        {
+            int count = read();
+            var nodes = new Dictionary<int, List<SolidJointNode>>(count);
+            for (int i = 0; i < count; i++)
+            {
+                int nID = read();
+                int copies = read();
+                var list = new List<SolidJointNode>(copies);
+                for (int c = 0; c < copies; c++)
+                {
+                    int copy_nID = read();
+                    list.Add(new SolidJointNode(copy_nID, ReadInts(read)));
+                }
+                nodes[nID] = list;
+            }
+            return nodes;
+        }
+
+        /// <summary>
+        /// The count, then the integers.
+        /// </summary>
+        internal static void WriteInts(Action<int> write, IReadOnlyCollection<int> values)
+        {
+            write(values.Count);
+            foreach (int v in values)
+                write(v);
+        }
+
+        /// <summary>
+        /// Reads the layout of <see cref="WriteInts"/>.
+        /// </summary>
+        internal static List<int> ReadInts(Func<int> read)
+        {
+            int count = read();
+            var values = new List<int>(count);
+            for (int i = 0; i < count; i++)
+                values.Add(read());
+            return values;
         }
     }
 
@@ -156,17 +300,38 @@ namespace RFC
             _node_count = nodeCount;
         }
 
+        /// <summary>
+        /// The node indices of the elements that the joints split, by element index.
+        /// </summary>
+        internal Dictionary<int, List<int>> JointedElements { get; private set; } = new Dictionary<int, List<int>>();
+
+        /// <summary>
+        /// The copies of each split node, by node.
+        /// </summary>
+        internal Dictionary<int, List<SolidJointNode>> SolidJointNodes { get; private set; } = new Dictionary<int, List<SolidJointNode>>();
+
+        /// <summary>
+        /// Reads the old jointing: the jointed elements and the split nodes
+        /// (the layouts of <see cref="MeshSerialization.WriteElements"/> and
+        /// <see cref="MeshSerialization.WriteSolidJointNodes"/>).
+        /// </summary>
         public void fromSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
         {
-            throw new NotImplementedException("Project files");
+            read(shObject.ReadInt32);
         }
 
         /// <summary>
-        /// Reads the data from an old project file's binary stream.
+        /// Reads the data from an old project file's binary stream (the layout of the document's).
         /// </summary>
         public void fromSerialObject(System.IO.BinaryReader reader, double version, Dictionary<string, object> idToObjectMap)
         {
-            throw new NotImplementedException("Project files");
+            read(reader.ReadInt32);
+        }
+
+        private void read(Func<int> readInt)
+        {
+            JointedElements = MeshSerialization.ReadElements(readInt);
+            SolidJointNodes = MeshSerialization.ReadSolidJointNodes(readInt);
         }
     }
 
@@ -180,7 +345,12 @@ namespace RFC
         /// </summary>
         public static void ConvertFromSolidElementJointer(StagedSolidJointer jointer, IStagedProject staged_proj, SolidElementJointer old)
         {
-            throw new NotImplementedException("Project files");
+            foreach (Stage s in staged_proj.Stages)
+            {
+                var elements = old.JointedElements.ToDictionary(e => e.Key, e => e.Value.ToList());
+                var nodes = old.SolidJointNodes.ToDictionary(n => n.Key, n => n.Value.ToList());
+                jointer.SetStageJoints(s, elements, nodes.Count > 0 ? new SolidJointer(nodes) : null);
+            }
         }
     }
 
@@ -368,22 +538,59 @@ namespace RFC
 
         #endregion
 
+        /// <summary>
+        /// Writes the log, whether the supports may joint the mesh, whether their elements must be
+        /// made again, then the number of liners, bolts, piles and forepoles, beams and liner
+        /// interface nodes that have elements.
+        /// </summary>
         public SerialHierarchicalObjectElement toSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
         {
-            throw new NotImplementedException("Project files");
-        }
-
-        public void fromSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
-        {
-            throw new NotImplementedException("Project files");
+            shObject.Write(Log ?? "");
+            shObject.Write(AllowJointingMesh);
+            shObject.Write(RegenSupportElements);
+            shObject.Write(_liner_elements.Count);
+            shObject.Write(_bolt_elements.Count);
+            shObject.Write(_pfp_elements.Count);
+            shObject.Write(_beam_elements.Count);
+            shObject.Write(_interface_nodes.Count);
+            if (_liner_elements.Count + _bolt_elements.Count + _pfp_elements.Count + _beam_elements.Count + _interface_nodes.Count > 0)
+                throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            return shObject;
         }
 
         /// <summary>
-        /// Reads the data from an old project file's binary stream.
+        /// Reads the data in the layout of <see cref="toSerialObject"/>.
+        /// </summary>
+        public void fromSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
+        {
+            read(shObject.ReadString, shObject.ReadBoolean, shObject.ReadInt32);
+        }
+
+        /// <summary>
+        /// Reads the data from an old project file's binary stream (the layout of
+        /// <see cref="toSerialObject"/>).
         /// </summary>
         public void fromSerialObject(System.IO.BinaryReader reader, double version, Dictionary<string, object> idToObjectMap)
         {
-            throw new NotImplementedException("Project files");
+            read(reader.ReadString, reader.ReadBoolean, reader.ReadInt32);
+        }
+
+        private void read(Func<string> readString, Func<bool> readBool, Func<int> readInt)
+        {
+            Log = readString();
+            AllowJointingMesh = readBool();
+            RegenSupportElements = readBool();
+            _liner_elements.Clear();
+            _bolt_elements.Clear();
+            _pfp_elements.Clear();
+            _beam_elements.Clear();
+            _interface_nodes.Clear();
+            _interface_node_uses.Clear();
+            int supports = 0;
+            for (int i = 0; i < 5; i++)
+                supports += readInt();
+            if (supports > 0)
+                throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
         }
     }
 
@@ -473,14 +680,87 @@ namespace RFC
                 _active.Add(je);
         }
 
+        /// <summary>
+        /// Writes the joint elements (each one's unique ID, ID, unjointed nodes, joint nodes, nodes,
+        /// and node IDs by stage), then by stage the new and the removed ones, then the active ones
+        /// (by their place in the written list). Stages are written by their place in the order.
+        /// </summary>
         public SerialHierarchicalObjectElement toSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
         {
-            throw new NotImplementedException("Project files");
+            var all = _stage_to_new.Values.SelectMany(jes => jes).Concat(_stage_to_removed.Values.SelectMany(jes => jes)).Concat(_active).Distinct().ToList();
+            var index = new Dictionary<JointElement, int>();
+            for (int i = 0; i < all.Count; i++)
+                index[all[i]] = i;
+
+            shObject.Write(all.Count);
+            foreach (JointElement je in all)
+            {
+                shObject.Write(je.uID ?? "");
+                shObject.Write(je.eID);
+                MeshSerialization.WriteInts(shObject.Write, je.Unjointed);
+                MeshSerialization.WriteInts(shObject.Write, je.jIDs.ToList());
+                MeshSerialization.WriteInts(shObject.Write, je.nIDs.ToList());
+                shObject.Write(je.StageToNIDs.Count);
+                foreach (var stage in je.StageToNIDs)
+                {
+                    shObject.Write(_staged_project.getIndex(stage.Key));
+                    MeshSerialization.WriteInts(shObject.Write, stage.Value);
+                }
+            }
+            foreach (var stages in new[] { _stage_to_new.ToDictionary(kv => kv.Key, kv => kv.Value.ToList()), _stage_to_removed })
+            {
+                shObject.Write(stages.Count);
+                foreach (var stage in stages)
+                {
+                    shObject.Write(_staged_project.getIndex(stage.Key));
+                    MeshSerialization.WriteInts(shObject.Write, stage.Value.Select(je => index[je]).ToList());
+                }
+            }
+            MeshSerialization.WriteInts(shObject.Write, _active.Select(je => index[je]).ToList());
+            return shObject;
         }
 
+        /// <summary>
+        /// Reads the joint elements in the layout of <see cref="toSerialObject"/>, replacing the
+        /// ones held.
+        /// </summary>
         public void fromSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
         {
-            throw new NotImplementedException("Project files");
+            _stage_to_new.Clear();
+            _stage_to_removed.Clear();
+            _active.Clear();
+
+            int count = shObject.ReadInt32();
+            var all = new List<JointElement>(count);
+            for (int i = 0; i < count; i++)
+            {
+                string uID = shObject.ReadString();
+                int eID = shObject.ReadInt32();
+                List<int> unjointed = MeshSerialization.ReadInts(shObject.ReadInt32);
+                List<int> jIDs = MeshSerialization.ReadInts(shObject.ReadInt32);
+                List<int> nIDs = MeshSerialization.ReadInts(shObject.ReadInt32);
+                var je = new JointElement(uID, unjointed, jIDs, nIDs) { eID = eID };
+                int stages = shObject.ReadInt32();
+                for (int s = 0; s < stages; s++)
+                {
+                    Stage stage = _staged_project.Stages[shObject.ReadInt32()];
+                    je.StageToNIDs[stage] = MeshSerialization.ReadInts(shObject.ReadInt32);
+                }
+                all.Add(je);
+            }
+            count = shObject.ReadInt32();
+            for (int i = 0; i < count; i++)
+            {
+                Stage stage = _staged_project.Stages[shObject.ReadInt32()];
+                _stage_to_new[stage] = MeshSerialization.ReadInts(shObject.ReadInt32).Select(j => all[j]).ToList();
+            }
+            count = shObject.ReadInt32();
+            for (int i = 0; i < count; i++)
+            {
+                Stage stage = _staged_project.Stages[shObject.ReadInt32()];
+                _stage_to_removed[stage] = MeshSerialization.ReadInts(shObject.ReadInt32).Select(j => all[j]).ToList();
+            }
+            _active.AddRange(MeshSerialization.ReadInts(shObject.ReadInt32).Select(j => all[j]));
         }
     }
 }

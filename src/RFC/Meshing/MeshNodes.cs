@@ -38,9 +38,43 @@ namespace RFC
         {
             SetOnlyApplicableRole();
             RS3.MeshGeometryNode meshNode = parent?.Parents.OfType<RS3.MeshGeometryNode>().FirstOrDefault();
-            Msh = meshNode?.Msh ?? throw new InvalidOperationException("There is no mesh to measure.");
+            if (meshNode?.Msh == null)
+                throw new InvalidOperationException("There is no mesh to measure.");
+            measure(meshNode);
+        }
+
+        /// <summary>
+        /// The node as a project file gives it, read before its mesh: the elements are measured
+        /// as soon as the mesh node under the operation has its mesh.
+        /// </summary>
+        internal MeshQualityGeometryNode(string uid, string name, OperationNode parent, CAD3DGraph graph)
+            : base(uid, name, null, null, parent, graph, false, false, null, null)
+        {
+            RS3.MeshGeometryNode meshNode = parent?.Parents.OfType<RS3.MeshGeometryNode>().FirstOrDefault();
+            if (meshNode?.Msh != null)
+            {
+                measure(meshNode);
+            }
+            else if (meshNode != null)
+            {
+                System.ComponentModel.PropertyChangedEventHandler handler = null;
+                handler = (sender, args) =>
+                {
+                    if (args.PropertyName == "CleanEntity" && meshNode.Msh != null)
+                    {
+                        meshNode.PropertyChanged -= handler;
+                        measure(meshNode);
+                    }
+                };
+                meshNode.PropertyChanged += handler;
+            }
+        }
+
+        private void measure(RS3.MeshGeometryNode meshNode)
+        {
+            Msh = meshNode.Msh;
             setCleanEntity(meshNode.Skin, false, false);
-            Metric = new MeshQualityMetric(name, Msh.Elements.Select(e => MeshQualityMetric.RadiusRatio(Msh.Nodes[e[0]], Msh.Nodes[e[1]], Msh.Nodes[e[2]], Msh.Nodes[e[3]])).ToList());
+            Metric = new MeshQualityMetric(Name, Msh.Elements.Select(e => MeshQualityMetric.RadiusRatio(Msh.Nodes[e[0]], Msh.Nodes[e[1]], Msh.Nodes[e[2]], Msh.Nodes[e[3]])).ToList());
         }
 
         /// <summary>

@@ -1,10 +1,29 @@
+using System.Collections.Generic;
+using devDept.Geometry;
+
 namespace RFC
 {
     /// <summary>
     /// How a model is meshed: the element shape, and whether the mesh mixes element orders.
     /// </summary>
-    public partial class MeshSettings
+    public partial class MeshSettings : IXMLConvertible
     {
+        /// <summary>
+        /// Writes the settings (see <see cref="XMLValues"/>).
+        /// </summary>
+        public XObjectElement toXML(XObjectElement xSettings, XDocumentWithMetadata xDoc)
+        {
+            return XMLValues.WriteMembers(this, xSettings, xDoc);
+        }
+
+        /// <summary>
+        /// Reads the settings <see cref="toXML"/> wrote; a setting the element lacks keeps its value.
+        /// </summary>
+        public void fromXML(XObjectElement xSettings, XDocumentWithMetadata xDoc)
+        {
+            XMLValues.ReadMembers(this, xSettings, xDoc, null);
+        }
+
         /// <summary>
         /// The shapes of finite element.
         /// </summary>
@@ -66,30 +85,52 @@ namespace RFC
         {
         }
 
+        /// <summary>
+        /// The number of options written to a project file; the options class has none yet.
+        /// </summary>
+        private const int OptionCount = 0;
+
+        /// <summary>
+        /// Writes the number of options, then the options (none yet).
+        /// </summary>
         public SerialHierarchicalObjectElement toSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
         {
-            throw new System.NotImplementedException("Project files");
-        }
-
-        public void fromSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
-        {
-            throw new System.NotImplementedException("Project files");
+            shObject.Write(OptionCount);
+            return shObject;
         }
 
         /// <summary>
-        /// Reads the options from an old project file's binary stream.
+        /// Reads the options in the layout of <see cref="toSerialObject"/>.
+        /// </summary>
+        public void fromSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
+        {
+            int count = shObject.ReadInt32();
+            if (count != OptionCount)
+                throw new System.IO.InvalidDataException("Unknown mesh preprocessing options.");
+        }
+
+        /// <summary>
+        /// Reads the options from an old project file's binary stream (the layout of
+        /// <see cref="toSerialObject"/>).
         /// </summary>
         public void fromSerialObject(System.IO.BinaryReader reader, double version, System.Collections.Generic.Dictionary<string, object> idToObjectMap)
         {
-            throw new System.NotImplementedException("Project files");
+            int count = reader.ReadInt32();
+            if (count != OptionCount)
+                throw new System.IO.InvalidDataException("Unknown mesh preprocessing options.");
         }
     }
 
     /// <summary>
     /// How the mesh is refined in a refinement region.
     /// </summary>
-    public partial class MeshRefinementSettings
+    public partial class MeshRefinementSettings : PropertyData
     {
+        /// <summary>
+        /// The label of the kind in project files.
+        /// </summary>
+        public override string FileLabel => "MeshRefinementParameters";
+
         /// <summary>
         /// How the element size changes away from the region.
         /// </summary>
@@ -143,6 +184,36 @@ namespace RFC.IO
     /// </summary>
     public partial class MeshDataStoreForLoading
     {
+        /// <summary>
+        /// The settings the mesh was made with.
+        /// </summary>
+        public MeshSettings mesh_settings { get; set; }
+
+        /// <summary>
+        /// The node positions, by node index.
+        /// </summary>
+        public List<Point3D> nodes { get; } = new List<Point3D>();
+
+        /// <summary>
+        /// Each element's node indices, by element index.
+        /// </summary>
+        public List<List<int>> elements { get; } = new List<List<int>>();
+
+        /// <summary>
+        /// The unique ID of each element's volume ("" for none), by element index.
+        /// </summary>
+        public List<string> element_volume_uids { get; } = new List<string>();
+
+        /// <summary>
+        /// The node indices of each surface face.
+        /// </summary>
+        public List<List<int>> faces { get; } = new List<List<int>>();
+
+        /// <summary>
+        /// The elements next to each surface face, in the order of <see cref="faces"/>.
+        /// </summary>
+        public List<List<int>> face_elements { get; } = new List<List<int>>();
+
         /// <summary>
         /// The mesh's support, joint and discharge data, as a binary stream.
         /// </summary>

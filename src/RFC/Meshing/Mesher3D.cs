@@ -726,35 +726,158 @@ namespace RFC
         #endregion
 
         /// <summary>
-        /// Writes the mesh to a project file's binary stream.
+        /// The tag of the binary document that holds only a mesh's support, joint and discharge
+        /// data: the mesh itself is then kept in the project file's tables (see MeshIO), and
+        /// <see cref="toSerialObject"/> writes only what the meshers add after it.
+        /// </summary>
+        public const string SupportDataTag = "mesh_support";
+
+        /// <summary>
+        /// The project whose stages the mesh's staged data refers to.
+        /// </summary>
+        internal IStagedProject StagedProject => _staged_project;
+
+        /// <summary>
+        /// Writes the mesh to a project file's binary stream: the settings (element type, hybrid),
+        /// the nodes (x, y, z), each element (node count, node indices, volume unique ID or "") and
+        /// each surface face (node count, node indices, element count, element indices). In a
+        /// support-data document (<see cref="SupportDataTag"/>) nothing is written.
         /// </summary>
         public virtual SerialHierarchicalObjectElement toSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
         {
-            throw new NotImplementedException("Project files");
+            if (shDoc?.Tag == SupportDataTag)
+                return shObject;
+
+            shObject.Write((int)(_settings?.ElementType ?? MeshSettings.ElementShape.Tetrahedron));
+            shObject.Write(_settings?.IsHybrid ?? false);
+
+            shObject.Write(_nodes.Count);
+            foreach (Point3D p in _nodes)
+            {
+                shObject.Write(p.X);
+                shObject.Write(p.Y);
+                shObject.Write(p.Z);
+            }
+
+            shObject.Write(_elements.Count);
+            for (int e = 0; e < _elements.Count; e++)
+            {
+                shObject.Write(_elements[e].Count);
+                foreach (int n in _elements[e])
+                    shObject.Write(n);
+                shObject.Write(GetGeometryNodeUID(e) ?? "");
+            }
+
+            shObject.Write(_faceNodeIDs_To_AdjElementIDs.Count);
+            foreach (var face in _faceNodeIDs_To_AdjElementIDs)
+            {
+                shObject.Write(face.Key.Count);
+                foreach (int n in face.Key)
+                    shObject.Write(n);
+                shObject.Write(face.Value.Count);
+                foreach (int e in face.Value)
+                    shObject.Write(e);
+            }
+            return shObject;
         }
 
         /// <summary>
-        /// Reads the mesh from a project file's binary stream.
+        /// Reads the mesh from a project file's binary stream (the layout of
+        /// <see cref="toSerialObject"/>); a support-data document holds no mesh.
         /// </summary>
         public virtual void fromSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
         {
-            throw new NotImplementedException("Project files");
+            if (shDoc?.Tag == SupportDataTag)
+                return;
+            read_mesh(shObject.ReadInt32, shObject.ReadBoolean, shObject.ReadDouble, shObject.ReadString);
         }
 
         /// <summary>
-        /// Reads the mesh from an old project file's binary stream.
+        /// Reads the mesh from an old project file's binary stream, whose mesh has the layout of
+        /// <see cref="toSerialObject"/>.
         /// </summary>
         public virtual void fromSerialObject(System.IO.BinaryReader reader, double version, Dictionary<string, object> idToObjectMap)
         {
-            throw new NotImplementedException("Project files");
+            read_mesh(reader.ReadInt32, reader.ReadBoolean, reader.ReadDouble, reader.ReadString);
         }
 
         /// <summary>
-        /// Reads the mesh from the data queried from a project file's database.
+        /// Reads the mesh in the layout of <see cref="toSerialObject"/>, replacing the mesh held.
+        /// </summary>
+        private void read_mesh(Func<int> readInt, Func<bool> readBool, Func<double> readDouble, Func<string> readString)
+        {
+            _settings = new MeshSettings(_settings ?? new MeshSettings())
+            {
+                ElementType = (MeshSettings.ElementShape)readInt(),
+                IsHybrid = readBool(),
+            };
+
+            _nodes.Clear();
+            _elements.Clear();
+            _eID_to_uID.Clear();
+            _faceNodeIDs_To_AdjElementIDs.Clear();
+            reset_topology();
+
+            int count = readInt();
+            for (int n = 0; n < count; n++)
+            {
+                double x = readDouble(), y = readDouble(), z = readDouble();
+                _nodes.Add(new Point3D(x, y, z));
+            }
+
+            count = readInt();
+            for (int e = 0; e < count; e++)
+            {
+                int size = readInt();
+                var element = new List<int>(size);
+                for (int i = 0; i < size; i++)
+                    element.Add(readInt());
+                _elements.Add(element);
+                string uid = readString();
+                if (uid != "")
+                    _eID_to_uID[e] = uid;
+            }
+
+            count = readInt();
+            for (int f = 0; f < count; f++)
+            {
+                int size = readInt();
+                var face = new List<int>(size);
+                for (int i = 0; i < size; i++)
+                    face.Add(readInt());
+                size = readInt();
+                var adjacent = new List<int>(size);
+                for (int i = 0; i < size; i++)
+                    adjacent.Add(readInt());
+                _faceNodeIDs_To_AdjElementIDs[face] = adjacent;
+            }
+        }
+
+        /// <summary>
+        /// Reads the mesh from the data queried from a project file's database: its settings, nodes,
+        /// elements with their volumes' unique IDs, and surface faces. The support data is the
+        /// meshers' own.
         /// </summary>
         public virtual void from_query_settings(MeshDataStoreForLoading settings)
         {
-            throw new NotImplementedException("Project files");
+            if (settings.mesh_settings != null)
+                _settings = new MeshSettings(settings.mesh_settings);
+
+            _nodes.Clear();
+            _elements.Clear();
+            _eID_to_uID.Clear();
+            _faceNodeIDs_To_AdjElementIDs.Clear();
+            reset_topology();
+
+            _nodes.AddRange(settings.nodes);
+            for (int e = 0; e < settings.elements.Count; e++)
+            {
+                _elements.Add(settings.elements[e].ToList());
+                if (!string.IsNullOrEmpty(settings.element_volume_uids[e]))
+                    _eID_to_uID[e] = settings.element_volume_uids[e];
+            }
+            for (int f = 0; f < settings.faces.Count; f++)
+                _faceNodeIDs_To_AdjElementIDs[settings.faces[f].ToList()] = settings.face_elements[f].ToList();
         }
     }
 

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Text;
 
 namespace RFC
 {
@@ -15,62 +17,135 @@ namespace RFC
 
     /// <summary>
     /// A position in a project file's binary stream: values are written and read back in the same order.
+    /// The values are laid out as <see cref="BinaryWriter"/> writes them (little-endian numbers,
+    /// length-prefixed UTF-8 strings), so a <see cref="BinaryReader"/> reads them too.
     /// </summary>
     public partial class SerialHierarchicalObjectElement
     {
+        private readonly BinaryWriter _writer;
+        private readonly BinaryReader _reader;
+
+        /// <summary>
+        /// An element that writes to the stream (left open).
+        /// </summary>
+        internal SerialHierarchicalObjectElement(Stream stream, bool write)
+        {
+            if (write)
+                _writer = new BinaryWriter(stream, Encoding.UTF8, true);
+            else
+                _reader = new BinaryReader(stream, Encoding.UTF8, true);
+        }
+
         public void Write(string value)
         {
-            throw new NotImplementedException("Project files");
+            _writer.Write(value);
         }
 
         public void Write(bool value)
         {
-            throw new NotImplementedException("Project files");
+            _writer.Write(value);
         }
 
         public void Write(int value)
         {
-            throw new NotImplementedException("Project files");
+            _writer.Write(value);
         }
 
         public void Write(double value)
         {
-            throw new NotImplementedException("Project files");
+            _writer.Write(value);
         }
 
         public string ReadString()
         {
-            throw new NotImplementedException("Project files");
+            return _reader.ReadString();
         }
 
         public bool ReadBoolean()
         {
-            throw new NotImplementedException("Project files");
+            return _reader.ReadBoolean();
         }
 
         public int ReadInt32()
         {
-            throw new NotImplementedException("Project files");
+            return _reader.ReadInt32();
         }
 
         public double ReadDouble()
         {
-            throw new NotImplementedException("Project files");
+            return _reader.ReadDouble();
         }
     }
 
     /// <summary>
     /// A project file's binary document, with the version of each part it holds.
+    /// The document is: the signature <see cref="Signature"/>, the header, the number of version
+    /// labels, each label with its number, then the tag of the object and the object's own data
+    /// (all in <see cref="BinaryWriter"/> form).
     /// </summary>
     public partial class SerialHierarchicalDocumentWithMetadata
     {
+        /// <summary>
+        /// The string that opens every document.
+        /// </summary>
+        public const string Signature = "RFC.SerialHierarchicalDocument";
+
+        private readonly Dictionary<string, double> _versions = new Dictionary<string, double>();
+
+        /// <summary>
+        /// The tag of the object the document holds (set by beginSave or beginLoad).
+        /// </summary>
+        public string Tag { get; private set; }
+
+        /// <summary>
+        /// Records the version of a part the document holds; written by beginSave.
+        /// </summary>
+        public void addVersionMetadata(string label, double number)
+        {
+            _versions[label] = number;
+        }
+
+        /// <summary>
+        /// Writes the document's header, its versions and the tag to the stream, and gives the
+        /// element the object then writes its data to.
+        /// </summary>
+        public SerialHierarchicalObjectElement beginSave(Stream stream, string tag, string header)
+        {
+            Tag = tag;
+            var shObject = new SerialHierarchicalObjectElement(stream, true);
+            shObject.Write(Signature);
+            shObject.Write(header ?? "");
+            shObject.Write(_versions.Count);
+            foreach (var version in _versions)
+            {
+                shObject.Write(version.Key);
+                shObject.Write(version.Value);
+            }
+            shObject.Write(tag);
+            return shObject;
+        }
+
         /// <summary>
         /// Opens the document in the stream at the object with the given tag; the header is the
         /// document's own.
         /// </summary>
         public SerialHierarchicalObjectElement beginLoad(Stream stream, string tag, out string header)
         {
-            throw new NotImplementedException("Project files");
+            var shObject = new SerialHierarchicalObjectElement(stream, false);
+            if (shObject.ReadString() != Signature)
+                throw new InvalidDataException("The stream holds no binary document.");
+            header = shObject.ReadString();
+            _versions.Clear();
+            int count = shObject.ReadInt32();
+            for (int i = 0; i < count; i++)
+            {
+                string label = shObject.ReadString();
+                _versions[label] = shObject.ReadDouble();
+            }
+            Tag = shObject.ReadString();
+            if (Tag != tag)
+                throw new InvalidDataException($"The binary document holds \"{Tag}\", not \"{tag}\".");
+            return shObject;
         }
 
         /// <summary>
@@ -78,7 +153,7 @@ namespace RFC
         /// </summary>
         public double getVersionMetadata(string label)
         {
-            throw new NotImplementedException("Project files");
+            return _versions.TryGetValue(label, out double number) ? number : double.NaN;
         }
     }
 }

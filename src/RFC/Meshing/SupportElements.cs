@@ -130,6 +130,11 @@ namespace RFC
         private readonly Dictionary<Stage, List<int>> _stage_to_nids = new Dictionary<Stage, List<int>>();
 
         /// <summary>
+        /// The node IDs written for each stage (see UpdateNodeIDs).
+        /// </summary>
+        internal Dictionary<Stage, List<int>> StageToNIDs => _stage_to_nids;
+
+        /// <summary>
         /// The joint element on the unjointed face, with the nodes of its two faces.
         /// </summary>
         public JointElement(string uID, IEnumerable<int> unjointed, IEnumerable<int> jIDs, IEnumerable<int> nIDs)

@@ -26,6 +26,11 @@ namespace RFC.StageFactors
             set { _values[stage] = value; }
         }
 
+        /// <summary>
+        /// The project whose stages the values are for.
+        /// </summary>
+        protected IStagedProject Project => _project;
+
         protected bool TryGetOwn(Stage stage, out T value)
         {
             return _values.TryGetValue(stage, out value);
@@ -37,6 +42,14 @@ namespace RFC.StageFactors
         protected virtual T Missing(Stage stage)
         {
             return default(T);
+        }
+
+        /// <summary>
+        /// Removes the values of every stage.
+        /// </summary>
+        public void Clear()
+        {
+            _values.Clear();
         }
 
         /// <summary>
@@ -66,7 +79,7 @@ namespace RFC.StageFactors
     /// <summary>
     /// Stage factors: a stage without its own factors gets new ones (all 1), which are then kept.
     /// </summary>
-    public class StageFactorDictionary<T> : BaseStageDictionary<T> where T : new()
+    public class StageFactorDictionary<T> : BaseStageDictionary<T>, IXMLConvertible where T : new()
     {
         public StageFactorDictionary(IStagedProject project) : base(project)
         {
@@ -77,6 +90,45 @@ namespace RFC.StageFactors
             T value = new T();
             this[stage] = value;
             return value;
+        }
+
+        /// <summary>
+        /// Writes the factors of each stage that has its own, in stage order, with the stage's UID.
+        /// </summary>
+        public XObjectElement toXML(XObjectElement xFactors, XDocumentWithMetadata xDoc)
+        {
+            foreach (var kv in OrderedStageValues())
+            {
+                var xStage = new XObjectElement("StageFactors", typeof(T));
+                xStage.Item("Stage", XMLValues.StageToText(kv.Key));
+                if (kv.Value is IXMLConvertible convertible)
+                    convertible.toXML(xStage, xDoc);
+                else
+                    XMLValues.WriteMembers(kv.Value, xStage, xDoc);
+                xFactors.Add(xStage);
+            }
+            return xFactors;
+        }
+
+        /// <summary>
+        /// Reads the factors of the stages written; factors of a stage the project does not have
+        /// are dropped.
+        /// </summary>
+        public void fromXML(XObjectElement xFactors, XDocumentWithMetadata xDoc)
+        {
+            if (xFactors == null)
+                return;
+            foreach (XObjectElement xStage in xFactors.ObjectElements())
+            {
+                Stage stage = XMLValues.StageFromText(xStage.Item("Stage", ""), Project);
+                if (stage == null || !ProjectContainsStage(stage))
+                    continue;
+                T value = this[stage];
+                if (value is IXMLConvertible convertible)
+                    convertible.fromXML(xStage, xDoc);
+                else
+                    XMLValues.ReadMembers(value, xStage, xDoc, Project);
+            }
         }
     }
 }

@@ -10,6 +10,22 @@ namespace RFC
     /// </summary>
     public class BoreholeData : PropertyData
     {
+        /// <summary>
+        /// The water surface the boreholes share (the graph's borehole water settings); it is
+        /// saved with the water surface, not with each borehole.
+        /// </summary>
+        public WaterSurfaceData water_settings { get; set; }
+
+        /// <summary>
+        /// The label of the kind in project files.
+        /// </summary>
+        public override string FileLabel => "Borehole Property";
+
+        /// <summary>
+        /// The kind, as the import of properties tells it.
+        /// </summary>
+        public override string PropertyType => "BoreholeData";
+
     }
 
     /// <summary>
@@ -75,6 +91,11 @@ namespace RFC
         /// The model graph the boreholes are in.
         /// </summary>
         public CAD3DGraph Graph { get; private set; }
+
+        /// <summary>
+        /// The project's settings of boreholes.
+        /// </summary>
+        public BoreholeSettings BoreholeSettings { get; } = new BoreholeSettings();
 
         /// <summary>
         /// The volume the boreholes are applied to, or null.

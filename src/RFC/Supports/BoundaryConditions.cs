@@ -15,6 +15,16 @@ namespace RFC
     public class GWBCData : PropertyData
     {
         /// <summary>
+        /// The label of the kind in project files.
+        /// </summary>
+        public override string FileLabel => "GWBC Property";
+
+        /// <summary>
+        /// The kind, as the import of properties tells it.
+        /// </summary>
+        public override string PropertyType => "GWBCData";
+
+        /// <summary>
         /// A condition of no project (its stage factors are then found by stage alone).
         /// </summary>
         public GWBCData()

@@ -5,8 +5,24 @@ namespace RFC
     /// <summary>
     /// The project's dynamic analysis settings.
     /// </summary>
-    public class DynamicProperties
+    public class DynamicProperties : IXMLConvertible
     {
+        /// <summary>
+        /// Writes the settings (see <see cref="XMLValues"/>).
+        /// </summary>
+        public XObjectElement toXML(XObjectElement xSettings, XDocumentWithMetadata xDoc)
+        {
+            return XMLValues.WriteMembers(this, xSettings, xDoc);
+        }
+
+        /// <summary>
+        /// Reads the settings <see cref="toXML"/> wrote; a setting the element lacks keeps its value.
+        /// </summary>
+        public void fromXML(XObjectElement xSettings, XDocumentWithMetadata xDoc)
+        {
+            XMLValues.ReadMembers(this, xSettings, xDoc, null);
+        }
+
         /// <summary>
         /// How the time step of a dynamic stage is found.
         /// </summary>

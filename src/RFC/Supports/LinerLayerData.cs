@@ -37,6 +37,16 @@ namespace RFC
     /// </summary>
     public class LinerLayerData : PropertyData
     {
+        /// <summary>
+        /// The label of the kind in project files.
+        /// </summary>
+        public override string FileLabel => "Liner Layer Property";
+
+        /// <summary>
+        /// The kind, as the import of properties tells it.
+        /// </summary>
+        public override string PropertyType => "Liner_Layer";
+
         private readonly IStagedProject _project;
         private LinerLayerProperties[] _layers;
 

@@ -23,6 +23,16 @@ namespace RFC
     public class LoadConditions : PropertyData
     {
         /// <summary>
+        /// The label of the kind in project files.
+        /// </summary>
+        public override string FileLabel => "Load Property";
+
+        /// <summary>
+        /// The kind, as the import of properties tells it.
+        /// </summary>
+        public override string PropertyType => "Load";
+
+        /// <summary>
         /// The kinds of load. The files spell some kinds in several ways; each other spelling is an
         /// alias with the same value.
         /// </summary>

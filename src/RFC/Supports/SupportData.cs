@@ -12,6 +12,16 @@ namespace RFC
     /// </summary>
     public class LiningData : PropertyData
     {
+        /// <summary>
+        /// The label of the kind in project files.
+        /// </summary>
+        public override string FileLabel => "Liner Property";
+
+        /// <summary>
+        /// The kind, as the import of properties tells it.
+        /// </summary>
+        public override string PropertyType => "Liner";
+
         private readonly IStagedProject _project;
 
         public LiningData(IStagedProject project)
@@ -28,6 +38,18 @@ namespace RFC
         /// Whether any item of the liner is an interface.
         /// </summary>
         public bool HasInterface => Composition.Any(c => c.Item is InterfaceData);
+
+        /// <summary>
+        /// Reads the liner's values; its items are bound to the liner's project.
+        /// </summary>
+        public override void fromXML(XObjectElement xProperty, XDocumentWithMetadata xDoc)
+        {
+            base.fromXML(xProperty, xDoc);
+            List<CompositeItem> read = Composition.ToList();
+            Composition.Clear();
+            foreach (CompositeItem c in read)
+                Composition.Add(new CompositeItem(_project, c.Item) { InstallationDelay = c.InstallationDelay, RemovalDelay = c.RemovalDelay });
+        }
     }
 
     /// <summary>
@@ -127,6 +149,16 @@ namespace RFC
     /// </summary>
     public class InterfaceData : PropertyData
     {
+        /// <summary>
+        /// The label of the kind in project files.
+        /// </summary>
+        public override string FileLabel => "Interface Property";
+
+        /// <summary>
+        /// The kind, as the import of properties tells it.
+        /// </summary>
+        public override string PropertyType => "Liner_Interface";
+
         private readonly IStagedProject _project;
         private ModelValues _values = NewValues();
 
@@ -433,6 +465,16 @@ namespace RFC
     /// </summary>
     public class BeamData : PropertyData
     {
+        /// <summary>
+        /// The label of the kind in project files.
+        /// </summary>
+        public override string FileLabel => "Beam Property";
+
+        /// <summary>
+        /// The kind, as the import of properties tells it.
+        /// </summary>
+        public override string PropertyType => "Beam";
+
         private readonly IStagedProject _project;
         private ModelValues _values = NewValues();
 
@@ -569,6 +611,16 @@ namespace RFC
     /// </summary>
     public class PWPInterpolationSurfaceData : PropertyData
     {
+        /// <summary>
+        /// The label of the kind in project files.
+        /// </summary>
+        public override string FileLabel => "PWP Interpolation Surface";
+
+        /// <summary>
+        /// The kind, as the import of properties tells it.
+        /// </summary>
+        public override string PropertyType => "PWP Interpolation";
+
     }
 
     /// <summary>
