@@ -639,10 +639,11 @@ namespace RS3
             ID = other.ID;
             StageFactors = new MaterialStageFactorDictionary(_project, this);
             UserDefinedMaterialStageFactors = new StageFactorDictionary<NamedStageFactors>(_project);
-            for (int i = 0; i < otherStages.Count && _project != null && i < _project.Stages.Count; i++)
+            foreach (Stage from in otherStages)
             {
-                Stage from = otherStages[i];
-                Stage to = _project.Stages[i];
+                Stage to = _project?.Stages.FirstOrDefault(s => s.Name == from.Name);
+                if (to == null)
+                    continue;
                 if (other.StageFactors.StageValues.Any(kv => kv.Key == from))
                 {
                     var x = other.StageFactors[from].toXML(new XObjectElement("StageFactors", typeof(MaterialStageFactors)), null);
