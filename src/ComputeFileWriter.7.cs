@@ -5,6 +5,7 @@ using System.IO.Compression;
 using System.Linq;
 using RFC;
 using System.Collections.ObjectModel;
+using RFCInterpolation;
 
 namespace RS3
 {

@@ -5,6 +5,7 @@ using System.Linq;
 using RFC;
 using devDept.Geometry;
 using devDept.Eyeshot.Entities;
+using RFCInterpolation;
 
 namespace RS3
 {

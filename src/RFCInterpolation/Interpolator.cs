@@ -1,7 +1,3 @@
-// The compute file parts name the interpolator both as RFCInterpolation.Interpolator and, under
-// "using RFC;" only, as Interpolator: the alias makes the short name mean the same class.
-global using Interpolator = RFCInterpolation.Interpolator;
-
 using System;
 using System.Collections.Generic;
 using System.Linq;
