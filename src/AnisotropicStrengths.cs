@@ -107,9 +107,9 @@ namespace RS3
         }
 
         /// <summary>
-        /// The UUID of the selected function.
+        /// The UUID of the selected function; empty when none is.
         /// </summary>
-        public string SelectedFunctionID { get; set; }
+        public string SelectedFunctionID { get; set; } = "";
     }
 
     /// <summary>
@@ -164,9 +164,35 @@ namespace RS3
     /// </summary>
     public class JointedMohrCoulombStrength : ParameterStrength
     {
-        public JointedMohrCoulombStrength(MaterialData m) : base(m)
+        public JointedMohrCoulombStrength(MaterialData m) : base(m,
+            new ModelParameter("TensileStrength", 0, Unit.UnitType.pressure),
+            new ModelParameter("TensileStrengthResidual", 0, Unit.UnitType.pressure),
+            new ModelParameter("FrictionAngle", 35, Unit.UnitType.angle),
+            new ModelParameter("FrictionAngleResidual", 35, Unit.UnitType.angle),
+            new ModelParameter("Cohesion", 0.0105, Unit.UnitType.pressure),
+            new ModelParameter("CohesionResidual", 0, Unit.UnitType.pressure),
+            new ModelParameter("DilationAngle", 0, Unit.UnitType.angle))
         {
         }
+
+        /// <summary>
+        /// Whether the base material (between the joints) is plastic.
+        /// </summary>
+        public bool IsPlasticForBase { get; set; }
+
+        public double TensileStrength { get { return Get("TensileStrength"); } set { Set("TensileStrength", value); } }
+
+        public double TensileStrengthResidual { get { return Get("TensileStrengthResidual"); } set { Set("TensileStrengthResidual", value); } }
+
+        public double FrictionAngle { get { return Get("FrictionAngle"); } set { Set("FrictionAngle", value); } }
+
+        public double FrictionAngleResidual { get { return Get("FrictionAngleResidual"); } set { Set("FrictionAngleResidual", value); } }
+
+        public double Cohesion { get { return Get("Cohesion"); } set { Set("Cohesion", value); } }
+
+        public double CohesionResidual { get { return Get("CohesionResidual"); } set { Set("CohesionResidual", value); } }
+
+        public double DilationAngle { get { return Get("DilationAngle"); } set { Set("DilationAngle", value); } }
 
         /// <summary>
         /// The 0-based number of the base material in the solid material list.
@@ -188,9 +214,38 @@ namespace RS3
     /// </summary>
     public class JointedGeneralizedHoekBrownStrength : ParameterStrength
     {
-        public JointedGeneralizedHoekBrownStrength(MaterialData m) : base(m)
+        public JointedGeneralizedHoekBrownStrength(MaterialData m) : base(m,
+            new ModelParameter("IntactCompressiveStrength", 100, Unit.UnitType.pressure),
+            new ModelParameter("MbParameter", 1),
+            new ModelParameter("SParameter", 0.001),
+            new ModelParameter("AParameter", 0.5),
+            new ModelParameter("MbParameterResidual", 1),
+            new ModelParameter("SParameterResidual", 0.001),
+            new ModelParameter("AParameterResidual", 0.5),
+            new ModelParameter("DilationParameter", 0))
         {
         }
+
+        /// <summary>
+        /// Whether the base material (between the joints) is plastic.
+        /// </summary>
+        public bool IsPlasticForBase { get; set; }
+
+        public double IntactCompressiveStrength { get { return Get("IntactCompressiveStrength"); } set { Set("IntactCompressiveStrength", value); } }
+
+        public double MbParameter { get { return Get("MbParameter"); } set { Set("MbParameter", value); } }
+
+        public double SParameter { get { return Get("SParameter"); } set { Set("SParameter", value); } }
+
+        public double AParameter { get { return Get("AParameter"); } set { Set("AParameter", value); } }
+
+        public double MbParameterResidual { get { return Get("MbParameterResidual"); } set { Set("MbParameterResidual", value); } }
+
+        public double SParameterResidual { get { return Get("SParameterResidual"); } set { Set("SParameterResidual", value); } }
+
+        public double AParameterResidual { get { return Get("AParameterResidual"); } set { Set("AParameterResidual", value); } }
+
+        public double DilationParameter { get { return Get("DilationParameter"); } set { Set("DilationParameter", value); } }
 
         /// <summary>
         /// The 0-based number of the base material in the solid material list.

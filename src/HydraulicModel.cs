@@ -12,6 +12,18 @@ namespace RS3
     public abstract class HydraulicModel : PropertyChangedRaiser, IRFCProperty, IXMLConvertible
     {
         /// <summary>
+        /// The built-in models' positions in <see cref="HydraulicData.Models"/> (the order of its
+        /// initialize) and so their <see cref="HydraulicData.ModelType"/>; user-defined models come
+        /// from USER_SN on.
+        /// </summary>
+        public const int BROOKS_COREY = 0;
+        public const int FREDLUND = 1;
+        public const int GARDNER = 2;
+        public const int SIMPLE = 3;
+        public const int VAN_GENUCHTEN = 4;
+        public const int USER_SN = 5;
+
+        /// <summary>
         /// One value of a model: its name (also its property's name), default in base units and kind.
         /// </summary>
         protected class Parameter
@@ -259,7 +271,42 @@ namespace RS3
     /// </summary>
     public class SimpleHydraulicModel : HydraulicModel
     {
-        public SimpleHydraulicModel(MaterialData m) : base(m) { }
+        public SimpleHydraulicModel(MaterialData m) : base(m,
+            new Parameter("AirEntryPressure", 0, Unit.UnitType.pressure))
+        { }
+
+        [DisplayProperty("Air Entry Pressure", "[0,inf)", Unit.UnitType.pressure, "AirEntryPressure")]
+        public double AirEntryPressure { get { return Get("AirEntryPressure"); } set { Set("AirEntryPressure", value); } }
+
+        /// <summary>
+        /// The kind of soil whose characteristic curve the model takes.
+        /// </summary>
+        public SimpleSoilType SoilType { get; set; }
+
+        public override XObjectElement toXML(XObjectElement xModel, XDocumentWithMetadata xDoc)
+        {
+            xModel.Item("SoilType", SoilType);
+            return base.toXML(xModel, xDoc);
+        }
+
+        public override void fromXML(XObjectElement xModel, XDocumentWithMetadata xDoc)
+        {
+            SoilType = xModel.Item("SoilType", SoilType);
+            base.fromXML(xModel, xDoc);
+        }
+    }
+
+    /// <summary>
+    /// The soil kinds of the simple hydraulic model, by their names in files.
+    /// </summary>
+    public enum SimpleSoilType
+    {
+        [System.ComponentModel.Description("Sand")]
+        SAND,
+        [System.ComponentModel.Description("Silt")]
+        SILT,
+        [System.ComponentModel.Description("Clay")]
+        CLAY,
     }
 
     public class VanGenuchtenModel : HydraulicModel
@@ -279,6 +326,23 @@ namespace RS3
 
         [DisplayProperty("m", "VanGnuM")]
         public double VanGnuM { get { return Get("VanGnuM"); } set { Set("VanGnuM", value); } }
+
+        /// <summary>
+        /// Whether m is the user's own value rather than calculated from n.
+        /// </summary>
+        public bool UseCustomM { get; set; }
+
+        public override XObjectElement toXML(XObjectElement xModel, XDocumentWithMetadata xDoc)
+        {
+            xModel.Item("UseCustomM", UseCustomM);
+            return base.toXML(xModel, xDoc);
+        }
+
+        public override void fromXML(XObjectElement xModel, XDocumentWithMetadata xDoc)
+        {
+            UseCustomM = xModel.Item("UseCustomM", UseCustomM);
+            base.fromXML(xModel, xDoc);
+        }
 
         [DisplayProperty("Air Entry Pressure", "[0,inf)", Unit.UnitType.pressure, "AirEntryPressure")]
         public double AirEntryPressure { get { return Get("AirEntryPressure"); } set { Set("AirEntryPressure", value); } }

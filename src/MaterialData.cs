@@ -148,6 +148,21 @@ namespace RS3
     }
 
     /// <summary>
+    /// A material's model values by type: the indexer gives the entry of a type.
+    /// </summary>
+    public class ModelEntries<TType, TModel>
+    {
+        private readonly System.Func<TType, TModel> _get;
+
+        public ModelEntries(System.Func<TType, TModel> get)
+        {
+            _get = get;
+        }
+
+        public TModel this[TType type] => _get(type);
+    }
+
+    /// <summary>
     /// The initial conditions of a material's elements: which initial loads they take and the unit
     /// weight.
     /// </summary>
@@ -312,14 +327,26 @@ namespace RS3
             set
             {
                 _strengthType = value;
-                if (!_strengths.ContainsKey(value))
-                {
-                    MaterialStrength strength = CreateStrength(value);
-                    if (_project is RS3Project p && p.Units != null)
-                        strength.restoreDefaults(p.Units);
-                    _strengths[value] = strength;
-                }
+                GetStrength(value);
             }
+        }
+
+        /// <summary>
+        /// The values of each strength model, by type (made with their defaults the first time one
+        /// is asked for).
+        /// </summary>
+        public ModelEntries<MaterialStrengthType, MaterialStrength> Strengths => new ModelEntries<MaterialStrengthType, MaterialStrength>(GetStrength);
+
+        private MaterialStrength GetStrength(MaterialStrengthType type)
+        {
+            if (!_strengths.TryGetValue(type, out MaterialStrength strength))
+            {
+                strength = CreateStrength(type);
+                if (_project is RS3Project p && p.Units != null)
+                    strength.restoreDefaults(p.Units);
+                _strengths[type] = strength;
+            }
+            return strength;
         }
 
         /// <summary>
@@ -394,14 +421,26 @@ namespace RS3
             set
             {
                 _stiffnessType = value;
-                if (!_stiffnesses.ContainsKey(value))
-                {
-                    MaterialStiffness stiffness = CreateStiffness(value);
-                    if (_project is RS3Project p && p.Units != null)
-                        stiffness.restoreDefaults(p.Units);
-                    _stiffnesses[value] = stiffness;
-                }
+                GetStiffness(value);
             }
+        }
+
+        /// <summary>
+        /// The values of each stiffness model, by type (made with their defaults the first time one
+        /// is asked for).
+        /// </summary>
+        public ModelEntries<MaterialStiffnessType, MaterialStiffness> Stiffnesses => new ModelEntries<MaterialStiffnessType, MaterialStiffness>(GetStiffness);
+
+        private MaterialStiffness GetStiffness(MaterialStiffnessType type)
+        {
+            if (!_stiffnesses.TryGetValue(type, out MaterialStiffness stiffness))
+            {
+                stiffness = CreateStiffness(type);
+                if (_project is RS3Project p && p.Units != null)
+                    stiffness.restoreDefaults(p.Units);
+                _stiffnesses[type] = stiffness;
+            }
+            return stiffness;
         }
 
         /// <summary>

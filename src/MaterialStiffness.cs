@@ -771,6 +771,11 @@ namespace RS3
         }
 
         /// <summary>
+        /// Whether a residual Young's modulus applies after failure.
+        /// </summary>
+        public bool UsesYoungsModulusResidual { get; set; }
+
+        /// <summary>
         /// The stiffness these values belong to, whose formula choice decides <see cref="Formula"/>.
         /// </summary>
         internal NonLinearStiffness Owner { get; set; }

@@ -491,6 +491,74 @@ namespace RS3
         /// Whether the tensile strength is cut off at <see cref="TensionCutoffValue"/>.
         /// </summary>
         public eTensionCutoff TensionCutoff { get; set; }
+
+        /// <summary>
+        /// The GSI values from which mb, s, a and the rock mass modulus are estimated.
+        /// </summary>
+        public GSIParameters GsiParameters { get; set; } = new GSIParameters();
+
+        public override MaterialStrength internal_clone(MaterialData m)
+        {
+            var copy = (GeneralizedHoekBrownStrength)base.internal_clone(m);
+            copy.GsiParameters = GsiParameters.Clone();
+            return copy;
+        }
+    }
+
+    /// <summary>
+    /// How the rock mass modulus is estimated from GSI.
+    /// </summary>
+    public enum ERMMethodType
+    {
+        GENERALIZED_HOEK_DIEDERICHS,
+        SIMPLIFIED_HOEK_DIEDERICHS,
+        HOEK_CARRANZA_TORRES_CORKUM,
+    }
+
+    /// <summary>
+    /// The Geological Strength Index values of a generalized Hoek-Brown material (peak and
+    /// residual), with the intact modulus or modulus ratio for the rock mass modulus.
+    /// </summary>
+    public class GSIParameters
+    {
+        public double GSI { get; set; } = 50;
+
+        public double IntactRockConstantMI { get; set; } = 10;
+
+        public double DisturbanceFactorD { get; set; }
+
+        public double GSIResidual { get; set; } = 50;
+
+        public double IntactRockConstantMIResidual { get; set; } = 10;
+
+        public double DisturbanceFactorDResidual { get; set; }
+
+        /// <summary>
+        /// The intact rock modulus.
+        /// </summary>
+        public double GHD_Ei { get; set; }
+
+        /// <summary>
+        /// The modulus ratio (intact modulus over compressive strength).
+        /// </summary>
+        public double GHD_MR { get; set; } = 400;
+
+        /// <summary>
+        /// Whether the intact modulus, rather than the modulus ratio, is given.
+        /// </summary>
+        public bool GHD_UseEiNotMR { get; set; }
+
+        public ERMMethodType ERMMethod { get; set; }
+
+        /// <summary>
+        /// Whether the rock mass modulus is computed from these values.
+        /// </summary>
+        public bool ComputeRockMassElasticModulus { get; set; }
+
+        public GSIParameters Clone()
+        {
+            return (GSIParameters)MemberwiseClone();
+        }
     }
 
     /// <summary>
@@ -743,9 +811,12 @@ namespace RS3
             new ModelParameter("Cohesion", 0.0105, Unit.UnitType.pressure),
             new ModelParameter("FrictionAngle", 35, Unit.UnitType.angle),
             new ModelParameter("DilationRatio", 0),
-            new ModelParameter("FrictionAngleResidual", 35, Unit.UnitType.angle))
+            new ModelParameter("FrictionAngleResidual", 35, Unit.UnitType.angle),
+            new ModelParameter("CohesionResidual", 0, Unit.UnitType.pressure))
         {
         }
+
+        public double CohesionResidual { get { return Get("CohesionResidual"); } set { Set("CohesionResidual", value); } }
 
         public double Cohesion { get { return Get("Cohesion"); } set { Set("Cohesion", value); } }
 
@@ -1163,6 +1234,7 @@ namespace RS3
             new ModelParameter("A0", 0),
             new ModelParameter("AElastic", 0),
             new ModelParameter("APlastic", 0),
+            new ModelParameter("MaxVolumetricStrainAPlastic", 0),
             new ModelParameter("KSwellNormal", 0),
             new ModelParameter("KSwellTangential", 0),
             new ModelParameter("MaxSwellStressNormal", 0, Unit.UnitType.pressure),
@@ -1177,6 +1249,11 @@ namespace RS3
         public double Cohesion { get { return Get("Cohesion"); } set { Set("Cohesion", value); } }
 
         public double TensileStrength { get { return Get("TensileStrength"); } set { Set("TensileStrength", value); } }
+
+        /// <summary>
+        /// The largest volumetric plastic strain the plastic swelling parameter applies to.
+        /// </summary>
+        public double MaxVolumetricStrainAPlastic { get { return Get("MaxVolumetricStrainAPlastic"); } set { Set("MaxVolumetricStrainAPlastic", value); } }
 
         public double DilationAngle { get { return Get("DilationAngle"); } set { Set("DilationAngle", value); } }
 
@@ -1394,6 +1471,17 @@ namespace RS3
         {
             SPECIFIC_VOLUME_AT_UNIT_PRESSURE_N,
             CRITICAL_STATE_LINE_GAMMA,
+
+            CONSTANT_VALUE = SPECIFIC_VOLUME_AT_UNIT_PRESSURE_N,
+        }
+
+        /// <summary>
+        /// The initial state of consolidation by the name the section export uses: a material given by
+        /// its preconsolidation pressure starts normally consolidated.
+        /// </summary>
+        public static class ConsolidationState
+        {
+            public const InitialStateOfConsolidationType NORMALLY_CONSOLIDATED = InitialStateOfConsolidationType.PRECONSOLIDATION_PRESSURE_PO;
         }
 
         public InitialStateOfConsolidationType InitialStateOfConsolidation { get; set; }

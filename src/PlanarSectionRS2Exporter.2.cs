@@ -237,7 +237,7 @@ namespace RS3
             }
 
 
-            List<VerticalStressPoints> vertical_stress_points = shansep_strength.VerticalStressPoints;
+            List<ShansepVerticalStressPoints> vertical_stress_points = shansep_strength.VerticalStressPoints;
 
             int num_vert_stress_points = vertical_stress_points.Count;
             _fw.Item("numMaterialDependentVerticalStressPts", num_vert_stress_points);
@@ -596,7 +596,7 @@ namespace RS3
                             SHEAR_MODULUS = tie_back_bolt.Modulus;
                             USE_FACE_PLATES = tie_back_bolt.IsAttachedFacePlates;
                             PULL_OUT_FORCE = tie_back_bolt.TensileCapacity;
-                            GROUT_STRESS_OVERRIDE_WITH_PROPERTY = swellex_bolt.TributaryArea;
+                            GROUT_STRESS_OVERRIDE_WITH_PROPERTY = tie_back_bolt.TributaryArea;
                             DIAMETER_OVERRIDE_WITH_PROPERTY = tie_back_bolt.BondShearStiffness;
                             BOREHOLE_OVERRIDE_WITH_PROPERTY = tie_back_bolt.BondStrength;
                             IS_PULL_OUT_FORCE_DEFINED = tie_back_bolt.IsPullOutForce;

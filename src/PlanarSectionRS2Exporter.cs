@@ -375,7 +375,7 @@ namespace RS3
                               + isoStiff.LoadingData.YoungsModulus + " "
                               + G12 + " "
                               + poiss + " "
-                              + "0" + " "
+                              + yp + " "
                               + E1 + " "
                               + E2 + " "
                               + E3 + " "

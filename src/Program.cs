@@ -24,8 +24,9 @@ namespace RS3
             var runner = new CommandRunner(args[0], Console.Out);
             try
             {
-                foreach (string command in args.Skip(1))
-                    runner.Run(command);
+                var tokens = new Queue<string>(args.Skip(1));
+                while (tokens.Count > 0)
+                    runner.Run(tokens.Dequeue(), tokens);
                 return 0;
             }
             catch (Exception e)
@@ -47,6 +48,9 @@ namespace RS3
             ["computefreq"] = r => r.ComputeFrequency(),
             ["open"] = r => r.Open(),
             ["save"] = r => r.Save(),
+            ["section"] = r => r.Section(r.NextArgument("section", "a point x,y,z"), r.NextArgument("section", "a normal x,y,z")),
+            ["dfn"] = r => r.Dfn(),
+            ["results"] = r => r.PrintResults(),
         };
     }
 
@@ -70,8 +74,14 @@ namespace RS3
 
         public RS3Project Project { get; set; }
 
-        public void Run(string command)
+        private Queue<string> _following;
+
+        /// <summary>
+        /// Runs the command; a command with arguments takes them from the front of the following tokens.
+        /// </summary>
+        public void Run(string command, Queue<string> following = null)
         {
+            _following = following;
             if (!Program.Commands.TryGetValue(command, out Action<CommandRunner> action))
                 throw new ArgumentException("unknown command: " + command);
             action(this);
@@ -141,6 +151,73 @@ namespace RS3
         }
 
         /// <summary>
+        /// Applies the project's DFN sets (DFNUtil.GetDefaultDFNSets: the library's sets; with an
+        /// empty library, a new set behind the DFN library's licence step) to the model's volumes:
+        /// each set, clipped to its box, is extended over the volumes and added to the model where it
+        /// lies; prints each set's fractures in the model.
+        /// </summary>
+        public void Dfn()
+        {
+            RS3Project p = Project ?? throw new InvalidOperationException("no project: run new or open first");
+            RS3ModelGraph graph = p.RS3ModelGraph;
+            foreach (DFN3DModel.DFNSetModel set in DFNUtil.GetDefaultDFNSets(p))
+            {
+                var settings = new DFNApplicationSettings { DFN = set };
+                foreach (GeometryNode v in graph.getModelLeaves().Where(RS3ModelGraph.IsGeometryNodeMeshable))
+                    settings.MaterialVolumesID2Name[v.UID] = v.Name;
+                set.DoClipToBoundingBox();
+                settings.LocationSmCoords = set.BoxMin;
+                DFNUtil.GetMaterialAndControlGeometryNodes(p, settings, out var mvols, out var cvols);
+                int before = graph.Nodes.OfType<DFNGeometryNode>().Count();
+                if (DFNUtil.GetExtendedDFNData(set, mvols, cvols, out var data, true))
+                    DFNUtil.GetAddDFNAction(p, settings, data).Do();
+                Output.WriteLine("DFN " + set.Name + ": " + (graph.Nodes.OfType<DFNGeometryNode>().Count() - before) + " fractures");
+            }
+        }
+
+        /// <summary>
+        /// The next token after the command, which the command takes as its argument.
+        /// </summary>
+        public string NextArgument(string command, string what)
+        {
+            if (_following == null || _following.Count == 0)
+                throw new ArgumentException(command + " needs " + what);
+            return _following.Dequeue();
+        }
+
+        /// <summary>
+        /// Writes the planar section through the point with the normal (each "x,y,z") to
+        /// &lt;project&gt;-section.txt beside the project (PlanarSectionRS2Exporter) and prints the
+        /// issues found.
+        /// </summary>
+        public void Section(string point, string normal)
+        {
+            RS3Project p = Project ?? throw new InvalidOperationException("no project: run new or open first");
+            double[] o = ParseVector(point);
+            double[] n = ParseVector(normal);
+            if (n[0] == 0 && n[1] == 0 && n[2] == 0)
+                throw new ArgumentException("the section's normal is zero");
+            var section = new PlanarSectionData(new devDept.Geometry.Point3D(o[0], o[1], o[2]), new devDept.Geometry.Vector3D(n[0], n[1], n[2]));
+            string path = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(FileName)), Path.GetFileNameWithoutExtension(FileName) + "-section.txt");
+            IReadOnlyList<string> issues = new PlanarSectionRS2Exporter(p, section).Export(path);
+            Output.WriteLine("Section file: " + path);
+            foreach (string issue in issues)
+                Output.WriteLine("Issue: " + issue);
+        }
+
+        private static double[] ParseVector(string text)
+        {
+            string[] parts = text.Split(',');
+            var values = new double[3];
+            if (parts.Length != 3)
+                throw new ArgumentException("expected x,y,z but got " + text);
+            for (int i = 0; i < 3; i++)
+                if (!double.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out values[i]))
+                    throw new ArgumentException("expected x,y,z but got " + text);
+            return values;
+        }
+
+        /// <summary>
         /// Saves the project into its file (Persister.SaveProject).
         /// </summary>
         public void Save()
@@ -149,6 +226,44 @@ namespace RS3
             if (!Persister.SaveProject(p, FileName, out string log))
                 throw new InvalidOperationException("could not save " + FileName + (string.IsNullOrEmpty(log) ? "" : ": " + log.Trim()));
             Output.WriteLine("Saved: " + FileName);
+        }
+
+        /// <summary>
+        /// Reads the results of each stage whose result files are in the project's results folder
+        /// and prints each data type's range; the engine log's problem, if any, is printed instead
+        /// of the ranges of the stages it did not compute.
+        /// </summary>
+        public void PrintResults()
+        {
+            RS3Project p = Project ?? throw new InvalidOperationException("no project: run new or open first");
+            ResultsCache cache = p.CachedResults;
+            string baseName = cache.BaseFileName;
+            if (!Directory.Exists(Results.getResultsFolderName(baseName)))
+                throw new InvalidOperationException("no results folder: " + Results.getResultsFolderName(baseName));
+            string problem = Results.getComputeProblemString(baseName, p);
+            if (problem != null)
+                Output.WriteLine(problem);
+            string computeFile = Path.ChangeExtension(FileName, ".rs3compute");
+            var types = new HashSet<ulong>(cache.SolidsResultsMetaData.getAllSolidDataTypes(false));
+            for (int i = 0; i < p.NumStages; i++)
+            {
+                Stage stage = p.Stages[i];
+                if (!File.Exists(Results.getResultsMiscFilename(baseName, stage, SRFValue.SRFNONE, p, cache.SRFValueToIndex))
+                    || Results.getDidNotCompute(baseName, i, p, out _))
+                    continue;
+                Output.WriteLine(stage.Name + ":");
+                if (File.Exists(computeFile) && Results.getComputeFileCRCFromResults(baseName, stage, SRFValue.SRFNONE, p, cache.SRFValueToIndex) != Results.getResultsDataCRC(computeFile))
+                    Output.WriteLine("  (the results are not those of the current compute file)");
+                ResultsForStage results = cache.getResultsForStageAndSRF(false, types, stage, SRFValue.SRFNONE, new Dictionary<string, object>());
+                if (results == null)
+                    continue;
+                foreach (ulong type in types)
+                {
+                    SummaryStatistics stats = results.Solids.SummaryStats[type];
+                    if (stats.num_data > 0)
+                        Output.WriteLine("  " + Results.DataTypeToName(Results.Material.SOLIDS, type, p.Units, true) + ": " + stats.min + " to " + stats.max);
+                }
+            }
         }
 
         /// <summary>

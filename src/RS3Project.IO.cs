@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using DFN3DModel;
 using RFC;
 using Tooler;
 
@@ -44,9 +45,28 @@ namespace RS3
         public ObservableCollection<ToolData> TunnelDesignLibrary { get; } = new ObservableCollection<ToolData>();
 
         /// <summary>
-        /// The DFN designs of the project.
+        /// The DFN designs of the project: its fracture sets.
         /// </summary>
-        public ObservableCollection<ToolData> DFNLibrary { get; } = new ObservableCollection<ToolData>();
+        public ObservableCollection<DFNSetModel> DFNLibrary { get; } = new ObservableCollection<DFNSetModel>();
+
+        /// <summary>
+        /// Adds the fracture set to the DFN library; false when the library already holds it.
+        /// </summary>
+        public bool AddToolData(DFNSetModel data)
+        {
+            if (DFNLibrary.Contains(data))
+                return false;
+            DFNLibrary.Add(data);
+            return true;
+        }
+
+        /// <summary>
+        /// Removes the fracture set from the DFN library; false when the library does not hold it.
+        /// </summary>
+        public bool RemoveToolData(DFNSetModel data)
+        {
+            return DFNLibrary.Remove(data);
+        }
 
         /// <summary>
         /// Temporary files made while the project was read, to delete when it closes.

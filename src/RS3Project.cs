@@ -277,6 +277,11 @@ namespace RS3
         public PropertyLibraryCollection PropertyLibrary { get; } = new PropertyLibraryCollection();
 
         /// <summary>
+        /// The property library found by property ID.
+        /// </summary>
+        public KeyedPropertyLibraryCollection KeyedPropertyLibrary => new KeyedPropertyLibraryCollection(PropertyLibrary);
+
+        /// <summary>
         /// Adds a property to the end of the library.
         /// </summary>
         public void AddPropertyData(PropertyData prop)
@@ -288,6 +293,16 @@ namespace RS3
         /// The borehole logs of the property library.
         /// </summary>
         public IEnumerable<BoreholeData> BoreholePropsLibrary => PropertyLibrary.OfType<BoreholeData>().ToList();
+
+        /// <summary>
+        /// The library's materials, in library order.
+        /// </summary>
+        public IEnumerable<MaterialData> MaterialsLibrary => PropertyLibrary.OfType<MaterialData>().ToList();
+
+        /// <summary>
+        /// The library's bolts, in library order.
+        /// </summary>
+        public IEnumerable<RS3BoltData> BoltPropsLibrary => PropertyLibrary.OfType<RS3BoltData>().ToList();
 
         /// <summary>
         /// The description of the project (title, analysis, author...).
@@ -495,6 +510,23 @@ namespace RS3
     /// The property library of a project: read-only to the views that follow it (as the project
     /// file writes it), added to through the project.
     /// </summary>
+    /// <summary>
+    /// The properties of a library, keyed by their IDs.
+    /// </summary>
+    public class KeyedPropertyLibraryCollection : System.Collections.ObjectModel.KeyedCollection<string, PropertyData>
+    {
+        public KeyedPropertyLibraryCollection(IEnumerable<PropertyData> properties)
+        {
+            foreach (PropertyData p in properties)
+                Add(p);
+        }
+
+        protected override string GetKeyForItem(PropertyData item)
+        {
+            return item.ID;
+        }
+    }
+
     public class PropertyLibraryCollection : ReadOnlyObservableCollection<PropertyData>
     {
         public PropertyLibraryCollection() : base(new ObservableCollection<PropertyData>())

@@ -2585,11 +2585,13 @@ namespace RS3
 
                 // The log also counts as incomplete when it reaches fewer stages than the project
                 // now has, for example after stages were added. In that case the stage is in
-                // question when it lies at or before the last stage named.
+                // question when it lies at or after the first stage with no results.
                 if (logFileHasNoValidData || goodUntilStage1Based < stageSource.NumStages)
                 {
-                    // Example with 5 stages and a last STAGE line of 3: stage0Based 2 gives 3 <=
-                    // 3, so true. stage0Based 1 gives 3 <= 2, so false.
+                    // A last stage that finished has its results: the first missing one follows it.
+                    if (!logFileHasNoValidData) goodUntilStage1Based++;
+                    // Example with 5 stages and stage 3 started but not finished: stage0Based 2
+                    // gives 3 <= 3, so true. stage0Based 1 gives 3 <= 2, so false.
                     ret = goodUntilStage1Based <= stage0Based+1; // +1 because missing stage data truncates the array + 1 for one-based)
                 }
                 else

@@ -1228,10 +1228,11 @@ namespace RS3
                         // values are set to the MaxValue sentinel.
                         if (double.MinValue < nodeResults.Value.Item2[normalDataTypeIndex] && nodeResults.Value.Item2[normalDataTypeIndex] < double.MaxValue)
                         {
-                           // The sign of the normal separation follows the sign of the value
-                           // already in slot 0 of this node's results. A zero there is treated as
+                           // The sign of the normal separation follows the relative normal
+                           // displacement: positive when the joint opens along the normal, which
+                           // points from the node's side to its partner's. A zero is treated as
                            // negative.
-                           int sign = Math.Sign(nodeResults.Value.Item2[normalDataTypeIndex]);
+                           int sign = Math.Sign(endNormalDisplacement - startNormalDisplacement);
                             if (sign == 0)
                             {
                                 sign = -1;

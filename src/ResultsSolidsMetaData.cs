@@ -118,6 +118,10 @@ namespace RS3
             /// pressure head by the TOTAL_NONCOMPUTED_TYPES name is selecting this same value.
             /// </summary>
             PRESSURE_HEAD = TOTAL_NONCOMPUTED_TYPES,
+            /// <summary>
+            /// The other name of PRESSURE_HEAD that the solids reader uses.
+            /// </summary>
+            HYDRAULIC_HEAD = PRESSURE_HEAD,
             TOTAL_HEAD,
             DISPLACEMENT_TOTAL,
             FLUX_TOTAL,
@@ -148,6 +152,13 @@ namespace RS3
             Y_ACC,
             Z_ACC,
         };
+
+        /// <summary>
+        /// The slots of each node-material block of the solids reader: one per predefined type from
+        /// TOTAL_NODE_TYPES up to TOTAL_DATA_TYPES (47 - 5 = 42), since derived types up to
+        /// STRENGTH_FACTOR are stored there too.
+        /// </summary>
+        public const int NumNodeMaterialDataTypes = (int)SOLID_DATA_TYPES.TOTAL_DATA_TYPES - (int)SOLID_DATA_TYPES.TOTAL_NODE_TYPES;
 
         /// <summary>
         /// This must hold at least TOTAL_DATA_TYPES (47) entries, one per predefined type, because

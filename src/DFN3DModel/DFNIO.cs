@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using RS3;
 using Tooler;
 
@@ -42,12 +43,14 @@ namespace DFN3DModel
         /// </summary>
         public static void SaveDFN(List<ToolData> designs, string baseFile)
         {
+            foreach (DFNSetModel set in designs.OfType<DFNSetModel>())
+                set.UpdateData();
             ToolDataFile.Save(designs, GetDFNToolDataFileLocation(baseFile));
         }
 
         /// <summary>
-        /// Replaces the project's DFN designs with those of the tool-data file (none when it is empty
-        /// or missing).
+        /// Replaces the project's DFN designs with the fracture sets of the tool-data file (none when
+        /// it is empty or missing).
         /// </summary>
         public static void LoadDFNIntoProject(RS3Project project, string projectFile, string entityFile, string dataFile)
         {
@@ -55,7 +58,7 @@ namespace DFN3DModel
                 dataFile = GetDFNToolDataFileLocation(projectFile);
             project.DFNLibrary.Clear();
             foreach (ToolData design in ToolDataFile.Load(dataFile))
-                project.DFNLibrary.Add(design);
+                project.DFNLibrary.Add(new DFNSetModel(design));
         }
     }
 }

@@ -400,10 +400,9 @@ namespace RS3.IO
 
         private static void _save_transaction(Archiver archive, RS3Project project)
         {
-            // The project, tunnel and geometry entries are removed at the start of every save, so
-            // a project with no tunnel designs ends up with no stale tunnel entries. The DFN keys
-            // are not in this list.
-            archive.files -= new[] { ProjectKey, TunnelDesignKey, TunnelEntityKey, GeometryKey };
+            // The project, tunnel, DFN and geometry entries are removed at the start of every save, so
+            // a project with no tunnel designs or DFN sets ends up with no stale entries.
+            archive.files -= new[] { ProjectKey, TunnelDesignKey, TunnelEntityKey, DFNDataKey, DFNEntityKey, GeometryKey };
 
             // The versions table is dropped and rebuilt on each save, so it always holds exactly
             // the rows _save_versions appends, one per label.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Media;
 using devDept.Eyeshot.Entities;
 using RFC;
@@ -77,11 +78,19 @@ namespace RS3
         public IReadOnlyList<DFNData> Data { get; private set; }
 
         /// <summary>
-        /// Clips the fractures to the model's volumes and makes the fracture geometry.
+        /// Places the fractures, clips them to the model's volumes and makes the fracture geometry:
+        /// one child per fracture that keeps some of its surface; false when none does.
         /// </summary>
         public override bool perform()
         {
-            throw new NotImplementedException("DFN");
+            clearChildren();
+            foreach (DFNData data in DFNUtil.PreProcessDFN(Project, Settings, Data))
+            {
+                string uid = Guid.NewGuid().ToString();
+                string name = GeomGraph.NodeNames.AddOrMakeUniqueName(uid, data.Name);
+                addChild(new DFNGeometryNode(uid, name, data.DFNAppliedEntity, data.DFNAppliedEntity, this, GeomGraph, false, false, null, null));
+            }
+            return Children.Any();
         }
     }
 }

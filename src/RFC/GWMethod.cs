@@ -35,5 +35,7 @@ namespace RFC
         DRAINED = Total,
         DISABLED = Disabled,
         None = Disabled,
+        FULLY_SATURATED_STEADY_STATE = SteadyState,
+        FULLY_SATURATED_VARIABLY_SATURATED = Transient,
     }
 }

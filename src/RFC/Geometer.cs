@@ -168,6 +168,111 @@ namespace RFC
         }
 
         /// <summary>
+        /// Crops the surface to the closed volume: the part of <paramref name="toCrop"/> inside
+        /// <paramref name="boundingVolume"/> becomes <paramref name="cropped"/>, a new mesh (the inputs
+        /// are not changed). A convex volume cuts each triangle by its face planes; for any other
+        /// volume the triangles whose centre lies inside it are kept whole. False when nothing of the
+        /// surface is inside. <paramref name="n"/> is the library's setting of the cropping, which
+        /// these two ways of cropping need not.
+        /// </summary>
+        public static bool SurfaceCropping(Mesh boundingVolume, Mesh toCrop, ref Mesh cropped, int n)
+        {
+            double tol = getTolerance(boundingVolume);
+            var planes = convex_face_planes(boundingVolume, tol);
+            var vertices = new List<Point3D>();
+            var index = new Dictionary<Point3D, int>();
+            var triangles = new List<IndexTriangle>();
+            int Add(Point3D p)
+            {
+                if (!index.TryGetValue(p, out int i))
+                {
+                    i = vertices.Count;
+                    index[p] = i;
+                    vertices.Add(p);
+                }
+                return i;
+            }
+            foreach (IndexTriangle t in toCrop.Triangles)
+            {
+                var polygon = new List<Point3D> { toCrop.Vertices[t.V1], toCrop.Vertices[t.V2], toCrop.Vertices[t.V3] }
+                    .Select(p => new Point3D(p.X, p.Y, p.Z)).ToList();
+                if (planes != null)
+                {
+                    foreach (var (normal, d) in planes)
+                        polygon = clip_polygon(polygon, normal, d, tol);
+                }
+                else
+                {
+                    var centre = new Point3D(polygon.Average(p => p.X), polygon.Average(p => p.Y), polygon.Average(p => p.Z));
+                    if (!boundingVolume.IsPointInside(centre))
+                        polygon.Clear();
+                }
+                for (int i = 1; i + 1 < polygon.Count; i++)
+                {
+                    // Slivers of no area (a triangle that only touches the volume) are left out.
+                    if (Vector3D.Cross(new Vector3D(polygon[0], polygon[i]), new Vector3D(polygon[0], polygon[i + 1])).Length > tol * tol)
+                        triangles.Add(new IndexTriangle(Add(polygon[0]), Add(polygon[i]), Add(polygon[i + 1])));
+                }
+            }
+            if (triangles.Count == 0)
+                return false;
+            cropped = new Mesh(vertices, triangles);
+            return true;
+        }
+
+        /// <summary>
+        /// The outward face planes (unit normal n and offset d: n·x = d on the face) of a closed
+        /// volume when it is convex, or null when it is not.
+        /// </summary>
+        private static List<(Vector3D, double)> convex_face_planes(Mesh volume, double tol)
+        {
+            // The triangles' orientation is taken from the sign of the enclosed volume.
+            double volume6 = 0;
+            foreach (IndexTriangle t in volume.Triangles)
+            {
+                Point3D a = volume.Vertices[t.V1], b = volume.Vertices[t.V2], c = volume.Vertices[t.V3];
+                volume6 += a.X * (b.Y * c.Z - b.Z * c.Y) - a.Y * (b.X * c.Z - b.Z * c.X) + a.Z * (b.X * c.Y - b.Y * c.X);
+            }
+            double sign = volume6 < 0 ? -1 : 1;
+            var planes = new List<(Vector3D, double)>();
+            foreach (IndexTriangle t in volume.Triangles)
+            {
+                Point3D a = volume.Vertices[t.V1], b = volume.Vertices[t.V2], c = volume.Vertices[t.V3];
+                Vector3D normal = Vector3D.Cross(new Vector3D(a, b), new Vector3D(a, c)) * sign;
+                if (normal.Length == 0)
+                    continue;
+                normal.Normalize();
+                double d = normal.X * a.X + normal.Y * a.Y + normal.Z * a.Z;
+                if (volume.Vertices.Any(v => normal.X * v.X + normal.Y * v.Y + normal.Z * v.Z - d > tol))
+                    return null;
+                planes.Add((normal, d));
+            }
+            return planes;
+        }
+
+        /// <summary>
+        /// The part of the convex polygon on the inner side (n·x ≤ d) of the plane.
+        /// </summary>
+        private static List<Point3D> clip_polygon(List<Point3D> polygon, Vector3D normal, double d, double tol)
+        {
+            var result = new List<Point3D>();
+            for (int i = 0; i < polygon.Count; i++)
+            {
+                Point3D p = polygon[i], q = polygon[(i + 1) % polygon.Count];
+                double dp = normal.X * p.X + normal.Y * p.Y + normal.Z * p.Z - d;
+                double dq = normal.X * q.X + normal.Y * q.Y + normal.Z * q.Z - d;
+                if (dp <= tol)
+                    result.Add(p);
+                if ((dp < -tol && dq > tol) || (dp > tol && dq < -tol))
+                {
+                    double s = dp / (dp - dq);
+                    result.Add(new Point3D(p.X + s * (q.X - p.X), p.Y + s * (q.Y - p.Y), p.Z + s * (q.Z - p.Z)));
+                }
+            }
+            return result.Count >= 3 ? result : new List<Point3D>();
+        }
+
+        /// <summary>
         /// The distance from the point to the triangle.
         /// </summary>
         private static double distance_to_triangle(Point3D p, Point3D a, Point3D b, Point3D c)

@@ -33,6 +33,11 @@ namespace RFC
         /// </summary>
         public string UID { get; set; }
 
+        /// <summary>
+        /// The key by which the section export numbers the water surfaces: the surface's unique ID.
+        /// </summary>
+        public string Name => UID ?? "";
+
         public XObjectElement toXML(XObjectElement xPhreatic, XDocumentWithMetadata xDoc)
         {
             xPhreatic.Item("Type", Type);

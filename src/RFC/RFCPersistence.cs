@@ -12,6 +12,18 @@ namespace RFC
         private static readonly ulong[] CRC64_TABLE = BuildCrc64Table();
 
         /// <summary>
+        /// The number the text spells in the invariant culture, or <paramref name="defaultValue"/>
+        /// when it spells none.
+        /// </summary>
+        public static double TryParse(string text, double defaultValue)
+        {
+            double value;
+            if (double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value))
+                return value;
+            return defaultValue;
+        }
+
+        /// <summary>
         /// The CRC-64 (ECMA-182, reflected, initial value and final XOR all ones) of the file's bytes.
         /// </summary>
         public static ulong GetCRCFromFile(string filename)

@@ -92,19 +92,19 @@ namespace RS3
         public ResultsCache CachedResults { get; private set; }
 
         /// <summary>
-        /// The number of sections of the bolt, from the bolt results.
+        /// The number of sections of the bolt, from the bolt support elements of the mesh.
         /// </summary>
         public int getBoltNumSections(BoltIdentifier boltID)
         {
-            throw new NotImplementedException("Results");
+            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
         }
 
         /// <summary>
-        /// The bolt's section at the index, from the bolt results.
+        /// The bolt's section at the index, from the bolt support elements of the mesh.
         /// </summary>
         public BoltSection getBoltSection(BoltIdentifier boltID, int sectionIndex)
         {
-            throw new NotImplementedException("Results");
+            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
         }
 
         /// <summary>

@@ -1,4 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using devDept.Geometry;
 using RFC;
 
 namespace RS3
@@ -26,9 +30,305 @@ namespace RS3
             SHEAR_SEPARATION,
         }
 
+        /// <summary>
+        /// The number of joint data types the results hold for a stage (none is derived later).
+        /// </summary>
+        public const ulong NUM_UNCOMPUTED_JOINT_DATA_TYPES = 8;
+
+        /// <summary>
+        /// The data type of each of the three result columns of a joints file line, in column order.
+        /// </summary>
+        public static readonly JOINT_DATA_TYPES[] JOINT_FILE_RESULTS_ORDER =
+        {
+            JOINT_DATA_TYPES.SHEAR_DISPLACEMENT,
+            JOINT_DATA_TYPES.NORMAL_STRESS,
+            JOINT_DATA_TYPES.SHEAR_STRESS,
+        };
+
+        /// <summary>
+        /// The failure flags of a joint element as the joints file gives them.
+        /// </summary>
+        [Flags]
+        public enum JointGaussPointFailureCombinations : ushort
+        {
+            NONE = 0,
+        }
+
+        /// <summary>
+        /// True for the data types given per pair of jointed nodes (the relative displacements);
+        /// the others are given per node of a joint layer.
+        /// </summary>
+        public static bool isNodeDataType(JOINT_DATA_TYPES dataType)
+        {
+            return dataType < JOINT_DATA_TYPES.SHEAR_DISPLACEMENT;
+        }
+
+        /// <summary>
+        /// The identifier of a layer of a stack of planar joint sections: the joint, its planar
+        /// section, the layer and (Item4) the plane the stacked layers share. Equal identifiers
+        /// name the same layer. It carries the unit normal of the layer's plane, which points from
+        /// the side of the layer's nodes to the side of their jointed copies.
+        /// </summary>
+        public class JointPlanarStackSectionLayerIdentifier : Tuple<int, int, int, int>
+        {
+            private readonly Vector3D _normal;
+
+            /// <summary>
+            /// The layer of the joint, section and stack plane, with the normal of its plane.
+            /// </summary>
+            public JointPlanarStackSectionLayerIdentifier(int joint, int section, int layer, int stackPlane, Vector3D normal)
+                : base(joint, section, layer, stackPlane)
+            {
+                _normal = normal;
+            }
+
+            /// <summary>
+            /// The unit normal of the layer's plane; null when the layer has none.
+            /// </summary>
+            public Vector3D getJointLayerNormal(CAD3DGraph graph)
+            {
+                return _normal;
+            }
+        }
+
+        /// <summary>
+        /// The identifier of a joint element of a layer: the layer's identifier and (Item5) the
+        /// element's ID in the compute and joints files.
+        /// </summary>
+        public class JointPlanarStackSectionLayerElementIdentifier : Tuple<int, int, int, int, int>
+        {
+            private readonly JointPlanarStackSectionLayerIdentifier _layerID;
+
+            /// <summary>
+            /// The element of the given ID in the layer.
+            /// </summary>
+            public JointPlanarStackSectionLayerElementIdentifier(JointPlanarStackSectionLayerIdentifier layerID, int elementID)
+                : base(layerID.Item1, layerID.Item2, layerID.Item3, layerID.Item4, elementID)
+            {
+                _layerID = layerID;
+            }
+
+            /// <summary>
+            /// The identifier of the element's layer.
+            /// </summary>
+            public JointPlanarStackSectionLayerIdentifier getJointPlanarStackSectionLayerID()
+            {
+                return _layerID;
+            }
+        }
+
+        /// <summary>
+        /// The 1-based mesh node IDs of a joint element at a stage: its own nodes (three corners,
+        /// then three mid-side nodes or -1) and, position by position, their jointed copies on the
+        /// other side of the joint.
+        /// </summary>
+        public class JointNodeIDs
+        {
+            public JointNodeIDs(Tuple<int, int, int, int, int, int> nodeIDs, Tuple<int, int, int, int, int, int> jointedNodeIDs)
+            {
+                this.nodeIDs = nodeIDs;
+                this.jointedNodeIDs = jointedNodeIDs;
+            }
+
+            /// <summary>
+            /// The element's own nodes.
+            /// </summary>
+            public Tuple<int, int, int, int, int, int> nodeIDs { get; private set; }
+
+            /// <summary>
+            /// The jointed copies of the element's nodes.
+            /// </summary>
+            public Tuple<int, int, int, int, int, int> jointedNodeIDs { get; private set; }
+        }
+
+        /// <summary>
+        /// A triangular joint element of a layer, with the stages it is installed and removed in.
+        /// </summary>
+        public class JointPlanarStackSectionLayerElement
+        {
+            /// <summary>
+            /// The corners of a joint triangle.
+            /// </summary>
+            public const int NUM_TRI_NODES = 3;
+
+            /// <summary>
+            /// The nodes of one side of a quadratic joint triangle: corners and mid-side nodes.
+            /// </summary>
+            public const int NUM_QUAD_NODES = 6;
+
+            private readonly JointNodeIDs _jointNodeIDs;
+
+            /// <summary>
+            /// The element with its nodes, installed at one stage and removed at another
+            /// (<see cref="Stage.AFTER_LAST"/> for never).
+            /// </summary>
+            public JointPlanarStackSectionLayerElement(JointPlanarStackSectionLayerElementIdentifier elementID, JointNodeIDs jointNodeIDs, Stage installationStage, Stage removalStage)
+            {
+                this.elementID = elementID;
+                _jointNodeIDs = jointNodeIDs;
+                this.installationStage = installationStage;
+                this.removalStage = removalStage;
+            }
+
+            /// <summary>
+            /// The element's identifier; Item5 is its ID in the files.
+            /// </summary>
+            public JointPlanarStackSectionLayerElementIdentifier elementID { get; private set; }
+
+            /// <summary>
+            /// The stage the element is installed in.
+            /// </summary>
+            public Stage installationStage { get; private set; }
+
+            /// <summary>
+            /// The stage the element is removed in.
+            /// </summary>
+            public Stage removalStage { get; private set; }
+
+            /// <summary>
+            /// The element's node IDs at the stage; null when the element is not in the mesh then
+            /// (before its installation stage, or from its removal stage on).
+            /// </summary>
+            public JointNodeIDs getJointNodeIDsForStage(IStagedProject project, Stage stage)
+            {
+                var staged = project as StagedProject;
+                if (staged.lessThan(stage, installationStage) || staged.lessThanOrEqual(removalStage, stage))
+                    return null;
+                return _jointNodeIDs;
+            }
+        }
+
+        /// <summary>
+        /// A layer of a stack of planar joint sections: its elements, its interface property and
+        /// the stages it is installed and removed in.
+        /// </summary>
+        public class JointPlanarStackSectionLayer
+        {
+            /// <summary>
+            /// The layer with its elements and interface property.
+            /// </summary>
+            public JointPlanarStackSectionLayer(JointPlanarStackSectionLayerIdentifier layerID, InterfaceData property, IEnumerable<JointPlanarStackSectionLayerElement> elements, Stage installationStage, Stage removalStage)
+            {
+                this.layerID = layerID;
+                Property = property;
+                this.elements = elements.ToList();
+                this.installationStage = installationStage;
+                this.removalStage = removalStage;
+            }
+
+            /// <summary>
+            /// The layer's identifier.
+            /// </summary>
+            public JointPlanarStackSectionLayerIdentifier layerID { get; private set; }
+
+            /// <summary>
+            /// The interface property of the layer's joint.
+            /// </summary>
+            public InterfaceData Property { get; private set; }
+
+            /// <summary>
+            /// The layer's joint elements.
+            /// </summary>
+            public IEnumerable<JointPlanarStackSectionLayerElement> elements { get; private set; }
+
+            /// <summary>
+            /// The stage the layer is installed in.
+            /// </summary>
+            public Stage installationStage { get; private set; }
+
+            /// <summary>
+            /// The stage the layer is removed in.
+            /// </summary>
+            public Stage removalStage { get; private set; }
+        }
+
+        /// <summary>
+        /// Layers keyed by their identifiers.
+        /// </summary>
+        public class JointPlanarStackSectionLayerCollection : KeyedCollection<JointPlanarStackSectionLayerIdentifier, JointPlanarStackSectionLayer>
+        {
+            protected override JointPlanarStackSectionLayerIdentifier GetKeyForItem(JointPlanarStackSectionLayer item)
+            {
+                return item.layerID;
+            }
+        }
+
+        private readonly JointPlanarStackSectionLayerCollection _layers = new JointPlanarStackSectionLayerCollection();
+        private readonly Dictionary<int, JointPlanarStackSectionLayerElement> _elements = new Dictionary<int, JointPlanarStackSectionLayerElement>();
+
         public ResultsJointsMetaData(ResultsCache cache)
         {
             CachedResults = cache;
+        }
+
+        /// <summary>
+        /// Adds a layer of the meshed joints and its elements.
+        /// </summary>
+        public void addLayer(JointPlanarStackSectionLayer layer)
+        {
+            _layers.Add(layer);
+            foreach (var element in layer.elements)
+                _elements.Add(element.elementID.Item5, element);
+        }
+
+        /// <summary>
+        /// Every joint data type, in enum order.
+        /// </summary>
+        public IList<ulong> getAllDisplayedAndNondisplayedJointDataTypes()
+        {
+            return Enumerable.Range(0, (int)NUM_UNCOMPUTED_JOINT_DATA_TYPES).Select(t => (ulong)t).ToList();
+        }
+
+        /// <summary>
+        /// The number of joint layers.
+        /// </summary>
+        public int getNumJointPlanarStackSectionLayers()
+        {
+            return _layers.Count;
+        }
+
+        /// <summary>
+        /// The IDs of the joint elements in the mesh at the stage.
+        /// </summary>
+        public IEnumerable<int> getElementIDsForStage(Stage stage)
+        {
+            var project = CachedResults.Project as StagedProject;
+            return _elements.Values.Where(e => !project.lessThan(stage, e.installationStage) && !project.lessThanOrEqual(e.removalStage, stage))
+                                   .Select(e => e.elementID.Item5).ToList();
+        }
+
+        /// <summary>
+        /// The identifiers of the layers installed at the stage.
+        /// </summary>
+        public IEnumerable<JointPlanarStackSectionLayerIdentifier> getLayerIDsForStage(Stage stage)
+        {
+            var project = CachedResults.Project as StagedProject;
+            return _layers.Where(l => !project.lessThan(stage, l.installationStage) && !project.lessThanOrEqual(l.removalStage, stage))
+                          .Select(l => l.layerID).ToList();
+        }
+
+        /// <summary>
+        /// The layer of the identifier.
+        /// </summary>
+        public JointPlanarStackSectionLayer getLayerFromLayerID(JointPlanarStackSectionLayerIdentifier layerID)
+        {
+            return _layers[layerID];
+        }
+
+        /// <summary>
+        /// The joint element of the ID.
+        /// </summary>
+        public JointPlanarStackSectionLayerElement getElementFromElementID(int elementID)
+        {
+            return _elements[elementID];
+        }
+
+        /// <summary>
+        /// The interface property of the layer.
+        /// </summary>
+        public InterfaceData getPropertyDataInLayer(JointPlanarStackSectionLayerIdentifier layerID)
+        {
+            return _layers[layerID].Property;
         }
 
         /// <summary>

@@ -64,10 +64,38 @@ namespace RS3
     public class UserDataExpressionParser
     {
         private readonly string _expression;
+        private readonly Dictionary<string, double> _values = new Dictionary<string, double>();
 
         public UserDataExpressionParser(string expression)
         {
             _expression = expression ?? "";
+        }
+
+        /// <summary>
+        /// Sets the value a variable of the formula takes in <see cref="eval"/>.
+        /// </summary>
+        public void setVarValue(string name, double value)
+        {
+            _values[name] = value;
+        }
+
+        /// <summary>
+        /// The formula's value with the variables' values set so far (NCalc's syntax: + - * / %,
+        /// brackets, and functions such as Abs, Sqrt, Pow, Max, Min, Sin, Cos, Log). A variable
+        /// without a value, or a formula that does not evaluate to a number, gives MaxValue, the
+        /// results' "no value".
+        /// </summary>
+        public double eval()
+        {
+            var expression = new NCalc.Expression(_expression, NCalc.ExpressionOptions.IgnoreCaseAtBuiltInFunctions);
+            foreach (string name in getVarNames())
+            {
+                if (!_values.TryGetValue(name, out double value))
+                    return double.MaxValue;
+                expression.Parameters[name] = value;
+            }
+            object result = expression.Evaluate();
+            return result is System.IConvertible ? System.Convert.ToDouble(result, System.Globalization.CultureInfo.InvariantCulture) : double.MaxValue;
         }
 
         /// <summary>

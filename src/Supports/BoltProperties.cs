@@ -54,6 +54,11 @@ namespace RS3
     {
         public double BoltDiameter { get; set; } = 0.019;
 
+        /// <summary>
+        /// The bolt's diameter (<see cref="BoltDiameter"/>).
+        /// </summary>
+        public double Diameter => BoltDiameter;
+
         public double Modulus { get; set; } = 200000;
 
         public double TensileCapacity { get; set; } = 0.1;
@@ -88,6 +93,10 @@ namespace RS3
     /// </summary>
     public class FullyBondedBolt : SteelBolt
     {
+        /// <summary>
+        /// Whether the bolt responds to the shear displacement of the joints it crosses.
+        /// </summary>
+        public bool IsJointShear { get; set; }
     }
 
     /// <summary>
@@ -135,6 +144,16 @@ namespace RS3
         public double Force { get; set; }
 
         /// <summary>
+        /// Whether face plates are attached at the bolt's head.
+        /// </summary>
+        public bool IsAttachedFacePlates { get; set; }
+
+        /// <summary>
+        /// Whether the bolt responds to the shear displacement of the joints it crosses.
+        /// </summary>
+        public bool IsJointShear { get; set; }
+
+        /// <summary>
         /// The area of the cable's cross-section, π d² / 4.
         /// </summary>
         public double getCrossSectionalArea()
@@ -169,6 +188,21 @@ namespace RS3
         public double Force { get; set; }
 
         /// <summary>
+        /// The rock face area each bolt supports.
+        /// </summary>
+        public double TributaryArea { get; set; } = 1;
+
+        /// <summary>
+        /// Whether face plates are attached at the bolt's head.
+        /// </summary>
+        public bool IsAttachedFacePlates { get; set; }
+
+        /// <summary>
+        /// Whether the bolt responds to the shear displacement of the joints it crosses.
+        /// </summary>
+        public bool IsJointShear { get; set; }
+
+        /// <summary>
         /// The area of the bolt's cross-section, π d² / 4.
         /// </summary>
         public double getCrossSectionalArea()
@@ -201,6 +235,57 @@ namespace RS3
         public bool IsPullOutForce { get; set; }
 
         public double Force { get; set; }
+
+        /// <summary>
+        /// The tendon's diameter (<see cref="BoltDiameter"/>).
+        /// </summary>
+        public double Diameter => BoltDiameter;
+
+        public double BoreholeDiameter { get; set; } = 0.1;
+
+        /// <summary>
+        /// The rock face area each tieback supports.
+        /// </summary>
+        public double TributaryArea { get; set; } = 1;
+
+        /// <summary>
+        /// Whether face plates are attached at the bolt's head.
+        /// </summary>
+        public bool IsAttachedFacePlates { get; set; }
+
+        /// <summary>
+        /// Whether the bolt responds to the shear displacement of the joints it crosses.
+        /// </summary>
+        public bool IsJointShear { get; set; }
+
+        /// <summary>
+        /// Whether the bond length is given in percent of the bolt length (<see cref="PercentLength"/>)
+        /// rather than as a length (<see cref="Length"/>).
+        /// </summary>
+        public bool IsPercentLength { get; set; } = true;
+
+        public double PercentLength { get; set; } = 50;
+
+        public double Length { get; set; } = 1;
+
+        /// <summary>
+        /// Whether a secondary bond length follows the first.
+        /// </summary>
+        public bool IsSecondaryBondLength { get; set; }
+
+        /// <summary>
+        /// The kind of the secondary bond, numbered from 1.
+        /// </summary>
+        public int SecondaryBondType { get; set; } = 1;
+
+        public double SecondaryPercentLength { get; set; }
+
+        public double SecondaryLength { get; set; }
+
+        /// <summary>
+        /// The installation code of the tieback, as a number.
+        /// </summary>
+        public int Installation { get; set; }
 
         /// <summary>
         /// The area of the tendon's cross-section, π d² / 4.

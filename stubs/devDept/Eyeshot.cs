@@ -48,6 +48,35 @@ namespace devDept.Eyeshot.Entities
             Triangles = triangles.ToArray();
         }
 
+        /// <summary>How the mesh is shaded.</summary>
+        public enum natureType
+        {
+            Smooth,
+        }
+
+        /// <summary>A mesh with room for the given numbers of vertices and triangles.</summary>
+        public Mesh(int vertexCount, int triangleCount, natureType nature)
+        {
+            Vertices = new Point3D[vertexCount];
+            Triangles = new IndexTriangle[triangleCount];
+        }
+
+        /// <summary>Moves the mesh by the vector.</summary>
+        public void Translate(Vector3D v)
+        {
+            foreach (Point3D p in Vertices.Distinct(ReferenceEqualityComparer.Instance).Cast<Point3D>())
+            {
+                p.X += v.X; p.Y += v.Y; p.Z += v.Z;
+            }
+        }
+
+        /// <summary>Whether the mesh has triangles and every triangle indexes one of its vertices.</summary>
+        public bool IsValid()
+        {
+            return Vertices != null && Triangles != null && Triangles.Length > 0 && Vertices.All(v => v != null)
+                && Triangles.All(t => t != null && t.ToArray().All(i => i >= 0 && i < Vertices.Length));
+        }
+
         public override Point3D BoxMin => new Point3D(Vertices.Min(v => v.X), Vertices.Min(v => v.Y), Vertices.Min(v => v.Z));
 
         public override Point3D BoxMax => new Point3D(Vertices.Max(v => v.X), Vertices.Max(v => v.Y), Vertices.Max(v => v.Z));

@@ -29,6 +29,11 @@ namespace devDept.Geometry
 
         public override bool Equals(object obj) => Equals(obj as Point3D);
 
+        /// <summary>Two points are equal when their coordinates are.</summary>
+        public static bool operator ==(Point3D a, Point3D b) => a is null ? b is null : a.Equals(b);
+
+        public static bool operator !=(Point3D a, Point3D b) => !(a == b);
+
         public override int GetHashCode() => HashCode.Combine(X, Y, Z);
 
         public override string ToString() => X + ", " + Y + ", " + Z;
@@ -41,6 +46,12 @@ namespace devDept.Geometry
 
         /// <summary>The point with its coordinates divided by d.</summary>
         public static Point3D operator /(Point3D a, double d) => new Point3D(a.X / d, a.Y / d, a.Z / d);
+
+        /// <summary>A new point at the origin.</summary>
+        public static Point3D Origin => new Point3D(0, 0, 0);
+
+        /// <summary>The distance between two points.</summary>
+        public static double Distance(Point3D a, Point3D b) => Math.Sqrt(DistanceSquared(a, b));
 
         /// <summary>The distance between two points.</summary>
         public double DistanceTo(Point3D other)
@@ -155,10 +166,30 @@ namespace devDept.Geometry
     {
         public double X, Y, Z;
 
+        /// <summary>The zero vector.</summary>
+        public Vector3D()
+        {
+        }
+
         public Vector3D(double x, double y, double z)
         {
             X = x; Y = y; Z = z;
         }
+
+        public double LengthSquared => X * X + Y * Y + Z * Z;
+
+        /// <summary>The angle between two vectors, in radians.</summary>
+        public static double AngleBetween(Vector3D a, Vector3D b)
+        {
+            double cos = Dot(a, b) / (a.Length * b.Length);
+            return Math.Acos(Math.Max(-1.0, Math.Min(1.0, cos)));
+        }
+
+        public static Vector3D operator *(double f, Vector3D v) => new Vector3D(v.X * f, v.Y * f, v.Z * f);
+
+        public static Vector3D operator +(Vector3D a, Vector3D b) => new Vector3D(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
+
+        public static Vector3D operator -(Vector3D a, Vector3D b) => new Vector3D(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
 
         /// <summary>The vector from one point to another.</summary>
         public Vector3D(Point3D from, Point3D to) : this(to.X - from.X, to.Y - from.Y, to.Z - from.Z)
@@ -188,6 +219,14 @@ namespace devDept.Geometry
         }
 
         public static Vector3D operator *(Vector3D v, double f) => new Vector3D(v.X * f, v.Y * f, v.Z * f);
+
+        /// <summary>The unit vector along Z (a new instance each time).</summary>
+        public static Vector3D AxisZ => new Vector3D(0, 0, 1);
+
+        public static double Dot(Vector3D a, Vector3D b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
+
+        /// <summary>The dot product with a point's position vector.</summary>
+        public static double Dot(Vector3D a, Point3D b) => a.X * b.X + a.Y * b.Y + a.Z * b.Z;
     }
 
     /// <summary>A plane X·x + Y·y + Z·z + D = 0.</summary>
@@ -210,5 +249,8 @@ namespace devDept.Geometry
         {
             V1 = v1; V2 = v2; V3 = v3;
         }
+
+        /// <summary>The three vertex indices in order.</summary>
+        public int[] ToArray() => new[] { V1, V2, V3 };
     }
 }

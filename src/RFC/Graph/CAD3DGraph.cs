@@ -523,9 +523,15 @@ namespace RFC
 
         public bool HasAnyExternalPiece => Nodes.Any(n => n.IsExternalPiece);
 
-        public Point3D BoxMin => _external?.CleanEntity?.BoxMin;
+        /// <summary>
+        /// The corners of the model's box: the external volume's, or with none the box of all the
+        /// graph's geometry (null when there is none).
+        /// </summary>
+        public Point3D BoxMin => _external?.CleanEntity?.BoxMin ?? GeometryBoxes().Select(e => e.BoxMin).DefaultIfEmpty().Aggregate(Aux.GetMinComponents);
 
-        public Point3D BoxMax => _external?.CleanEntity?.BoxMax;
+        public Point3D BoxMax => _external?.CleanEntity?.BoxMax ?? GeometryBoxes().Select(e => e.BoxMax).DefaultIfEmpty().Aggregate(Aux.GetMaxComponents);
+
+        private IEnumerable<Entity> GeometryBoxes() => Nodes.OfType<GeometryNode>().Select(g => g.CleanEntity).Where(e => e != null);
 
         public static void SetIsExternal(CAD3DNode node, bool isExternal)
         {

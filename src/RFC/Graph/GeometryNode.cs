@@ -56,6 +56,14 @@ namespace RFC
         public Point3D BoxMax => CleanEntity?.BoxMax;
 
         /// <summary>
+        /// Whether the node holds clean (meshable) geometry.
+        /// </summary>
+        public bool getAreAnyCleanEntities()
+        {
+            return CleanEntity != null;
+        }
+
+        /// <summary>
         /// The geometry of the next family up (<paramref name="upward"/>: the geometry the operation
         /// that made this node worked on) or down (the geometry that the operations on this node
         /// made); with <paramref name="model_only"/>, only the model's own geometry (no boundary,

@@ -183,6 +183,22 @@ namespace RFC
     public static partial class Aux
     {
         /// <summary>
+        /// The point of the smaller coordinates of the two, axis by axis.
+        /// </summary>
+        public static Point3D GetMinComponents(Point3D a, Point3D b)
+        {
+            return new Point3D(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), Math.Min(a.Z, b.Z));
+        }
+
+        /// <summary>
+        /// The point of the larger coordinates of the two, axis by axis.
+        /// </summary>
+        public static Point3D GetMaxComponents(Point3D a, Point3D b)
+        {
+            return new Point3D(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y), Math.Max(a.Z, b.Z));
+        }
+
+        /// <summary>
         /// The transformation that places a profile drawn in the XY plane on a path: the profile's
         /// reference point goes to the point on the path, the path's tangent becomes the profile's
         /// normal (Z), the profile's Y axis points as far up as it can and its X axis lies

@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using RFC;
+
+namespace RS3
+{
+    /// <summary>
+    /// The results of one stage (or one strength reduction factor) of a computed project: the
+    /// solid and groundwater results, read from the result files in the project's results folder.
+    /// </summary>
+    public partial class ResultsForStage
+    {
+        /// <summary>
+        /// Makes the results of a stage (srf is <see cref="SRFValue.SRFNONE"/> for an ordinary
+        /// stage); nothing is read yet.
+        /// </summary>
+        public ResultsForStage(ResultsCache cache, Stage stage, SRFValue srf)
+        {
+            Cache = cache;
+            CurrentStage = stage;
+            CurrentSRF = srf;
+        }
+
+        /// <summary>
+        /// The cache (and through it the project) the results belong to.
+        /// </summary>
+        public ResultsCache Cache { get; private set; }
+
+        /// <summary>
+        /// The stage of the results.
+        /// </summary>
+        public Stage CurrentStage { get; private set; }
+
+        /// <summary>
+        /// The strength reduction factor of the results; SRFNONE for an ordinary stage.
+        /// </summary>
+        public SRFValue CurrentSRF { get; private set; }
+
+        /// <summary>
+        /// The number of nodes of the project's mesh: the number of records of the node sections.
+        /// </summary>
+        public ulong TotalNumNodes
+        {
+            get { return (ulong)(Cache.Project.RS3ModelGraph.FEMeshNode.Msh as IMesher3D).Nodes.Count; }
+        }
+
+        /// <summary>
+        /// The solid and groundwater results; null until <see cref="readResults"/> ran.
+        /// </summary>
+        public ResultsSolidsForStage Solids { get; private set; }
+
+        /// <summary>
+        /// The joint results, read after the solid displacements they are derived from; null until
+        /// <see cref="readResults"/> read the solids.
+        /// </summary>
+        public ResultsJointsForStage Joints { get; private set; }
+
+        /// <summary>
+        /// The liner results.
+        /// </summary>
+        public ResultsLinersForStage Liners { get; private set; } = new ResultsLinersForStage();
+
+        /// <summary>
+        /// Reads the stage's solid and groundwater results for the data types; false when neither
+        /// the solids file nor the groundwater file could be read.
+        /// </summary>
+        public bool readResults(HashSet<ulong> solidTypes)
+        {
+            if (Solids == null)
+                Solids = new ResultsSolidsForStage(this);
+            bool read = Solids.readResults(solidTypes, false);
+            if (read && Joints == null)
+            {
+                Joints = new ResultsJointsForStage(this);
+                Joints.readResults();
+            }
+            return read;
+        }
+
+        /// <summary>
+        /// The value of a user-data variable (a label of <see cref="Results.USER_DATA_VAR_LABELS"/>
+        /// such as "sxx", "ppt" or "x") at a node of an element with the material: a solid result
+        /// of this stage, the node's coordinate or the material's unit weight. MaxValue when there
+        /// is none.
+        /// </summary>
+        public double getUserDataVarValue(int elementID, ulong nodeIndex, MaterialData mat, string varName)
+        {
+            Tuple<Results.UserDataSolidVars, Results.DataStageType> varType = Results.getUserDataVarType(varName);
+            if (varType == null)
+                return double.MaxValue;
+            switch (varType.Item1)
+            {
+                case Results.UserDataSolidVars.LOC_X: return Cache.getMeshPoint(nodeIndex).X;
+                case Results.UserDataSolidVars.LOC_Y: return Cache.getMeshPoint(nodeIndex).Y;
+                case Results.UserDataSolidVars.LOC_Z: return Cache.getMeshPoint(nodeIndex).Z;
+                case Results.UserDataSolidVars.MAT_UNIT_WEIGHT:
+                    return mat == null ? double.MaxValue : mat.InitialConditions.UnitWeight;
+            }
+            ResultsSolidsMetaData.SOLID_DATA_TYPES solidType = Results.userDataVarToNonUserDataType(varType.Item1);
+            if (solidType == ResultsSolidsMetaData.SOLID_DATA_TYPES.TOTAL_DATA_TYPES)
+                throw new NotImplementedException("Result interpretation");
+            bool isExtraElastic = Cache.getIsExtraElasticMaterial(CurrentStage, elementID);
+            return Solids.getDataValue(elementID, nodeIndex, (ulong)solidType, mat, isExtraElastic, null, null);
+        }
+    }
+}
