@@ -559,11 +559,9 @@ namespace RS3
 
             var faces = operation.SubEntityPieces.Where(i => i.EntityLevel == EntityLevel.FACE).ToList();
 
-            var	merges = new List<int>();
-            var	edge_merges = new List<int>();
-            var	vertex_merges = new List<int>();
             foreach (var ig in operation.Parents)
             {
+                var merges = new List<int>();
                 // Hidden geometry nodes are the imprint primitives, and they must never receive
                 // the property.
                 if (ig is GeometryNode && !(ig as GeometryNode).hide_from_visibility_tree )
@@ -594,7 +592,7 @@ namespace RS3
                         // A load is remapped in boundary-condition mode unless it uses vertex
                         // selection. The search direction falls back to +X when the operation is
                         // not a load or has no parameters.
-                        bool is_bc_fuq = operation is LoadOperationNode && (!((operation as LoadOperationNode).bc_application_parameters.mode == BCGeometryApplicationMode.VERTEX_SELECTION));
+                        bool is_bc_fuq = operation is LoadOperationNode && (!((operation as LoadOperationNode).bc_application_parameters?.mode == BCGeometryApplicationMode.VERTEX_SELECTION));
                         var search_orient = (operation as LoadOperationNode)?.bc_application_parameters?.search_direction ?? devDept.Geometry.Vector3D.AxisX;
                         facemappings = mapping.MapFaces(ig as GeometryNode, faces, ii_tr, is_bc_fuq, search_orient);
                         int num_entities = pc1.Count;
@@ -621,15 +619,15 @@ namespace RS3
                             switch (bcg.AppliedOn)
                             {
                                 case EntityLevel.FACE:
-                                    if (facemappings.Count() > 0)
+                                    // A face child gets the faces mapped from its own parent's faces only.
+                                    if (facemappings.Count() > 0 && new HashSet<devDept.Geometry.Point3D>(faces.Where(c => c.Node == ig).SelectMany(c => c.Entity.Vertices)).SetEquals(bcg.CleanEntity.Vertices))
                                     {
-                                        // The same merges list object is stored, so it keeps
-                                        // filling as later parents add faces.
                                         bc_lookup[bcg.UID] = merges;
                                     }
                                     break;
                                 case EntityLevel.EDGE:
                                     var edgemapping = mapping.MapEdge(ig as GeometryNode, bcg.Entity as MultiLinearPath, ii);
+                                    var edge_merges = bc_lookup.TryGetValue(bcg.UID, out List<int> own_edges) ? own_edges : new List<int>();
                                     if (edgemapping.Count() > 0)
                                     {
                                         int num_entities = pc1.Count;
@@ -645,6 +643,7 @@ namespace RS3
 
                                 case EntityLevel.POINTCLOUD:
                                     var vertexmapping = mapping.MapVertex(ig as GeometryNode, bcg.Entity as FastPointCloud, ii);
+                                    var vertex_merges = bc_lookup.TryGetValue(bcg.UID, out List<int> own_vertices) ? own_vertices : new List<int>();
                                     if (vertexmapping.Count() > 0)
                                     {
                                         int num_vertex_entities = pc1.Count;

@@ -85,7 +85,7 @@ namespace RS3
                 ResultsBoltsMetaData.BoltSection boltSection = boltsResultsMetaData.getBoltSection(boltID, i);
                 boltSections.Add(boltSection);
             }
-            // Stays null when there are no sections or the last section has no elements, so a null
+            // Stays null when there are no sections or the last section has no elements; no end
             // point is then appended.
             Point3D end = null;
             for (int i = 0; i < numSections; i++)
@@ -106,7 +106,8 @@ namespace RS3
                     }
                 }
             }
-            sectionBorders.Add(end); //because there is also a starting node
+            if (end != null)
+                sectionBorders.Add(end); //because there is also a starting node
             return sectionBorders;
         }
 

@@ -1816,6 +1816,7 @@ namespace RS3
             {
                 foreach (var parent in parents)
                     parent.detachOperation(gwbcNode);
+                return null;
             }
 
             return gwbcNode;
@@ -1969,7 +1970,7 @@ namespace RS3
             }
             else
             {
-                foreach (var parent in parents.OfType<WickDrainGeometryNode>())
+                foreach (var parent in parents)
                     parent.detachOperation(wickDrainNode);
                 return null;
             }
@@ -2012,7 +2013,7 @@ namespace RS3
             }
             else
             {
-                foreach (var parent in parents.OfType<WP_LoadNode>())
+                foreach (var parent in parents)
                     parent.detachOperation(loadNode);
                 return null;
             }

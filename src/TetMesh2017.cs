@@ -339,6 +339,8 @@ namespace RS3
 
         public void InitializeJointElementGenerator()
         {
+            if (_staged_project != null && _cad_graph != null && this.SolidJointer != null)
+                this.JointElements = new JointElementGenerator(_staged_project, _cad_graph, this, this.SolidJointer);
         }
     }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using RFC;
 
 namespace RS3
@@ -85,11 +87,30 @@ namespace RS3
         }
 
         /// <summary>
-        /// Finds the yielded elements in the cached results and keeps them.
+        /// The yielded elements (1-based IDs, in order) of each stage whose results could be read.
+        /// </summary>
+        public IReadOnlyDictionary<Stage, IReadOnlyList<int>> YieldedElements { get; private set; } = new Dictionary<Stage, IReadOnlyList<int>>();
+
+        /// <summary>
+        /// Finds the yielded elements in the cached results and keeps them: for each stage of the
+        /// project whose results the cache has or can read, the elements with a failure (a failure
+        /// bit or an anisotropic failure at one of their points). Stages without results have
+        /// none.
         /// </summary>
         public void storeYieldedElements(ResultsCache cachedResults, RS3Project project)
         {
-            throw new NotImplementedException("Result interpretation");
+            var yielded = new Dictionary<Stage, IReadOnlyList<int>>();
+            var types = new HashSet<ulong> { (ulong)ResultsSolidsMetaData.SOLID_DATA_TYPES.ELEMENT_YIELDS };
+            foreach (Stage stage in project.Stages)
+            {
+                ResultsForStage results = cachedResults.getResultsForStageAndSRF(false, types, stage, SRFValue.SRFNONE, new Dictionary<string, object>());
+                if (results == null)
+                    continue;
+                yielded[stage] = results.Solids.getFailedElementIDs()
+                    .Where(e => results.Solids.getElementFailures(e).Any(f => f.FailureBitField != 0 || f.AnisotropicInfos.Any()))
+                    .Select(e => (int)e).OrderBy(e => e).ToList();
+            }
+            YieldedElements = yielded;
         }
     }
 }

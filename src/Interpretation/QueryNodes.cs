@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using RFC;
@@ -66,28 +67,250 @@ namespace RS3
         }
 
         /// <summary>
+        /// The sample locations found by intersecting the query with the mesh, each with the
+        /// (1-based) IDs of the elements at it; none before then.
+        /// </summary>
+        public IEnumerable<Tuple<Point3D, IEnumerable<int>>> SampleLocations { get; protected set; } = new List<Tuple<Point3D, IEnumerable<int>>>();
+
+        /// <summary>
         /// Intersects the query's geometry with the mesh, finding the elements at its sample
-        /// locations.
+        /// locations: the query is first clipped to its bounding volume, then each vertex of the
+        /// clipped polyline, each triangle centre of the clipped surface or the point itself is a
+        /// sample, with the elements that hold it.
         /// </summary>
         public virtual void IntersectWithMesh()
         {
-            throw new NotImplementedException("Result interpretation");
+            IntersectWithBoundingVolume();
+            IEnumerable<Point3D> points;
+            switch (CleanEntity)
+            {
+                case Mesh surface:
+                    points = surface.Triangles.Select(t => (surface.Vertices[t.V1] + surface.Vertices[t.V2] + surface.Vertices[t.V3]) / 3);
+                    break;
+                case MultiLinearPath paths:
+                    points = paths.Paths.SelectMany(p => p.Vertices);
+                    break;
+                case LinearPath path:
+                    points = path.Vertices;
+                    break;
+                case devDept.Eyeshot.Entities.Point point:
+                    points = new[] { point.Position };
+                    break;
+                default:
+                    points = Enumerable.Empty<Point3D>();
+                    break;
+            }
+            SampleLocations = locate(points);
         }
 
         /// <summary>
-        /// Clips the query's geometry to its bounding volume.
+        /// Each point with the (1-based) IDs of the mesh elements that hold it (on their boundary
+        /// or inside); no elements without a mesh.
+        /// </summary>
+        protected List<Tuple<Point3D, IEnumerable<int>>> locate(IEnumerable<Point3D> points)
+        {
+            return points.Select(p => new Tuple<Point3D, IEnumerable<int>>(p, elementsAt(p))).ToList();
+        }
+
+        private IEnumerable<int> elementsAt(Point3D p)
+        {
+            var ids = new List<int>();
+            if (FEMesh == null || FEMesh.IsEmpty())
+                return ids;
+            for (int e = 0; e < FEMesh.Elements.Count; e++)
+            {
+                if (isInTetrahedron(p, FEMesh.GetElementCorners(e).Select(n => FEMesh.Nodes[n]).ToArray()))
+                    ids.Add(e + 1);
+            }
+            return ids;
+        }
+
+        /// <summary>
+        /// Whether the point lies in the tetrahedron or on its boundary: no barycentric coordinate
+        /// below zero, within a millionth of the tetrahedron's size.
+        /// </summary>
+        private static bool isInTetrahedron(Point3D p, Point3D[] c)
+        {
+            double size = Math.Max(Math.Max(Point3D.Distance(c[0], c[1]), Point3D.Distance(c[0], c[2])), Point3D.Distance(c[0], c[3]));
+            if (Point3D.Distance(p, c[0]) > 2 * size)
+                return false;
+            double total = signedVolume(c[0], c[1], c[2], c[3]);
+            double tol = -1e-6 * Math.Abs(total);
+            for (int i = 0; i < 4; i++)
+            {
+                Point3D[] q = (Point3D[])c.Clone();
+                q[i] = p;
+                if (signedVolume(q[0], q[1], q[2], q[3]) * Math.Sign(total) < tol)
+                    return false;
+            }
+            return true;
+        }
+
+        private static double signedVolume(Point3D a, Point3D b, Point3D c, Point3D d)
+        {
+            return Vector3D.Dot(Vector3D.Cross(new Vector3D(a, b), new Vector3D(a, c)), new Vector3D(a, d)) / 6;
+        }
+
+        /// <summary>
+        /// Samples the mesh nodes of the volume's elements, each with the volume's elements that
+        /// hold it; false when the mesh has no elements of the volume.
+        /// </summary>
+        protected bool locateNodesOf(GeometryNode volume)
+        {
+            List<int> elements = FEMesh == null || volume == null ? null : FEMesh.GetMeshElements(volume.UID);
+            if (elements == null)
+                return false;
+            var nodeElements = new SortedDictionary<int, List<int>>();
+            foreach (int e in elements)
+            {
+                foreach (int n in FEMesh.Elements[e])
+                {
+                    if (!nodeElements.TryGetValue(n, out List<int> ids))
+                        nodeElements[n] = ids = new List<int>();
+                    ids.Add(e + 1);
+                }
+            }
+            SampleLocations = nodeElements.Select(kv => new Tuple<Point3D, IEnumerable<int>>(FEMesh.Nodes[kv.Key], kv.Value)).ToList();
+            return true;
+        }
+
+        /// <summary>
+        /// Samples the mesh's surface faces that pass the test (given each face's adjacent
+        /// elements, 0-based) at their corners' centre, each with its adjacent elements; the faces'
+        /// corner triangles become the clean entity. False when the mesh has no such face.
+        /// </summary>
+        protected bool locateFaces(Func<List<int>, bool> isQueried)
+        {
+            if (FEMesh == null)
+                return false;
+            var vertices = new List<Point3D>();
+            var triangles = new List<IndexTriangle>();
+            var samples = new List<Tuple<Point3D, IEnumerable<int>>>();
+            foreach (var face in FEMesh.FaceNodeIDs_To_AdjElementIDs)
+            {
+                if (!isQueried(face.Value))
+                    continue;
+                Point3D[] corners = face.Key.Take(FEMesh.NumCornersPerFace).Select(n => FEMesh.Nodes[n]).ToArray();
+                triangles.Add(new IndexTriangle(vertices.Count, vertices.Count + 1, vertices.Count + 2));
+                vertices.AddRange(corners);
+                samples.Add(new Tuple<Point3D, IEnumerable<int>>((corners[0] + corners[1] + corners[2]) / 3, face.Value.Select(e => e + 1).ToList()));
+            }
+            if (samples.Count == 0)
+                return false;
+            setCleanEntity(new Mesh(vertices, triangles), true, false);
+            SampleLocations = samples;
+            return true;
+        }
+
+        /// <summary>
+        /// The geometry that is clipped to the bounding volume: the query's own entity.
+        /// </summary>
+        protected virtual Entity getUnclippedEntity()
+        {
+            return Entity;
+        }
+
+        /// <summary>
+        /// Clips the query's geometry to its bounding volume, as its clean entity: the parts of a
+        /// polyline inside the volume (a polyline, or a set of them when it leaves and enters
+        /// again), the part of a surface inside it (<see cref="Geometer.SurfaceCropping"/>), a
+        /// point only when inside; without a bounding volume the geometry is kept whole. Nothing
+        /// left inside leaves no clean entity.
         /// </summary>
         public void IntersectWithBoundingVolume()
         {
-            throw new NotImplementedException("Result interpretation");
+            Entity entity = getUnclippedEntity();
+            Mesh volume = BoundingVolume == null ? null : Geometer.ConvertToMesh(BoundingVolume, null, true, false);
+            Entity clipped = entity;
+            if (volume != null && entity != null)
+            {
+                switch (entity)
+                {
+                    case Mesh surface:
+                        Mesh cropped = null;
+                        clipped = Geometer.SurfaceCropping(volume, surface, ref cropped, 0) ? cropped : null;
+                        break;
+                    case MultiLinearPath paths:
+                        List<LinearPath> pieces = paths.Paths.SelectMany(p => clipPolyline(p.Vertices, volume)).ToList();
+                        clipped = pieces.Count == 0 ? null : new MultiLinearPath(pieces);
+                        break;
+                    case LinearPath path:
+                        List<LinearPath> parts = clipPolyline(path.Vertices, volume);
+                        clipped = parts.Count == 0 ? null : parts.Count == 1 ? parts[0] : new MultiLinearPath(parts);
+                        break;
+                    case devDept.Eyeshot.Entities.Point point:
+                        clipped = Geometer.InsideMesh(point.Position, volume, -1) == GeometricContainment.NotInside ? null : point;
+                        break;
+                }
+            }
+            setCleanEntity(clipped, true, false);
         }
 
         /// <summary>
-        /// Adds the solid data types the query needs read to show its values.
+        /// The runs of the polyline inside the closed volume: each segment is cut where it crosses
+        /// the volume's triangles, and the pieces whose middle is inside are kept, joined where
+        /// they meet.
+        /// </summary>
+        private static List<LinearPath> clipPolyline(IList<Point3D> vertices, Mesh volume)
+        {
+            var runs = new List<List<Point3D>>();
+            List<Point3D> run = null;
+            for (int i = 0; i + 1 < vertices.Count; i++)
+            {
+                Point3D a = vertices[i], b = vertices[i + 1];
+                double length = Point3D.Distance(a, b);
+                if (length == 0)
+                    continue;
+                var cuts = new List<double> { 0, 1 };
+                Vector3 origin = a.to_vector3(), dir = new Vector3(b.X - a.X, b.Y - a.Y, b.Z - a.Z);
+                foreach (IndexTriangle t in volume.Triangles)
+                {
+                    var hit = new Vector3();
+                    if (RFCIntersection.ray_triangle(origin, dir, volume.Vertices[t.V1].to_vector3(), volume.Vertices[t.V2].to_vector3(), volume.Vertices[t.V3].to_vector3(), ref hit))
+                    {
+                        double s = hit.distance(origin) / length;
+                        if (s > 0 && s < 1)
+                            cuts.Add(s);
+                    }
+                }
+                cuts.Sort();
+                for (int k = 0; k + 1 < cuts.Count; k++)
+                {
+                    double s0 = cuts[k], s1 = cuts[k + 1];
+                    if (s1 - s0 < 1e-9)
+                        continue;
+                    Point3D p0 = pointAt(a, b, s0), p1 = pointAt(a, b, s1);
+                    if (Geometer.InsideMesh(pointAt(a, b, (s0 + s1) / 2), volume, -1) == GeometricContainment.NotInside)
+                    {
+                        run = null;
+                        continue;
+                    }
+                    if (run == null)
+                    {
+                        run = new List<Point3D> { p0 };
+                        runs.Add(run);
+                    }
+                    run.Add(p1);
+                }
+            }
+            return runs.Select(r => new LinearPath(r)).ToList();
+        }
+
+        private static Point3D pointAt(Point3D a, Point3D b, double s)
+        {
+            return new Point3D(a.X + s * (b.X - a.X), a.Y + s * (b.Y - a.Y), a.Z + s * (b.Z - a.Z));
+        }
+
+        /// <summary>
+        /// Adds the solid data types the query needs read to show its values: the total
+        /// displacement, by which every query is drawn on the deformed model, and the types of the
+        /// query its geometry was made from, if any.
         /// </summary>
         public virtual void getRequiredSolidDataTypes(HashSet<ulong> requiredSolidDataTypes)
         {
-            throw new NotImplementedException("Result interpretation");
+            requiredSolidDataTypes.Add((ulong)ResultsSolidsMetaData.SOLID_DATA_TYPES.DISPLACEMENT_TOTAL);
+            foreach (QueryNode source in (ParentOperation?.Parents ?? new List<CAD3DNode>()).OfType<QueryNode>())
+                source.getRequiredSolidDataTypes(requiredSolidDataTypes);
         }
     }
 
@@ -195,10 +418,44 @@ namespace RS3
         public int NumSamples { get; private set; }
 
         /// <summary>
-        /// The sample locations found by intersecting the query with the mesh, each with the ids
-        /// of the elements at it; none before then.
+        /// Samples the polyline (at its vertices, or at the given number of points evenly spaced
+        /// along it from its first vertex to its last) and finds the elements at each sample; the
+        /// polyline is first clipped to the bounding volume, and samples outside it have no
+        /// elements.
         /// </summary>
-        public IEnumerable<Tuple<Point3D, IEnumerable<int>>> SampleLocations { get; protected set; } = new List<Tuple<Point3D, IEnumerable<int>>>();
+        public override void IntersectWithMesh()
+        {
+            IntersectWithBoundingVolume();
+            Point3D[] vertices = Path.Vertices;
+            if (SampleGenerationLocation == SampleType.Vertices)
+            {
+                SampleLocations = locate(vertices);
+                return;
+            }
+            if (NumSamples < 2 || vertices.Length < 2)
+            {
+                // One sample is the first vertex.
+                SampleLocations = locate(vertices.Take(Math.Max(0, Math.Min(1, NumSamples))));
+                return;
+            }
+            var lengths = new List<double> { 0 };
+            for (int i = 1; i < vertices.Length; i++)
+                lengths.Add(lengths[i - 1] + Point3D.Distance(vertices[i - 1], vertices[i]));
+            double total = lengths[lengths.Count - 1];
+            var samples = new List<Point3D>();
+            int segment = 1;
+            for (int k = 0; k < NumSamples; k++)
+            {
+                double at = total * k / (NumSamples - 1);
+                while (segment < vertices.Length - 1 && lengths[segment] < at)
+                    segment++;
+                double span = lengths[segment] - lengths[segment - 1];
+                double s = span == 0 ? 0 : Math.Min(1, (at - lengths[segment - 1]) / span);
+                Point3D a = vertices[segment - 1], b = vertices[segment];
+                samples.Add(new Point3D(a.X + s * (b.X - a.X), a.Y + s * (b.Y - a.Y), a.Z + s * (b.Z - a.Z)));
+            }
+            SampleLocations = locate(samples);
+        }
     }
 
     /// <summary>
@@ -245,6 +502,17 @@ namespace RS3
             : base(uid, name, vertices, sampleGenerationLocation, numSamples, integrationMethod, useCustomStepSize, customStepSize, label, graph, initializeLater)
         {
         }
+
+        /// <summary>
+        /// The ribbons follow the stress tensor: its six components as well.
+        /// </summary>
+        public override void getRequiredSolidDataTypes(HashSet<ulong> requiredSolidDataTypes)
+        {
+            base.getRequiredSolidDataTypes(requiredSolidDataTypes);
+            foreach (var type in new[] { ResultsSolidsMetaData.SOLID_DATA_TYPES.SIGMA_XX, ResultsSolidsMetaData.SOLID_DATA_TYPES.SIGMA_XY, ResultsSolidsMetaData.SOLID_DATA_TYPES.SIGMA_XZ,
+                ResultsSolidsMetaData.SOLID_DATA_TYPES.SIGMA_YY, ResultsSolidsMetaData.SOLID_DATA_TYPES.SIGMA_YZ, ResultsSolidsMetaData.SOLID_DATA_TYPES.SIGMA_ZZ })
+                requiredSolidDataTypes.Add((ulong)type);
+        }
     }
 
     /// <summary>
@@ -256,6 +524,25 @@ namespace RS3
             IntegrationMethod integrationMethod, bool useCustomStepSize, double customStepSize, LabelModel label, RS3ModelGraph graph, bool initializeLater)
             : base(uid, name, vertices, sampleGenerationLocation, numSamples, integrationMethod, useCustomStepSize, customStepSize, label, graph, initializeLater)
         {
+        }
+
+        /// <summary>
+        /// The flow lines follow the discharge velocity: its components and size as well.
+        /// </summary>
+        public override void getRequiredSolidDataTypes(HashSet<ulong> requiredSolidDataTypes)
+        {
+            base.getRequiredSolidDataTypes(requiredSolidDataTypes);
+            AddFlux(requiredSolidDataTypes);
+        }
+
+        /// <summary>
+        /// Adds the discharge velocity's X, Y and Z components and its size.
+        /// </summary>
+        public static void AddFlux(HashSet<ulong> requiredSolidDataTypes)
+        {
+            foreach (var type in new[] { ResultsSolidsMetaData.SOLID_DATA_TYPES.X_FLUX, ResultsSolidsMetaData.SOLID_DATA_TYPES.Y_FLUX, ResultsSolidsMetaData.SOLID_DATA_TYPES.Z_FLUX,
+                ResultsSolidsMetaData.SOLID_DATA_TYPES.FLUX_TOTAL })
+                requiredSolidDataTypes.Add((ulong)type);
         }
     }
 
@@ -306,6 +593,52 @@ namespace RS3
             if (invalidate)
                 InvalidateValues();
         }
+
+        /// <summary>
+        /// A square on the plane, centred where the bounding volume's box centre projects onto it
+        /// and as wide as twice the box's diagonal, so it covers the volume's section; none
+        /// without a bounding volume.
+        /// </summary>
+        protected override Entity getUnclippedEntity()
+        {
+            if (BoundingVolume == null)
+                return null;
+            Point3D min = BoundingVolume.BoxMin, max = BoundingVolume.BoxMax;
+            Point3D centre = (min + max) / 2;
+            Vector3D normal = Plane.AxisZ;
+            double offset = Vector3D.Dot(normal, new Vector3D(Plane.Origin, centre)) / normal.LengthSquared;
+            centre = centre - offset * normal;
+            double size = Point3D.Distance(min, max);
+            Vector3D x = Plane.AxisX * size, y = Plane.AxisY * size;
+            var corners = new List<Point3D> { centre - (x + y), centre - (y - x), centre - (-1 * (x + y)), centre - (x - y) };
+            return new Mesh(corners, new List<IndexTriangle> { new IndexTriangle(0, 1, 2), new IndexTriangle(0, 2, 3) });
+        }
+
+        /// <summary>
+        /// Clips the plane to the bounding volume and finds the elements the plane cuts (corners on
+        /// both sides of it, or on it); each is sampled where its centre projects onto the plane.
+        /// </summary>
+        public override void IntersectWithMesh()
+        {
+            IntersectWithBoundingVolume();
+            var samples = new List<Tuple<Point3D, IEnumerable<int>>>();
+            if (FEMesh != null)
+            {
+                Vector3D normal = (Vector3D)Plane.AxisZ.Clone();
+                normal.Normalize();
+                for (int e = 0; e < FEMesh.Elements.Count; e++)
+                {
+                    Point3D[] corners = FEMesh.GetElementCorners(e).Select(n => FEMesh.Nodes[n]).ToArray();
+                    double[] distances = corners.Select(c => Vector3D.Dot(normal, new Vector3D(Plane.Origin, c))).ToArray();
+                    double tol = 1e-9 * corners.Max(c => Point3D.Distance(c, corners[0]));
+                    if (distances.Min() > tol || distances.Max() < -tol)
+                        continue;
+                    Point3D centre = FEMesh.GetElementCentre(e);
+                    samples.Add(new Tuple<Point3D, IEnumerable<int>>(centre - Vector3D.Dot(normal, new Vector3D(Plane.Origin, centre)) * normal, new List<int> { e + 1 }));
+                }
+            }
+            SampleLocations = samples;
+        }
     }
 
     /// <summary>
@@ -316,6 +649,24 @@ namespace RS3
         protected MaterialChangeQueryNode(string uid, string name, LabelModel label, RS3ModelGraph graph, bool initializeLater)
             : base(uid, name, null, null, label, graph, (int)Results.Material.SOLIDS, initializeLater)
         {
+        }
+
+        /// <summary>
+        /// Whether the surface face with the adjacent elements (0-based) is one the query shows.
+        /// </summary>
+        protected abstract bool isQueriedFace(List<int> adjacentElements);
+
+        /// <summary>
+        /// The mesh's surface faces that the query shows become its surface, each sampled at its
+        /// centre with its adjacent elements.
+        /// </summary>
+        public override void IntersectWithMesh()
+        {
+            if (!locateFaces(isQueriedFace))
+            {
+                setCleanEntity(null, true, false);
+                SampleLocations = new List<Tuple<Point3D, IEnumerable<int>>>();
+            }
         }
     }
 
@@ -328,6 +679,14 @@ namespace RS3
             : base(uid, name, label, graph, initializeLater)
         {
         }
+
+        /// <summary>
+        /// A face on the model's boundary: one element next to it.
+        /// </summary>
+        protected override bool isQueriedFace(List<int> adjacentElements)
+        {
+            return adjacentElements.Count == 1;
+        }
     }
 
     /// <summary>
@@ -338,6 +697,17 @@ namespace RS3
         public ExcavationQueryNode(string uid, string name, LabelModel label, RS3ModelGraph graph, bool initializeLater)
             : base(uid, name, label, graph, initializeLater)
         {
+        }
+
+        /// <summary>
+        /// A face between an excavated volume (of the excavation role) and one that is not.
+        /// </summary>
+        protected override bool isQueriedFace(List<int> adjacentElements)
+        {
+            if (adjacentElements.Count != 2)
+                return false;
+            bool[] excavated = adjacentElements.Select(e => (GeomGraph.getNodeFromID(FEMesh.GetGeometryNodeUID(e) ?? "") as GeometryNode)?.Role == CAD3DGraph.EXCAVATION_ROLE).ToArray();
+            return excavated[0] != excavated[1];
         }
     }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using devDept.Eyeshot.Entities;
 using devDept.Geometry;
 using RFC;
@@ -9,9 +10,10 @@ namespace RS3
     #region Queries on a model geometry
 
     /// <summary>
-    /// Makes a result node (its one child) on a model geometry from one result material.
+    /// Makes a result node (its one child) on a model geometry from one result material; the
+    /// geometry stays a leaf of the model.
     /// </summary>
-    public abstract class ModelGeometryResultOperationNode : OperationNode
+    public abstract class ModelGeometryResultOperationNode : OperationNode, IValidChildNodeOfModelLeaf
     {
         protected ModelGeometryResultOperationNode(string uid, string name, GeometryNode geometry, int resultMaterial, RS3ModelGraph graph)
             : base(uid, name, graph)
@@ -31,11 +33,30 @@ namespace RS3
         public int ResultMaterial { get; private set; }
 
         /// <summary>
-        /// Makes the result node of the geometry.
+        /// Makes the result node of the geometry on a copy of its geometry: its one child, named
+        /// after it. False when the geometry has none.
         /// </summary>
         public override bool perform()
         {
-            throw new NotImplementedException("Result interpretation");
+            if (Geometry.CleanEntity == null)
+                return false;
+            clearChildren();
+            addChild(createResultNode(Guid.NewGuid().ToString(), Geometry.Name, (Entity)Geometry.CleanEntity.Clone()));
+            return true;
+        }
+
+        /// <summary>
+        /// The result node on the geometry's copy, with this operation as its parent.
+        /// </summary>
+        protected abstract QueryNode createResultNode(string uid, string name, Entity entity);
+
+        /// <summary>
+        /// Adds the displacement's X, Y and Z components.
+        /// </summary>
+        public static void AddDisplacements(HashSet<ulong> requiredSolidDataTypes)
+        {
+            foreach (var type in new[] { ResultsSolidsMetaData.SOLID_DATA_TYPES.X_DISP, ResultsSolidsMetaData.SOLID_DATA_TYPES.Y_DISP, ResultsSolidsMetaData.SOLID_DATA_TYPES.Z_DISP })
+                requiredSolidDataTypes.Add((ulong)type);
         }
     }
 
@@ -47,6 +68,11 @@ namespace RS3
         public ModelFacetQueryOperationNode(string uid, string name, GeometryNode geometry, int resultMaterial, RS3ModelGraph graph)
             : base(uid, name, geometry, resultMaterial, graph)
         {
+        }
+
+        protected override QueryNode createResultNode(string uid, string name, Entity entity)
+        {
+            return new ModelFacetQueryNode(uid, name, entity, this, null, GeomGraph, false);
         }
     }
 
@@ -60,6 +86,23 @@ namespace RS3
             : base(uid, name, facets, parent, label, graph, parent.ResultMaterial, initializeLater)
         {
         }
+
+        /// <summary>
+        /// The mesh's surface faces on the geometry's volume (faces of its elements on the model's
+        /// boundary or against another volume) become the query's surface, each sampled at its
+        /// centre; a geometry that is not a meshed volume is sampled as any query.
+        /// </summary>
+        public override void IntersectWithMesh()
+        {
+            GeometryNode geometry = (ParentOperation as ModelGeometryResultOperationNode)?.Geometry;
+            if (FEMesh == null || geometry == null || FEMesh.GetMeshElements(geometry.UID) == null)
+            {
+                base.IntersectWithMesh();
+                return;
+            }
+            if (!locateFaces(adjacent => adjacent.Count(e => FEMesh.GetGeometryNodeUID(e) == geometry.UID) == 1))
+                SampleLocations = new List<Tuple<Point3D, IEnumerable<int>>>();
+        }
     }
 
     /// <summary>
@@ -70,6 +113,11 @@ namespace RS3
         public DisplacementVectorsOperationNode(string uid, string name, GeometryNode geometry, int resultMaterial, RS3ModelGraph graph)
             : base(uid, name, geometry, resultMaterial, graph)
         {
+        }
+
+        protected override QueryNode createResultNode(string uid, string name, Entity entity)
+        {
+            return new DisplacementVectorsNode(uid, name, entity, this, null, GeomGraph, false);
         }
     }
 
@@ -83,6 +131,25 @@ namespace RS3
             : base(uid, name, entity, parent, label, graph, parent.ResultMaterial, initializeLater)
         {
         }
+
+        /// <summary>
+        /// The mesh nodes of the geometry's volume are sampled, each with the volume's elements
+        /// that hold it; a geometry that is not a meshed volume is sampled as any query.
+        /// </summary>
+        public override void IntersectWithMesh()
+        {
+            if (!locateNodesOf((ParentOperation as ModelGeometryResultOperationNode)?.Geometry))
+                base.IntersectWithMesh();
+        }
+
+        /// <summary>
+        /// The vectors are the displacement: its components as well.
+        /// </summary>
+        public override void getRequiredSolidDataTypes(HashSet<ulong> requiredSolidDataTypes)
+        {
+            base.getRequiredSolidDataTypes(requiredSolidDataTypes);
+            ModelGeometryResultOperationNode.AddDisplacements(requiredSolidDataTypes);
+        }
     }
 
     /// <summary>
@@ -93,6 +160,11 @@ namespace RS3
         public DeformationOperationNode(string uid, string name, GeometryNode geometry, int resultMaterial, RS3ModelGraph graph)
             : base(uid, name, geometry, resultMaterial, graph)
         {
+        }
+
+        protected override QueryNode createResultNode(string uid, string name, Entity entity)
+        {
+            return new DeformationNode(uid, name, entity, this, null, GeomGraph, false);
         }
     }
 
@@ -106,6 +178,25 @@ namespace RS3
             : base(uid, name, entity, parent, label, graph, parent.ResultMaterial, initializeLater)
         {
         }
+
+        /// <summary>
+        /// The mesh nodes of the geometry's volume are sampled, each with the volume's elements
+        /// that hold it; a geometry that is not a meshed volume is sampled as any query.
+        /// </summary>
+        public override void IntersectWithMesh()
+        {
+            if (!locateNodesOf((ParentOperation as ModelGeometryResultOperationNode)?.Geometry))
+                base.IntersectWithMesh();
+        }
+
+        /// <summary>
+        /// The nodes move by the displacement: its components as well.
+        /// </summary>
+        public override void getRequiredSolidDataTypes(HashSet<ulong> requiredSolidDataTypes)
+        {
+            base.getRequiredSolidDataTypes(requiredSolidDataTypes);
+            ModelGeometryResultOperationNode.AddDisplacements(requiredSolidDataTypes);
+        }
     }
 
     /// <summary>
@@ -116,6 +207,11 @@ namespace RS3
         public DischargeVelocityOperationNode(string uid, string name, GeometryNode geometry, int resultMaterial, RS3ModelGraph graph)
             : base(uid, name, geometry, resultMaterial, graph)
         {
+        }
+
+        protected override QueryNode createResultNode(string uid, string name, Entity entity)
+        {
+            return new DischargeVelocityNode(uid, name, entity, this, null, GeomGraph, false);
         }
     }
 
@@ -129,6 +225,25 @@ namespace RS3
             : base(uid, name, entity, parent, label, graph, parent.ResultMaterial, initializeLater)
         {
         }
+
+        /// <summary>
+        /// The mesh nodes of the geometry's volume are sampled, each with the volume's elements
+        /// that hold it; a geometry that is not a meshed volume is sampled as any query.
+        /// </summary>
+        public override void IntersectWithMesh()
+        {
+            if (!locateNodesOf((ParentOperation as ModelGeometryResultOperationNode)?.Geometry))
+                base.IntersectWithMesh();
+        }
+
+        /// <summary>
+        /// The vectors are the discharge velocity: its components and size as well.
+        /// </summary>
+        public override void getRequiredSolidDataTypes(HashSet<ulong> requiredSolidDataTypes)
+        {
+            base.getRequiredSolidDataTypes(requiredSolidDataTypes);
+            FluidFlowQueryNode.AddFlux(requiredSolidDataTypes);
+        }
     }
 
     #endregion
@@ -139,7 +254,7 @@ namespace RS3
     /// Makes line queries embedded in a liner (its children, <see cref="EmbeddedLineQueryGeometryNode"/>s):
     /// the polyline projected onto the liner.
     /// </summary>
-    public class EmbeddedLineQueryOperationNode : OperationNode
+    public class EmbeddedLineQueryOperationNode : OperationNode, IValidChildNodeOfModelLeaf
     {
         public EmbeddedLineQueryOperationNode(string uid, string name, LinerGeometryNode linerGeometry, ResultsLinersMetaData linersResultsMetaData,
             List<Point3D> vertices, PolylineQueryNode.SampleType sampleGenerationLocation, int numSamples, RS3ModelGraph graph)
@@ -166,11 +281,21 @@ namespace RS3
         public int NumSamples { get; private set; }
 
         /// <summary>
-        /// Projects the polyline onto the liner and makes the line queries.
+        /// Projects the polyline onto the liner (each vertex to the nearest point of the liner's
+        /// triangles) and makes the line query along it, its one child. False when the liner has
+        /// no triangulated surface or the polyline no vertex.
         /// </summary>
         public override bool perform()
         {
-            throw new NotImplementedException("Result interpretation");
+            Mesh surface = Geometer.ConvertToMesh(LinerGeometry.CleanEntity, null, true, true);
+            if (surface == null || surface.Triangles.Length == 0 || Vertices == null || Vertices.Count == 0)
+                return false;
+            var projected = Vertices.Select(v => surface.Triangles
+                .Select(t => GeodesicPatch.ClosestPointOnTriangle(v, surface.Vertices[t.V1], surface.Vertices[t.V2], surface.Vertices[t.V3]))
+                .OrderBy(p => Point3D.DistanceSquared(p, v)).First()).ToList();
+            clearChildren();
+            addChild(new EmbeddedLineQueryGeometryNode(Guid.NewGuid().ToString(), Name, new LinearPath(projected), this, null, GeomGraph, false));
+            return true;
         }
     }
 
@@ -194,7 +319,7 @@ namespace RS3
     /// Makes the results query of a discharge section (its child, a
     /// <see cref="DischargeSectionQueryGeometryNode"/>).
     /// </summary>
-    public class DischargeSectionQueryOperationNode : OperationNode
+    public class DischargeSectionQueryOperationNode : OperationNode, IValidChildNodeOfModelLeaf
     {
         public DischargeSectionQueryOperationNode(string uid, string name, DischargeSectionGeometryNode dischargeSection,
             ResultsSolidsMetaData solidsResultsMetaData, RS3ModelGraph graph)
@@ -218,11 +343,17 @@ namespace RS3
         }
 
         /// <summary>
-        /// Makes the query of the section's flow results.
+        /// Makes the query of the section's flow results on a copy of the section's surface, its
+        /// one child. False when the section has no surface.
         /// </summary>
         public override bool perform()
         {
-            throw new NotImplementedException("Result interpretation");
+            if (DischargeSection.CleanEntity == null)
+                return false;
+            clearChildren();
+            addChild(new DischargeSectionQueryGeometryNode(Guid.NewGuid().ToString(), DischargeSection.Name, (Entity)DischargeSection.CleanEntity.Clone(), this, null,
+                GeomGraph, false));
+            return true;
         }
     }
 
@@ -235,6 +366,15 @@ namespace RS3
             CAD3DGraph graph, bool initializeLater)
             : base(uid, name, section, parent, label, graph, (int)Results.Material.SOLIDS, initializeLater)
         {
+        }
+
+        /// <summary>
+        /// The flow through the section is the discharge velocity: its components and size as well.
+        /// </summary>
+        public override void getRequiredSolidDataTypes(HashSet<ulong> requiredSolidDataTypes)
+        {
+            base.getRequiredSolidDataTypes(requiredSolidDataTypes);
+            FluidFlowQueryNode.AddFlux(requiredSolidDataTypes);
         }
     }
 

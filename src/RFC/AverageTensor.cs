@@ -151,9 +151,9 @@ namespace RFC
 
         /// <summary>
         /// The material's peak strength over the stress, (sigma1f - sigma3) / (sigma1 - sigma3)
-        /// at the tensor's minor principal stress, for Mohr-Coulomb and generalized Hoek-Brown
-        /// materials; 0 where the minor stress is beyond the tensile strength; MaxValue without a
-        /// material or with no deviatoric stress.
+        /// at the tensor's minor principal stress, for Mohr-Coulomb, Hoek-Brown and generalized
+        /// Hoek-Brown materials; 0 where the minor stress is beyond the tensile strength; MaxValue
+        /// without a material, for another strength model, or with no deviatoric stress.
         /// </summary>
         public double get_strength_factor(AverageTensorLookupData lookup, RS3Project project, Stage current, Stage reference)
         {
@@ -179,9 +179,19 @@ namespace RFC
                 tensile = s * sci / mb;
                 strength1 = s3 + sci * Math.Sqrt(Math.Max(0, mb * s3 / sci + s));
             }
+            else if (material.Strength is GeneralizedHoekBrownStrength ghb)
+            {
+                double sci = ghb.IntactCompressiveStrengthAtStage(current);
+                double mb = ghb.MbParameterAtStage(current);
+                double s = ghb.SParameterAtStage(current);
+                tensile = s * sci / mb;
+                strength1 = s3 + sci * Math.Pow(Math.Max(0, mb * s3 / sci + s), ghb.AParameterAtStage(current));
+            }
             else
             {
-                throw new NotImplementedException("Result interpretation");
+                // No other strength model gives a peak strength at a minor stress: as without a
+                // material.
+                return double.MaxValue;
             }
             if (s3 <= -tensile)
                 return 0;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using devDept.Geometry;
 using RFC;
 
@@ -96,7 +97,7 @@ namespace RS3
         /// </summary>
         public int getBoltNumSections(BoltIdentifier boltID)
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            return getBoltSections(boltID).Count;
         }
 
         /// <summary>
@@ -104,7 +105,31 @@ namespace RS3
         /// </summary>
         public BoltSection getBoltSection(BoltIdentifier boltID, int sectionIndex)
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            return getBoltSections(boltID)[sectionIndex];
+        }
+
+        /// <summary>
+        /// The bolt's sections: its segment elements of the mesh (the bolt at the pattern index, or
+        /// the one bolt of a node that is not a pattern) in order from the head, split where the
+        /// installation or removal stage changes. None when the mesh has no elements of the bolt.
+        /// </summary>
+        private List<BoltSection> getBoltSections(BoltIdentifier boltID)
+        {
+            var sections = new List<BoltSection>();
+            SupportElementGenerator generator = CachedResults.Project.RS3ModelGraph.FEMeshNode?.Msh?.SupportElements;
+            if (generator == null || !generator.BoltUID_To_BoltElements.TryGetValue(boltID.Item1, out IEnumerable<IBoltElement> elements))
+                return sections;
+            int bolt = Math.Max(0, boltID.Item2);
+            IBoltElement previous = null;
+            foreach (IBoltElement element in elements.Where(e => e is RFC.BoltElement && e.bID == bolt))
+            {
+                if (previous == null || !Equals(previous.install_stage, element.install_stage) || !Equals(previous.remove_stage, element.remove_stage))
+                    sections.Add(new BoltSection(new List<BoltElement>()));
+                sections[sections.Count - 1].elements.Add(new BoltElement(new Tuple<Point3D, Point3D, Point3D>(element.nodes[0], element.nodes[1],
+                    element.nodes.Count > 2 ? element.nodes[2] : null)));
+                previous = element;
+            }
+            return sections;
         }
 
         /// <summary>

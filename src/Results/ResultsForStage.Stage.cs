@@ -98,9 +98,62 @@ namespace RS3
             }
             ResultsSolidsMetaData.SOLID_DATA_TYPES solidType = Results.userDataVarToNonUserDataType(varType.Item1);
             if (solidType == ResultsSolidsMetaData.SOLID_DATA_TYPES.TOTAL_DATA_TYPES)
-                throw new NotImplementedException("Result interpretation");
+                return getMaterialParameterValue(mat, varType.Item1);
             bool isExtraElastic = Cache.getIsExtraElasticMaterial(CurrentStage, elementID);
             return Solids.getDataValue(elementID, nodeIndex, (ulong)solidType, mat, isExtraElastic, null, null);
+        }
+
+        /// <summary>
+        /// The strength and hydraulic parameters a user-data variable can name, by the name of the
+        /// strength model's or hydraulic property's value at a stage (its "…AtStage" method).
+        /// </summary>
+        private static readonly Dictionary<Results.UserDataSolidVars, string> MATERIAL_PARAMETERS = new Dictionary<Results.UserDataSolidVars, string>
+        {
+            [Results.UserDataSolidVars.PEAK_FRIC_ANGLE] = "FrictionAngle",
+            [Results.UserDataSolidVars.RES_FRIC_ANGLE] = "FrictionAngleResidual",
+            [Results.UserDataSolidVars.PEAK_COHESION] = "Cohesion",
+            [Results.UserDataSolidVars.RES_COHESION] = "CohesionResidual",
+            [Results.UserDataSolidVars.TENSILE_STRENGTH] = "TensileStrength",
+            [Results.UserDataSolidVars.RES_TENSILE_STRENGTH] = "TensileStrengthResidual",
+            [Results.UserDataSolidVars.DILATION_ANGLE] = "DilationAngle",
+            [Results.UserDataSolidVars.UNSATURATED_SHEAR_STRENGTH_ANGLE] = "UnsaturatedShearStrengthPhiB",
+            [Results.UserDataSolidVars.AIR_ENTRY_VALUE] = "UnsaturatedShearStrengthAirEntry",
+            [Results.UserDataSolidVars.COMPRESSIVE_STRENGTH] = "IntactCompressiveStrength",
+            [Results.UserDataSolidVars.PEAK_MB] = "MbParameter",
+            [Results.UserDataSolidVars.RES_MB] = "MbParameterResidual",
+            [Results.UserDataSolidVars.PEAK_S] = "SParameter",
+            [Results.UserDataSolidVars.RES_S] = "SParameterResidual",
+            [Results.UserDataSolidVars.PEAK_A] = "AParameter",
+            [Results.UserDataSolidVars.RES_A] = "AParameterResidual",
+            [Results.UserDataSolidVars.DILATION_PARAMETER] = "DilationParameter",
+            [Results.UserDataSolidVars.PEAK_DRUCKER_PRAGER_Q] = "QParameter",
+            [Results.UserDataSolidVars.RES_DRUCKER_PRAGER_Q] = "QParameterResidual",
+            [Results.UserDataSolidVars.PEAK_DRUCKER_PRAGER_K] = "KParameter",
+            [Results.UserDataSolidVars.RES_DRUCKER_PRAGER_K] = "KParameterResidual",
+            [Results.UserDataSolidVars.K] = "Permeability",
+            [Results.UserDataSolidVars.K2_K1] = "K2K1Ratio",
+            [Results.UserDataSolidVars.K3_K1] = "K3K1Ratio",
+            [Results.UserDataSolidVars.MV] = "MV",
+            [Results.UserDataSolidVars.WC_SAT] = "WCSat",
+            [Results.UserDataSolidVars.WC_RES] = "WCRes",
+        };
+
+        /// <summary>
+        /// A strength or hydraulic parameter of the material at this stage, for a variable that is
+        /// no solid result; MaxValue when the material's strength model or hydraulic property has
+        /// no such parameter, or for any other material property (those are not looked up here).
+        /// </summary>
+        private double getMaterialParameterValue(MaterialData mat, Results.UserDataSolidVars var)
+        {
+            if (mat == null || !MATERIAL_PARAMETERS.TryGetValue(var, out string name))
+                return double.MaxValue;
+            foreach (object source in new object[] { mat.Strength, mat.Hydraulic })
+            {
+                System.Reflection.MethodInfo atStage = source?.GetType().GetMethod(name + "AtStage", new[] { typeof(Stage) });
+                if (atStage != null)
+                    return (double)atStage.Invoke(source, new object[] { CurrentStage });
+            }
+            return double.MaxValue;
         }
     }
 }

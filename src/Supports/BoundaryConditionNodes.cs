@@ -23,11 +23,12 @@ namespace RS3
         }
 
         /// <summary>
-        /// Creates the geometry the restraint sits on.
+        /// Creates the geometry the restraint sits on, one node per piece of applied geometry, then
+        /// validates the duration.
         /// </summary>
         public override bool perform()
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            return BoundaryGeometry.Make(this, (uid, name, geo) => new DisplacementGeometryNode(uid, name, this, geo, false));
         }
     }
 
@@ -43,6 +44,29 @@ namespace RS3
         public DisplacementGeometryNode(string uid, string name, PropertyApplicatorNode op, Tuple<Entity, EntityLevel, List<int>> geo, bool initializeLater)
             : base(uid, name, geo.Item1, geo.Item1, op, op.GeomGraph, false, initializeLater, op.AppliedProperty, null)
         {
+            Role = CAD3DGraph.DISPLACEMENT_ROLE;
+        }
+    }
+
+    /// <summary>
+    /// Makes the geometry of property applicators.
+    /// </summary>
+    internal static class BoundaryGeometry
+    {
+        /// <summary>
+        /// Replaces the operation's children with one geometry node per piece of its applied
+        /// geometry (named after the property and the kind of piece), then validates its duration.
+        /// </summary>
+        public static bool Make(PropertyApplicatorNode op, Func<string, string, Tuple<Entity, EntityLevel, List<int>>, GeometryNode> make)
+        {
+            op.clearChildren();
+            foreach (Tuple<Entity, EntityLevel, List<int>> geo in op.AppliedGeometry)
+            {
+                string uid = Guid.NewGuid().ToString();
+                string name = op.GeomGraph.NodeNames.AddOrMakeUniqueName(uid, op.AppliedProperty.Name + " " + EntityLevelNamer.getName(geo.Item2));
+                op.addChild(make(uid, name, geo));
+            }
+            return op.ValidateDuration();
         }
     }
 
@@ -72,6 +96,7 @@ namespace RS3
         public GWBCGeometryNode(string uid, string name, GWBCOperationNode op, Tuple<Entity, EntityLevel, List<int>> geo, bool initializeLater)
             : base(uid, name, geo.Item1, geo.Item1, op, op.GeomGraph, false, initializeLater, op.AppliedProperty, null)
         {
+            Role = CAD3DGraph.GWBC_ROLE;
         }
 
         /// <summary>
@@ -249,11 +274,14 @@ namespace RS3
         public string Log { get; protected set; } = "";
 
         /// <summary>
-        /// Creates the geometry the dynamic boundary or load sits on.
+        /// Creates the geometry the dynamic boundary or load sits on, one node per piece of applied
+        /// geometry, then validates the duration.
         /// </summary>
         public override bool perform()
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            bool valid = BoundaryGeometry.Make(this, (uid, name, geo) => new DynamicBCGeometryNode(uid, name, this, geo, false));
+            Log = valid ? "" : "The stages of " + AppliedProperty.Name + " are not valid.";
+            return valid;
         }
     }
 
@@ -309,7 +337,32 @@ namespace RS3
         /// </summary>
         public void initBottom(IMesh3D mesh, List<List<List<int>>> faces)
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            // The bottom is the lowest elevation of the faces' nodes; each bottom node's share is
+            // half of each bottom edge (an edge of a face with both ends at the bottom) it ends.
+            bottom_nodes = new List<int>();
+            area = new Dictionary<int, double>();
+            List<int> nodes = faces.SelectMany(g => g).SelectMany(f => f.Take(3)).Distinct().ToList();
+            if (nodes.Count == 0)
+                return;
+            double zmin = nodes.Min(n => mesh.Nodes[n].Z);
+            double zmax = nodes.Max(n => mesh.Nodes[n].Z);
+            double tol = 1e-6 * Math.Max(1.0, zmax - zmin);
+            bottom_nodes = nodes.Where(n => mesh.Nodes[n].Z - zmin <= tol).OrderBy(n => n).ToList();
+            foreach (int n in bottom_nodes)
+                area[n] = 0;
+            var seen = new HashSet<(int, int)>();
+            foreach (List<int> face in faces.SelectMany(g => g))
+            {
+                for (int i = 0; i < 3; i++)
+                {
+                    int a = face[i], b = face[(i + 1) % 3];
+                    if (!area.ContainsKey(a) || !area.ContainsKey(b) || !seen.Add((Math.Min(a, b), Math.Max(a, b))))
+                        continue;
+                    double half = mesh.Nodes[a].DistanceTo(mesh.Nodes[b]) / 2;
+                    area[a] += half;
+                    area[b] += half;
+                }
+            }
         }
 
         /// <summary>
@@ -318,7 +371,13 @@ namespace RS3
         /// </summary>
         public bool link(List<List<List<int>>> faces, DynamicBCGeometryNode node, Vector3D normal)
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            // They meet when a bottom node of this boundary is a node of the load's faces.
+            var load_nodes = new HashSet<int>(faces.SelectMany(g => g).SelectMany(f => f));
+            if (!bottom_nodes.Any(load_nodes.Contains))
+                return false;
+            neighbor = node;
+            neibhbor_normal = normal;
+            return true;
         }
 
         /// <summary>
@@ -347,11 +406,12 @@ namespace RS3
         }
 
         /// <summary>
-        /// Creates the geometry the load sits on.
+        /// Creates the geometry the load sits on, one node per piece of applied geometry, then
+        /// validates the duration.
         /// </summary>
         public override bool perform()
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            return BoundaryGeometry.Make(this, (uid, name, geo) => new WP_LoadNode(uid, name, this, geo, false));
         }
     }
 
@@ -367,6 +427,7 @@ namespace RS3
         public WP_LoadNode(string uid, string name, PropertyApplicatorNode op, Tuple<Entity, EntityLevel, List<int>> geo, bool initializeLater)
             : base(uid, name, geo.Item1, geo.Item1, op, op.GeomGraph, false, initializeLater, op.AppliedProperty, null)
         {
+            Role = CAD3DGraph.WATER_LOAD_ROLE;
         }
     }
 
@@ -437,11 +498,12 @@ namespace RS3
         }
 
         /// <summary>
-        /// Creates the geometry of the drains.
+        /// Creates the surfaces the drains are put on, one node per piece of applied geometry, then
+        /// validates the duration.
         /// </summary>
         public override bool perform()
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            return BoundaryGeometry.Make(this, (uid, name, geo) => new WickDrainGeometryNode(uid, name, this, geo, false));
         }
     }
 
@@ -457,6 +519,7 @@ namespace RS3
         public WickDrainGeometryNode(string uid, string name, PropertyApplicatorNode op, Tuple<Entity, EntityLevel, List<int>> geo, bool initializeLater)
             : base(uid, name, geo.Item1, geo.Item1, op, op.GeomGraph, false, initializeLater, op.AppliedProperty, null)
         {
+            Role = CAD3DGraph.WICKDRAIN_ROLE;
         }
 
         /// <summary>
@@ -465,7 +528,75 @@ namespace RS3
         /// </summary>
         public static void FEMeshIntersect(out List<Tuple<int, Point3D, Point3D>> pieces, RS3Project project, WickDrainAppProperties properties)
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            pieces = new List<Tuple<int, Point3D, Point3D>>();
+            IMesh3D mesh = project.RS3ModelGraph.FEMeshNode?.Msh;
+            if (mesh == null)
+                return;
+            // The drains are the lines of the drain geometry (the edges of a surface's outline are
+            // not drains).
+            var segments = new List<(Point3D a, Point3D b)>();
+            foreach (WickDrainGeometryNode node in project.RS3ModelGraph.getLeaves(false).OfType<WickDrainGeometryNode>()
+                .Where(n => (n.ParentOperation as PropertyApplicatorNode)?.AppliedProperty == properties))
+            {
+                IEnumerable<Point3D[]> lines = node.CleanEntity is MultiLinearPath multi ? multi.Paths.Select(l => l.Vertices)
+                    : node.CleanEntity is LinearPath line ? new[] { line.Vertices } : Enumerable.Empty<Point3D[]>();
+                foreach (Point3D[] l in lines)
+                    for (int i = 0; i + 1 < l.Length; i++)
+                        segments.Add((l[i], l[i + 1]));
+            }
+            foreach (var (a, b) in segments)
+            {
+                var cuts = new List<(double t0, double t1, Tuple<int, Point3D, Point3D> piece)>();
+                for (int e = 0; e < mesh.Elements.Count; e++)
+                {
+                    if (ClipToTetrahedron(a, b, mesh.GetElementCorners(e).Select(n => mesh.Nodes[n]).ToArray(), out double t0, out double t1))
+                        cuts.Add((t0, t1, Tuple.Create(e, At(a, b, t0), At(a, b, t1))));
+                }
+                // A part that lies on a face shared by elements goes to the first of them only.
+                double reached = 0;
+                foreach (var cut in cuts.OrderBy(c => c.t0))
+                {
+                    if (cut.t0 < reached - 1e-9)
+                        continue;
+                    pieces.Add(cut.piece);
+                    reached = cut.t1;
+                }
+            }
+        }
+
+        private static Point3D At(Point3D a, Point3D b, double t) => new Point3D(a.X + t * (b.X - a.X), a.Y + t * (b.Y - a.Y), a.Z + t * (b.Z - a.Z));
+
+        /// <summary>
+        /// The part of the segment a-b inside the tetrahedron, as parameters along it; false when
+        /// the segment only touches it or misses it.
+        /// </summary>
+        private static bool ClipToTetrahedron(Point3D a, Point3D b, Point3D[] tet, out double t0, out double t1)
+        {
+            t0 = 0;
+            t1 = 1;
+            var d = new Vector3D(b.X - a.X, b.Y - a.Y, b.Z - a.Z);
+            for (int f = 0; f < 4; f++)
+            {
+                Point3D p = tet[(f + 1) % 4], q = tet[(f + 2) % 4], r = tet[(f + 3) % 4], opposite = tet[f];
+                Vector3D n = Vector3D.Cross(new Vector3D(q.X - p.X, q.Y - p.Y, q.Z - p.Z), new Vector3D(r.X - p.X, r.Y - p.Y, r.Z - p.Z));
+                // The face's normal pointing out of the tetrahedron (away from the opposite corner).
+                if (n.X * (opposite.X - p.X) + n.Y * (opposite.Y - p.Y) + n.Z * (opposite.Z - p.Z) > 0)
+                    n = new Vector3D(-n.X, -n.Y, -n.Z);
+                double start = n.X * (a.X - p.X) + n.Y * (a.Y - p.Y) + n.Z * (a.Z - p.Z);
+                double rate = n.X * d.X + n.Y * d.Y + n.Z * d.Z;
+                if (rate == 0)
+                {
+                    if (start > 0)
+                        return false;
+                    continue;
+                }
+                double t = -start / rate;
+                if (rate < 0)
+                    t0 = Math.Max(t0, t);
+                else
+                    t1 = Math.Min(t1, t);
+            }
+            return t1 - t0 > 1e-9;
         }
     }
 

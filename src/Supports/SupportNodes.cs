@@ -23,11 +23,19 @@ namespace RS3
         }
 
         /// <summary>
-        /// Creates the liner's geometry on the faces.
+        /// Creates the liner's geometry on the faces: one liner geometry node holding the faces'
+        /// triangles; false when no piece is a face.
         /// </summary>
         public override bool perform()
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            clearChildren();
+            Mesh faces = SupportGeometry.Faces(SubEntityPieces);
+            if (faces == null)
+                return false;
+            var liner = new LinerGeometryNode(Guid.NewGuid().ToString(), Name, this, new Tuple<Entity, EntityLevel, List<int>>(faces, EntityLevel.FACE,
+                SubEntityPieces.Select(p => p.RefID).ToList()), false) { Role = CAD3DGraph.LINER_ROLE };
+            addChild(liner);
+            return true;
         }
     }
 
@@ -156,7 +164,13 @@ namespace RS3
         public BoltApplicationProperties(BoltApplicationProperties other)
         {
             IsPattern = other.IsPattern;
+            Length = other.Length;
         }
+
+        /// <summary>
+        /// The length of each bolt, from its head on the face into the ground.
+        /// </summary>
+        public double Length { get; set; } = 5;
 
         /// <summary>
         /// Whether the bolts form a pattern over faces rather than one bolt at one location.
@@ -219,11 +233,20 @@ namespace RS3
         public BCApplicationWizardParameters bc_application_parameters { get; set; }
 
         /// <summary>
-        /// Creates the bolts' geometry.
+        /// Creates the bolts' geometry: one bolt geometry node whose lines run from each location
+        /// into the ground across the face of its piece, the bolt length long; false when a
+        /// location has no face.
         /// </summary>
         public override bool perform()
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            clearChildren();
+            Entity lines = SupportGeometry.Lines(Locations, LocationToPieceIndex, SubEntityPieces, BoltAppProps.Length);
+            if (lines == null)
+                return false;
+            var bolts = new BoltGeometryNode(Guid.NewGuid().ToString(), Name, this, new Tuple<Entity, EntityLevel, List<int>>(lines, EntityLevel.EDGE,
+                Enumerable.Range(0, Locations.Count).ToList()), false) { Role = CAD3DGraph.BOLT_ROLE };
+            addChild(bolts);
+            return true;
         }
     }
 
@@ -449,7 +472,13 @@ namespace RS3
         public PFPApplicationProperties(PFPApplicationProperties other)
         {
             IsPattern = other.IsPattern;
+            Length = other.Length;
         }
+
+        /// <summary>
+        /// The length of each pile or forepole, from its head on the face into the ground.
+        /// </summary>
+        public double Length { get; set; } = 10;
 
         /// <summary>
         /// Whether the piles form a pattern over faces rather than one pile at one location.
@@ -500,11 +529,19 @@ namespace RS3
         public PFPApplicationProperties PFPAppProps { get; private set; }
 
         /// <summary>
-        /// Creates the piles' geometry.
+        /// Creates the piles' geometry: one pile geometry node whose lines run from each location
+        /// into the ground across the face of its piece; false when a location has no face.
         /// </summary>
         public override bool perform()
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            clearChildren();
+            Entity lines = SupportGeometry.Lines(Locations, LocationToPieceIndex, SubEntityPieces, PFPAppProps.Length);
+            if (lines == null)
+                return false;
+            var piles = new PFPGeometryNode(Guid.NewGuid().ToString(), Name, this, new Tuple<Entity, EntityLevel, List<int>>(lines, EntityLevel.EDGE,
+                Enumerable.Range(0, Locations.Count).ToList()), false) { Role = CAD3DGraph.PILE_ROLE };
+            addChild(piles);
+            return true;
         }
     }
 
@@ -611,11 +648,21 @@ namespace RS3
         public BeamApplicationProperties BeamAppProps { get; private set; }
 
         /// <summary>
-        /// Creates the beams' geometry.
+        /// Creates the beams' geometry: a beam geometry node for each edge piece, on the edge's
+        /// line; false when no piece is an edge.
         /// </summary>
         public override bool perform()
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            clearChildren();
+            foreach (EntityPiece edge in SubEntityPieces.Where(p => p.EntityLevel == EntityLevel.EDGE))
+            {
+                if (edge.ViewIndependentNode?.Sub?.GetEntity(EntityLevel.EDGE, edge.RefID) is LinearPath line)
+                {
+                    addChild(new BeamGeometryNode(Guid.NewGuid().ToString(), Name, this, new Tuple<Entity, EntityLevel, List<int>>(line, EntityLevel.EDGE,
+                        new List<int> { edge.RefID }), false) { Role = CAD3DGraph.BEAM_ROLE });
+                }
+            }
+            return Children.Count > 0;
         }
     }
 
@@ -641,4 +688,82 @@ namespace RS3
     }
 
     #endregion
+
+    /// <summary>
+    /// The geometry that supports are put on: the faces of pieces and the lines of line supports.
+    /// </summary>
+    internal static class SupportGeometry
+    {
+        /// <summary>
+        /// The triangles of the face pieces as one mesh; null when no piece is a face.
+        /// </summary>
+        internal static Mesh Faces(IEnumerable<EntityPiece> pieces)
+        {
+            var vertices = new List<Point3D>();
+            var triangles = new List<IndexTriangle>();
+            foreach (EntityPiece piece in pieces.Where(p => p.EntityLevel == EntityLevel.FACE))
+            {
+                if (!(piece.ViewIndependentNode?.Sub?.GetEntity(EntityLevel.FACE, piece.RefID) is Mesh face))
+                    continue;
+                int offset = vertices.Count;
+                vertices.AddRange(face.Vertices);
+                triangles.AddRange(face.Triangles.Select(t => new IndexTriangle(t.V1 + offset, t.V2 + offset, t.V3 + offset)));
+            }
+            return triangles.Count > 0 ? new Mesh(vertices, triangles) : null;
+        }
+
+        /// <summary>
+        /// The lines, the length long, from each location into its piece's volume along the inward
+        /// normal of the piece's face (a polyline for one location, a set of them for several); null
+        /// when a location's piece is not a face of a volume.
+        /// </summary>
+        internal static Entity Lines(List<Point3D> locations, Dictionary<int, int> locationToPieceIndex, IList<EntityPiece> pieces, double length)
+        {
+            var paths = new List<LinearPath>();
+            for (int i = 0; i < locations.Count; i++)
+            {
+                EntityPiece piece = locationToPieceIndex.TryGetValue(i, out int p) && p >= 0 && p < pieces.Count ? pieces[p] : null;
+                Vector3D inward = piece == null ? null : InwardNormal(piece, locations[i]);
+                if (inward == null)
+                    return null;
+                Point3D head = locations[i];
+                paths.Add(new LinearPath(new List<Point3D> { head, new Point3D(head.X + length * inward.X, head.Y + length * inward.Y, head.Z + length * inward.Z) }));
+            }
+            if (paths.Count == 0)
+                return null;
+            return paths.Count == 1 ? (Entity)paths[0] : new MultiLinearPath(paths);
+        }
+
+        /// <summary>
+        /// The unit normal of the face piece at its triangle nearest the point, pointing into the
+        /// piece's volume; null for a piece that is not a face of a volume.
+        /// </summary>
+        private static Vector3D InwardNormal(EntityPiece piece, Point3D at)
+        {
+            if (piece.EntityLevel != EntityLevel.FACE || !(piece.ViewIndependentNode?.Sub?.GetEntity(EntityLevel.FACE, piece.RefID) is Mesh face))
+                return null;
+            Mesh volume = Geometer.ConvertToMesh(piece.ViewIndependentNode.CleanEntity);
+            if (volume == null || face.Triangles.Length == 0)
+                return null;
+            IndexTriangle nearest = face.Triangles.OrderBy(t => Distance2(Centre(face, t), at)).First();
+            Point3D a = face.Vertices[nearest.V1], b = face.Vertices[nearest.V2], c = face.Vertices[nearest.V3];
+            Vector3D n = Vector3D.Cross(new Vector3D(a, b), new Vector3D(a, c));
+            if (n.Length == 0)
+                return null;
+            n.Normalize();
+            Point3D centre = Centre(face, nearest);
+            double step = 1e-4 * Math.Max(1, Math.Sqrt(Distance2(volume.BoxMin, volume.BoxMax)));
+            if (volume.IsPointInside(new Point3D(centre.X + step * n.X, centre.Y + step * n.Y, centre.Z + step * n.Z)))
+                return n;
+            return new Vector3D(-n.X, -n.Y, -n.Z);
+        }
+
+        private static Point3D Centre(Mesh m, IndexTriangle t)
+        {
+            Point3D a = m.Vertices[t.V1], b = m.Vertices[t.V2], c = m.Vertices[t.V3];
+            return new Point3D((a.X + b.X + c.X) / 3, (a.Y + b.Y + c.Y) / 3, (a.Z + b.Z + c.Z) / 3);
+        }
+
+        private static double Distance2(Point3D a, Point3D b) => (a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y) + (a.Z - b.Z) * (a.Z - b.Z);
+    }
 }

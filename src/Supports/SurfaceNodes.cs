@@ -22,17 +22,29 @@ namespace RS3
             Stage removalStage, RS3ModelGraph graph)
             : base(uid, name, graph)
         {
-            InterfaceProperty = interfaceProperty;
+            _interfaceProperty = interfaceProperty;
             InstallationStage = installationStage;
             RemovalStage = removalStage;
             foreach (GeometryNode surface in surfaces)
                 surface.attachOperation(this);
         }
 
+        private readonly InterfaceData _interfaceProperty;
+
         /// <summary>
-        /// The joints' interface property.
+        /// The joints' interface property (in a project read from a file, the property its joint
+        /// surfaces carry).
         /// </summary>
-        public InterfaceData InterfaceProperty { get; private set; }
+        public InterfaceData InterfaceProperty => _interfaceProperty ?? Children.OfType<JointSurfaceGeometryNode>().Select(j => j.AppliedMaterial).OfType<InterfaceData>().FirstOrDefault();
+
+        /// <summary>
+        /// When the joints apply: from the installation stage until the removal stage.
+        /// </summary>
+        public override BoundaryApplicationDuration Duration
+        {
+            get { return new BoundaryApplicationDuration(InstallationStage, RemovalStage); }
+            set { }
+        }
 
         /// <summary>
         /// The stage the joints are installed in.
@@ -45,11 +57,23 @@ namespace RS3
         public Stage RemovalStage { get; private set; }
 
         /// <summary>
-        /// Creates the joint surfaces.
+        /// Creates the joint surfaces: a joint surface node for each surface the operation hangs
+        /// on, a piece of the model's external geometry in the joint surface role; false when none
+        /// of them is a surface.
         /// </summary>
         public override bool perform()
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            clearChildren();
+            foreach (GeometryNode surface in Parents.OfType<GeometryNode>())
+            {
+                Entity entity = surface.CleanEntity;
+                if (!(entity is Mesh || entity is Region || entity is devDept.Eyeshot.Entities.Surface))
+                    continue;
+                var joint = new JointSurfaceGeometryNode(Guid.NewGuid().ToString(), surface.Name + " joint", (Entity)entity.Clone(), this) { Role = CAD3DGraph.JOINTSURFACE_ROLE };
+                CAD3DGraph.SetIsExternalPiece(joint, true);
+                addChild(joint);
+            }
+            return Children.Count > 0;
         }
     }
 
@@ -163,18 +187,19 @@ namespace RS3
         }
 
         /// <summary>
-        /// Creates the interpolation surface.
+        /// Creates the interpolation surface, one node per piece of applied geometry, then
+        /// validates the duration.
         /// </summary>
         public override bool perform()
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            return BoundaryGeometry.Make(this, (uid, name, geo) => new PWPInterpolationSurfaceGeometryNode(uid, name, this, geo, false));
         }
     }
 
     /// <summary>
-    /// A surface the pore pressures are interpolated from.
+    /// A surface the pore pressures are interpolated from: the boundary faces it was applied on.
     /// </summary>
-    public class PWPInterpolationSurfaceGeometryNode : DerivedGeometryNode
+    public class PWPInterpolationSurfaceGeometryNode : BoundaryApplicationGeometryNode
     {
         /// <summary>
         /// Geometry made by the operation from one piece of what it applies to: the entity, its kind
@@ -183,6 +208,7 @@ namespace RS3
         public PWPInterpolationSurfaceGeometryNode(string uid, string name, PropertyApplicatorNode op, Tuple<Entity, EntityLevel, List<int>> geo, bool initializeLater)
             : base(uid, name, geo.Item1, geo.Item1, op, op.GeomGraph, false, initializeLater, op.AppliedProperty, null)
         {
+            Role = CAD3DGraph.PWPINTERPOLATION_ROLE;
         }
     }
 
@@ -214,11 +240,23 @@ namespace RS3
         public string Log { get; protected set; } = "";
 
         /// <summary>
-        /// Creates the discharge section.
+        /// Creates the discharge section: a child with the surface's geometry; false (with the
+        /// reason in the log) when the surface is not a surface.
         /// </summary>
         public override bool perform()
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            clearChildren();
+            Entity entity = Surface?.CleanEntity;
+            if (!(entity is Mesh || entity is Region || entity is devDept.Eyeshot.Entities.Surface))
+            {
+                Log = "A discharge section must be a surface.";
+                return false;
+            }
+            string uid = Guid.NewGuid().ToString();
+            string name = GeomGraph.NodeNames.AddOrMakeUniqueName(uid, Surface.Name + " discharge section");
+            addChild(new DischargeSectionGeometryNode(uid, name, (Entity)entity.Clone(), this));
+            Log = "";
+            return true;
         }
     }
 

@@ -37,7 +37,7 @@ namespace RFC.Meshers
 
         protected override bool tetrahedralize(IReadOnlyList<Mesh> volumes, out List<int> element_volumes, out string error)
         {
-            return TetGenProgram.Run(volumes, _settings, _nodes, _elements, out element_volumes, out error);
+            return TetGenProgram.Run(volumes, _settings, _nodes, _elements, out element_volumes, out error, _constraint_surfaces);
         }
     }
 
@@ -65,7 +65,7 @@ namespace RFC.Meshers
 
         protected override bool tetrahedralize(IReadOnlyList<Mesh> volumes, out List<int> element_volumes, out string error)
         {
-            return TetGenProgram.Run(volumes, _settings, _nodes, _elements, out element_volumes, out error);
+            return TetGenProgram.Run(volumes, _settings, _nodes, _elements, out element_volumes, out error, _constraint_surfaces);
         }
     }
 
@@ -84,14 +84,14 @@ namespace RFC.Meshers
         /// quadratic elements) into the nodes and elements; each element's volume index is given.
         /// </summary>
         public static bool Run(IReadOnlyList<Mesh> volumes, MeshSettings settings, List<Point3D> nodes, List<List<int>> elements,
-            out List<int> element_volumes, out string error)
+            out List<int> element_volumes, out string error, IReadOnlyList<Mesh> surfaces = null)
         {
             element_volumes = new List<int>();
             string folder = Path.Combine(Path.GetTempPath(), "rs3-tetgen-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             try
             {
-                File.WriteAllText(Path.Combine(folder, "model.poly"), Poly(volumes));
+                File.WriteAllText(Path.Combine(folder, "model.poly"), Poly(volumes, surfaces));
                 bool quadratic = settings?.ElementType == MeshSettings.ElementShape.QuadraticTetrahedron;
                 var info = new ProcessStartInfo("tetgen", "-pqAzQ" + (quadratic ? "o2" : "") + " model.poly")
                 {
@@ -131,14 +131,15 @@ namespace RFC.Meshers
         }
 
         /// <summary>
-        /// The .poly text: the volumes' distinct vertices and triangles, and a region a volume
-        /// (attribute 1 for the first volume) seeded at a point inside it.
+        /// The .poly text: the volumes' distinct vertices and triangles (with those of the inner
+        /// surfaces the mesh must follow), and a region a volume (attribute 1 for the first volume)
+        /// seeded at a point inside it.
         /// </summary>
-        private static string Poly(IReadOnlyList<Mesh> volumes)
+        private static string Poly(IReadOnlyList<Mesh> volumes, IReadOnlyList<Mesh> surfaces)
         {
             var vertices = new Dictionary<Point3D, int>();
             var triangles = new Dictionary<string, int[]>();
-            foreach (Mesh volume in volumes)
+            foreach (Mesh volume in volumes.Concat(surfaces ?? new List<Mesh>()))
             {
                 foreach (IndexTriangle t in volume.Triangles)
                 {

@@ -218,6 +218,9 @@ namespace RFC
             : base(uid, name, origEnt, cleanEnt, graph)
         {
             Parameters = parameters;
+            // A surface or volume whose pieces can be picked is divided into its faces and edges.
+            if (requiresSubEntities && (CleanEntity is Mesh || CleanEntity is Region || CleanEntity is Surface))
+                Sub = new SubEntityList(this, initializeLater, null);
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
+using devDept.Geometry;
 
 namespace RFC
 {
@@ -83,9 +84,158 @@ namespace RFC
             CoupledSolidJointNodes.Clear();
             if (_mesh == null || _mesh.IsEmpty())
                 return false;
+            _joint_faces = null;
             if (_graph == null || !_graph.Nodes.Any(n => n.Role == CAD3DGraph.JOINTSURFACE_ROLE))
                 return true;
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            IStagedProject project = _mesh.StagedProject;
+            var joints = JointFaces();
+            var copies = new Dictionary<SolidJointNode, int>();
+            foreach (Stage s in project.Stages)
+            {
+                var faces = new HashSet<List<int>>(new FaceNodeIDsComparer());
+                foreach (var joint in joints.Where(j => IsActive(j.Key, s)))
+                    faces.UnionWith(joint.Value.Select(f => f.Take(3).OrderBy(n => n).ToList()));
+                var split = new Dictionary<int, List<SolidJointNode>>();
+                var jointed = new Dictionary<int, List<int>>();
+                foreach (int nid in faces.SelectMany(f => f).Concat(mid_nodes_of(faces)).Distinct().OrderBy(n => n))
+                {
+                    List<List<int>> sides = sides_of(nid, faces);
+                    if (sides.Count < 2)
+                        continue;
+                    // The side with the lowest element keeps the node; each other side takes a copy.
+                    var list = new List<SolidJointNode>();
+                    foreach (List<int> side in sides.OrderBy(side => side.Min()).Skip(1))
+                    {
+                        var copy = new SolidJointNode(nid, side);
+                        if (!copies.TryGetValue(copy, out int index))
+                            copies.Add(copy, index = _mesh.Nodes.Count + copies.Count);
+                        list.Add(copy);
+                        foreach (int e in side)
+                        {
+                            if (!jointed.TryGetValue(e, out List<int> nodes))
+                                jointed.Add(e, nodes = _mesh.Elements[e].ToList());
+                            for (int i = 0; i < nodes.Count; i++)
+                                if (_mesh.Elements[e][i] == nid)
+                                    nodes[i] = index;
+                        }
+                    }
+                    split.Add(nid, list);
+                }
+                SetStageJoints(s, jointed, new SolidJointer(split));
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Whether the joint surface is installed at the stage and not yet removed.
+        /// </summary>
+        internal static bool IsActive(GeometryNode joint, Stage s)
+        {
+            var op = joint.ParentOperation as RS3.JointSurfaceOperationNode;
+            if (op?.InstallationStage == null || s == null || s < op.InstallationStage)
+                return false;
+            return op.RemovalStage == null || op.RemovalStage == Stage.AFTER_LAST || s < op.RemovalStage;
+        }
+
+        private Dictionary<GeometryNode, List<List<int>>> _joint_faces;
+
+        /// <summary>
+        /// The faces of the mesh between two elements that lie on each joint surface of the graph
+        /// (each face's nodes as the first of its elements has them, corners then mid-side nodes).
+        /// </summary>
+        internal Dictionary<GeometryNode, List<List<int>>> JointFaces()
+        {
+            if (_joint_faces != null)
+                return _joint_faces;
+            var inner = new Dictionary<List<int>, (List<int>, int)>(new FaceNodeIDsComparer());
+            foreach (var (face, element) in element_faces())
+            {
+                var key = face.Take(3).OrderBy(n => n).ToList();
+                if (inner.TryGetValue(key, out var first))
+                    inner[key] = (first.Item1, first.Item2 + 1);
+                else
+                    inner.Add(key, (face, 1));
+            }
+            double tol = _mesh.tolerance();
+            _joint_faces = new Dictionary<GeometryNode, List<List<int>>>();
+            foreach (GeometryNode joint in _graph.getLeaves(false).Where(g => g.Role == CAD3DGraph.JOINTSURFACE_ROLE))
+            {
+                devDept.Eyeshot.Entities.Mesh m = Geometer.ConvertToMesh(joint.CleanEntity);
+                var triangles = m == null ? new List<Point3D[]>() : m.Triangles.Select(t => new[] { m.Vertices[t.V1], m.Vertices[t.V2], m.Vertices[t.V3] }).ToList();
+                var on = new List<List<int>>();
+                foreach (var (face, count) in inner.Values)
+                {
+                    if (count != 2)
+                        continue;
+                    Point3D a = _mesh.Nodes[face[0]], b = _mesh.Nodes[face[1]], c = _mesh.Nodes[face[2]];
+                    var centre = new Point3D((a.X + b.X + c.X) / 3, (a.Y + b.Y + c.Y) / 3, (a.Z + b.Z + c.Z) / 3);
+                    if (triangles.Any(t => Mesher3D.point_on_triangle(centre, t, tol)) && face.Take(3).All(n => triangles.Any(t => Mesher3D.point_on_triangle(_mesh.Nodes[n], t, tol))))
+                        on.Add(face);
+                }
+                _joint_faces[joint] = on;
+            }
+            return _joint_faces;
+        }
+
+        /// <summary>
+        /// The corners of each face of a tetrahedron, with the local indices of the mid-side nodes
+        /// of the face's edges.
+        /// </summary>
+        private static readonly int[][] TetFaces = { new[] { 1, 2, 3, 5, 9, 8 }, new[] { 0, 2, 1, 6, 5, 4 }, new[] { 0, 1, 3, 4, 8, 7 }, new[] { 0, 3, 2, 7, 9, 6 } };
+
+        private IEnumerable<(List<int>, int)> element_faces()
+        {
+            for (int e = 0; e < _mesh.Elements.Count; e++)
+            {
+                List<int> element = _mesh.Elements[e];
+                foreach (int[] f in TetFaces)
+                    yield return (f.Take(element.Count > 4 ? 6 : 3).Select(i => element[i]).ToList(), e);
+            }
+        }
+
+        /// <summary>
+        /// The mid-side nodes of the faces' edges (none in a mesh of 4-node elements).
+        /// </summary>
+        private IEnumerable<int> mid_nodes_of(IEnumerable<List<int>> faces)
+        {
+            if (!_mesh.HasMidSideNodes)
+                return Enumerable.Empty<int>();
+            var corners = new HashSet<List<int>>(faces, new FaceNodeIDsComparer());
+            var mids = new List<int>();
+            foreach (var (face, e) in element_faces())
+                if (corners.Contains(face.Take(3).OrderBy(n => n).ToList()))
+                    mids.AddRange(face.Skip(3));
+            return mids;
+        }
+
+        /// <summary>
+        /// The groups of the node's elements that reach one another across faces on the node that
+        /// are not joint faces.
+        /// </summary>
+        private List<List<int>> sides_of(int nid, HashSet<List<int>> joint_faces)
+        {
+            List<int> elements = _mesh.GetElementsConnectedToNode(nid).ToList();
+            var side = elements.ToDictionary(e => e, e => e);
+            int find(int e) => side[e] == e ? e : side[e] = find(side[e]);
+            var by_face = new Dictionary<List<int>, int>(new FaceNodeIDsComparer());
+            foreach (int e in elements)
+            {
+                List<int> element = _mesh.Elements[e];
+                foreach (int[] f in TetFaces)
+                {
+                    List<int> face = f.Take(element.Count > 4 ? 6 : 3).Select(i => element[i]).ToList();
+                    if (!face.Contains(nid))
+                        continue;
+                    var key = face.Take(3).OrderBy(n => n).ToList();
+                    if (joint_faces.Contains(key))
+                        continue;
+                    if (by_face.TryGetValue(key, out int other))
+                        side[find(e)] = find(other);
+                    else
+                        by_face.Add(key, e);
+                }
+            }
+            return elements.GroupBy(find).Select(g => g.OrderBy(e => e).ToList()).ToList();
         }
 
         /// <summary>
@@ -469,23 +619,292 @@ namespace RFC
 
         /// <summary>
         /// Makes the elements of the supports of the graph in the mesh; false, with the reason in
-        /// the log, when it cannot. A model without supports has none.
+        /// the log, when it cannot. A model without supports has none. Bolts, piles and forepoles
+        /// get an element for each tetrahedron their line crosses (an end anchored bolt one from
+        /// head to end, joined to the tetrahedra at both ends); beams lie on the mesh edges along
+        /// their line; liners get a plate on each mesh face of their faces for each layer, staged
+        /// as the layer is in the liner's composition.
         /// </summary>
         public bool ConstructSupportElements(out string log)
         {
-            log = "";
             _liner_elements.Clear();
             _bolt_elements.Clear();
             _pfp_elements.Clear();
             _beam_elements.Clear();
             _interface_nodes.Clear();
             _interface_node_uses.Clear();
-            if (_graph.Nodes.Any(n => n != null && CAD3DGraph.IsSupportRole(n.Role)))
-                throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            var problems = new System.Text.StringBuilder();
+            foreach (GeometryNode g in _graph.getLeaves(false))
+            {
+                if (g is BoltGeometryNode bolt)
+                    construct_bolt(bolt, problems);
+                else if (g is RS3.PFPGeometryNode pfp)
+                    construct_pfp(pfp, problems);
+                else if (g is RS3.BeamGeometryNode beam)
+                    construct_beam(beam, problems);
+                else if (g is RS3.LinerGeometryNode liner)
+                    construct_liner(liner, problems);
+            }
             RegenSupportElements = false;
-            Log = log;
-            return true;
+            Log = log = problems.ToString();
+            return log.Length == 0;
         }
+
+        /// <summary>
+        /// The support's installation stage and its removal stage (<see cref="Stage.AFTER_LAST"/>
+        /// for never).
+        /// </summary>
+        private static (Stage, Stage) staging(GeometryNode support)
+        {
+            BoundaryApplicationDuration d = (support.ParentOperation as PropertyApplicatorNode)?.Duration;
+            return (d?.InstallationStage, d?.RemovalStage ?? Stage.AFTER_LAST);
+        }
+
+        private void construct_bolt(BoltGeometryNode bolt, System.Text.StringBuilder problems)
+        {
+            var prop = (bolt.ParentOperation as PropertyApplicatorNode)?.AppliedProperty as RS3.RS3BoltData;
+            var (install, remove) = staging(bolt);
+            var elements = new List<IBoltElement>();
+            var lines = SupportLines.Of(bolt.CleanEntity);
+            for (int b = 0; b < lines.Count; b++)
+            {
+                var segments = segments_in_elements(lines[b].Item1, lines[b].Item2);
+                if (segments.Count == 0)
+                {
+                    problems.AppendLine("The bolt " + bolt.Name + " (" + (b + 1) + ") is not in the mesh.");
+                    continue;
+                }
+                if (prop?.BoltType == RS3.BoltType.END_ANCHORED)
+                {
+                    elements.Add(new BoltElement(b, install, remove, new[] { segments.First().Item1, segments.Last().Item2 },
+                        new[] { segments.First().Item3, segments.Last().Item3 }));
+                    continue;
+                }
+                foreach (var (from, to, e) in segments)
+                {
+                    var element = new BoltElement(b, install, remove, new[] { from, to }, new[] { e });
+                    elements.Add(element);
+                    if (prop?.BoltType != RS3.BoltType.FULLY_BONDED)
+                        elements.Add(new BoltInterfaceElement(b, install, remove, install, element.nIDs, new[] { from, to }, new[] { e }));
+                }
+            }
+            _bolt_elements[bolt.UID] = elements;
+        }
+
+        private void construct_pfp(RS3.PFPGeometryNode pfp, System.Text.StringBuilder problems)
+        {
+            var (install, remove) = staging(pfp);
+            var elements = new List<IPFPElement>();
+            var lines = SupportLines.Of(pfp.CleanEntity);
+            for (int p = 0; p < lines.Count; p++)
+            {
+                var segments = segments_in_elements(lines[p].Item1, lines[p].Item2);
+                if (segments.Count == 0)
+                    problems.AppendLine("The pile or forepole " + pfp.Name + " (" + (p + 1) + ") is not in the mesh.");
+                foreach (var (from, to, e) in segments)
+                {
+                    var element = new PFPElement(p, install, remove, new[] { from, to }, new[] { e });
+                    elements.Add(element);
+                    elements.Add(new PFPInterfaceElement(p, install, remove, PFPInterfaceElement.PFPInterfaceType.INDIVIDUAL, PFPInterfaceElement.PFPSpringLocation.Shaft,
+                        distance(from, to), element.nIDs, new[] { from, to }, new[] { e }));
+                }
+            }
+            _pfp_elements[pfp.UID] = elements;
+        }
+
+        private void construct_beam(RS3.BeamGeometryNode beam, System.Text.StringBuilder problems)
+        {
+            var (install, remove) = staging(beam);
+            Point3D[] line = (beam.CleanEntity as devDept.Eyeshot.Entities.LinearPath)?.Vertices;
+            List<List<int>> edges = null;
+            if (line == null || line.Length < 2 || !_mesh.GetEdgesOn(beam, ref edges) || edges.Count == 0)
+            {
+                problems.AppendLine("The beam " + beam.Name + " is not on the edges of the mesh.");
+                return;
+            }
+            var axis = new Vector3D(line[0], line[line.Length - 1]);
+            double along(Point3D q) => (q.X - line[0].X) * axis.X + (q.Y - line[0].Y) * axis.Y + (q.Z - line[0].Z) * axis.Z;
+            var elements = new List<BeamElement>();
+            foreach (List<int> edge in edges.Select(e => along(_mesh.Nodes[e[0]]) <= along(_mesh.Nodes[e[1]]) ? e : reversed_edge(e))
+                .OrderBy(e => along(_mesh.Nodes[e[0]])))
+            {
+                var normal = mean_edge_normal(edge);
+                elements.Add(new BeamElement(0, install, remove, BeamElement.BeamElementType.LinearProfile, edge, edge.Select(n => _mesh.Nodes[n]), normal));
+            }
+            _beam_elements[beam.UID] = elements;
+        }
+
+        private void construct_liner(RS3.LinerGeometryNode liner, System.Text.StringBuilder problems)
+        {
+            var lining = (liner.ParentOperation as PropertyApplicatorNode)?.AppliedProperty as LiningData;
+            var (install, remove) = staging(liner);
+            if (lining == null || !_mesh.GetFacesOn(liner, out List<List<int>> faces) || faces.Count == 0)
+            {
+                problems.AppendLine("The liner " + liner.Name + " is not on the faces of the mesh.");
+                return;
+            }
+            var elements = new List<ILiningElement>();
+            // The nodes the next item stands on: the mesh face's own, until an interface adds
+            // nodes of its own beside them (by the mesh node they double).
+            Dictionary<int, JointNode> outer = null;
+            bool after_plate = false;
+            for (int layer = 0; layer < lining.Composition.Count; layer++)
+            {
+                CompositeItem item = lining.Composition[layer];
+                Stage layer_install = item.InstallationStage(install, remove);
+                Stage layer_remove = item.RemovalStage(install, remove) ?? Stage.AFTER_LAST;
+                if (item.Item is LinerLayerData)
+                {
+                    foreach (List<int> face in faces)
+                    {
+                        var plate = new LinerElement(Guid.NewGuid().ToString(), layer, layer_install, layer_remove, face, face);
+                        stand_on(plate, 0, face, outer);
+                        elements.Add(plate);
+                    }
+                    after_plate = true;
+                }
+                else if (item.Item is InterfaceData)
+                {
+                    var added = new Dictionary<int, JointNode>();
+                    foreach (int n in faces.SelectMany(f => f).Distinct())
+                    {
+                        added[n] = new JointNode(liner.UID, layer, n, layer_install);
+                        _interface_nodes.Add(added[n]);
+                    }
+                    foreach (List<int> face in faces)
+                    {
+                        // The inner face's nodes, then the interface's own nodes.
+                        var joint = new LinerInterfaceElement(Guid.NewGuid().ToString(), layer, layer_install, layer_remove, face, face.Concat(face), after_plate, false);
+                        stand_on(joint, 0, face, outer);
+                        stand_on(joint, face.Count, face, added);
+                        elements.Add(joint);
+                    }
+                    outer = added;
+                }
+            }
+            _liner_elements[liner.UID] = elements;
+        }
+
+        /// <summary>
+        /// Puts the element on the interface nodes of the face's nodes from the position on (they
+        /// get their node IDs when they are numbered); none for the mesh face's own nodes.
+        /// </summary>
+        private void stand_on(ILiningElement element, int position, List<int> face, Dictionary<int, JointNode> nodes)
+        {
+            if (nodes == null)
+                return;
+            for (int i = 0; i < face.Count; i++)
+                _interface_node_uses.Add((element, position + i, nodes[face[i]]));
+        }
+
+        private static List<int> reversed_edge(List<int> edge)
+        {
+            var r = new List<int> { edge[1], edge[0] };
+            r.AddRange(edge.Skip(2));
+            return r;
+        }
+
+        /// <summary>
+        /// The mean unit normal of the surface faces on the edge.
+        /// </summary>
+        private Vector3D mean_edge_normal(List<int> edge)
+        {
+            double x = 0, y = 0, z = 0;
+            foreach (List<int> face in _mesh.FaceNodeIDs_To_AdjElementIDs.Keys.Where(f => f.Take(3).Contains(edge[0]) && f.Take(3).Contains(edge[1])))
+            {
+                Point3D a = _mesh.Nodes[face[0]], b = _mesh.Nodes[face[1]], c = _mesh.Nodes[face[2]];
+                var n = Vector3D.Cross(new Vector3D(a, b), new Vector3D(a, c));
+                if (n.Length > 0)
+                    n.Normalize();
+                x += n.X; y += n.Y; z += n.Z;
+            }
+            var mean = new Vector3D(x, y, z);
+            if (mean.Length > 0)
+                mean.Normalize();
+            return mean;
+        }
+
+        private static double distance(Point3D a, Point3D b)
+        {
+            return Math.Sqrt((a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y) + (a.Z - b.Z) * (a.Z - b.Z));
+        }
+
+        /// <summary>
+        /// The pieces of the line from a to b inside the mesh's elements, in order from a: each
+        /// piece's ends and the element it crosses, one piece per element crossed.
+        /// </summary>
+        private List<(Point3D, Point3D, int)> segments_in_elements(Point3D a, Point3D b)
+        {
+            double length = distance(a, b);
+            var crossings = new List<(double t0, double t1, int e)>();
+            for (int e = 0; e < _mesh.Elements.Count; e++)
+            {
+                if (clip_to_tetrahedron(a, b, e, out double t0, out double t1) && (t1 - t0) * length > 1e-9 * Math.Max(1, length))
+                    crossings.Add((t0, t1, e));
+            }
+            var breaks = crossings.SelectMany(c => new[] { c.t0, c.t1 }).OrderBy(t => t).ToList();
+            var cuts = new List<double>();
+            foreach (double t in breaks)
+            {
+                if (cuts.Count == 0 || (t - cuts[cuts.Count - 1]) * length > 1e-9 * Math.Max(1, length))
+                    cuts.Add(t);
+            }
+            var pieces = new List<(Point3D, Point3D, int)>();
+            Point3D at(double t) => new Point3D(a.X + t * (b.X - a.X), a.Y + t * (b.Y - a.Y), a.Z + t * (b.Z - a.Z));
+            for (int i = 0; i + 1 < cuts.Count; i++)
+            {
+                double mid = (cuts[i] + cuts[i + 1]) / 2;
+                var inside = crossings.Where(c => c.t0 <= mid && mid <= c.t1).ToList();
+                if (inside.Count == 0)
+                    continue;
+                int e = inside[0].e;
+                // Consecutive pieces in one element (a break made by a neighbour's corner) are one.
+                if (pieces.Count > 0 && pieces[pieces.Count - 1].Item3 == e)
+                    pieces[pieces.Count - 1] = (pieces[pieces.Count - 1].Item1, at(cuts[i + 1]), e);
+                else
+                    pieces.Add((at(cuts[i]), at(cuts[i + 1]), e));
+            }
+            return pieces;
+        }
+
+        /// <summary>
+        /// The part [t0, t1] of the line a + t (b - a), 0 ≤ t ≤ 1, inside the element's
+        /// tetrahedron (its corners); false when the line misses it.
+        /// </summary>
+        private bool clip_to_tetrahedron(Point3D a, Point3D b, int e, out double t0, out double t1)
+        {
+            t0 = 0;
+            t1 = 1;
+            List<int> element = _mesh.Elements[e];
+            Point3D[] p = { _mesh.Nodes[element[0]], _mesh.Nodes[element[1]], _mesh.Nodes[element[2]], _mesh.Nodes[element[3]] };
+            int[][] faces = { new[] { 1, 2, 3, 0 }, new[] { 0, 2, 3, 1 }, new[] { 0, 1, 3, 2 }, new[] { 0, 1, 2, 3 } };
+            foreach (int[] f in faces)
+            {
+                Point3D o = p[f[0]];
+                Vector3D n = Vector3D.Cross(new Vector3D(o, p[f[1]]), new Vector3D(o, p[f[2]]));
+                double scale = n.Length;
+                if (scale == 0)
+                    return false;
+                if (dot(n, new Vector3D(o, p[f[3]])) < 0)
+                    n = new Vector3D(-n.X, -n.Y, -n.Z);
+                double start = dot(n, new Vector3D(o, a)) / scale;
+                double change = dot(n, new Vector3D(a, b)) / scale;
+                if (Math.Abs(change) < 1e-15)
+                {
+                    if (start < 0)
+                        return false;
+                    continue;
+                }
+                double t = -start / change;
+                if (change > 0)
+                    t0 = Math.Max(t0, t);
+                else
+                    t1 = Math.Min(t1, t);
+            }
+            return t1 > t0;
+        }
+
+        private static double dot(Vector3D u, Vector3D v) => u.X * v.X + u.Y * v.Y + u.Z * v.Z;
 
         /// <summary>
         /// Every node that liner interfaces add to the mesh.
@@ -533,7 +952,15 @@ namespace RFC
         {
             if (face_cnx == null || string.IsNullOrEmpty(guid) || !_liner_elements.Values.Any(l => l.Any()))
                 return -1;
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            var corners = face_cnx.Take(3).OrderBy(n => n).ToList();
+            foreach (var liner in _liner_elements)
+            {
+                ILiningElement element = liner.Value.FirstOrDefault(e => (e.uID == guid || liner.Key == guid)
+                    && e.nIDs_unjointed.Take(3).OrderBy(n => n).SequenceEqual(corners));
+                if (element != null)
+                    return element.eID;
+            }
+            return -1;
         }
 
         #endregion
@@ -541,7 +968,10 @@ namespace RFC
         /// <summary>
         /// Writes the log, whether the supports may joint the mesh, whether their elements must be
         /// made again, then the number of liners, bolts, piles and forepoles, beams and liner
-        /// interface nodes that have elements.
+        /// interface nodes that have elements; then each support's unique ID and its elements (their
+        /// kind, index, stages by their place in the order, -1 for after the last, node positions or
+        /// IDs and connected elements), the interface nodes and where the liner elements stand on
+        /// them. An interface element shares the node list of the segment before it.
         /// </summary>
         public SerialHierarchicalObjectElement toSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
         {
@@ -553,8 +983,76 @@ namespace RFC
             shObject.Write(_pfp_elements.Count);
             shObject.Write(_beam_elements.Count);
             shObject.Write(_interface_nodes.Count);
-            if (_liner_elements.Count + _bolt_elements.Count + _pfp_elements.Count + _beam_elements.Count + _interface_nodes.Count > 0)
-                throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            Action<int> w = shObject.Write;
+            Action<double> wd = shObject.Write;
+            void stage(Stage st) => w(st == null ? -2 : st == Stage.AFTER_LAST ? -1 : st == Stage.BEFORE_FIRST ? -3 : _staged_project.getIndex(st));
+            void points(List<Point3D> ps)
+            {
+                w(ps.Count);
+                foreach (Point3D q in ps) { wd(q.X); wd(q.Y); wd(q.Z); }
+            }
+            foreach (var liner in _liner_elements)
+            {
+                shObject.Write(liner.Key);
+                w(liner.Value.Count);
+                foreach (ILiningElement e in liner.Value)
+                {
+                    var joint = e as LinerInterfaceElement;
+                    shObject.Write(joint != null);
+                    shObject.Write(e.uID); w(e.layer); stage(e.install_stage); stage(e.remove_stage);
+                    MeshSerialization.WriteInts(w, e.nIDs_unjointed); MeshSerialization.WriteInts(w, joint?.nIDs ?? ((LinerElement)e).nIDs);
+                    if (joint != null)
+                    {
+                        shObject.Write(joint.isAfterInterface); shObject.Write(joint.isAttachedToVoid);
+                    }
+                }
+            }
+            foreach (var bolt in _bolt_elements)
+            {
+                shObject.Write(bolt.Key);
+                w(bolt.Value.Count);
+                foreach (IBoltElement e in bolt.Value)
+                {
+                    shObject.Write(e is BoltInterfaceElement);
+                    w(e.bID); stage(e.install_stage); stage(e.remove_stage); points(e.nodes); MeshSerialization.WriteInts(w, e.e_cxn);
+                    if (e is BoltInterfaceElement bi)
+                        stage(bi.install_grout_stage);
+                }
+            }
+            foreach (var pfp in _pfp_elements)
+            {
+                shObject.Write(pfp.Key);
+                w(pfp.Value.Count);
+                foreach (IPFPElement e in pfp.Value)
+                {
+                    shObject.Write(e is PFPInterfaceElement);
+                    w(e.pID); stage(e.install_stage); stage(e.remove_stage); points(e.nodes); MeshSerialization.WriteInts(w, e.e_cxn);
+                    if (e is PFPInterfaceElement pi)
+                    {
+                        w((int)pi.type); w((int)pi.spring_location); wd(pi.length);
+                    }
+                }
+            }
+            foreach (var beam in _beam_elements)
+            {
+                shObject.Write(beam.Key);
+                w(beam.Value.Count);
+                foreach (BeamElement e in beam.Value)
+                {
+                    w(e.bID); stage(e.install_stage); stage(e.remove_stage); w((int)e.type); MeshSerialization.WriteInts(w, e.nIDs); points(e.nodes);
+                    wd(e.normal?.X ?? 0); wd(e.normal?.Y ?? 0); wd(e.normal?.Z ?? 0);
+                }
+            }
+            foreach (JointNode jn in _interface_nodes)
+            {
+                shObject.Write(jn.linerUID); w(jn.layer); w(jn.nID_dual); stage(jn.install_stage);
+            }
+            w(_interface_node_uses.Count);
+            foreach (var (element, position, jn) in _interface_node_uses)
+            {
+                var liner = _liner_elements.First(l => l.Value.Contains(element));
+                shObject.Write(liner.Key); w(liner.Value.IndexOf(element)); w(position); w(_interface_nodes.IndexOf(jn));
+            }
             return shObject;
         }
 
@@ -563,7 +1061,7 @@ namespace RFC
         /// </summary>
         public void fromSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
         {
-            read(shObject.ReadString, shObject.ReadBoolean, shObject.ReadInt32);
+            read(shObject.ReadString, shObject.ReadBoolean, shObject.ReadInt32, shObject.ReadDouble);
         }
 
         /// <summary>
@@ -572,10 +1070,10 @@ namespace RFC
         /// </summary>
         public void fromSerialObject(System.IO.BinaryReader reader, double version, Dictionary<string, object> idToObjectMap)
         {
-            read(reader.ReadString, reader.ReadBoolean, reader.ReadInt32);
+            read(reader.ReadString, reader.ReadBoolean, reader.ReadInt32, reader.ReadDouble);
         }
 
-        private void read(Func<string> readString, Func<bool> readBool, Func<int> readInt)
+        private void read(Func<string> readString, Func<bool> readBool, Func<int> readInt, Func<double> readDouble)
         {
             Log = readString();
             AllowJointingMesh = readBool();
@@ -586,11 +1084,95 @@ namespace RFC
             _beam_elements.Clear();
             _interface_nodes.Clear();
             _interface_node_uses.Clear();
-            int supports = 0;
-            for (int i = 0; i < 5; i++)
-                supports += readInt();
-            if (supports > 0)
-                throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            int liners = readInt(), bolts = readInt(), pfps = readInt(), beams = readInt(), interface_nodes = readInt();
+            Stage stage()
+            {
+                int i = readInt();
+                return i == -2 ? null : i == -1 ? Stage.AFTER_LAST : i == -3 ? Stage.BEFORE_FIRST : _staged_project.Stages[i];
+            }
+            List<Point3D> points()
+            {
+                int n = readInt();
+                var ps = new List<Point3D>(n);
+                for (int i = 0; i < n; i++)
+                    ps.Add(new Point3D(readDouble(), readDouble(), readDouble()));
+                return ps;
+            }
+            for (int l = 0; l < liners; l++)
+            {
+                var list = _liner_elements[readString()] = new List<ILiningElement>();
+                for (int i = readInt(); i > 0; i--)
+                {
+                    bool isInterface = readBool();
+                    string uID = readString();
+                    int layer = readInt();
+                    Stage install = stage(), remove = stage();
+                    List<int> unjointed = MeshSerialization.ReadInts(readInt), nIDs = MeshSerialization.ReadInts(readInt);
+                    if (isInterface)
+                        list.Add(new LinerInterfaceElement(uID, layer, install, remove, unjointed, nIDs, readBool(), readBool()));
+                    else
+                        list.Add(new LinerElement(uID, layer, install, remove, unjointed, nIDs));
+                }
+            }
+            for (int b = 0; b < bolts; b++)
+            {
+                var list = _bolt_elements[readString()] = new List<IBoltElement>();
+                for (int i = readInt(); i > 0; i--)
+                {
+                    bool isInterface = readBool();
+                    int bID = readInt();
+                    Stage install = stage(), remove = stage();
+                    List<Point3D> nodes = points();
+                    List<int> e_cxn = MeshSerialization.ReadInts(readInt);
+                    // An interface shares the node list of the bolt segment before it.
+                    if (isInterface)
+                        list.Add(new BoltInterfaceElement(bID, install, remove, stage(), list.Last().nIDs, nodes, e_cxn));
+                    else
+                        list.Add(new BoltElement(bID, install, remove, nodes, e_cxn));
+                }
+            }
+            for (int p = 0; p < pfps; p++)
+            {
+                var list = _pfp_elements[readString()] = new List<IPFPElement>();
+                for (int i = readInt(); i > 0; i--)
+                {
+                    bool isInterface = readBool();
+                    int pID = readInt();
+                    Stage install = stage(), remove = stage();
+                    List<Point3D> nodes = points();
+                    List<int> e_cxn = MeshSerialization.ReadInts(readInt);
+                    if (isInterface)
+                        list.Add(new PFPInterfaceElement(pID, install, remove, (PFPInterfaceElement.PFPInterfaceType)readInt(), (PFPInterfaceElement.PFPSpringLocation)readInt(),
+                            readDouble(), list.Last().nIDs, nodes, e_cxn));
+                    else
+                        list.Add(new PFPElement(pID, install, remove, nodes, e_cxn));
+                }
+            }
+            for (int b = 0; b < beams; b++)
+            {
+                var list = _beam_elements[readString()] = new List<BeamElement>();
+                for (int i = readInt(); i > 0; i--)
+                {
+                    int bID = readInt();
+                    Stage install = stage(), remove = stage();
+                    var type = (BeamElement.BeamElementType)readInt();
+                    List<int> nIDs = MeshSerialization.ReadInts(readInt);
+                    List<Point3D> nodes = points();
+                    list.Add(new BeamElement(bID, install, remove, type, nIDs, nodes, new Vector3D(readDouble(), readDouble(), readDouble())));
+                }
+            }
+            for (int j = 0; j < interface_nodes; j++)
+            {
+                string linerUID = readString();
+                int layer = readInt(), dual = readInt();
+                _interface_nodes.Add(new JointNode(linerUID, layer, dual, stage()));
+            }
+            for (int u = readInt(); u > 0; u--)
+            {
+                ILiningElement element = _liner_elements[readString()][readInt()];
+                int position = readInt();
+                _interface_node_uses.Add((element, position, _interface_nodes[readInt()]));
+            }
         }
     }
 
@@ -656,7 +1238,30 @@ namespace RFC
         {
             if (s == null || sjt == null || _mesh == null)
                 return false;
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            var made = new List<JointElement>();
+            var removed = new List<JointElement>();
+            foreach (var joint in _jointer.JointFaces())
+            {
+                var op = joint.Key.ParentOperation as RS3.JointSurfaceOperationNode;
+                if (op != null && Equals(op.InstallationStage, s))
+                {
+                    foreach (List<int> face in joint.Value)
+                    {
+                        Tuple<int, List<int>> face0 = null, face1 = null;
+                        if (!sjt.GetFacesOfJoint(face, _mesh, ref face0, ref face1))
+                            return false;
+                        var je = new JointElement(joint.Key.UID, face, face0.Item2, face1.Item2);
+                        if (!je.UpdateNodeIDs(s))
+                            return false;
+                        made.Add(je);
+                    }
+                }
+                if (op != null && Equals(op.RemovalStage, s))
+                    removed.AddRange(_active.Where(je => je.uID == joint.Key.UID));
+            }
+            _stage_to_new[s] = made;
+            _stage_to_removed[s] = removed;
+            return true;
         }
 
         /// <summary>

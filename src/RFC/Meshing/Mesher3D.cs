@@ -256,6 +256,10 @@ namespace RFC
             }
 
             bw?.ReportCooperativeRunningStatus(0.1, "Meshing " + volumes.Count + " volume(s)", null);
+            // The joint surfaces are inner faces the mesh must follow, so that the jointer can
+            // split it along them.
+            _constraint_surfaces = _cad_graph == null ? new List<Mesh>() : _cad_graph.getLeaves(false).Where(g => g.Role == CAD3DGraph.JOINTSURFACE_ROLE)
+                .Select(g => Geometer.ConvertToMesh(g.CleanEntity)).Where(m => m != null).ToList();
             if (!tetrahedralize(volumes.Select(g => Geometer.ConvertToMesh(g.CleanEntity)).ToList(), out List<int> element_volumes, out string error))
             {
                 _nodes.Clear();
@@ -281,6 +285,11 @@ namespace RFC
         /// <see cref="IMesher3D.Elements"/> describes) with a mesh of the closed volumes, and gives the
         /// index of the volume each element belongs to; false, with the reason, when it cannot.
         /// </summary>
+        /// <summary>
+        /// The surfaces inside the volumes (joints) whose triangles the mesh's faces must follow.
+        /// </summary>
+        protected IReadOnlyList<Mesh> _constraint_surfaces = new List<Mesh>();
+
         protected abstract bool tetrahedralize(IReadOnlyList<Mesh> volumes, out List<int> element_volumes, out string error);
 
         /// <summary>
@@ -489,7 +498,7 @@ namespace RFC
         {
             faces = new List<List<List<int>>>();
             normals = new List<Vector3D>();
-            List<Point3D[]> triangles = geometry_triangles(geometry?.CleanEntity);
+            List<Point3D[]> triangles = geometry_triangles(boundary_entity(geometry));
             if (triangles.Count == 0)
                 return false;
             double tol = tolerance();
@@ -549,7 +558,7 @@ namespace RFC
 
         public bool GetEdgesAndNormalsOn(BoundaryApplicationGeometryNode geometry, ref List<List<List<int>>> edges, ref List<Vector3D> normals, bool slice = false)
         {
-            List<Point3D[]> segments = geometry_segments(geometry?.CleanEntity);
+            List<Point3D[]> segments = geometry_segments(boundary_entity(geometry));
             if (segments.Count == 0)
                 return false;
             double tol = tolerance();
@@ -571,7 +580,7 @@ namespace RFC
 
         public bool GetNodesAndNormalsOn(BoundaryApplicationGeometryNode geometry, ref List<int> node_ids, ref List<Vector3D> normals, bool slice)
         {
-            Entity entity = geometry?.CleanEntity;
+            Entity entity = boundary_entity(geometry);
             Point3D[] points = entity?.Vertices;
             if (points == null || points.Length == 0)
                 return false;
@@ -595,10 +604,27 @@ namespace RFC
         }
 
         /// <summary>
+        /// The geometry a boundary sits on: the pieces of imprinted geometry the graph maps it onto
+        /// (<see cref="CAD3DGraph.GetMappedSubenties"/>), joined into one entity, or its own
+        /// geometry when it is not mapped.
+        /// </summary>
+        private Entity boundary_entity(BoundaryApplicationGeometryNode geometry)
+        {
+            if (geometry == null)
+                return null;
+            var pieces = new List<EntityPiece>();
+            var indices = new List<int>();
+            _cad_graph?.GetMappedSubenties(geometry, ref pieces, ref indices);
+            if (indices == null || indices.Count == 0)
+                return geometry.CleanEntity;
+            return PropertyApplicatorNode.JoinPieceEntities(geometry.AppliedOn, indices.Select(i => pieces[i].Entity));
+        }
+
+        /// <summary>
         /// The distance under which two points of the model count as one: a millionth of the size
         /// of the mesh.
         /// </summary>
-        private double tolerance()
+        internal double tolerance()
         {
             if (_nodes.Count == 0)
                 return 1e-9;
@@ -656,13 +682,15 @@ namespace RFC
         }
 
         /// <summary>
-        /// The line segments of a line entity (a polyline or a curve through its points).
+        /// The line segments of a line entity (a polyline, each polyline of a multi-polyline, or a
+        /// curve through its points).
         /// </summary>
         private static List<Point3D[]> geometry_segments(Entity entity)
         {
             var segments = new List<Point3D[]>();
-            Point3D[] points = entity is LinearPath || entity is Curve ? entity.Vertices : null;
-            if (points != null)
+            IEnumerable<Point3D[]> lines = entity is MultiLinearPath multi ? multi.Paths.Select(p => p.Vertices)
+                : entity is LinearPath || entity is Curve ? new[] { entity.Vertices } : new Point3D[0][];
+            foreach (Point3D[] points in lines)
             {
                 for (int i = 0; i + 1 < points.Length; i++)
                     segments.Add(new[] { points[i], points[i + 1] });
@@ -703,7 +731,7 @@ namespace RFC
         /// Whether the point lies on the triangle: within the tolerance of its plane, and inside
         /// it or within the tolerance of its edges.
         /// </summary>
-        private static bool point_on_triangle(Point3D p, Point3D[] tri, double tol)
+        internal static bool point_on_triangle(Point3D p, Point3D[] tri, double tol)
         {
             Point3D a = tri[0], b = tri[1], c = tri[2];
             Vector3D n = triangle_normal(a, b, c);

@@ -58,7 +58,21 @@ namespace RFC
         public bool CorrectFaceBasedOnJointedSolid(IList<int> nIDs_unjointed, IList<int> nIDs_internal, StagedJointTracker sjt,
             out List<int> new_nID_internal, out List<(int, int)> add_spaces)
         {
-            throw new System.NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            // The solid element the face belongs to, and the nodes it uses there now.
+            IReadOnlyList<int> elements = GetElementsConnectedToFace(nIDs_unjointed);
+            new_nID_internal = nIDs_internal.ToList();
+            add_spaces = new List<(int, int)>();
+            if (sjt == null || elements.Count == 0)
+                return false;
+            for (int i = 0; i < nIDs_unjointed.Count && i < new_nID_internal.Count; i++)
+            {
+                if (sjt.GetActiveSolidJointNode((nIDs_unjointed[i], elements[0]), out int jid) && jid != new_nID_internal[i])
+                {
+                    add_spaces.Add((new_nID_internal[i], jid));
+                    new_nID_internal[i] = jid;
+                }
+            }
+            return add_spaces.Count > 0;
         }
     }
 }

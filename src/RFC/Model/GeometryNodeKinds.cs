@@ -92,6 +92,9 @@ namespace RFC
         {
             InitializeLater = initializeLater;
             IsExternalPiece = true;
+            // The piece's faces and edges can be picked, like those of the external volume.
+            if (CleanEntity is Mesh)
+                Sub = new SubEntityList(this, initializeLater, null);
         }
 
         /// <summary>

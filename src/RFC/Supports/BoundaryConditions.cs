@@ -354,11 +354,19 @@ namespace RFC
         public BCApplicationWizardParameters bc_application_parameters { get; set; }
 
         /// <summary>
-        /// Creates the geometry the load sits on.
+        /// Creates the geometry the load sits on, one node per piece of applied geometry (named
+        /// after the load and the kind of piece), then validates the duration.
         /// </summary>
         public override bool perform()
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            clearChildren();
+            foreach (Tuple<Entity, EntityLevel, List<int>> geo in AppliedGeometry)
+            {
+                string uid = Guid.NewGuid().ToString();
+                string name = GeomGraph.NodeNames.AddOrMakeUniqueName(uid, AppliedProperty.Name + " " + EntityLevelNamer.getName(geo.Item2));
+                addChild(new LoadGeometryNode(uid, name, this, geo, false));
+            }
+            return ValidateDuration();
         }
     }
 
@@ -374,6 +382,7 @@ namespace RFC
         public LoadGeometryNode(string uid, string name, PropertyApplicatorNode op, Tuple<Entity, EntityLevel, List<int>> geo, bool initializeLater)
             : base(uid, name, geo.Item1, geo.Item1, op, op.GeomGraph, false, initializeLater, op.AppliedProperty, null)
         {
+            Role = CAD3DGraph.LOAD_ROLE;
         }
 
         /// <summary>

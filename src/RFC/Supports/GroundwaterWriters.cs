@@ -121,13 +121,18 @@ namespace RFC
         }
 
         /// <summary>
+        /// The writer's elements, kept from their installation to their removal.
+        /// </summary>
+        protected BoundaryElements Elements { get; set; }
+
+        /// <summary>
         /// Writes the deletion of the elements of boundaries removed at the stage.
         /// </summary>
         public void RemoveElements(StreamWriter fw, Stage s, Dictionary<int, ElementBase> updated)
         {
             if (Boundaries.Count == 0)
                 return;
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            Elements.Remove(fw, s, Boundaries);
         }
 
         /// <summary>
@@ -137,7 +142,7 @@ namespace RFC
         {
             if (Boundaries.Count == 0)
                 return;
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            Elements.Update(fw, updated);
         }
 
         /// <summary>
@@ -147,7 +152,7 @@ namespace RFC
         {
             if (Boundaries.Count == 0)
                 return;
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            Elements.WriteNew(fw, s, Boundaries, sjt, ref eid);
         }
     }
 
@@ -159,6 +164,7 @@ namespace RFC
         private UnknownBCPlaneElementWriter(RS3Project project, int firstMaterialID, IReadOnlyDictionary<int, int> map, IEnumerable<GWBCGeometryNode> boundaries)
             : base(project, firstMaterialID, map, boundaries)
         {
+            Elements = new BoundaryElements(project, true, firstMaterialID, map);
         }
 
         /// <summary>
@@ -179,6 +185,7 @@ namespace RFC
         private UnknownBCLineElementWriter(RS3Project project, int firstMaterialID, IReadOnlyDictionary<int, int> map, IEnumerable<GWBCGeometryNode> boundaries)
             : base(project, firstMaterialID, map, boundaries)
         {
+            Elements = new BoundaryElements(project, false, firstMaterialID, map);
         }
 
         /// <summary>
@@ -200,6 +207,7 @@ namespace RFC
     {
         private SeepageElementWriter(RS3Project project, int firstMaterialID, IReadOnlyDictionary<int, int> map, IEnumerable<GWBCGeometryNode> boundaries)
         {
+            _elements = new BoundaryElements(project, true, firstMaterialID, map);
             Project = project;
             FirstMaterialID = firstMaterialID;
             PropertyIdxToMaterialIdx = map;
@@ -232,25 +240,150 @@ namespace RFC
         /// </summary>
         public IReadOnlyList<GWBCGeometryNode> Boundaries { get; private set; }
 
+        private BoundaryElements _elements;
+
         public void RemoveElements(StreamWriter fw, Stage s, Dictionary<int, ElementBase> updated)
         {
             if (Boundaries.Count == 0)
                 return;
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            _elements.Remove(fw, s, Boundaries);
         }
 
         public void UpdateElements(StreamWriter fw, Stage s, Dictionary<int, ElementBase> updated)
         {
             if (Boundaries.Count == 0)
                 return;
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            _elements.Update(fw, updated);
         }
 
         public void WriteNewElements(StreamWriter fw, Stage s, Dictionary<int, ElementBase> updated, StagedJointTracker sjt, ref int eid)
         {
             if (Boundaries.Count == 0)
                 return;
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            _elements.WriteNew(fw, s, Boundaries, sjt, ref eid);
+        }
+    }
+
+    /// <summary>
+    /// The elements that groundwater boundaries put on the mesh's surface faces (wick planes) or
+    /// edges (wick lines): written when a boundary is installed ("add elements:", numbered on from
+    /// the writer's element id, with the wickplane or wickline material of the boundary's
+    /// property), given new nodes where joints renumber the nodes of the element beside them
+    /// ("change element nodes full:"), and deleted when it is removed ("delete elements:").
+    /// </summary>
+    public class BoundaryElements
+    {
+        private readonly RS3Project _project;
+        private readonly bool _plane;
+        private readonly int _firstMaterialID;
+        private readonly IReadOnlyDictionary<int, int> _propertyIdxToMaterialIdx;
+
+        /// <summary>
+        /// The elements written for each boundary: id, nodes as written, the solid element beside it.
+        /// </summary>
+        private readonly Dictionary<GWBCGeometryNode, List<(int eid, List<int> nodes, int element)>> _written
+            = new Dictionary<GWBCGeometryNode, List<(int, List<int>, int)>>();
+
+        public BoundaryElements(RS3Project project, bool plane, int firstMaterialID, IReadOnlyDictionary<int, int> propertyIdxToMaterialIdx)
+        {
+            _project = project;
+            _plane = plane;
+            _firstMaterialID = firstMaterialID;
+            _propertyIdxToMaterialIdx = propertyIdxToMaterialIdx;
+        }
+
+        private static BoundaryApplicationDuration DurationOf(GWBCGeometryNode node) => (node.ParentOperation as PropertyApplicatorNode)?.Duration;
+
+        /// <summary>
+        /// Writes the deletion of the elements of the boundaries removed at the stage.
+        /// </summary>
+        public void Remove(StreamWriter fw, Stage s, IEnumerable<GWBCGeometryNode> boundaries)
+        {
+            var ids = new List<int>();
+            foreach (GWBCGeometryNode node in boundaries.Where(b => DurationOf(b)?.RemovalStage == s && _written.ContainsKey(b)))
+            {
+                ids.AddRange(_written[node].Select(w => w.eid + 1));
+                _written.Remove(node);
+            }
+            if (ids.Count == 0)
+                return;
+            fw.WriteLine(ComputeFileWriter.Sections.DELETE_ELEMENTS.StringOf());
+            fw.WriteLine("e: " + string.Join(",", ids));
+            fw.WriteLine();
+        }
+
+        /// <summary>
+        /// Writes the nodes of the elements whose solid element beside them has new nodes.
+        /// </summary>
+        public void Update(StreamWriter fw, Dictionary<int, ElementBase> updated)
+        {
+            if (updated == null || updated.Count == 0)
+                return;
+            var lines = new List<string>();
+            foreach (var elements in _written.Values)
+            {
+                for (int i = 0; i < elements.Count; i++)
+                {
+                    var (eid, nodes, element) = elements[i];
+                    if (!updated.TryGetValue(element, out ElementBase solid) || solid == null)
+                        continue;
+                    // A node the stage changed in the solid element changes in this one too.
+                    var changes = solid.GetInitialAndUpdated().ToList();
+                    List<int> now = nodes.Select(n => changes.Where(c => c.Item2 == n).Select(c => c.Item3).DefaultIfEmpty(n).First()).ToList();
+                    if (now.SequenceEqual(nodes))
+                        continue;
+                    elements[i] = (eid, now, element);
+                    lines.Add(ComputeFileWriterExtension.ChangeElement(eid, now, 1).TrimEnd());
+                }
+            }
+            if (lines.Count == 0)
+                return;
+            fw.WriteLine(ComputeFileWriter.Sections.CHANGE_ELEMENT_NODES_FULL.StringOf());
+            foreach (string line in lines)
+                fw.WriteLine(line);
+            fw.WriteLine();
+        }
+
+        /// <summary>
+        /// Writes an element on every mesh face (or edge) of each boundary installed at the stage,
+        /// on the active joint nodes of the solid element beside it, numbering them on from eid.
+        /// </summary>
+        public void WriteNew(StreamWriter fw, Stage s, IEnumerable<GWBCGeometryNode> boundaries, StagedJointTracker sjt, ref int eid)
+        {
+            IMesh3D mesh = _project.GetFEMesh;
+            List<GWBCData> used = _project.UsedProperties.OfType<GWBCData>().ToList();
+            var lines = new List<string>();
+            foreach (GWBCGeometryNode node in boundaries.Where(b => DurationOf(b)?.InstallationStage == s))
+            {
+                var data = (node.ParentOperation as PropertyApplicatorNode)?.AppliedProperty as GWBCData;
+                int material = _firstMaterialID + (_propertyIdxToMaterialIdx != null && _propertyIdxToMaterialIdx.TryGetValue(used.IndexOf(data), out int m) ? m : 0);
+                List<List<int>> pieces = null;
+                if (_plane ? !mesh.GetFacesOn(node, out pieces) : !mesh.GetEdgesOn(node, ref pieces))
+                    continue;
+                var written = new List<(int, List<int>, int)>();
+                foreach (List<int> piece in pieces)
+                {
+                    IReadOnlyList<int> beside = _plane ? mesh.FaceNodeIDs_To_AdjElementIDs[piece] : mesh.GetElementsOnBoundaryFacesConnectedToEdge(piece);
+                    if (beside.Count == 0)
+                        continue;
+                    int element = beside[0];
+                    List<int> nodes = piece.Select(n => sjt != null && sjt.GetActiveSolidJointNode((n, element), out int j) ? j : n).ToList();
+                    string shape;
+                    if (!(_plane ? nodes.Count.PlateType(out shape) : nodes.Count.LineType(out shape)))
+                        continue;
+                    lines.Add((eid + 1) + " type: " + (_plane ? "WICKPLANE" : "WICKLINE") + "_CSF_3D_" + shape + "_D_E nodes: [" + string.Join(",", nodes.Select(n => n + 1))
+                        + "] material: " + (_plane ? "wickplane" : "wickline") + material);
+                    written.Add((eid, nodes, element));
+                    eid++;
+                }
+                _written[node] = written;
+            }
+            if (lines.Count == 0)
+                return;
+            fw.WriteLine(ComputeFileWriter.Sections.ADD_ELEMENTS.StringOf());
+            foreach (string line in lines)
+                fw.WriteLine(line);
+            fw.WriteLine();
         }
     }
 

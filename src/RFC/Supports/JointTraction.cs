@@ -75,8 +75,10 @@ namespace RFC
         /// </summary>
         public static JointTractionProcessor Create(RS3Project project)
         {
-            return new JointTractionProcessor();
+            return new JointTractionProcessor { _project = project };
         }
+
+        private RS3Project _project;
 
         /// <summary>
         /// Follows a joint element written to the compute file.
@@ -132,9 +134,59 @@ namespace RFC
         /// </summary>
         public IEnumerable<JointTraction> TractionsToAdd(Stage s)
         {
+            var added = new List<JointTraction>();
             if (!_elements.Any())
-                return new List<JointTraction>();
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+                return added;
+            IMesh3D mesh = _project.GetFEMesh;
+            foreach (var kv in _elements.OrderBy(kv => kv.Key))
+            {
+                List<int> unjointed, face1, face0;
+                if (kv.Value.Item1 is JointElement je)
+                {
+                    unjointed = je.Unjointed;
+                    face1 = je.nIDs.ToList();
+                    face0 = je.jIDs.ToList();
+                }
+                else if (kv.Value.Item1 is LinerInterfaceElement lie && lie.nIDs.Count == 2 * lie.nIDs_unjointed.Count)
+                {
+                    unjointed = lie.nIDs_unjointed;
+                    face1 = lie.nIDs.Take(unjointed.Count).ToList();
+                    face0 = lie.nIDs.Skip(unjointed.Count).ToList();
+                }
+                else
+                    continue;
+                List<double> mu = pore_pressures(mesh, unjointed, s);
+                Point3D a = mesh.Nodes[unjointed[0]], b = mesh.Nodes[unjointed[1]], c = mesh.Nodes[unjointed[2]];
+                var normal = Vector3D.Cross(new Vector3D(a, b), new Vector3D(a, c));
+                normal.Normalize();
+                var total = new JointTraction(kv.Key, mu.Select((m, i) => Tuple.Create(face1[i], face0[i], m)), normal) { DeltaStageFactor = 1 };
+                // An applied traction changes by the change of its pressures.
+                List<double> change = _applied.TryGetValue(kv.Key, out var applied) ? mu.Select((m, i) => m - applied.Item1.NIDJIDMu.ElementAt(i).Item3).ToList() : mu;
+                if (change.All(m => Math.Abs(m) < 1e-12))
+                    continue;
+                added.Add(applied == null ? total : new JointTraction(kv.Key, change.Select((m, i) => Tuple.Create(face1[i], face0[i], m)), normal) { DeltaStageFactor = 1 });
+                _applied[kv.Key] = Tuple.Create(total, 1.0);
+            }
+            return added;
+        }
+
+        /// <summary>
+        /// The water pressure at each of the face's nodes at the stage, from the phreatic condition
+        /// of the volume of the face's first element: none without water, the depth below the water
+        /// surface times the pore fluid's unit weight for a water surface.
+        /// </summary>
+        private List<double> pore_pressures(IMesh3D mesh, List<int> face, Stage s)
+        {
+            IReadOnlyList<int> elements = mesh.GetElementsConnectedToFace(face.Take(3).ToList());
+            var volume = elements.Count == 0 ? null : _project.GeomGraph.getNodeFromID(mesh.GetGeometryNodeUID(elements[0])) as GeometryNode;
+            PhreaticCondition pc = volume == null ? null : _project.GetPhreaticCondition(volume, s);
+            if (pc == null || pc.Type == PhreaticCondition.WaterType.DISABLED)
+                return face.Select(n => 0.0).ToList();
+            if (pc.Type != PhreaticCondition.WaterType.WATER_SURFACE)
+                throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            var water = _project.GeomGraph.getNodeFromID(pc.UID) as GeometryNode;
+            devDept.Eyeshot.Entities.Mesh water_mesh = water == null ? null : Geometer.ConvertToMesh(water.CleanEntity);
+            return face.Select(n => RS3LoadConditions.GetPorePressureFromWaterSurface(_project, mesh.Nodes[n], water, water_mesh)).ToList();
         }
     }
 

@@ -78,20 +78,44 @@ namespace RFC
     public class MeshMapping
     {
         /// <summary>
-        /// The faces of the imprinted geometry that cover the given faces of the original; in
-        /// boundary-condition mode, those reached along the search direction.
+        /// The faces of the imprinted geometry that cover the given faces of the original: those all
+        /// of whose triangles were cut from the original's triangles of those faces. The mode and
+        /// the search direction (of a wizard's load) do not change which faces cover them.
         /// </summary>
         public List<EntityPiece> MapFaces(GeometryNode original, List<EntityPiece> faces, EmbeddedImprintNode imprinted, bool bcMode, Vector3D searchDirection)
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            var mapped = new List<EntityPiece>();
+            if (original?.Sub == null || imprinted?.Sub == null)
+                return mapped;
+            var wanted = new HashSet<int>(faces.Where(f => f.Node == original).Select(f => f.RefID));
+            foreach (var face in imprinted.Sub.FaceTree.OrderBy(f => f.Key))
+            {
+                List<int> seeds = face.Value.Select(t => imprinted.TriangleToSeedTriangle[t]).ToList();
+                if (seeds.Count == 0 || !original.Sub.FacesOfTriangles(seeds).All(wanted.Contains))
+                    continue;
+                mapped.Add(new EntityPiece(imprinted, EntityLevel.FACE, face.Key));
+            }
+            return mapped;
         }
 
         /// <summary>
-        /// The edges of the mapped geometry that lie on the lines.
+        /// The edges of the mapped geometry that lie on the lines (every point of the edge on one
+        /// of the lines' segments).
         /// </summary>
         public List<EntityPiece> MapEdge(GeometryNode original, MultiLinearPath lines, GeometryNode mapped)
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            var pieces = new List<EntityPiece>();
+            if (lines == null || mapped?.Sub == null)
+                return pieces;
+            double tol = Geometer.getTolerance(mapped.Sub.Mesh.Input);
+            var segments = lines.Paths.SelectMany(p => p.Vertices.Zip(p.Vertices.Skip(1), (a, b) => (a, b))).ToList();
+            Entity edge;
+            for (int i = 0; (edge = mapped.Sub.GetEntity(EntityLevel.EDGE, i)) != null; i++)
+            {
+                if (edge.Vertices.All(p => segments.Any(sg => DistanceToSegment(p, sg.a, sg.b) <= tol)))
+                    pieces.Add(new EntityPiece(mapped, EntityLevel.EDGE, i));
+            }
+            return pieces;
         }
 
         /// <summary>
@@ -99,7 +123,26 @@ namespace RFC
         /// </summary>
         public List<EntityPiece> MapVertex(GeometryNode original, FastPointCloud points, GeometryNode mapped)
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            var pieces = new List<EntityPiece>();
+            if (points == null || mapped?.Sub == null)
+                return pieces;
+            Point3D[] vertices = mapped.Sub.Mesh.Input.Vertices;
+            double tol = Geometer.getTolerance(mapped.Sub.Mesh.Input);
+            foreach (Point3D p in points.Vertices)
+            {
+                int v = Array.FindIndex(vertices, q => q.DistanceTo(p) <= tol);
+                if (v >= 0)
+                    pieces.Add(new EntityPiece(mapped, EntityLevel.VERTEX, v));
+            }
+            return pieces;
+        }
+
+        private static double DistanceToSegment(Point3D p, Point3D a, Point3D b)
+        {
+            double abx = b.X - a.X, aby = b.Y - a.Y, abz = b.Z - a.Z;
+            double len2 = abx * abx + aby * aby + abz * abz;
+            double t = len2 > 0 ? Math.Max(0, Math.Min(1, ((p.X - a.X) * abx + (p.Y - a.Y) * aby + (p.Z - a.Z) * abz) / len2)) : 0;
+            return p.DistanceTo(new Point3D(a.X + t * abx, a.Y + t * aby, a.Z + t * abz));
         }
     }
 

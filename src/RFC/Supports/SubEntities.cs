@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot.Entities;
@@ -38,14 +39,15 @@ namespace RFC
 
         /// <summary>
         /// The sub-entities of the owner, whose faces are given as face id → triangle indices of the
-        /// mesh (the owner's clean entity when no mesh is given). The edges are worked out at once,
-        /// or on first use when <paramref name="initializeLater"/> is set.
+        /// mesh (the owner's clean entity when no mesh is given); with no faces given, the faces are
+        /// the mesh's planar facets. The edges are worked out at once, or on first use when
+        /// <paramref name="initializeLater"/> is set.
         /// </summary>
         public SubEntityList(CAD3DNode owner, bool initializeLater, KeyedHashset<int, int> faceTriangles, devDept.Eyeshot.Entities.Mesh mesh = null)
         {
             Owner = owner;
-            FaceTree = faceTriangles ?? new KeyedHashset<int, int>();
             Mesh = new SubEntityMesh(mesh ?? Geometer.ConvertToMesh((owner as GeometryNode)?.CleanEntity));
+            FaceTree = faceTriangles ?? PlanarFacets(Mesh.Input);
             MTtoFace = new MtoN<int, int>();
             foreach (var face in FaceTree)
                 foreach (int triangle in face.Value)
@@ -119,7 +121,8 @@ namespace RFC
         }
 
         /// <summary>
-        /// The geometry of a sub-entity: a face's triangles as a mesh, or an edge as a polyline;
+        /// The geometry of a sub-entity: a face's triangles as a mesh, an edge as a polyline, a vertex (of the
+        /// triangulated surface) as a point;
         /// null for an id that does not exist.
         /// </summary>
         public Entity GetEntity(EntityLevel level, int refID)
@@ -152,7 +155,72 @@ namespace RFC
                 if (refID >= 0 && refID < _edges.Count)
                     return new LinearPath(_edges[refID].Path.Select(v => input.Vertices[v]).ToList());
             }
+            if (level == EntityLevel.VERTEX && input != null && refID >= 0 && refID < input.Vertices.Length)
+                return new Point(input.Vertices[refID]);
             return null;
+        }
+
+        /// <summary>
+        /// The planar facets of a triangulated surface: the triangles joined across shared sides to
+        /// neighbours in the same plane, numbered in the order of their first triangles.
+        /// </summary>
+        private static KeyedHashset<int, int> PlanarFacets(Mesh mesh)
+        {
+            var facets = new KeyedHashset<int, int>();
+            if (mesh == null)
+                return facets;
+            int n = mesh.Triangles.Length;
+            var normals = new Vector3D[n];
+            var offsets = new double[n];
+            var bySide = new Dictionary<(int, int), List<int>>();
+            for (int t = 0; t < n; t++)
+            {
+                IndexTriangle tr = mesh.Triangles[t];
+                Point3D a = mesh.Vertices[tr.V1], b = mesh.Vertices[tr.V2], c = mesh.Vertices[tr.V3];
+                Vector3D normal = Vector3D.Cross(new Vector3D(b.X - a.X, b.Y - a.Y, b.Z - a.Z), new Vector3D(c.X - a.X, c.Y - a.Y, c.Z - a.Z));
+                if (normal.Length > 0)
+                    normal.Normalize();
+                normals[t] = normal;
+                offsets[t] = normal.X * a.X + normal.Y * a.Y + normal.Z * a.Z;
+                foreach (var (u, v) in new[] { (tr.V1, tr.V2), (tr.V2, tr.V3), (tr.V3, tr.V1) })
+                {
+                    var key = u < v ? (u, v) : (v, u);
+                    if (!bySide.TryGetValue(key, out List<int> list))
+                        bySide[key] = list = new List<int>();
+                    list.Add(t);
+                }
+            }
+            double tol = Geometer.getTolerance(mesh);
+            bool SamePlane(int s, int t) => normals[s].X * normals[t].X + normals[s].Y * normals[t].Y + normals[s].Z * normals[t].Z > 1 - 1e-9
+                && Math.Abs(offsets[s] - offsets[t]) <= tol;
+            var facetOf = Enumerable.Repeat(-1, n).ToArray();
+            for (int t = 0; t < n; t++)
+            {
+                if (facetOf[t] >= 0)
+                    continue;
+                int id = facets.Count;
+                var members = new HashSet<int> { t };
+                facetOf[t] = id;
+                var stack = new Stack<int>(members);
+                while (stack.Count > 0)
+                {
+                    IndexTriangle tr = mesh.Triangles[stack.Pop()];
+                    foreach (var (u, v) in new[] { (tr.V1, tr.V2), (tr.V2, tr.V3), (tr.V3, tr.V1) })
+                    {
+                        foreach (int other in bySide[u < v ? (u, v) : (v, u)])
+                        {
+                            if (facetOf[other] < 0 && SamePlane(t, other))
+                            {
+                                facetOf[other] = id;
+                                members.Add(other);
+                                stack.Push(other);
+                            }
+                        }
+                    }
+                }
+                facets[id] = members;
+            }
+            return facets;
         }
 
         /// <summary>

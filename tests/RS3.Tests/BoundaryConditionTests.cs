@@ -1,0 +1,495 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using devDept.Eyeshot.Entities;
+using devDept.Geometry;
+using RFC;
+using Xunit;
+
+namespace RS3.Tests
+{
+    public class BoundaryConditionTests
+    {
+        private static CommandRunner NewProject(int stages = 1)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "rs3-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var runner = new CommandRunner(Path.Combine(folder, "model.rs3v3"), TextWriter.Null);
+            runner.Run("new");
+            for (int i = 2; i <= stages; i++)
+                runner.Project.addStage(new RS3Stage("Stage " + i));
+            return runner;
+        }
+
+        private static List<string> MeshAndCompute(CommandRunner runner)
+        {
+            runner.Run("mesh");
+            runner.Run("compute");
+            return File.ReadAllLines(Path.ChangeExtension(runner.FileName, ".rs3compute")).ToList();
+        }
+
+        /// <summary>
+        /// The lines of each stage of the file, each up to its END STAGE line.
+        /// </summary>
+        private static List<List<string>> Stages(List<string> lines)
+        {
+            var stages = new List<List<string>> { new List<string>() };
+            foreach (string line in lines)
+            {
+                stages.Last().Add(line);
+                if (line.StartsWith("END STAGE"))
+                    stages.Add(new List<string>());
+            }
+            stages.RemoveAt(stages.Count - 1);
+            return stages;
+        }
+
+        /// <summary>
+        /// The lines after each line that starts with the header, up to the next empty line.
+        /// </summary>
+        private static List<string> Blocks(List<string> lines, string header)
+        {
+            var found = new List<string>();
+            for (int i = 0; i < lines.Count; i++)
+                if (lines[i].StartsWith(header))
+                    found.AddRange(lines.Skip(i + 1).TakeWhile(l => l.Trim().Length > 0));
+            return found;
+        }
+
+        /// <summary>
+        /// The face of the default box (0 base, 1 top, 2 y = 0, 3 y = 100, 4 x = 0, 5 x = 100).
+        /// </summary>
+        private static EntityPiece Face(RS3ModelGraph graph, int face) => Face(graph.External, face);
+
+        private static EntityPiece Face(GeometryNode node, int face) => new EntityPiece(node, EntityLevel.FACE, face);
+
+        private static DisplacementData Restraint(RS3Project project, DisplacementType type)
+        {
+            var data = new DisplacementData(project) { Name = "Restraint " + type };
+            data.Displacement.Preset = type;
+            return data;
+        }
+
+        private static BoundaryApplicationDuration From(RS3Project project, int stage, int removal = 0)
+        {
+            return new BoundaryApplicationDuration(project.Stages[stage - 1], removal == 0 ? Stage.AFTER_LAST : project.Stages[removal - 1]);
+        }
+
+        private static int NodeOf(string line) => int.Parse(line.Split(' ')[1]) - 1;
+
+        private static double Number(string text) => double.Parse(text, CultureInfo.InvariantCulture);
+
+        /// <summary>
+        /// A project whose groundwater method is set by stage: the stages' methods in order.
+        /// </summary>
+        private static CommandRunner GroundwaterProject(GWMethod method, params GWMethod[] stages)
+        {
+            CommandRunner runner = NewProject(stages.Length);
+            runner.Project.GWSetting.Method = method;
+            runner.Project.GWSetting.PWPMethodByStage = true;
+            for (int i = 0; i < stages.Length; i++)
+                RS3Stage.SetGWMethod(runner.Project.Stages[i], stages[i]);
+            return runner;
+        }
+
+        private static GWBCOperationNode Head(RS3Project project, int face, double head, int stage = 1)
+        {
+            RS3ModelGraph graph = project.RS3ModelGraph;
+            var data = new GWBCData(project, "Head " + head, GWBCType.ConstantDischarge) { Value = head, is_nodal = true };
+            return graph.addGWBC(new List<GeometryNode> { graph.External }, new List<EntityPiece> { Face(graph, face) }, data, From(project, stage));
+        }
+
+        private static Mesh Box(double zMin, double zMax)
+        {
+            var v = Enumerable.Range(0, 8).Select(i => new Point3D((i & 1) == 0 ? 0 : 100, (i & 2) == 0 ? 0 : 100, (i & 4) == 0 ? zMin : zMax)).ToList();
+            int[][] faces = { new[] { 0, 2, 3, 1 }, new[] { 4, 5, 7, 6 }, new[] { 0, 1, 5, 4 }, new[] { 2, 6, 7, 3 }, new[] { 0, 4, 6, 2 }, new[] { 1, 3, 7, 5 } };
+            return new Mesh(v, faces.SelectMany(f => new[] { new IndexTriangle(f[0], f[1], f[2]), new IndexTriangle(f[0], f[2], f[3]) }).ToList());
+        }
+
+        /// <summary>
+        /// The edge of the node's faces that runs along the z axis.
+        /// </summary>
+        private static EntityPiece VerticalEdge(GeometryNode node)
+        {
+            Entity edge;
+            for (int i = 0; (edge = node.Sub.GetEntity(EntityLevel.EDGE, i)) != null; i++)
+                if (edge.Vertices.All(p => p.X == 0 && p.Y == 0))
+                    return new EntityPiece(node, EntityLevel.EDGE, i);
+            return null;
+        }
+
+        private static double Volume(List<Point3D> t)
+        {
+            Vector3D u = new Vector3D(t[1].X - t[0].X, t[1].Y - t[0].Y, t[1].Z - t[0].Z), v = new Vector3D(t[2].X - t[0].X, t[2].Y - t[0].Y, t[2].Z - t[0].Z);
+            Vector3D w = new Vector3D(t[3].X - t[0].X, t[3].Y - t[0].Y, t[3].Z - t[0].Z), c = Vector3D.Cross(u, v);
+            return Math.Abs(c.X * w.X + c.Y * w.Y + c.Z * w.Z) / 6;
+        }
+
+        [Fact]
+        public void FixedBaseRestrainsEveryNodeOfTheBaseAndNoOther()
+        {
+            CommandRunner runner = NewProject();
+            RS3Project project = runner.Project;
+            RS3ModelGraph graph = project.RS3ModelGraph;
+            Assert.NotNull(graph.addDisplacement(new List<GeometryNode> { graph.External }, new List<EntityPiece> { Face(graph, 0) },
+                Restraint(project, DisplacementType.RestrainXYZ), From(project, 1)));
+
+            List<string> lines = MeshAndCompute(runner);
+            IMesh3D mesh = graph.FEMeshNode.Msh;
+            List<string> restraints = Blocks(lines, "solid restraints:");
+            Assert.Equal(Enumerable.Range(0, mesh.Nodes.Count).Where(n => mesh.Nodes[n].Z == -100), restraints.Select(NodeOf));
+            Assert.All(restraints, l => Assert.EndsWith(" ux: 0 uy: 0 uz: 0", l));
+        }
+
+        [Fact]
+        public void RemovedRestraintFreesItsNodesAndIsNotWrittenAfter()
+        {
+            CommandRunner runner = NewProject(3);
+            RS3Project project = runner.Project;
+            RS3ModelGraph graph = project.RS3ModelGraph;
+            graph.addDisplacement(new List<GeometryNode> { graph.External }, new List<EntityPiece> { Face(graph, 4) },
+                Restraint(project, DisplacementType.RestrainX), From(project, 1, 2));
+
+            List<List<string>> stages = Stages(MeshAndCompute(runner));
+            IMesh3D mesh = graph.FEMeshNode.Msh;
+            var side = Enumerable.Range(0, mesh.Nodes.Count).Where(n => mesh.Nodes[n].X == 0).ToList();
+            Assert.Equal(3, stages.Count);
+            Assert.Equal(side, Blocks(stages[0], "solid restraints:").Select(NodeOf));
+            Assert.All(Blocks(stages[0], "solid restraints:"), l => Assert.EndsWith(" ux: 0 uy: free uz: free", l));
+            Assert.Equal(side, Blocks(stages[1], "solid restraints:").Select(NodeOf));
+            Assert.All(Blocks(stages[1], "solid restraints:"), l => Assert.EndsWith(" ux: free uy: free uz: free", l));
+            Assert.Empty(Blocks(stages[2], "solid restraints:"));
+        }
+
+        [Fact]
+        public void RestraintsOnAVertexAndAnEdgeAddUpAtTheirCommonNode()
+        {
+            CommandRunner runner = NewProject();
+            RS3Project project = runner.Project;
+            RS3ModelGraph graph = project.RS3ModelGraph;
+            var parents = new List<GeometryNode> { graph.External };
+            int corner = Array.FindIndex(graph.External.Sub.Mesh.Input.Vertices, v => v.X == 0 && v.Y == 0 && v.Z == 0);
+            graph.addDisplacement(parents, new List<EntityPiece> { new EntityPiece(graph.External, EntityLevel.VERTEX, corner) }, Restraint(project, DisplacementType.RestrainX), From(project, 1));
+            graph.addDisplacement(parents, new List<EntityPiece> { VerticalEdge(graph.External) }, Restraint(project, DisplacementType.RestrainY), From(project, 1));
+
+            List<string> restraints = Blocks(MeshAndCompute(runner), "solid restraints:");
+            IMesh3D mesh = graph.FEMeshNode.Msh;
+            var expected = Enumerable.Range(0, mesh.Nodes.Count).Where(n => mesh.Nodes[n].X == 0 && mesh.Nodes[n].Y == 0)
+                .Select(n => "n: " + (n + 1) + (mesh.Nodes[n].Z == 0 ? " ux: 0 uy: 0 uz: free" : " ux: free uy: 0 uz: free"));
+            Assert.Equal(expected, restraints);
+        }
+
+        [Fact]
+        public void UniformLoadOnTheTopPushesEachTopFaceDownInItsStage()
+        {
+            CommandRunner runner = NewProject(3);
+            RS3Project project = runner.Project;
+            RS3ModelGraph graph = project.RS3ModelGraph;
+            var load = new RS3LoadConditions(project) { Name = "Surcharge" };
+            load.restoreDefaults(project.Units);
+            load.UniformLoad.Magnitude = 0.5;
+            Assert.NotNull(graph.AddLoad(new List<GeometryNode> { graph.External }, new List<EntityPiece> { Face(graph, 1) }, null, null, load,
+                From(project, 2), null, null, null));
+
+            List<List<string>> stages = Stages(MeshAndCompute(runner));
+            IMesh3D mesh = graph.FEMeshNode.Msh;
+            var top = mesh.FaceNodeIDs_To_AdjElementIDs.Where(f => f.Key.All(n => mesh.Nodes[n].Z == 0)).ToList();
+            Assert.Empty(Blocks(stages[0], "tractions:"));
+            List<string> tractions = Blocks(stages[1], "tractions:");
+            Assert.Equal(top.Select(f => "e: " + (f.Value[0] + 1) + " numnodes: 3 n: " + string.Join(" ", f.Key.Select(n => n + 1))).OrderBy(l => l),
+                tractions.Select(l => l.Substring(0, l.IndexOf(" tx:"))).OrderBy(l => l));
+            Assert.All(tractions, l => Assert.Matches(" tx: -?0 ty: -?0 tz: -0.5$", l));
+            Assert.Empty(Blocks(stages[2], "tractions:"));
+        }
+
+        [Fact]
+        public void TotalHeadOnTheTopIsWrittenAtTheTopNodesOfTheSeepageStages()
+        {
+            CommandRunner runner = GroundwaterProject(GWMethod.SteadyState, GWMethod.Total, GWMethod.SteadyState, GWMethod.SteadyState);
+            RS3Project project = runner.Project;
+            GWBCOperationNode op = Head(project, 1, 80);
+            Assert.Same(project.Stages[1], op.Duration.InstallationStage);
+            Assert.Same(Stage.AFTER_LAST, op.Duration.RemovalStage);
+
+            List<List<string>> stages = Stages(MeshAndCompute(runner));
+            IMesh3D mesh = project.RS3ModelGraph.FEMeshNode.Msh;
+            var top = Enumerable.Range(0, mesh.Nodes.Count).Where(n => mesh.Nodes[n].Z == 0).ToList();
+            Assert.Empty(Blocks(stages[0], "fluid restraints:"));
+            foreach (List<string> stage in stages.Skip(1))
+            {
+                Assert.Equal(top, Blocks(stage, "fluid restraints:").Select(NodeOf).OrderBy(n => n));
+                Assert.All(Blocks(stage, "fluid restraints:"), l => Assert.EndsWith(" th: 80", l));
+            }
+        }
+
+        [Fact]
+        public void PondedWaterOfAHeadBoundaryLoadsItsFacesInItsInstallationStage()
+        {
+            CommandRunner runner = GroundwaterProject(GWMethod.SteadyState, GWMethod.SteadyState, GWMethod.SteadyState);
+            RS3Project project = runner.Project;
+            RS3ModelGraph graph = project.RS3ModelGraph;
+            GWBCOperationNode head = Head(project, 1, 5);
+            var water = new RS3LoadConditions(project) { Name = "Ponded" };
+            water.restoreDefaults(project.Units);
+            water.LoadTypeIndex = LoadConditions.LoadType.PondedWater;
+            water.PondedWaterLoad.attached_to_water_node_id = head.Children.Single().UID;
+            graph.AddLoad(new List<GeometryNode> { graph.External }, new List<EntityPiece> { Face(graph, 1) }, null, null, water, From(project, 1), null, null, null);
+
+            List<List<string>> stages = Stages(MeshAndCompute(runner));
+            IMesh3D mesh = graph.FEMeshNode.Msh;
+            var top = mesh.FaceNodeIDs_To_AdjElementIDs.Where(f => f.Key.All(n => mesh.Nodes[n].Z == 0));
+            List<string> loads = Blocks(stages[0], "ponded water load:");
+            Assert.Equal(top.Select(f => "e: " + (f.Value[0] + 1) + " numnodes: 3 n: " + string.Join(" ", f.Key.Select(n => n + 1))).OrderBy(l => l),
+                loads.Select(l => l.Substring(0, l.IndexOf(" tx:"))).OrderBy(l => l));
+            Assert.All(loads, l => Assert.Matches(" tx: -?0 ty: -?0 tz: -1$", l));
+            Assert.Empty(Blocks(stages[1], "ponded water load:"));
+        }
+
+        [Fact]
+        public void GroundwaterBoundaryOutsideTheSeepageStagesIsRefused()
+        {
+            CommandRunner runner = GroundwaterProject(GWMethod.SteadyState, GWMethod.Total, GWMethod.SteadyState, GWMethod.Total);
+            RS3Project project = runner.Project;
+            Assert.Null(Head(project, 1, 80, 3));
+            Assert.Empty(project.RS3ModelGraph.Nodes.OfType<GWBCOperationNode>());
+            Assert.Empty(project.RS3ModelGraph.External.Children.OfType<GWBCOperationNode>());
+
+            // Installed in stage 1, it is narrowed to the one seepage stage.
+            GWBCOperationNode op = Head(project, 1, 80);
+            Assert.Same(project.Stages[1], op.Duration.InstallationStage);
+            Assert.Same(project.Stages[2], op.Duration.RemovalStage);
+
+            project.GWSetting.Method = GWMethod.Total;
+            Assert.Null(Head(project, 0, 10));
+        }
+
+        [Fact]
+        public void ConditionsOnImprintedGeometryEachKeepTheirOwnEdgesAndFaces()
+        {
+            CommandRunner runner = NewProject();
+            RS3Project project = runner.Project;
+            RS3ModelGraph graph = project.RS3ModelGraph;
+            var material = project.PropertyLibrary[0];
+            Mesh lower = Box(-100, -40), upper = Box(-40, 0);
+            GeometryNode lowerNode = graph.addPredividedExternalPiece(lower, lower, "Lower", CAD3DGraph.GEOLOGY_ROLE, material, false);
+            GeometryNode upperNode = graph.addPredividedExternalPiece(upper, upper, "Upper", CAD3DGraph.GEOLOGY_ROLE, material, false);
+            graph.External.Role = CAD3DGraph.CONSTRUCTION_ROLE;
+            runner.Run("mesh");
+
+            // The upper piece imprinted (with nothing cut from it).
+            var imprint = new EmbeddedImprintNode(Guid.NewGuid().ToString(), upperNode, upper, graph, Enumerable.Range(0, 12).ToList(), true);
+            imprint.Sub = new SubEntityList(imprint, false, null);
+            graph.addNode(imprint);
+            graph.AddImprintedLookup(upperNode, imprint);
+
+            var load = new RS3LoadConditions(project) { Name = "Line load", Orientation = LoadConditions.LoadOrientation.Vector, Direction = new Vector3D(1, 0, 0) };
+            load.restoreDefaults(project.Units);
+            load.UniformLoad.Magnitude = 2;
+            LoadOperationNode op = graph.AddLoad(new List<GeometryNode> { lowerNode, upperNode }, null,
+                new List<EntityPiece> { VerticalEdge(lowerNode), VerticalEdge(upperNode) }, null, load, From(project, 1), null, null, null);
+            Assert.Equal(2, op.Children.Count);
+            DisplacementOperationNode top = graph.addDisplacement(new List<GeometryNode> { upperNode }, new List<EntityPiece> { Face(upperNode, 1) },
+                Restraint(project, DisplacementType.RestrainZ), From(project, 1));
+            var surcharge = new RS3LoadConditions(project) { Name = "Surcharge" };
+            surcharge.restoreDefaults(project.Units);
+            surcharge.UniformLoad.Magnitude = 1;
+            graph.AddLoad(new List<GeometryNode> { lowerNode, upperNode }, new List<EntityPiece> { Face(lowerNode, 4), Face(upperNode, 4) },
+                null, null, surcharge, From(project, 1), null, null, null);
+
+            runner.Run("compute");
+            Assert.All(op.Children.Concat(top.Children), c => Assert.Equal(c == op.Children[0] ? lowerNode : imprint, graph.bc_lookup[c.UID].Item1[graph.bc_lookup[c.UID].Item2.Single()].ViewIndependentNode));
+            List<string> lines = File.ReadAllLines(Path.ChangeExtension(runner.FileName, ".rs3compute")).ToList();
+            IMesh3D mesh = graph.FEMeshNode.Msh;
+            var expected = mesh.FaceNodeIDs_To_AdjElementIDs.Keys.SelectMany(f => new[] { (f[0], f[1]), (f[1], f[2]), (f[2], f[0]) })
+                .Where(e => new[] { e.Item1, e.Item2 }.All(n => mesh.Nodes[n].X == 0 && mesh.Nodes[n].Y == 0))
+                .Select(e => Math.Min(e.Item1, e.Item2) + 1 + " " + (Math.Max(e.Item1, e.Item2) + 1)).Distinct().OrderBy(e => e);
+            Assert.Equal(Enumerable.Range(0, mesh.Nodes.Count).Where(n => mesh.Nodes[n].Z == 0), Blocks(lines, "solid restraints:").Select(NodeOf));
+            var side = mesh.FaceNodeIDs_To_AdjElementIDs.Keys.Where(f => f.All(n => mesh.Nodes[n].X == 0)).Select(f => string.Join(" ", f.Select(n => n + 1)));
+            Assert.Equal(side.OrderBy(f => f), Blocks(lines, "tractions:").Where(l => l.StartsWith("e:")).Select(l => l.Split(' ')).Select(f => string.Join(" ", f.Skip(5).Take(3))).OrderBy(f => f));
+            List<string> written = Blocks(lines, "tractions:").Where(l => l.StartsWith("line")).ToList();
+            Assert.Equal(expected, written.Select(l => l.Split(' ')).Select(f => f.SkipWhile(x => x != "n:").Skip(1).Take(2).Select(int.Parse).OrderBy(n => n))
+                .Select(n => string.Join(" ", n)).OrderBy(e => e));
+        }
+
+        [Fact]
+        public void WickDrainIsWrittenAsOneSegmentPerElementItCrosses()
+        {
+            CommandRunner runner = GroundwaterProject(GWMethod.SteadyState, GWMethod.SteadyState, GWMethod.SteadyState);
+            RS3Project project = runner.Project;
+            RS3ModelGraph graph = project.RS3ModelGraph;
+            var path = new LinearPath(new List<Point3D> { new Point3D(50, 50, 0), new Point3D(50, 50, -50) });
+            GeometryNode line = graph.addPrimitive(path, path, "Drain", CAD3DGraph.BOUNDARY_ROLE, null, null, false, false);
+            var drain = new WickDrainAppProperties(project) { Name = "Drain", Diameter = 0.1, PressureType = WickDrainPressureType.Pressure };
+            Assert.NotNull(graph.addWickDrain(new List<GeometryNode> { line }, null, drain, From(project, 1)));
+
+            List<string> lines = MeshAndCompute(runner);
+            IMesh3D mesh = graph.FEMeshNode.Msh;
+            var added = Blocks(lines, "add nodes:").Select(l => l.Split('\t')).ToDictionary(f => int.Parse(f[0]) - 1,
+                f => new Point3D(Number(f[1].Substring(3)), Number(f[2].Substring(3)), Number(f[3].Substring(3))));
+            Assert.All(added.Values, p => Assert.True(p.X == 50 && p.Y == 50 && p.Z <= 0 && p.Z >= -50));
+            double length = 0;
+            foreach (string l in Blocks(Stages(lines)[0], "wick drains:"))
+            {
+                string[] f = l.Split(' ');
+                int element = int.Parse(f[Array.IndexOf(f, "e:") + 1]) - 1;
+                int[] ends = l.Substring(l.IndexOf('[') + 1).TrimEnd(']').Split(',').Select(n => int.Parse(n) - 1).ToArray();
+                Point3D a = added[ends[0]], b = added[ends[1]];
+                length += a.DistanceTo(b);
+                var corners = mesh.GetElementCorners(element).Select(n => mesh.Nodes[n]).ToList();
+                Assert.Equal(Volume(corners), new[] { 0, 1, 2, 3 }.Sum(i => Volume(corners.Select((c, j) => j == i ? new Point3D((a.X + b.X) / 2, (a.Y + b.Y) / 2, (a.Z + b.Z) / 2) : c).ToList())), 6);
+            }
+            Assert.Equal(50, length, 9);
+            Assert.Empty(Blocks(Stages(lines)[1], "wick drains:"));
+        }
+
+        [Fact]
+        public void PwpInterpolationSurfacePairsEachNodeWithTheSurfaceNodeAboveIt()
+        {
+            CommandRunner runner = GroundwaterProject(GWMethod.SteadyState, GWMethod.SteadyState);
+            RS3Project project = runner.Project;
+            RS3ModelGraph graph = project.RS3ModelGraph;
+            PWPInterpolationSurfaceOperationNode op = graph.addPWPInterpolationSurface(new List<GeometryNode> { graph.External },
+                new List<EntityPiece> { Face(graph, 1) }, new PWPInterpolationSurfaceData { Name = "Interpolation" }, From(project, 1));
+            ((MaterialData)project.PropertyLibrary[0]).Hydraulic.Phreatic = new PhreaticCondition
+            {
+                Type = PhreaticCondition.WaterType.PWP_INTERPOLATION_SURFACE,
+                UID = op.Children.Single().UID,
+            };
+
+            List<string> pairs = Blocks(MeshAndCompute(runner), "pwp interpolation surface:");
+            IMesh3D mesh = graph.FEMeshNode.Msh;
+            Assert.Equal(mesh.Nodes.Count, pairs.Count);
+            foreach (string[] f in pairs.Select(l => l.Split(' ')))
+            {
+                Point3D node = mesh.Nodes[int.Parse(f[1]) - 1], surface = mesh.Nodes[int.Parse(f[3]) - 1];
+                Assert.Equal((node.X, node.Y, 0.0), (surface.X, surface.Y, surface.Z));
+                Assert.Equal(node.Z, Number(f[5]), 9);
+            }
+        }
+
+        [Fact]
+        public void InflowThroughTheTopIsWrittenForTheTopElementsAsItsStagedIncrements()
+        {
+            CommandRunner runner = GroundwaterProject(GWMethod.SteadyState, GWMethod.SteadyState, GWMethod.SteadyState, GWMethod.SteadyState);
+            RS3Project project = runner.Project;
+            RS3ModelGraph graph = project.RS3ModelGraph;
+            var data = new GWBCData(project, "Inflow", GWBCType.PWP_Boundary) { Value = 1e-5 };
+            data.StageFactors[project.Stages[1]] = 3;
+            graph.addGWBC(new List<GeometryNode> { graph.External }, new List<EntityPiece> { Face(graph, 1) }, data, From(project, 1));
+
+            List<List<string>> stages = Stages(MeshAndCompute(runner));
+            IMesh3D mesh = graph.FEMeshNode.Msh;
+            var top = mesh.FaceNodeIDs_To_AdjElementIDs.Where(f => f.Key.All(n => mesh.Nodes[n].Z == 0)).ToList();
+            string header = ComputeFileWriterExtension.StringOf(ComputeFileWriter.Sections.FLUID_FLUX);
+            foreach (var (stage, q) in new[] { (0, -1e-5), (1, -2e-5) })
+            {
+                List<string> fluxes = Blocks(stages[stage], header);
+                Assert.Equal(top.Select(f => f.Value[0] + 1).OrderBy(e => e), fluxes.Select(l => int.Parse(l.Split(' ')[1])).OrderBy(e => e));
+                foreach (string l in fluxes)
+                {
+                    string[] f = l.Split(' ');
+                    Assert.Equal(top.Single(t => t.Value[0] + 1 == int.Parse(f[1])).Key.Select(n => n + 1).OrderBy(n => n), f.Skip(5).Take(3).Select(int.Parse).OrderBy(n => n));
+                    Assert.Equal(new[] { 0, 0, q }, new[] { "qx:", "qy:", "qz:" }.Select(k => Number(f[Array.IndexOf(f, k) + 1])));
+                }
+            }
+            Assert.Empty(Blocks(stages[2], header));
+        }
+
+        [Fact]
+        public void FailedWickDrainOrWaterLoadLeavesNoOperationOnItsParents()
+        {
+            CommandRunner runner = NewProject(2);
+            RS3Project project = runner.Project;
+            RS3ModelGraph graph = project.RS3ModelGraph;
+            var backwards = new BoundaryApplicationDuration(project.Stages[1], project.Stages[0]);
+            Assert.Null(graph.addWickDrain(new List<GeometryNode> { graph.External }, new List<EntityPiece> { Face(graph, 1) },
+                new WickDrainAppProperties(project) { Name = "Drain" }, backwards));
+            Assert.Null(graph.addWP_InterpolationLoad(new List<GeometryNode> { graph.External }, new List<EntityPiece> { Face(graph, 1) },
+                new RS3LoadConditions(project) { Name = "Water" }, backwards));
+            Assert.Empty(graph.External.Children);
+
+            WP_LoadOperationNode load = graph.addWP_InterpolationLoad(new List<GeometryNode> { graph.External }, new List<EntityPiece> { Face(graph, 1), Face(graph, 2) },
+                new RS3LoadConditions(project) { Name = "Water" }, From(project, 1));
+            Assert.Equal(new[] { load }, graph.External.Children);
+            Assert.Equal(4, Geometer.ConvertToMesh(load.Children.OfType<WP_LoadNode>().Single().CleanEntity).Triangles.Length);
+        }
+
+        [Fact]
+        public void SpringsOnTheBaseAreAddedOncePerNodeAndDeletedAtRemovalWithSeismicFromStageTwo()
+        {
+            CommandRunner runner = NewProject(3);
+            RS3Project project = runner.Project;
+            RS3ModelGraph graph = project.RS3ModelGraph;
+            var springs = new RS3LoadConditions(project) { Name = "Springs" };
+            springs.restoreDefaults(project.Units);
+            springs.LoadTypeIndex = LoadConditions.LoadType.SpringLoad;
+            springs.SpringLoad.Stiffz = 1000;
+            graph.AddLoad(new List<GeometryNode> { graph.External }, new List<EntityPiece> { Face(graph, 0) }, null, null, springs, From(project, 1, 3), null, null, null);
+            var seismic = (RS3SeismicLoading)project.SeismicLoad;
+            seismic.CoefficientX = 0.1;
+            seismic.StartStage = project.Stages[1];
+
+            List<List<string>> stages = Stages(MeshAndCompute(runner));
+            IMesh3D mesh = graph.FEMeshNode.Msh;
+            List<string> added = Blocks(stages[0], "add elements:");
+            Assert.Equal(Enumerable.Range(0, mesh.Nodes.Count).Where(n => mesh.Nodes[n].Z == -100).Select(n => n + 1),
+                added.Select(l => int.Parse(l.Split(' ')[4].Trim('[', ']'))).OrderBy(n => n));
+            Assert.All(added, l => Assert.EndsWith("material: spring1 Kx: 0 Ky: 0 Kz: 1000 fxx: 0 fyy: 0 fzz: 0", l));
+            Assert.Equal(Enumerable.Range(mesh.Elements.Count + 1, added.Count), added.Select(l => int.Parse(l.Split(' ')[0])));
+            Assert.Empty(Blocks(stages[1], "delete elements:"));
+            Assert.Equal("e: " + string.Join(",", added.Select(l => l.Split(' ')[0])), Blocks(stages[2], "delete elements:").Single());
+            Assert.Equal(new[] { false, true, false }, stages.Select(st => st.Contains("seismic:  0.1 0 0")));
+        }
+
+        [Fact]
+        public void InfiltrationFacesGetWickPlaneElementsUntilTheirRemoval()
+        {
+            CommandRunner runner = GroundwaterProject(GWMethod.SteadyState, GWMethod.SteadyState, GWMethod.SteadyState, GWMethod.SteadyState);
+            RS3Project project = runner.Project;
+            RS3ModelGraph graph = project.RS3ModelGraph;
+            var data = new GWBCData(project, "Infiltration", GWBCType.INFILTRATION) { ID = Guid.NewGuid().ToString(), Value = 1e-6, is_seepage = true };
+            project.PropertyLibrary.Add(data);
+            graph.addGWBC(new List<GeometryNode> { graph.External }, new List<EntityPiece> { Face(graph, 1) }, data, From(project, 1, 2));
+
+            List<string> lines = MeshAndCompute(runner);
+            List<List<string>> stages = Stages(lines);
+            IMesh3D mesh = graph.FEMeshNode.Msh;
+            var top = mesh.FaceNodeIDs_To_AdjElementIDs.Keys.Where(f => f.All(n => mesh.Nodes[n].Z == 0)).ToList();
+            Assert.Equal(new[] { "material 1:", " formulation: wickplane thickness: 0 pressure: 0", " failure: Elastic" }, Blocks(stages[0], "wickplane types:"));
+            List<string> added = Blocks(stages[0], "add elements:");
+            Assert.Equal(top.Select(f => "[" + string.Join(",", f.Select(n => n + 1)) + "]").OrderBy(f => f), added.Select(l => l.Split(' ')[4]).OrderBy(f => f));
+            Assert.Equal(Enumerable.Range(mesh.Elements.Count + 1, top.Count), added.Select(l => int.Parse(l.Split(' ')[0])));
+            Assert.All(added, l => Assert.Contains(" type: WICKPLANE_CSF_3D_T3_D_E nodes: ", l));
+            Assert.All(added, l => Assert.EndsWith(" material: wickplane1", l));
+            Assert.Empty(Blocks(stages[0], "delete elements:"));
+            Assert.Equal("e: " + string.Join(",", added.Select(l => l.Split(' ')[0])), Blocks(stages[1], "delete elements:").Single());
+            Assert.Empty(Blocks(stages[2], "add elements:").Concat(Blocks(stages[2], "delete elements:")));
+        }
+
+        [Fact]
+        public void TransientPressureOnTheTopStartsInStageTwoWithItsUserFunction()
+        {
+            CommandRunner runner = NewProject(2);
+            RS3Project project = runner.Project;
+            project.GWSetting.Method = GWMethod.Transient;
+            RS3ModelGraph graph = project.RS3ModelGraph;
+            var data = new GWBCData(project, "Rising", GWBCType.TransientNodal) { ID = Guid.NewGuid().ToString(), is_transient = true };
+            data.Transient = new GWBCData.TransientPreference { sub_type = GWBCType.POREPRESSURE };
+            data.Transient.points.Add(new TransientPoint { time = 0, value = 10 });
+            data.Transient.points.Add(new TransientPoint { time = 5, value = 30 });
+            project.PropertyLibrary.Add(data);
+            GWBCOperationNode op = graph.addGWBC(new List<GeometryNode> { graph.External }, new List<EntityPiece> { Face(graph, 1) }, data, From(project, 1));
+            Assert.Same(project.Stages[1], op.Duration.InstallationStage);
+
+            List<List<string>> stages = Stages(MeshAndCompute(runner));
+            Assert.Empty(Blocks(stages[0], "user fluid boundary conditions:"));
+            Assert.Empty(Blocks(stages[0], "fluid flux:"));
+            Assert.Equal(new[] { "ID: 1 BCType: p UnknownBC: 0 ", "nump: 2", "0 time: 0 scale: 10", "1 time: 5 scale: 30" }, Blocks(stages[1], "user fluid boundary conditions:"));
+            IMesh3D mesh = graph.FEMeshNode.Msh;
+            Assert.Equal(mesh.FaceNodeIDs_To_AdjElementIDs.Keys.Count(f => f.All(n => mesh.Nodes[n].Z == 0)), Blocks(stages[1], "fluid flux:").Count);
+            Assert.All(Blocks(stages[1], "fluid flux:"), l => Assert.Matches(" userID: 1 qx: -?0 qy: -?0 qz: -1$", l));
+        }
+    }
+}

@@ -1,0 +1,295 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using devDept.Eyeshot.Entities;
+using devDept.Geometry;
+using RFC;
+using Xunit;
+
+namespace RS3.Tests
+{
+    public class SupportTests
+    {
+        private static CommandRunner NewProject(int stages = 1)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "rs3-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var runner = new CommandRunner(Path.Combine(folder, "model.rs3v3"), TextWriter.Null);
+            runner.Run("new");
+            for (int i = 2; i <= stages; i++)
+                runner.Project.addStage(new RS3Stage("Stage " + i));
+            return runner;
+        }
+
+        private static List<string> Compute(CommandRunner runner)
+        {
+            runner.Run("compute");
+            return File.ReadAllLines(Path.ChangeExtension(runner.FileName, ".rs3compute")).ToList();
+        }
+
+        /// <summary>
+        /// The box's face whose vertices all have the coordinate (0 x, 1 y, 2 z) at the value.
+        /// </summary>
+        private static EntityPiece Face(CommandRunner runner, int axis, double value)
+        {
+            GeometryNode box = runner.Project.RS3ModelGraph.getExternalVolumeLeaves().First();
+            return box.Sub.GetFaceEntityPieces().Single(p => ((Mesh)box.Sub.GetEntity(EntityLevel.FACE, p.RefID)).Vertices
+                .All(v => Math.Abs((axis == 0 ? v.X : axis == 1 ? v.Y : v.Z) - value) < 1e-9));
+        }
+
+        /// <summary>
+        /// The lines after the first line in the stage's part of the file (up to its "END STAGE")
+        /// that starts with the header, up to the next empty line; none without such a line.
+        /// </summary>
+        private static List<string> StageBlock(List<string> lines, int stage, string header)
+        {
+            var stages = lines.Select((l, i) => (l, i)).Where(x => x.l.StartsWith("END STAGE")).Select(x => x.i).ToList();
+            int from = stage == 0 ? 0 : stages[stage - 1];
+            int to = stages[stage];
+            int h = lines.FindIndex(from, to - from, l => l.StartsWith(header));
+            return h < 0 ? new List<string>() : lines.Skip(h + 1).TakeWhile(l => l.Trim().Length > 0).ToList();
+        }
+
+        /// <summary>
+        /// The property with an ID, put in the project's library.
+        /// </summary>
+        private static T Library<T>(CommandRunner runner, T property) where T : PropertyData
+        {
+            property.ID = Guid.NewGuid().ToString();
+            runner.Project.PropertyLibrary.Add(property);
+            return property;
+        }
+
+        private static BoltOperationNode Bolt(CommandRunner runner, BoltType type, Stage install, double length = 30)
+        {
+            RS3Project p = runner.Project;
+            var bolt = Library(runner, new RS3BoltData(p) { Name = "Bolt 1", BoltType = type });
+            return p.RS3ModelGraph.addBoltToGraph(Face(runner, 2, 0), new BoltApplicationProperties { Length = length }, new Point3D(37.3, 41.9, 0), bolt,
+                new BoundaryApplicationDuration(install, Stage.AFTER_LAST), null);
+        }
+
+        [Fact]
+        public void BondedBoltFromTheTopGetsAnElementPerTetrahedronCrossed()
+        {
+            CommandRunner runner = NewProject();
+            runner.Run("mesh");
+            BoltOperationNode op = Bolt(runner, BoltType.FULLY_BONDED, runner.Project.Stages[0], 90);
+            List<string> lines = Compute(runner);
+
+            IMesh3D mesh = runner.Project.RS3ModelGraph.FEMeshNode.Msh;
+            var elements = mesh.SupportElements.BoltUID_To_BoltElements[op.Children.OfType<BoltGeometryNode>().Single().UID].ToList();
+            Assert.Equal(elements.Count, elements.Select(b => b.e_cxn.Single()).Distinct().Count());
+            Assert.Equal(90, elements.Sum(b => b.nodes[0].DistanceTo(b.nodes[1])), 6);
+            Assert.Equal(new Point3D(37.3, 41.9, 0), elements.First().nodes[0]);
+            Assert.All(elements, b => Assert.True(Inside(mesh, b.e_cxn[0], 0.5 * (b.nodes[0] + b.nodes[1]))));
+            List<string> bolts = StageBlock(lines, 0, "bonded bolts:");
+            Assert.Equal(elements.Count, bolts.Count);
+            Assert.All(bolts, l => Assert.Contains("material: bolt1 ", l));
+        }
+
+        /// <summary>
+        /// Whether the point is inside the element's tetrahedron (barycentric coordinates).
+        /// </summary>
+        private static bool Inside(IMesh3D mesh, int element, Point3D q)
+        {
+            Point3D[] c = mesh.Elements[element].Take(4).Select(n => mesh.Nodes[n]).ToArray();
+            double Volume(Point3D a, Point3D b, Point3D d, Point3D e) => Vector3D.Cross(new Vector3D(a, b), new Vector3D(a, d)).X * (e.X - a.X)
+                + Vector3D.Cross(new Vector3D(a, b), new Vector3D(a, d)).Y * (e.Y - a.Y) + Vector3D.Cross(new Vector3D(a, b), new Vector3D(a, d)).Z * (e.Z - a.Z);
+            double whole = Volume(c[0], c[1], c[2], c[3]);
+            double[] parts = { Volume(q, c[1], c[2], c[3]), Volume(c[0], q, c[2], c[3]), Volume(c[0], c[1], q, c[3]), Volume(c[0], c[1], c[2], q) };
+            return parts.All(v => v / whole >= -1e-9);
+        }
+
+        [Fact]
+        public void BoltInstalledInTheSecondStageIsOnlyWrittenThere()
+        {
+            CommandRunner runner = NewProject(2);
+            runner.Run("mesh");
+            Bolt(runner, BoltType.CABLE_BOLT_PLAIN, runner.Project.Stages[1], 20);
+            List<string> lines = Compute(runner);
+
+            runner.Run("save");
+            runner.Run("open");
+            var reopened = runner.Project.RS3ModelGraph.FEMeshNode.Msh.SupportElements.BoltUID_To_BoltElements.Single().Value.ToList();
+            Assert.Equal(StageBlock(lines, 1, "shear bolts:").Count, reopened.Count);
+            Assert.All(reopened.OfType<BoltInterfaceElement>(), b => Assert.Same(runner.Project.Stages[1], b.install_grout_stage));
+            Assert.Equal(lines.Where(l => !l.StartsWith("#")), Compute(runner).Where(l => !l.StartsWith("#")));
+
+            Assert.Empty(StageBlock(lines, 0, "shear bolts:"));
+            List<string> bolts = StageBlock(lines, 1, "shear bolts:");
+            Assert.Equal(bolts.Count(l => l.Contains("material: bolt1 ")), bolts.Count(l => l.Contains("material: bolQ1 ")));
+            Assert.True(bolts.Count >= 2);
+        }
+
+        [Fact]
+        public void PileBeamAndLinerAreWrittenForTheirStages()
+        {
+            CommandRunner runner = NewProject(2);
+            RS3Project p = runner.Project;
+            runner.Run("mesh");
+            GeometryNode box = p.RS3ModelGraph.getExternalVolumeLeaves().First();
+            var pile = Library(runner, new PFPData(p) { Name = "Pile 1", IsPile = true });
+            PFPOperationNode pfp = p.RS3ModelGraph.addPFPToGraph(Face(runner, 2, 0), new PFPApplicationProperties { Length = 25 }, new Point3D(61.7, 23.3, 0), pile,
+                new BoundaryApplicationDuration(p.Stages[0], Stage.AFTER_LAST));
+            var beam = Library(runner, new BeamData(p) { Name = "Beam 1" });
+            EntityPiece edge = box.Sub.GetEdgesOnFace(Face(runner, 2, 0)).First();
+            BeamOperationNode beams = p.RS3ModelGraph.addBeamToGraph(new List<GeometryNode> { box }, new List<EntityPiece> { edge }, new BeamApplicationProperties(), beam,
+                new BoundaryApplicationDuration(p.Stages[1], Stage.AFTER_LAST));
+            var lining = Library(runner, new LiningData(p) { Name = "Liner 1" });
+            lining.Composition.Add(new CompositeItem(p, Library(runner, new LinerLayerData(p) { Name = "Layer 1" })));
+            LinerOperationNode liner = p.RS3ModelGraph.addLiningToGraph(new List<GeometryNode> { box }, new List<EntityPiece> { Face(runner, 0, 0) }, lining,
+                new BoundaryApplicationDuration(p.Stages[0], Stage.AFTER_LAST));
+            List<string> lines = Compute(runner);
+
+            IMesh3D mesh = p.RS3ModelGraph.FEMeshNode.Msh;
+            var piles = mesh.SupportElements.PFPUID_To_PFPElements[pfp.Children.Single().UID].OfType<PFPElement>().ToList();
+            Assert.Equal(25, piles.Sum(e => e.nodes[0].DistanceTo(e.nodes[1])), 6);
+            Assert.Contains(StageBlock(lines, 0, "elements:").Concat(lines), l => l.Contains("type: BEAM_SS_3D_L2_D_E"));
+            var beamElements = mesh.SupportElements.BeamUID_To_BeamElements[beams.Children.Single().UID].ToList();
+            Assert.Equal(100, beamElements.Sum(e => e.nodes[0].DistanceTo(e.nodes[1])), 6);
+            Assert.All(beamElements, e => Assert.True(e.eID >= 0));
+            Assert.DoesNotContain(beamElements, e => Written(lines, 0, e.eID));
+            Assert.All(beamElements, e => Assert.True(Written(lines, 1, e.eID)));
+            var plates = mesh.SupportElements.LinerUID_To_LinerElements[liner.Children.Single().UID].ToList();
+            Assert.Equal(mesh.FaceNodeIDs_To_AdjElementIDs.Keys.Count(f => f.All(n => mesh.Nodes[n].X == 0)), plates.Count);
+            Assert.All(plates, e => Assert.True(Written(lines, 0, e.eID)));
+        }
+
+        /// <summary>
+        /// Whether the stage's block has a line that adds the element (its number first).
+        /// </summary>
+        private static bool Written(List<string> lines, int stage, int eID)
+        {
+            var ends = lines.Select((l, i) => (l, i)).Where(x => x.l.StartsWith("END STAGE")).Select(x => x.i).ToList();
+            int from = stage == 0 ? 0 : ends[stage - 1];
+            return lines.Skip(from).Take(ends[stage] - from).Any(l => l.StartsWith((eID + 1) + " "));
+        }
+
+        [Fact]
+        public void CompositeLinerLayersKeepTheirOwnStages()
+        {
+            CommandRunner runner = NewProject(3);
+            RS3Project p = runner.Project;
+            runner.Run("mesh");
+            GeometryNode box = p.RS3ModelGraph.getExternalVolumeLeaves().First();
+            var lining = Library(runner, new LiningData(p) { Name = "Shotcrete" });
+            lining.Composition.Add(new CompositeItem(p, Library(runner, new LinerLayerData(p) { Name = "Inner" })));
+            var concrete = Library(runner, new LinerLayerData(p) { Name = "Outer", LayerType = LinerLayerType.ReinforcedConcrete });
+            lining.Composition.Add(new CompositeItem(p, concrete) { InstallationDelay = 1, RemovalDelay = 1 });
+            LinerOperationNode liner = p.RS3ModelGraph.addLiningToGraph(new List<GeometryNode> { box }, new List<EntityPiece> { Face(runner, 1, 100) }, lining,
+                new BoundaryApplicationDuration(p.Stages[0], Stage.AFTER_LAST));
+            List<string> lines = Compute(runner);
+
+            var plates = p.RS3ModelGraph.FEMeshNode.Msh.SupportElements.LinerUID_To_LinerElements[liner.Children.Single().UID].ToLookup(e => e.layer);
+            Assert.All(plates[0], e => Assert.True(Written(lines, 0, e.eID)));
+            Assert.All(plates[1], e => Assert.Same(p.Stages[1], e.install_stage));
+            Assert.All(plates[1], e => Assert.Same(p.Stages[2], e.remove_stage));
+            Assert.All(plates[1], e => Assert.False(Written(lines, 0, e.eID)));
+            Assert.All(plates[1], e => Assert.True(Written(lines, 1, e.eID)));
+            // The reinforced concrete layer is one plate with the section's EA (6400) and EI (21).
+            string[] f = lines[lines.IndexOf("material 2: Outer") + 1].Split(' ');
+            double E = double.Parse(f[Array.IndexOf(f, "E:") + 1], System.Globalization.CultureInfo.InvariantCulture);
+            double t = double.Parse(f[Array.IndexOf(f, "thickness:") + 1], System.Globalization.CultureInfo.InvariantCulture);
+            Assert.Equal(6400, E * t, 6);
+            Assert.Equal(21, E * t * t * t / 12, 6);
+            Assert.Equal(plates[1].Count(), StageBlock(lines, 2, "delete elements:").SelectMany(l => l.Split(',', ' ')).Count(t => t.Length > 0 && char.IsDigit(t[0])));
+        }
+
+        [Fact]
+        public void LinerInterfaceAddsTheNodesItsPlatesStandOn()
+        {
+            CommandRunner runner = NewProject();
+            RS3Project p = runner.Project;
+            runner.Run("mesh");
+            var lining = Library(runner, new LiningData(p) { Name = "Lined" });
+            lining.Composition.Add(new CompositeItem(p, Library(runner, new InterfaceData(p, "Contact"))));
+            lining.Composition.Add(new CompositeItem(p, Library(runner, new LinerLayerData(p) { Name = "Shell" })));
+            p.RS3ModelGraph.addLiningToGraph(new List<GeometryNode> { p.RS3ModelGraph.getExternalVolumeLeaves().First() }, new List<EntityPiece> { Face(runner, 0, 0) },
+                lining, new BoundaryApplicationDuration(p.Stages[0], Stage.AFTER_LAST));
+            List<string> lines = Compute(runner);
+
+            IMesh3D mesh = p.RS3ModelGraph.FEMeshNode.Msh;
+            var faces = mesh.FaceNodeIDs_To_AdjElementIDs.Keys.Where(f => f.All(n => mesh.Nodes[n].X == 0)).ToList();
+            List<string> added = StageBlock(lines, 0, "add nodes:");
+            Assert.Equal(faces.SelectMany(f => f).Distinct().Count(), added.Count);
+            Assert.All(added, l => Assert.True(int.Parse(l.Split('\t', ' ')[0]) > mesh.Nodes.Count));
+            List<string> elements = StageBlock(lines, 0, "add elements:");
+            Assert.Equal(faces.Count, elements.Count(l => l.Contains("type: JOINT_CSF_3D_T6_D_E")));
+            var added_ids = added.Select(l => l.Split('\t', ' ')[0]).ToHashSet();
+            var plates = elements.Where(l => !l.Contains("JOINT")).ToList();
+            Assert.Equal(faces.Count, plates.Count);
+            Assert.All(plates, l => Assert.All(l.Substring(l.IndexOf('[') + 1, l.IndexOf(']') - l.IndexOf('[') - 1).Split(','), n => Assert.Contains(n, added_ids)));
+
+            runner.Run("save");
+            runner.Run("open");
+            Assert.Equal(lines.Where(l => !l.StartsWith("#")), Compute(runner).Where(l => !l.StartsWith("#")));
+        }
+
+        private static Mesh Square(double from, double to, double z)
+        {
+            var corners = new List<Point3D> { new Point3D(from, from, z), new Point3D(to, from, z), new Point3D(to, to, z), new Point3D(from, to, z) };
+            return new Mesh(corners, new List<IndexTriangle> { new IndexTriangle(0, 1, 2), new IndexTriangle(0, 2, 3) });
+        }
+
+        /// <summary>
+        /// A joint on a square at z = -50 inside the box (10 to 90 in x and y), installed in the
+        /// first stage; the box is meshed after it.
+        /// </summary>
+        private static void Joint(CommandRunner runner)
+        {
+            RS3Project p = runner.Project;
+            Mesh plane = Square(10, 90, -50);
+            GeometryNode surface = p.RS3ModelGraph.addPrimitive(plane, plane, "Joint plane", CAD3DGraph.GEOLOGY_ROLE, null, null, true, false);
+            var joint = Library(runner, new InterfaceData(p, "Joint 1"));
+            Assert.NotNull(p.RS3ModelGraph.addJointSurfaceOperationNode(new[] { surface }, joint, p.Stages[0], null, out _));
+            runner.Run("mesh");
+        }
+
+        [Fact]
+        public void JointUnderAWaterSurfaceCarriesItsPressureOnBothFaces()
+        {
+            CommandRunner runner = NewProject();
+            RS3Project p = runner.Project;
+            var water = new WaterSurfaceGeometryNode(Guid.NewGuid().ToString(), "Water", Square(-1, 101, -20), p.RS3ModelGraph);
+            p.RS3ModelGraph.addExistingNodes(new CAD3DNode[] { water });
+            var material = (MaterialData)p.RS3ModelGraph.getExternalVolumeLeaves().First().AppliedProperties[p.Stages[0]];
+            material.Hydraulic.Phreatic = new PhreaticCondition { Type = PhreaticCondition.WaterType.WATER_SURFACE, UID = water.UID };
+            Joint(runner);
+            List<string> lines = Compute(runner);
+
+            List<string> tractions = StageBlock(lines, 0, "tractions:");
+            Assert.Equal(2 * StageBlock(lines, 0, "add elements:").Count, tractions.Count);
+            double pressure = 30 * p.GWSetting.PoreFluidWeight;
+            Assert.All(tractions, l => Assert.Equal(3, l.Split(' ').Where((t, i) => i > 0 && l.Split(' ')[i - 1].StartsWith("tz"))
+                .Count(t => Math.Abs(Math.Abs(double.Parse(t, System.Globalization.CultureInfo.InvariantCulture)) - pressure) < 1e-9)));
+        }
+
+        [Fact]
+        public void HorizontalJointDoublesItsNodesAndWritesAJointElementPerFacePair()
+        {
+            CommandRunner runner = NewProject();
+            Joint(runner);
+            List<string> lines = Compute(runner);
+
+            IMesh3D mesh = runner.Project.RS3ModelGraph.FEMeshNode.Msh;
+            var inner = Enumerable.Range(0, mesh.Nodes.Count).Where(n => mesh.Nodes[n].Z == -50 && mesh.Nodes[n].X > 10 && mesh.Nodes[n].X < 90
+                && mesh.Nodes[n].Y > 10 && mesh.Nodes[n].Y < 90).ToList();
+            Assert.NotEmpty(inner);
+            Assert.Equal(inner.Count, StageBlock(lines, 0, "add nodes:").Count);
+            Assert.Equal(inner.OrderBy(n => n), StageBlock(lines, 0, "slave:").Select(l => int.Parse(l.Split(' ')[1]) - 1).OrderBy(n => n));
+            var faces = new HashSet<string>();
+            for (int e = 0; e < mesh.Elements.Count; e++)
+                foreach (var f in new[] { new[] { 1, 2, 3 }, new[] { 0, 2, 3 }, new[] { 0, 1, 3 }, new[] { 0, 1, 2 } })
+                    if (f.All(i => mesh.Nodes[mesh.Elements[e][i]].Z == -50) && f.Select(i => mesh.Nodes[mesh.Elements[e][i]]).All(q => q.X >= 10 && q.X <= 90 && q.Y >= 10 && q.Y <= 90))
+                        faces.Add(string.Join(",", f.Select(i => mesh.Elements[e][i]).OrderBy(n => n)));
+            List<string> added = StageBlock(lines, 0, "add elements:");
+            Assert.Equal(faces.Count, added.Count);
+            Assert.All(added, l => Assert.Contains("type: JOINT_CSF_3D_T6_D_E", l));
+
+            runner.Run("save");
+            runner.Run("open");
+            Assert.Equal(lines.Where(l => !l.StartsWith("#")), Compute(runner).Where(l => !l.StartsWith("#")));
+        }
+    }
+}
