@@ -327,7 +327,7 @@ namespace RS3
 
         public RS3ModelGraph RS3ModelGraph { get; private set; }
 
-        public CAD3DGraph GeomGraph => RS3ModelGraph;
+        public override CAD3DGraph GeomGraph => RS3ModelGraph;
 
         /// <summary>
         /// The initial stress of the ground.

@@ -617,11 +617,28 @@ namespace RS3
         }
 
         /// <summary>
-        /// Creates the geometry the boundary condition sits on.
+        /// Creates the geometry the boundary condition sits on, one node per piece of the liners
+        /// it applies to, then validates the duration.
         /// </summary>
         public override bool perform()
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            return BoundaryGeometry.Make(this, (uid, name, geo) => new LinerBCGeometryNode(uid, name, this, geo, false));
+        }
+    }
+
+    /// <summary>
+    /// The faces of a liner a boundary condition is applied on.
+    /// </summary>
+    public class LinerBCGeometryNode : BoundaryApplicationGeometryNode
+    {
+        /// <summary>
+        /// Geometry made by the operation from one piece of what it applies to: the entity, its kind
+        /// of sub-entity and the sub-entities' ids.
+        /// </summary>
+        public LinerBCGeometryNode(string uid, string name, PropertyApplicatorNode op, Tuple<Entity, EntityLevel, List<int>> geo, bool initializeLater)
+            : base(uid, name, geo.Item1, geo.Item1, op, op.GeomGraph, false, initializeLater, op.AppliedProperty, null)
+        {
+            Role = CAD3DGraph.LINER_BC_ROLE;
         }
     }
 

@@ -299,6 +299,30 @@ namespace RS3
         }
 
         /// <summary>
+        /// Writes the pile's values; its own beam (one not in the library) is written whole.
+        /// </summary>
+        public override XObjectElement toXML(XObjectElement xProperty, XDocumentWithMetadata xDoc)
+        {
+            base.toXML(xProperty, xDoc);
+            if (BeamMaterial != null && string.IsNullOrEmpty(BeamMaterial.ID))
+                xProperty.Add(BeamMaterial.toXML(new XObjectElement("PileBeam", typeof(BeamData)), xDoc));
+            return xProperty;
+        }
+
+        /// <summary>
+        /// Reads what <see cref="toXML"/> wrote.
+        /// </summary>
+        public override void fromXML(XObjectElement xProperty, XDocumentWithMetadata xDoc)
+        {
+            base.fromXML(xProperty, xDoc);
+            XObjectElement xBeam = xProperty.ObjectElement("PileBeam");
+            if (xBeam == null)
+                return;
+            BeamMaterial = new BeamData(_project);
+            BeamMaterial.fromXML(xBeam, xDoc);
+        }
+
+        /// <summary>
         /// Whether this is a pile (with a base); otherwise a forepole.
         /// </summary>
         public bool IsPile { get; set; }

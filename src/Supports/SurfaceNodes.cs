@@ -141,11 +141,24 @@ namespace RS3
         public string Log { get; protected set; } = "";
 
         /// <summary>
-        /// Creates the anisotropic surface.
+        /// Creates the anisotropic surface: a child with the surface's geometry in the anisotropic
+        /// surface role, a leaf of the model that materials name by its unique ID; false (with the
+        /// reason in the log) when the surface is not a surface.
         /// </summary>
         public override bool perform()
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            clearChildren();
+            Entity entity = Surface?.CleanEntity;
+            if (!(entity is Mesh || entity is Region || entity is devDept.Eyeshot.Entities.Surface) || Geometer.IsVolume(entity))
+            {
+                Log = "An anisotropic surface must be a surface.";
+                return false;
+            }
+            string uid = Guid.NewGuid().ToString();
+            string name = GeomGraph.NodeNames.AddOrMakeUniqueName(uid, Surface.Name + " anisotropic surface");
+            addChild(new AnisotropicSurfaceGeometryNode(uid, name, (Entity)entity.Clone(), this) { Role = CAD3DGraph.ANISOTROPICSURFACE_ROLE });
+            Log = "";
+            return true;
         }
     }
 

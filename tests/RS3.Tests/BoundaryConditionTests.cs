@@ -491,5 +491,194 @@ namespace RS3.Tests
             Assert.Equal(mesh.FaceNodeIDs_To_AdjElementIDs.Keys.Count(f => f.All(n => mesh.Nodes[n].Z == 0)), Blocks(stages[1], "fluid flux:").Count);
             Assert.All(Blocks(stages[1], "fluid flux:"), l => Assert.Matches(" userID: 1 qx: -?0 qy: -?0 qz: -1$", l));
         }
+
+        [Fact]
+        public void LinerConditionSitsOnTheLinersFacesOnlyInValidStages()
+        {
+            CommandRunner runner = NewProject(2);
+            RS3Project project = runner.Project;
+            RS3ModelGraph graph = project.RS3ModelGraph;
+            LinerOperationNode liner = graph.addLiningToGraph(new List<GeometryNode> { graph.External }, new List<EntityPiece> { Face(graph, 1) },
+                new LiningData(project) { Name = "Liner" }, From(project, 1));
+            var linerFace = (GeometryNode)liner.Children.Single();
+            var data = new LinerBCData(project) { Name = "Fixed liner" };
+            Assert.Null(graph.addLinerBC(new List<GeometryNode> { linerFace }, null, data, new BoundaryApplicationDuration(project.Stages[1], project.Stages[0])));
+            Assert.Empty(linerFace.Children);
+
+            LinerBCOperationNode op = graph.addLinerBC(new List<GeometryNode> { linerFace }, null, data, From(project, 2));
+            GeometryNode bc = (GeometryNode)op.Children.Single();
+            Assert.Equal(CAD3DGraph.LINER_BC_ROLE, bc.Role);
+            Assert.All(bc.CleanEntity.Vertices, v => Assert.Equal(0, v.Z));
+            Assert.Contains(bc, graph.Nodes);
+        }
+
+        [Fact]
+        public void LoadThroughAWallIsImprintedOnThePartOfTheTopInsideTheWall()
+        {
+            CommandRunner runner = NewProject();
+            RS3Project project = runner.Project;
+            RS3ModelGraph graph = project.RS3ModelGraph;
+            var load = new RS3LoadConditions(project) { Name = "Wall load" };
+            load.restoreDefaults(project.Units);
+            load.UniformLoad.Magnitude = 0.5;
+            // A wall whose plan is the square from (50, 0) to (100, 50), from 10 below the top to 10 above.
+            var wall = new BCApplicationWizardParameters
+            {
+                mode = BCGeometryApplicationMode.WALL, search_direction = new Vector3D(0, 0, 2), extent = 20,
+                outline = new List<Point3D> { new Point3D(50, 0, -10), new Point3D(100, 0, -10), new Point3D(100, 50, -10), new Point3D(50, 50, -10) },
+            };
+            graph.AddLoad(new List<GeometryNode> { graph.External }, new List<EntityPiece> { Face(graph, 1) }, null, null, load, From(project, 1), null, null, wall);
+            new BCPropagation().PropagateGeometry(project);
+            var imprint = Assert.IsType<EmbeddedImprintNode>(graph.GetMapped(graph.External));
+            Assert.True(imprint.hide_from_visibility_tree);
+
+            // The top triangle (0,0)-(100,0)-(100,100) has its centre inside the wall: the load goes on its half of the top.
+            List<string> tractions = Blocks(MeshAndCompute(runner), "tractions:");
+            IMesh3D mesh = graph.FEMeshNode.Msh;
+            Assert.Equal(mesh.Elements.Count, mesh.GetMeshElements(graph.External.UID).Count);
+            var half = mesh.FaceNodeIDs_To_AdjElementIDs.Where(f => f.Key.All(n => mesh.Nodes[n].Z == 0 && mesh.Nodes[n].Y <= mesh.Nodes[n].X + 1e-9)).ToList();
+            Assert.NotEmpty(half);
+            Assert.Equal(half.Select(f => "e: " + (f.Value[0] + 1) + " numnodes: 3 n: " + string.Join(" ", f.Key.Select(n => n + 1))).OrderBy(l => l),
+                tractions.Select(l => l.Substring(0, l.IndexOf(" tx:"))).OrderBy(l => l));
+            Assert.All(tractions, l => Assert.Matches(" tz: -0.5$", l));
+        }
+
+        [Fact]
+        public void WallAndDomePrimitivesAreClosedVolumesAndVertexSelectionHasNone()
+        {
+            RS3Project project = NewProject().Project;
+            var dome = new BCApplicationWizardParameters { mode = BCGeometryApplicationMode.DOME, extent = 10, outline = new List<Point3D> { new Point3D(50, 50, 0) } };
+            var profile = new BCApplicationWizardParameters(new BCApplicationWizardParameters
+            {
+                mode = BCGeometryApplicationMode.EXCAVATION_PROFILE, search_direction = new Vector3D(0, 1, 0), extent = 30,
+                outline = new List<Point3D> { new Point3D(40, 0, -40), new Point3D(40, 0, -60), new Point3D(60, 0, -60), new Point3D(60, 0, -40), new Point3D(40, 0, -40) },
+            });
+            var domeMesh = (Mesh)BCApplicationWizard.CreatePrimitiveForWizard(project, dome).CleanEntity;
+            var profileMesh = (Mesh)BCApplicationWizard.CreatePrimitiveForWizard(project, profile).CleanEntity;
+            Assert.True(domeMesh.IsPointInside(new Point3D(50, 50, 9)) && domeMesh.IsPointInside(new Point3D(50, 50, -9)));
+            Assert.False(domeMesh.IsPointInside(new Point3D(57.5, 57.5, 0)));
+            Assert.Equal((new Point3D(40, 0, -60), new Point3D(60, 30, -40)), (profileMesh.BoxMin, profileMesh.BoxMax));
+            Assert.True(profileMesh.IsPointInside(new Point3D(50, 29, -50)));
+            Assert.False(profileMesh.IsPointInside(new Point3D(50, 31, -50)));
+            Assert.True(Geometer.IsVolume(profileMesh) && Geometer.IsVolume(domeMesh));
+            Assert.Null(BCApplicationWizard.CreatePrimitiveForWizard(project, new BCApplicationWizardParameters { mode = BCGeometryApplicationMode.VERTEX_SELECTION }));
+        }
+
+        [Fact]
+        public void PwpPointSetGivesTheNodesPressuresInterpolatedFromItsPointsWhileApplied()
+        {
+            CommandRunner runner = NewProject(3);
+            RS3Project project = runner.Project;
+            RS3ModelGraph graph = project.RS3ModelGraph;
+            var data = new PWPPointSetData { Name = "Piezometers", PorePressures = new List<double> { 100, 300 } };
+            var points = new FastPointCloud(new List<Point3D> { new Point3D(50, 50, -100), new Point3D(50, 50, 0) });
+            var op = new DisplacementOperationNode(Guid.NewGuid().ToString(), "<Piezometers>", new List<GeometryNode> { graph.External }, new List<EntityPiece>(),
+                data, From(project, 2), graph);
+            var set = new PWPPointSetNode(Guid.NewGuid().ToString(), "Piezometers", points, op, graph, data);
+            op.addChild(set);
+            graph.addNode(set);
+            ((MaterialData)project.PropertyLibrary[0]).Hydraulic.Phreatic = new PhreaticCondition { Type = PhreaticCondition.WaterType.PWP_POINT_SET };
+
+            runner.Run("mesh");
+            var builder = new PWPPointSetBuilder(project);
+            builder.RunComputation();
+            IMesh3D mesh = graph.FEMeshNode.Msh;
+            Assert.Empty(builder.pp_by_stage[project.Stages[0]]);
+            Assert.Equal(mesh.Nodes.Count, builder.pp_by_stage[project.Stages[2]].Count);
+            for (int n = 0; n < mesh.Nodes.Count; n++)
+            {
+                Point3D p = mesh.Nodes[n];
+                double d0 = Math.Pow(p.DistanceTo(points.Vertices[0]), 2), d1 = Math.Pow(p.DistanceTo(points.Vertices[1]), 2);
+                double expected = d0 == 0 ? 100 : d1 == 0 ? 300 : (100 / d0 + 300 / d1) / (1 / d0 + 1 / d1);
+                Assert.Equal(expected, builder.pp_by_stage[project.Stages[1]][n], 9);
+            }
+            runner.Run("compute");
+            List<List<string>> stages = Stages(File.ReadAllLines(Path.ChangeExtension(runner.FileName, ".rs3compute")).ToList());
+            Assert.Empty(Blocks(stages[0], "pore pressures:"));
+            Assert.Equal(Enumerable.Range(0, mesh.Nodes.Count).Select(n => "n: " + (n + 1) + " p: " + builder.pp_by_stage[project.Stages[1]][n]),
+                Blocks(stages[1], "pore pressures:"));
+        }
+
+        [Fact]
+        public void BoreholesGiveTheirLayerBoundariesAndWaterTableWhenTheVolumeIsSet()
+        {
+            CommandRunner runner = NewProject();
+            RS3Project project = runner.Project;
+            RS3ModelGraph graph = project.RS3ModelGraph;
+            var settings = new WaterSurfaceData { Name = "Borehole water", ID = Guid.NewGuid().ToString(), is_borehole_setting = true };
+            graph.borehole_water_settings = settings;
+            foreach (var (x, y, water, layers) in new[] { (10.0, 10.0, -10.0, new[] { -20.0, -60 }), (90.0, 10.0, -30.0, new[] { -40.0, -70, -90 }), (50.0, 90.0, -20.0, new[] { -30.0, -50 }) })
+            {
+                var hole = new BoreholeNode(Guid.NewGuid().ToString(), "Borehole", new LinearPath(new List<Point3D> { new Point3D(x, y, 0), new Point3D(x, y, -100) }), graph);
+                hole.ApplyPropertyForAllStages(new BoreholeData { Name = "Log", water_level = water, layer_boundaries = layers.ToList(), water_settings = settings });
+                graph.addExistingNode(hole);
+            }
+            project.GWSetting.Method = GWMethod.SteadyState;
+
+            graph.setExternal(project, graph.External, out _, out IList<OperationNode> added, true);
+            var application = Assert.IsType<BoreholeApplicationNode>(added.Single());
+            Assert.Same(graph.External, application.Parents.Single());
+            List<BoreholeSurfaceNode> boundaries = application.Children.OfType<BoreholeSurfaceNode>().ToList();
+            Assert.Equal(2, boundaries.Count);
+            var table = Assert.IsType<WaterSurfaceGeometryNode>(application.Children.Single(c => !(c is BoreholeSurfaceNode)));
+            Assert.Equal(settings.ID, table.UID);
+            Assert.All(boundaries.Cast<GeometryNode>().Append(table), n => Assert.Contains(n, graph.Nodes));
+            foreach (var (node, at10, at90, at50) in new[] { ((GeometryNode)table, -10.0, -30.0, -20.0), (boundaries[0], -20, -40, -30), (boundaries[1], -60, -70, -50) })
+            {
+                Point3D[] v = node.CleanEntity.Vertices;
+                Assert.Equal(new[] { at10, at90, at50 }, new[] { (10, 10), (90, 10), (50, 90) }.Select(p => v.Single(q => q.X == p.Item1 && q.Y == p.Item2).Z));
+                Assert.All(v, q => Assert.InRange(q.Z, Math.Min(at10, Math.Min(at90, at50)), Math.Max(at10, Math.Max(at90, at50))));
+                Assert.Equal((0.0, 0.0, 100.0, 100.0), (node.CleanEntity.BoxMin.X, node.CleanEntity.BoxMin.Y, node.CleanEntity.BoxMax.X, node.CleanEntity.BoxMax.Y));
+            }
+
+            // Set again, the old application goes with its surfaces; without groundwater there is no table.
+            project.GWSetting.Method = GWMethod.Drained;
+            graph.setExternal(project, graph.External, out IList<OperationNode> removed, out added, true);
+            Assert.Same(application, removed.Single());
+            Assert.DoesNotContain(table, graph.Nodes);
+            Assert.Equal(2, added.Single().Children.Count);
+            Assert.All(added.Single().Children, c => Assert.IsType<BoreholeSurfaceNode>(c));
+        }
+
+        [Fact]
+        public void ConditionOnATunnelFollowsItsFaceOntoTheGeometryThatReplacedIt()
+        {
+            CommandRunner runner = NewProject(2);
+            RS3Project project = runner.Project;
+            RS3ModelGraph graph = project.RS3ModelGraph;
+            var design = new TunnelDesigner.TunnelDesignModel
+            {
+                Name = "Tunnel",
+                Path = new TunnelDesigner.TunnelPath { Path = new Curve(new[] { new Point3D(50, 20, -50), new Point3D(50, 80, -50) }) },
+                Profile = new TunnelDesigner.TunnelProfile
+                {
+                    OuterCurve2D = new Curve(new[] { new Point3D(-10, -10, 0), new Point3D(10, -10, 0), new Point3D(10, 10, 0), new Point3D(-10, 10, 0) }),
+                    ReferencePt = new Point3D(0, 0, 0),
+                },
+            };
+            var settings = new TunnelDesigner.TunnelApplicationSettings { install_stage = project.Stages[1], ref_point = new Point3D(50, 50, -50) };
+            GeometryNode tunnel = graph.addTunnelDesign(design, settings, out _).Children.OfType<TunnelGeometryNode>().Single();
+            EntityPiece end = tunnel.Sub.GetFaceEntityPieces().Single(f => f.Entity.Vertices.All(v => Math.Abs(v.Y - 20) < 1e-9));
+            graph.addDisplacement(new List<GeometryNode> { tunnel }, new List<EntityPiece> { end }, Restraint(project, DisplacementType.RestrainY), From(project, 1));
+
+            // The tunnel replaced by a copy of itself (a transformation), in the model.
+            var move = new TransformationNode(Guid.NewGuid().ToString(), "<move>", graph);
+            tunnel.attachOperation(move);
+            Assert.True(move.perform());
+            GeometryNode copy = (GeometryNode)move.Children.Single();
+            graph.addNode(move);
+            graph.addNode(copy);
+            CAD3DGraph.SetIsExternalPiece(copy, true);
+
+            new BCPropagation().PropagateBCOperations(project);
+            DisplacementOperationNode moved = copy.Children.OfType<DisplacementOperationNode>().Single();
+            Assert.Equal(new[] { (copy, EntityLevel.FACE, end.RefID) }, moved.SubEntityPieces.Select(p => (p.ViewIndependentNode, p.EntityLevel, p.RefID)));
+            Assert.Same(project.Stages[0], moved.Duration.InstallationStage);
+
+            // Without the transformation's record of faces, nothing follows.
+            move.FaceOrigins.Clear();
+            new BCPropagation().PropagateBCOperations(project);
+            Assert.Single(copy.Children.OfType<DisplacementOperationNode>());
+        }
     }
 }

@@ -291,5 +291,139 @@ namespace RS3.Tests
             runner.Run("open");
             Assert.Equal(lines.Where(l => !l.StartsWith("#")), Compute(runner).Where(l => !l.StartsWith("#")));
         }
+
+        /// <summary>
+        /// The joint's water tractions (tz on each face's nodes) for a material whose water is a
+        /// user pore pressure, Ru of the weight above, or the depth below an interpolation surface
+        /// on the top face: 50 below the top.
+        /// </summary>
+        [Theory]
+        [InlineData("pressure")]
+        [InlineData("ru")]
+        [InlineData("interpolation")]
+        public void JointTractionsFollowTheVolumesWater(string water)
+        {
+            CommandRunner runner = NewProject();
+            RS3Project p = runner.Project;
+            var material = (MaterialData)p.RS3ModelGraph.getExternalVolumeLeaves().First().AppliedProperties[p.Stages[0]];
+            var pc = new PhreaticCondition { Type = PhreaticCondition.WaterType.USER_DEFINED_VALUE, UserDefinedValue = water == "ru" ? 0.5 : 120 };
+            double pressure = 120;
+            if (water == "ru")
+            {
+                pc.UserDefinedType = PhreaticCondition.ParameterType.RU;
+                pressure = 0.5 * 50 * material.InitialConditions.UnitWeight;
+            }
+            else if (water == "interpolation")
+            {
+                var surface = p.RS3ModelGraph.addPWPInterpolationSurface(new List<GeometryNode> { p.RS3ModelGraph.getExternalVolumeLeaves().First() },
+                    new List<EntityPiece> { Face(runner, 2, 0) }, Library(runner, new PWPInterpolationSurfaceData()), new BoundaryApplicationDuration(p.Stages[0], Stage.AFTER_LAST));
+                pc = new PhreaticCondition { Type = PhreaticCondition.WaterType.PWP_INTERPOLATION_SURFACE, UID = surface.Children.Single().UID };
+                pressure = 50 * p.GWSetting.PoreFluidWeight;
+            }
+            material.Hydraulic.Phreatic = pc;
+            Joint(runner);
+            List<string> lines = Compute(runner);
+
+            List<string> tractions = StageBlock(lines, 0, "tractions:");
+            Assert.Equal(2 * StageBlock(lines, 0, "add elements:").Count, tractions.Count);
+            Assert.All(tractions, l => Assert.Equal(3, l.Split(' ').Where((t, i) => i > 0 && l.Split(' ')[i - 1].StartsWith("tz"))
+                .Count(t => Math.Abs(Math.Abs(double.Parse(t, System.Globalization.CultureInfo.InvariantCulture)) - pressure) < 1e-6 * pressure)));
+        }
+
+        [Fact]
+        public void AnisotropicSurfaceGivesTheElementsItsNormal()
+        {
+            CommandRunner runner = NewProject();
+            RS3Project p = runner.Project;
+            Mesh plane = Square(10, 90, -50);
+            GeometryNode surface = p.RS3ModelGraph.addPrimitive(plane, plane, "Bedding", CAD3DGraph.GEOLOGY_ROLE, null, null, true, false);
+            AnisotropicSurfaceOperationNode op = p.RS3ModelGraph.addAnisotropicSurface(surface, null, false, out string log);
+            Assert.Equal("", log);
+            GeometryNode aniso = op.Children.OfType<GeometryNode>().Single();
+            Assert.Contains(aniso, p.RS3ModelGraph.getAnisotropicSurfaces());
+            var material = (MaterialData)p.RS3ModelGraph.getExternalVolumeLeaves().First().AppliedProperties[p.Stages[0]];
+            material.StrengthType = MaterialStrengthType.ANISOTROPIC_LINEAR;
+            var strength = (AnisotropicLinearStrength)material.Strength;
+            strength.AnisotropyDefinition = AnisotropicLinearBase.eSurfaceDefinition.SURFACE;
+            strength.SelectedSurfID = aniso.UID;
+            runner.Run("mesh");
+            List<string> lines = Compute(runner);
+
+            List<string> elements = StageBlock(lines, 0, "elements:").Where(l => l.Contains("type: CON_")).ToList();
+            Assert.Equal(runner.Project.RS3ModelGraph.FEMeshNode.Msh.Elements.Count, elements.Count);
+            Assert.All(elements, l => Assert.Matches(@"SurfaceID: 1 vx: -?0 vy: -?0 vz: -?1$", l));
+            Assert.Null(p.RS3ModelGraph.addAnisotropicSurface(p.RS3ModelGraph.getExternalVolumeLeaves().First(), null, false, out log));
+            Assert.NotEqual("", log);
+        }
+
+        /// <summary>
+        /// A one-plate liner on the top face from the first stage.
+        /// </summary>
+        private static LinerOperationNode TopLiner(CommandRunner runner)
+        {
+            RS3Project p = runner.Project;
+            var lining = Library(runner, new LiningData(p) { Name = "Top" });
+            lining.Composition.Add(new CompositeItem(p, Library(runner, new LinerLayerData(p) { Name = "Plate" })));
+            return p.RS3ModelGraph.addLiningToGraph(new List<GeometryNode> { p.RS3ModelGraph.getExternalVolumeLeaves().First() }, new List<EntityPiece> { Face(runner, 2, 0) },
+                lining, new BoundaryApplicationDuration(p.Stages[0], Stage.AFTER_LAST));
+        }
+
+        [Fact]
+        public void BoltThroughALinerAndAJointGetsAHingeAndABondedCrossing()
+        {
+            CommandRunner runner = NewProject();
+            RS3Project p = runner.Project;
+            Joint(runner);
+            LinerOperationNode liner = TopLiner(runner);
+            BoltOperationNode op = Bolt(runner, BoltType.FULLY_BONDED, p.Stages[0], 90);
+            ((FullyBondedBolt)((RS3BoltData)op.AppliedProperty).BoltTypeProps).IsJointShear = true;
+            List<string> lines = Compute(runner);
+
+            IMesh3D mesh = p.RS3ModelGraph.FEMeshNode.Msh;
+            var crossings = mesh.SupportElements.BoltUID_To_BoltElements.Single().Value.OfType<BoltCrossingElement>().ToList();
+            Assert.Equal(new[] { BoltCrossingElement.BoltCrossingType.hinge, BoltCrossingElement.BoltCrossingType.BondedCrossing }, crossings.Select(c => c.type));
+            Assert.Equal(0, crossings[0].nodes[0].Z, 9);
+            Assert.Equal(-50, crossings[1].nodes[0].Z, 9);
+            ILiningElement plate = mesh.SupportElements.LinerUID_To_LinerElements[liner.Children.Single().UID].Single(e => e.uID == crossings[0].linerElementUID);
+            List<string> bolts = StageBlock(lines, 0, "bonded bolts:");
+            Assert.Contains(bolts, l => l.StartsWith((crossings[0].eID + 1) + " type: hinge ") && l.Contains(" e: " + (plate.eID + 1) + " nodes: " + (crossings[0].nIDs[0] + 1) + " "));
+            Assert.Contains(bolts, l => l.StartsWith((crossings[1].eID + 1) + " type: BCJ ") && l.Contains("nodes: [" + (crossings[1].nIDs[0] + 1) + "," + (crossings[1].jnID + 1) + "]"));
+            Assert.Contains(bolts, l => l.StartsWith((crossings[1].jeID + 1) + " material: bolt1 nNodes: 2"));
+            Assert.Contains(lines, l => l.StartsWith((crossings[1].jnID + 1) + "\tx: 37.3\ty: 41.9\tz: -50"));
+
+            runner.Run("save");
+            runner.Run("open");
+            Assert.Equal(lines.Where(l => !l.StartsWith("#")), Compute(runner).Where(l => !l.StartsWith("#")));
+        }
+
+        [Fact]
+        public void PileGetsAnEndSpringAndItsHeadIsConnectedToTheLiner()
+        {
+            CommandRunner runner = NewProject();
+            RS3Project p = runner.Project;
+            runner.Run("mesh");
+            LinerOperationNode liner = TopLiner(runner);
+            var pile = Library(runner, new PFPData(p) { Name = "Pile 1", IsPile = true, Connection = ConnectionType.RIGID, HasForceDisplacement = true,
+                ForceDisplacementPlacement = ForcePlacementType.Tip, ForceDisplacementValue = 10 });
+            PFPOperationNode pfp = p.RS3ModelGraph.addPFPToGraph(Face(runner, 2, 0), new PFPApplicationProperties { Length = 90 }, new Point3D(61.7, 23.3, 0), pile,
+                new BoundaryApplicationDuration(p.Stages[0], Stage.AFTER_LAST));
+            List<string> lines = Compute(runner);
+
+            IMesh3D mesh = p.RS3ModelGraph.FEMeshNode.Msh;
+            var elements = mesh.SupportElements.PFPUID_To_PFPElements[pfp.Children.Single().UID].ToList();
+            var beams = elements.OfType<PFPElement>().ToList();
+            Assert.True(beams.Count >= 2);
+            PFPInterfaceElement end = elements.OfType<PFPInterfaceElement>().Single(e => e.spring_location == PFPInterfaceElement.PFPSpringLocation.End);
+            PFPConnectionElement head = elements.OfType<PFPConnectionElement>().Single();
+            ILiningElement plate = mesh.SupportElements.LinerUID_To_LinerElements[liner.Children.Single().UID].Single(e => e.uID == head.linerlayer_or_interface_guid);
+            List<string> forepoles = StageBlock(lines, 0, "add forepoles:");
+            Assert.Contains(forepoles, l => l.StartsWith((end.eID + 1) + " type: spring material: pile2 ") && l.Contains(" nodes: " + (beams.Last().nIDs[1] + 1) + " "));
+            Assert.Contains(forepoles, l => l.StartsWith((head.eID + 1) + " type: rigid material: pile1 e: " + (plate.eID + 1) + " nodes: " + (beams[0].nIDs[0] + 1) + " fixity: 1"));
+            Assert.Equal(new[] { "n: " + (beams.Last().nIDs[1] + 1) + " fx: 0 fy: 0 fz: -10" }, StageBlock(lines, 0, "forces:"));
+
+            runner.Run("save");
+            runner.Run("open");
+            Assert.Equal(lines.Where(l => !l.StartsWith("#")), Compute(runner).Where(l => !l.StartsWith("#")));
+        }
     }
 }

@@ -41,11 +41,27 @@ namespace RFC
         }
 
         /// <summary>
-        /// Adds the water surfaces that the boreholes' water levels give, for the borehole application.
+        /// Adds the water surface that the boreholes' water levels give (the logs in the order of
+        /// the container's boreholes), interpolated over the bounding volume's plan, as a child of
+        /// the borehole application with the graph's borehole water settings applied. It takes the
+        /// settings' ID as its UID (so the materials whose phreatic condition names it find it)
+        /// while no other node has it.
         /// </summary>
         public void addWaterFromBorehole(ObservableCollection<BoreholeData> boreholes, BoreholeContainer container, BoreholeApplicationNode application)
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            var values = container.getBoreholeNodes().Zip(boreholes, (hole, data) => (hole, data)).Where(h => h.data != null)
+                .Select(h => (h.hole, h.data.water_level)).ToList();
+            if (application == null || container.BoundingVolume == null || values.Count == 0)
+                return;
+            string id = borehole_water_settings?.ID;
+            string uid = !string.IsNullOrEmpty(id) && getNodeFromID(id) == null ? id : Guid.NewGuid().ToString();
+            var water = new RS3.WaterSurfaceGeometryNode(uid, NodeNames.AddOrMakeUniqueName(uid, borehole_water_settings?.Name ?? "Borehole water"),
+                BoreholeContainer.InterpolatedSurface(container.BoundingVolume, values), this);
+            water.Role = WATERSURFACE_ROLE;
+            if (borehole_water_settings != null)
+                water.ApplyPropertyForAllStages(borehole_water_settings);
+            application.addChild(water);
+            addNode(water);
         }
     }
 }

@@ -76,6 +76,11 @@ namespace RFC
         /// The key of an action's Affects flags for the display of materials.
         /// </summary>
         public static string AFFECTS_MATERIAL_OVERLAY => "MaterialOverlay";
+
+        /// <summary>
+        /// The project's model graph.
+        /// </summary>
+        public abstract CAD3DGraph GeomGraph { get; }
     }
 
     /// <summary>

@@ -67,18 +67,36 @@ namespace RFC
                 }
                 _bcLookup.Add(Tuple.Create(key, pieces, indices));
             }
+            _placements.Clear();
+            int placed = reader.ReadInt32();
+            for (int i = 0; i < placed; i++)
+                _placements[reader.ReadString()] = (reader.ReadDouble(), reader.ReadBoolean());
         }
+
+        /// <summary>
+        /// How the bolts and piles of each bolt or pile operation are placed (length, pattern), by
+        /// the operation's UID.
+        /// </summary>
+        private readonly Dictionary<string, (double, bool)> _placements = new Dictionary<string, (double, bool)>();
 
         private readonly List<Tuple<string, string>> _imprinted = new List<Tuple<string, string>>();
         private readonly List<Tuple<string, List<Tuple<string, EntityLevel, int>>, List<int>>> _bcLookup = new List<Tuple<string, List<Tuple<string, EntityLevel, int>>, List<int>>>();
 
         /// <summary>
-        /// A mesh operation is made with the project's mesh settings.
+        /// A mesh operation is made with the project's mesh settings; a bolt or pile operation
+        /// with how its supports were placed, a beam operation with its (plain) application
+        /// properties.
         /// </summary>
         protected override object parameterValue(ParameterInfo p, NodeRecord r)
         {
             if (p.ParameterType == typeof(MeshSettings))
                 return _project.MeshSetting;
+            if (p.ParameterType == typeof(BoltApplicationProperties) && _placements.TryGetValue(r.UID, out var bolt))
+                return new BoltApplicationProperties { Length = bolt.Item1, IsPattern = bolt.Item2 };
+            if (p.ParameterType == typeof(PFPApplicationProperties) && _placements.TryGetValue(r.UID, out var pfp))
+                return new PFPApplicationProperties { Length = pfp.Item1, IsPattern = pfp.Item2 };
+            if (p.ParameterType == typeof(BeamApplicationProperties))
+                return new BeamApplicationProperties();
             return base.parameterValue(p, r);
         }
 

@@ -33,7 +33,9 @@ namespace RFC
         /// <summary>
         /// Writes the UID of the graph's finite-element mesh node (none when there is no mesh), the
         /// imprint lookup (geometry UID to the UID of its imprint) and the boundary-condition lookup
-        /// (each boundary geometry's pieces and indices on the imprinted geometry).
+        /// (each boundary geometry's pieces and indices on the imprinted geometry), then how the
+        /// bolts and piles of each bolt or pile operation are placed (its UID, length and whether
+        /// it is a pattern).
         /// </summary>
         protected override void writeGraphData(BinaryWriter writer)
         {
@@ -59,6 +61,21 @@ namespace RFC
                 writer.Write(kv.Value?.Item2?.Count ?? -1);
                 foreach (int index in kv.Value?.Item2 ?? new List<int>())
                     writer.Write(index);
+            }
+            var placed = new List<(string, double, bool)>();
+            foreach (CAD3DNode node in graph.Nodes)
+            {
+                if (node is BoltOperationNode bolt && bolt.BoltAppProps != null)
+                    placed.Add((bolt.UID, bolt.BoltAppProps.Length, bolt.BoltAppProps.IsPattern));
+                else if (node is PFPOperationNode pfp && pfp.PFPAppProps != null)
+                    placed.Add((pfp.UID, pfp.PFPAppProps.Length, pfp.PFPAppProps.IsPattern));
+            }
+            writer.Write(placed.Count);
+            foreach (var (uid, length, isPattern) in placed)
+            {
+                writer.Write(uid);
+                writer.Write(length);
+                writer.Write(isPattern);
             }
         }
 

@@ -621,9 +621,12 @@ namespace RFC
         /// Makes the elements of the supports of the graph in the mesh; false, with the reason in
         /// the log, when it cannot. A model without supports has none. Bolts, piles and forepoles
         /// get an element for each tetrahedron their line crosses (an end anchored bolt one from
-        /// head to end, joined to the tetrahedra at both ends); beams lie on the mesh edges along
-        /// their line; liners get a plate on each mesh face of their faces for each layer, staged
-        /// as the layer is in the liner's composition.
+        /// head to end, joined to the tetrahedra at both ends); a bolt gets a hinge where it meets
+        /// a liner and a bonded crossing where it crosses a joint (when it responds to the joint's
+        /// shear); a pile gets a spring at its end, and every pile or forepole a connection of its
+        /// head to the ground or to the liner there. Beams lie on the mesh edges along their line;
+        /// liners get a plate on each mesh face of their faces for each layer, staged as the layer
+        /// is in the liner's composition.
         /// </summary>
         public bool ConstructSupportElements(out string log)
         {
@@ -633,7 +636,12 @@ namespace RFC
             _beam_elements.Clear();
             _interface_nodes.Clear();
             _interface_node_uses.Clear();
+            _liner_face_plates.Clear();
+            _joint_faces = null;
             var problems = new System.Text.StringBuilder();
+            // The liners first: bolts and piles that meet them are joined to their plates.
+            foreach (RS3.LinerGeometryNode liner in _graph.getLeaves(false).OfType<RS3.LinerGeometryNode>())
+                construct_liner(liner, problems);
             foreach (GeometryNode g in _graph.getLeaves(false))
             {
                 if (g is BoltGeometryNode bolt)
@@ -642,8 +650,6 @@ namespace RFC
                     construct_pfp(pfp, problems);
                 else if (g is RS3.BeamGeometryNode beam)
                     construct_beam(beam, problems);
-                else if (g is RS3.LinerGeometryNode liner)
-                    construct_liner(liner, problems);
             }
             RegenSupportElements = false;
             Log = log = problems.ToString();
@@ -680,19 +686,90 @@ namespace RFC
                         new[] { segments.First().Item3, segments.Last().Item3 }));
                     continue;
                 }
-                foreach (var (from, to, e) in segments)
+                for (int k = 0; k < segments.Count; k++)
                 {
+                    var (from, to, e) = segments[k];
                     var element = new BoltElement(b, install, remove, new[] { from, to }, new[] { e });
                     elements.Add(element);
                     if (prop?.BoltType != RS3.BoltType.FULLY_BONDED)
                         elements.Add(new BoltInterfaceElement(b, install, remove, install, element.nIDs, new[] { from, to }, new[] { e }));
+                    // Where the segment starts on a liner (at the head or through it) a hinge joins
+                    // the bolt to the liner's plate; where it starts on a joint, a bolt that
+                    // responds to the joint's shear gets a bonded crossing. The crossing follows
+                    // its segment and shares its nodes and connected elements.
+                    var (liner_plate, on_joint) = crossing_at(from, e, k == 0);
+                    if (liner_plate != null)
+                        elements.Add(new BoltCrossingElement(b, install, remove, BoltCrossingElement.BoltCrossingType.hinge, liner_plate, element.nIDs, element.nodes, element.e_cxn));
+                    else if (on_joint && is_joint_shear(prop))
+                        elements.Add(new BoltCrossingElement(b, install, remove, BoltCrossingElement.BoltCrossingType.BondedCrossing, "none", element.nIDs, element.nodes, element.e_cxn));
                 }
             }
             _bolt_elements[bolt.UID] = elements;
         }
 
+        /// <summary>
+        /// Whether the bolt responds to the shear displacement of the joints it crosses.
+        /// </summary>
+        private static bool is_joint_shear(RS3.RS3BoltData prop)
+        {
+            switch (prop?.BoltTypeProps)
+            {
+                case RS3.FullyBondedBolt bonded: return bonded.IsJointShear;
+                case RS3.PlainStrandCableBolt cable: return cable.IsJointShear;
+                case RS3.SwellexBolt swellex: return swellex.IsJointShear;
+                case RS3.TieBackBolt tieback: return tieback.IsJointShear;
+                default: return false;
+            }
+        }
+
+        /// <summary>
+        /// For each mesh face that a liner lines (by its corners), the unique ID of its first plate.
+        /// </summary>
+        private readonly Dictionary<List<int>, string> _liner_face_plates = new Dictionary<List<int>, string>(new FaceNodeIDsComparer());
+
+        private HashSet<List<int>> _joint_faces;
+
+        /// <summary>
+        /// The corners of each face of the element that the point lies on.
+        /// </summary>
+        private List<List<int>> faces_at(Point3D q, int e)
+        {
+            List<int> element = _mesh.Elements[e];
+            double tol = _mesh.tolerance();
+            var faces = new List<List<int>>();
+            foreach (int[] f in new[] { new[] { 1, 2, 3 }, new[] { 0, 2, 3 }, new[] { 0, 1, 3 }, new[] { 0, 1, 2 } })
+            {
+                Point3D[] corners = f.Select(i => _mesh.Nodes[element[i]]).ToArray();
+                if (Mesher3D.point_on_triangle(q, corners, tol))
+                    faces.Add(f.Select(i => element[i]).OrderBy(n => n).ToList());
+            }
+            return faces;
+        }
+
+        /// <summary>
+        /// What a support meets where a piece of it starts at the point in the element: the
+        /// unique ID of the liner plate on a face of the element there (or null), and whether
+        /// such a face is on a joint surface (never at the head).
+        /// </summary>
+        private (string, bool) crossing_at(Point3D q, int e, bool head)
+        {
+            List<List<int>> faces = faces_at(q, e);
+            foreach (List<int> face in faces)
+            {
+                if (_liner_face_plates.TryGetValue(face, out string plate))
+                    return (plate, false);
+            }
+            if (head || _jointer == null || faces.Count == 0)
+                return (null, false);
+            if (_joint_faces == null)
+                _joint_faces = new HashSet<List<int>>(_jointer.JointFaces().Values.SelectMany(f => f).Select(f => f.Take(3).OrderBy(n => n).ToList()),
+                    new FaceNodeIDsComparer());
+            return (null, faces.Any(_joint_faces.Contains));
+        }
+
         private void construct_pfp(RS3.PFPGeometryNode pfp, System.Text.StringBuilder problems)
         {
+            var prop = (pfp.ParentOperation as PropertyApplicatorNode)?.AppliedProperty as RS3.PFPData;
             var (install, remove) = staging(pfp);
             var elements = new List<IPFPElement>();
             var lines = SupportLines.Of(pfp.CleanEntity);
@@ -700,14 +777,26 @@ namespace RFC
             {
                 var segments = segments_in_elements(lines[p].Item1, lines[p].Item2);
                 if (segments.Count == 0)
-                    problems.AppendLine("The pile or forepole " + pfp.Name + " (" + (p + 1) + ") is not in the mesh.");
-                foreach (var (from, to, e) in segments)
                 {
-                    var element = new PFPElement(p, install, remove, new[] { from, to }, new[] { e });
-                    elements.Add(element);
-                    elements.Add(new PFPInterfaceElement(p, install, remove, PFPInterfaceElement.PFPInterfaceType.INDIVIDUAL, PFPInterfaceElement.PFPSpringLocation.Shaft,
-                        distance(from, to), element.nIDs, new[] { from, to }, new[] { e }));
+                    problems.AppendLine("The pile or forepole " + pfp.Name + " (" + (p + 1) + ") is not in the mesh.");
+                    continue;
                 }
+                // The beam segments from the head, then their interfaces, the pile's end spring and
+                // the head's connection, each on the nodes of the segment it shares.
+                var beams = segments.Select(sg => new PFPElement(p, install, remove, new[] { sg.Item1, sg.Item2 }, new[] { sg.Item3 })).ToList();
+                elements.AddRange(beams);
+                foreach (PFPElement beam in beams)
+                    elements.Add(new PFPInterfaceElement(p, install, remove, PFPInterfaceElement.PFPInterfaceType.INDIVIDUAL, PFPInterfaceElement.PFPSpringLocation.Shaft,
+                        distance(beam.nodes[0], beam.nodes[1]), beam.nIDs, beam.nodes, beam.e_cxn));
+                PFPElement tip = beams.Last(), head = beams.First();
+                if (prop?.IsPile == true)
+                    elements.Add(new PFPInterfaceElement(p, install, remove, PFPInterfaceElement.PFPInterfaceType.Connection, PFPInterfaceElement.PFPSpringLocation.End,
+                        0, tip.nIDs, new[] { tip.nodes[1] }, tip.e_cxn));
+                // The head's face: a lined one if there is one.
+                List<List<int>> head_faces = faces_at(head.nodes[0], head.e_cxn[0]);
+                List<int> head_face = head_faces.FirstOrDefault(_liner_face_plates.ContainsKey) ?? head_faces.FirstOrDefault();
+                string plate = head_face != null && _liner_face_plates.TryGetValue(head_face, out string p_uid) ? p_uid : null;
+                elements.Add(new PFPConnectionElement(p, install, remove, head_face, plate, head.nIDs, head.nodes, head.e_cxn));
             }
             _pfp_elements[pfp.UID] = elements;
         }
@@ -760,6 +849,9 @@ namespace RFC
                         var plate = new LinerElement(Guid.NewGuid().ToString(), layer, layer_install, layer_remove, face, face);
                         stand_on(plate, 0, face, outer);
                         elements.Add(plate);
+                        var corners = face.Take(3).OrderBy(n => n).ToList();
+                        if (!_liner_face_plates.ContainsKey(corners))
+                            _liner_face_plates.Add(corners, plate.uID);
                     }
                     after_plate = true;
                 }
@@ -971,7 +1063,8 @@ namespace RFC
         /// interface nodes that have elements; then each support's unique ID and its elements (their
         /// kind, index, stages by their place in the order, -1 for after the last, node positions or
         /// IDs and connected elements), the interface nodes and where the liner elements stand on
-        /// them. An interface element shares the node list of the segment before it.
+        /// them. An interface, crossing or connection element shares the node list of a segment,
+        /// whose place in the list it gives.
         /// </summary>
         public SerialHierarchicalObjectElement toSerialObject(SerialHierarchicalObjectElement shObject, SerialHierarchicalDocumentWithMetadata shDoc)
         {
@@ -1013,10 +1106,16 @@ namespace RFC
                 w(bolt.Value.Count);
                 foreach (IBoltElement e in bolt.Value)
                 {
-                    shObject.Write(e is BoltInterfaceElement);
+                    w(e is BoltInterfaceElement ? 1 : e is BoltCrossingElement ? 2 : 0);
                     w(e.bID); stage(e.install_stage); stage(e.remove_stage); points(e.nodes); MeshSerialization.WriteInts(w, e.e_cxn);
+                    if (!(e is BoltElement))
+                        w(bolt.Value.FindLastIndex(bolt.Value.IndexOf(e), b => b is BoltElement && b.nIDs == e.nIDs));
                     if (e is BoltInterfaceElement bi)
                         stage(bi.install_grout_stage);
+                    if (e is BoltCrossingElement bc)
+                    {
+                        w((int)bc.type); shObject.Write(bc.linerElementUID ?? "");
+                    }
                 }
             }
             foreach (var pfp in _pfp_elements)
@@ -1025,11 +1124,20 @@ namespace RFC
                 w(pfp.Value.Count);
                 foreach (IPFPElement e in pfp.Value)
                 {
-                    shObject.Write(e is PFPInterfaceElement);
+                    w(e is PFPInterfaceElement ? 1 : e is PFPConnectionElement ? 2 : 0);
                     w(e.pID); stage(e.install_stage); stage(e.remove_stage); points(e.nodes); MeshSerialization.WriteInts(w, e.e_cxn);
+                    if (!(e is PFPElement))
+                        w(pfp.Value.FindIndex(b => b is PFPElement && b.nIDs == ((PFPElementBase)e).shared_nIDs));
                     if (e is PFPInterfaceElement pi)
                     {
                         w((int)pi.type); w((int)pi.spring_location); wd(pi.length);
+                    }
+                    if (e is PFPConnectionElement pc)
+                    {
+                        shObject.Write(pc.face_cnx != null);
+                        if (pc.face_cnx != null)
+                            MeshSerialization.WriteInts(w, pc.face_cnx);
+                        shObject.Write(pc.linerlayer_or_interface_guid ?? "");
                     }
                 }
             }
@@ -1119,14 +1227,18 @@ namespace RFC
                 var list = _bolt_elements[readString()] = new List<IBoltElement>();
                 for (int i = readInt(); i > 0; i--)
                 {
-                    bool isInterface = readBool();
+                    int kind = readInt();
                     int bID = readInt();
                     Stage install = stage(), remove = stage();
                     List<Point3D> nodes = points();
                     List<int> e_cxn = MeshSerialization.ReadInts(readInt);
-                    // An interface shares the node list of the bolt segment before it.
-                    if (isInterface)
-                        list.Add(new BoltInterfaceElement(bID, install, remove, stage(), list.Last().nIDs, nodes, e_cxn));
+                    // An interface or a crossing shares the node list of its bolt segment (a
+                    // crossing its connected elements too).
+                    IBoltElement segment = kind == 0 ? null : list[readInt()];
+                    if (kind == 1)
+                        list.Add(new BoltInterfaceElement(bID, install, remove, stage(), segment.nIDs, nodes, e_cxn));
+                    else if (kind == 2)
+                        list.Add(new BoltCrossingElement(bID, install, remove, (BoltCrossingElement.BoltCrossingType)readInt(), readString(), segment.nIDs, nodes, segment.e_cxn));
                     else
                         list.Add(new BoltElement(bID, install, remove, nodes, e_cxn));
                 }
@@ -1136,14 +1248,22 @@ namespace RFC
                 var list = _pfp_elements[readString()] = new List<IPFPElement>();
                 for (int i = readInt(); i > 0; i--)
                 {
-                    bool isInterface = readBool();
+                    int kind = readInt();
                     int pID = readInt();
                     Stage install = stage(), remove = stage();
                     List<Point3D> nodes = points();
                     List<int> e_cxn = MeshSerialization.ReadInts(readInt);
-                    if (isInterface)
+                    // An interface or a connection shares the node list of its segment.
+                    IPFPElement segment = kind == 0 ? null : list[readInt()];
+                    if (kind == 1)
                         list.Add(new PFPInterfaceElement(pID, install, remove, (PFPInterfaceElement.PFPInterfaceType)readInt(), (PFPInterfaceElement.PFPSpringLocation)readInt(),
-                            readDouble(), list.Last().nIDs, nodes, e_cxn));
+                            readDouble(), segment.nIDs, nodes, e_cxn));
+                    else if (kind == 2)
+                    {
+                        List<int> face_cnx = readBool() ? MeshSerialization.ReadInts(readInt) : null;
+                        string guid = readString();
+                        list.Add(new PFPConnectionElement(pID, install, remove, face_cnx, guid.Length == 0 ? null : guid, segment.nIDs, nodes, e_cxn));
+                    }
                     else
                         list.Add(new PFPElement(pID, install, remove, nodes, e_cxn));
                 }

@@ -267,8 +267,10 @@ namespace RFC
                 log += error + "\n";
                 return false;
             }
+            // An imprinted volume is meshed in place of its seed, whose elements they are.
+            Dictionary<string, string> seeds = _cad_graph?.GetInverseImprintedGeometryMap() ?? new Dictionary<string, string>();
             for (int e = 0; e < _elements.Count; e++)
-                _eID_to_uID[e] = volumes[element_volumes[e]].UID;
+                _eID_to_uID[e] = seeds.TryGetValue(volumes[element_volumes[e]].UID, out string seed) ? seed : volumes[element_volumes[e]].UID;
             find_surface_faces();
 
             bw?.ReportCooperativeRunningStatus(0.9, "Preparing the mesh", null);

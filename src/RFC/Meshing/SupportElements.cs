@@ -389,7 +389,8 @@ namespace RFC
     }
 
     /// <summary>
-    /// What the bolt elements have in common.
+    /// What the bolt elements have in common. An element given a list of connected elements keeps
+    /// that list itself, so that a crossing on a segment shares the segment's.
     /// </summary>
     public abstract class BoltElementBase : IBoltElement
     {
@@ -404,7 +405,7 @@ namespace RFC
             this.remove_stage = remove_stage;
             this.nIDs = nIDs;
             this.nodes = nodes.ToList();
-            this.e_cxn = e_cxn.ToList();
+            this.e_cxn = e_cxn as List<int> ?? e_cxn.ToList();
         }
 
         public int eID { get; set; } = -1;
@@ -551,7 +552,7 @@ namespace RFC
             this.pID = pID;
             this.install_stage = install_stage;
             this.remove_stage = remove_stage;
-            this.nIDs = nIDs;
+            this.shared_nIDs = nIDs;
             this.nodes = nodes.ToList();
             this.e_cxn = e_cxn.ToList();
         }
@@ -564,7 +565,12 @@ namespace RFC
 
         public Stage remove_stage { get; private set; }
 
-        public List<int> nIDs { get; private set; }
+        public virtual List<int> nIDs => shared_nIDs;
+
+        /// <summary>
+        /// The node list the element was given (the one it shares with its segment).
+        /// </summary>
+        internal List<int> shared_nIDs { get; }
 
         public List<Point3D> nodes { get; private set; }
 
@@ -619,6 +625,12 @@ namespace RFC
         public PFPInterfaceType type { get; private set; }
 
         public PFPSpringLocation spring_location { get; private set; }
+
+        /// <summary>
+        /// The element's node IDs in the compute file: a spring at the end stands on the last node
+        /// of the segment whose list it shares.
+        /// </summary>
+        public override List<int> nIDs => spring_location == PFPSpringLocation.End ? base.nIDs.Skip(base.nIDs.Count - 1).ToList() : base.nIDs;
 
         /// <summary>
         /// The length of pile a spring stands for.

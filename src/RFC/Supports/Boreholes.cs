@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using devDept.Eyeshot.Entities;
+using devDept.Geometry;
 
 namespace RFC
 {
@@ -26,6 +27,15 @@ namespace RFC
         /// </summary>
         public override string PropertyType => "BoreholeData";
 
+        /// <summary>
+        /// The elevations of the boundaries between the layers the borehole found, from the top down.
+        /// </summary>
+        public List<double> layer_boundaries { get; set; } = new List<double>();
+
+        /// <summary>
+        /// The elevation of the water the borehole found.
+        /// </summary>
+        public double water_level { get; set; }
     }
 
     /// <summary>
@@ -65,11 +75,29 @@ namespace RFC
         public BoreholeContainer BoreholeContainer { get; private set; }
 
         /// <summary>
-        /// Creates the surfaces the boreholes give inside the bounding volume.
+        /// Creates the surfaces the boreholes give inside the bounding volume: one per layer
+        /// boundary that every borehole found (the first stage's logs), each interpolated between
+        /// the boreholes over the volume's plan. False without a volume or boreholes.
         /// </summary>
         public override bool perform()
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            clearChildren();
+            GeometryNode volume = BoreholeContainer.BoundingVolume;
+            Stage first = GeomGraph.StagedProject?.Stages.FirstOrDefault();
+            var holes = BoreholeContainer.getBoreholeNodes().Select(b => (node: b, data: first == null ? null : b.AppliedProperties[first] as BoreholeData))
+                .Where(h => h.data != null).ToList();
+            if (volume == null || holes.Count == 0)
+                return false;
+            int count = holes.Min(h => h.data.layer_boundaries.Count);
+            for (int k = 0; k < count; k++)
+            {
+                Mesh surface = BoreholeContainer.InterpolatedSurface(volume, holes.Select(h => (h.node, h.data.layer_boundaries[k])));
+                string uid = Guid.NewGuid().ToString();
+                var node = new BoreholeSurfaceNode(uid, GeomGraph.NodeNames.AddOrMakeUniqueName(uid, "Borehole boundary " + (k + 1)), surface, GeomGraph);
+                node.Role = CAD3DGraph.BOREHOLE_SURFACE_ROLE;
+                addChild(node);
+            }
+            return true;
         }
     }
 
@@ -117,6 +145,37 @@ namespace RFC
         /// the volume and given back as <paramref name="newApplication"/>. Either is null when there
         /// is none.
         /// </summary>
+        /// <summary>
+        /// The surface through the boreholes' elevations over the plan of the volume's box: a grid
+        /// of 10 by 10 squares, each of two triangles, whose points take the elevation interpolated
+        /// by inverse distance in plan from the boreholes (at a borehole, its own).
+        /// </summary>
+        public static Mesh InterpolatedSurface(GeometryNode volume, IEnumerable<(BoreholeNode hole, double elevation)> values)
+        {
+            Point3D min = volume.CleanEntity.BoxMin, max = volume.CleanEntity.BoxMax;
+            var interpolator = new RFCInterpolation.Interpolator(false, RFCInterpolation.Plane2DType.XY, RFCInterpolation.InterpolationMethod.InverseDistance, min, max);
+            interpolator.InitializeInterpolation(values.Select(v => new InterpolationPoint3DData(v.hole.CleanEntity.Vertices[0].X, v.hole.CleanEntity.Vertices[0].Y, 0, v.elevation)).ToList());
+            const int n = 10;
+            var vertices = new List<Point3D>();
+            var triangles = new List<IndexTriangle>();
+            for (int j = 0; j <= n; j++)
+            {
+                for (int i = 0; i <= n; i++)
+                {
+                    var p = new Point3D(min.X + (max.X - min.X) * i / n, min.Y + (max.Y - min.Y) * j / n, 0);
+                    p.Z = interpolator.InterpolateAtPoint(p);
+                    vertices.Add(p);
+                    if (i > 0 && j > 0)
+                    {
+                        int a = (j - 1) * (n + 1) + i - 1, b = a + 1, c = b + n + 1, d = a + n + 1;
+                        triangles.Add(new IndexTriangle(a, b, c));
+                        triangles.Add(new IndexTriangle(a, c, d));
+                    }
+                }
+            }
+            return new Mesh(vertices, triangles);
+        }
+
         public void setBoundingVolume(GeometryNode volume, out BoreholeApplicationNode oldApplication, out BoreholeApplicationNode newApplication, bool recompute)
         {
             oldApplication = _application;

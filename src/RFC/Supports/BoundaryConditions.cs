@@ -272,6 +272,8 @@ namespace RFC
                 return;
             mode = other.mode;
             search_direction = other.search_direction == null ? null : new Vector3D(other.search_direction.X, other.search_direction.Y, other.search_direction.Z);
+            outline = other.outline?.Select(p => new Point3D(p.X, p.Y, p.Z)).ToList();
+            extent = other.extent;
         }
 
         /// <summary>
@@ -283,6 +285,17 @@ namespace RFC
         /// The direction in which the model's faces are searched; null for none.
         /// </summary>
         public Vector3D search_direction { get; set; }
+
+        /// <summary>
+        /// The points the user drew: the closed outline of a wall or an excavation profile, or the
+        /// centre of a dome (its first point).
+        /// </summary>
+        public List<Point3D> outline { get; set; }
+
+        /// <summary>
+        /// How far a wall's or profile's outline is swept along the search direction; a dome's radius.
+        /// </summary>
+        public double extent { get; set; }
     }
 
     /// <summary>
@@ -291,11 +304,90 @@ namespace RFC
     public static class BCApplicationWizard
     {
         /// <summary>
-        /// The primitive (wall, dome or excavation profile) that the parameters describe.
+        /// The primitive (wall, dome or excavation profile) that the parameters describe, as a
+        /// closed triangulated volume with outward normals, in a node of its own that is not put in
+        /// the graph: a wall or profile is its outline swept by the extent along the search
+        /// direction (up when there is none), a dome the sphere of the extent's radius about the
+        /// outline's first point. Null for vertex selection or an outline too short for its mode.
         /// </summary>
         public static GeometryNode CreatePrimitiveForWizard(CAD3DProject project, BCApplicationWizardParameters parameters)
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            List<Point3D> outline = parameters.outline ?? new List<Point3D>();
+            var vertices = new List<Point3D>();
+            var triangles = new List<IndexTriangle>();
+            switch (parameters.mode)
+            {
+                case BCGeometryApplicationMode.WALL:
+                case BCGeometryApplicationMode.EXCAVATION_PROFILE:
+                    if (outline.Count > 1 && outline[0].DistanceTo(outline[outline.Count - 1]) == 0)
+                        outline = outline.Take(outline.Count - 1).ToList();
+                    if (outline.Count < 3)
+                        return null;
+                    Vector3D dir = parameters.search_direction == null ? new Vector3D(0, 0, 1)
+                        : new Vector3D(parameters.search_direction.X, parameters.search_direction.Y, parameters.search_direction.Z);
+                    dir.Normalize();
+                    int m = outline.Count;
+                    foreach (double t in new[] { 0, parameters.extent })
+                        vertices.AddRange(outline.Select(p => new Point3D(p.X + t * dir.X, p.Y + t * dir.Y, p.Z + t * dir.Z)));
+                    for (int j = 0; j < m; j++)
+                    {
+                        int k = (j + 1) % m;
+                        triangles.Add(new IndexTriangle(j, k, m + k));
+                        triangles.Add(new IndexTriangle(j, m + k, m + j));
+                    }
+                    // Each end capped by a fan about its centre.
+                    foreach (int ring in new[] { 0, m })
+                    {
+                        int centre = vertices.Count;
+                        vertices.Add(new Point3D(Enumerable.Range(ring, m).Average(i => vertices[i].X), Enumerable.Range(ring, m).Average(i => vertices[i].Y),
+                            Enumerable.Range(ring, m).Average(i => vertices[i].Z)));
+                        for (int j = 0; j < m; j++)
+                            triangles.Add(ring == 0 ? new IndexTriangle(centre, (j + 1) % m, j) : new IndexTriangle(centre, m + j, m + (j + 1) % m));
+                    }
+                    break;
+                case BCGeometryApplicationMode.DOME:
+                    if (outline.Count < 1)
+                        return null;
+                    Point3D c = outline[0];
+                    double r = parameters.extent;
+                    const int rings = 12, sectors = 24;
+                    vertices.Add(new Point3D(c.X, c.Y, c.Z - r));
+                    for (int i = 1; i < rings; i++)
+                    {
+                        double phi = Math.PI * i / rings - Math.PI / 2;
+                        for (int j = 0; j < sectors; j++)
+                        {
+                            double theta = 2 * Math.PI * j / sectors;
+                            vertices.Add(new Point3D(c.X + r * Math.Cos(phi) * Math.Cos(theta), c.Y + r * Math.Cos(phi) * Math.Sin(theta), c.Z + r * Math.Sin(phi)));
+                        }
+                    }
+                    vertices.Add(new Point3D(c.X, c.Y, c.Z + r));
+                    int top = vertices.Count - 1;
+                    for (int j = 0; j < sectors; j++)
+                    {
+                        int k = (j + 1) % sectors;
+                        triangles.Add(new IndexTriangle(0, 1 + k, 1 + j));
+                        for (int i = 0; i + 2 < rings; i++)
+                        {
+                            int a = 1 + i * sectors;
+                            triangles.Add(new IndexTriangle(a + j, a + k, a + sectors + k));
+                            triangles.Add(new IndexTriangle(a + j, a + sectors + k, a + sectors + j));
+                        }
+                        int last = 1 + (rings - 2) * sectors;
+                        triangles.Add(new IndexTriangle(top, last + j, last + k));
+                    }
+                    break;
+                default:
+                    return null;
+            }
+
+            // Outward normals: a positive enclosed volume.
+            double volume = triangles.Sum(t => Vector3D.Dot(Vector3D.Cross(new Vector3D(Point3D.Origin, vertices[t.V2]), new Vector3D(Point3D.Origin, vertices[t.V3])),
+                new Vector3D(Point3D.Origin, vertices[t.V1])));
+            if (volume < 0)
+                triangles = triangles.Select(t => new IndexTriangle(t.V1, t.V3, t.V2)).ToList();
+            var mesh = new Mesh(vertices, triangles);
+            return new PrimitiveGeomNode(Guid.NewGuid().ToString(), parameters.mode.ToString(), mesh, mesh, project.GeomGraph, false, false, null);
         }
     }
 

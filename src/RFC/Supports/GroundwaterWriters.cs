@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using devDept.Eyeshot.Entities;
+using devDept.Geometry;
 using RS3;
 
 namespace RFC
@@ -406,7 +408,10 @@ namespace RFC
         public Dictionary<Stage, List<double>> pp_by_stage { get; } = new Dictionary<Stage, List<double>>();
 
         /// <summary>
-        /// Finds the node pore pressures of every stage.
+        /// Finds the node pore pressures of every stage: the pressures of the point sets applied
+        /// in the stage (from their installation stage up to their removal stage), interpolated
+        /// at each mesh node by inverse distance in 3D. A stage with no point set applied keeps
+        /// an empty list.
         /// </summary>
         public void RunComputation()
         {
@@ -414,8 +419,29 @@ namespace RFC
             var pointSets = Project.RS3ModelGraph.getLeaves(false).OfType<PWPPointSetNode>().ToList();
             foreach (Stage s in Project.Stages)
                 pp_by_stage[s] = new List<double>();
-            if (pointSets.Count > 0)
-                throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            if (pointSets.Count == 0)
+                return;
+            IMesh3D mesh = Project.GetFEMesh;
+            for (int i = 0; i < Project.Stages.Count; i++)
+            {
+                Stage s = Project.Stages[i];
+                var points = new List<InterpolationPoint3DData>();
+                foreach (PWPPointSetNode set in pointSets)
+                {
+                    BoundaryApplicationDuration duration = (set.ParentOperation as PropertyApplicatorNode)?.Duration;
+                    int from = duration == null ? 0 : Project.Stages.IndexOf(duration.InstallationStage);
+                    int to = duration == null ? -1 : Project.Stages.IndexOf(duration.RemovalStage);
+                    if (from < 0 || i < from || to >= 0 && i >= to || !(set.AppliedProperties[s] is PWPPointSetData data))
+                        continue;
+                    Point3D[] locations = set.CleanEntity.Vertices;
+                    for (int p = 0; p < locations.Length && p < data.PorePressures.Count; p++)
+                        points.Add(new InterpolationPoint3DData(locations[p].X, locations[p].Y, locations[p].Z, data.PorePressures[p]));
+                }
+                var interpolator = new RFCInterpolation.Interpolator(true, RFCInterpolation.Plane2DType.XY, RFCInterpolation.InterpolationMethod.InverseDistance, null, null);
+                if (mesh == null || !interpolator.InitializeInterpolation(points))
+                    continue;
+                pp_by_stage[s] = mesh.Nodes.Select(interpolator.InterpolateAtPoint).ToList();
+            }
         }
     }
 

@@ -172,8 +172,12 @@ namespace RFC
 
         /// <summary>
         /// The water pressure at each of the face's nodes at the stage, from the phreatic condition
-        /// of the volume of the face's first element: none without water, the depth below the water
-        /// surface times the pore fluid's unit weight for a water surface.
+        /// of the volume of the face's first element: none without water; the depth below the
+        /// water surface times the pore fluid's unit weight for a water surface; the user's pore
+        /// pressure, or Ru times the vertical stress of the volume's own weight; the PWP point
+        /// sets' pressure of the node at the stage; and the depth below the mesh faces of a PWP
+        /// interpolation surface times the pore fluid's unit weight (the surface's own pressure
+        /// being the solver's, it is taken as none).
         /// </summary>
         private List<double> pore_pressures(IMesh3D mesh, List<int> face, Stage s)
         {
@@ -182,11 +186,59 @@ namespace RFC
             PhreaticCondition pc = volume == null ? null : _project.GetPhreaticCondition(volume, s);
             if (pc == null || pc.Type == PhreaticCondition.WaterType.DISABLED)
                 return face.Select(n => 0.0).ToList();
-            if (pc.Type != PhreaticCondition.WaterType.WATER_SURFACE)
-                throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            switch (pc.Type)
+            {
+                case PhreaticCondition.WaterType.USER_DEFINED_VALUE:
+                    if (pc.UserDefinedType == PhreaticCondition.ParameterType.PORE_PRESSURE)
+                        return face.Select(n => pc.UserDefinedValue).ToList();
+                    return ru_pore_pressures(mesh, face, volume, s, pc.UserDefinedValue);
+                case PhreaticCondition.WaterType.PWP_POINT_SET:
+                    if (_pwp_point_sets == null)
+                    {
+                        _pwp_point_sets = new PWPPointSetBuilder(_project);
+                        _pwp_point_sets.RunComputation();
+                    }
+                    List<double> pp = _pwp_point_sets.pp_by_stage.TryGetValue(s, out var at_stage) ? at_stage : new List<double>();
+                    return face.Select(n => n < pp.Count ? pp[n] : 0.0).ToList();
+                case PhreaticCondition.WaterType.PWP_INTERPOLATION_SURFACE:
+                    var surface = _project.GeomGraph.getNodeFromID(pc.UID) as BoundaryApplicationGeometryNode;
+                    if (surface == null || !mesh.GetFacesOn(surface, out List<List<int>> surface_faces) || surface_faces.Count == 0)
+                        return face.Select(n => 0.0).ToList();
+                    var faces_mesh = new devDept.Eyeshot.Entities.Mesh(surface_faces.SelectMany(f => f.Take(3)).Select(n => mesh.Nodes[n]).ToList(),
+                        surface_faces.Select((f, i) => new IndexTriangle(3 * i, 3 * i + 1, 3 * i + 2)).ToList());
+                    return face.Select(n => RS3LoadConditions.GetPorePressureFromWaterSurface(_project, mesh.Nodes[n], surface, faces_mesh)).ToList();
+            }
             var water = _project.GeomGraph.getNodeFromID(pc.UID) as GeometryNode;
             devDept.Eyeshot.Entities.Mesh water_mesh = water == null ? null : Geometer.ConvertToMesh(water.CleanEntity);
             return face.Select(n => RS3LoadConditions.GetPorePressureFromWaterSurface(_project, mesh.Nodes[n], water, water_mesh)).ToList();
+        }
+
+        private PWPPointSetBuilder _pwp_point_sets;
+
+        /// <summary>
+        /// The stresses of each volume's own weight, by the volume's unique ID.
+        /// </summary>
+        private readonly Dictionary<string, StressBuilderForRU> _ru_stresses = new Dictionary<string, StressBuilderForRU>();
+
+        /// <summary>
+        /// Ru times the vertical stress that the volume's own weight gives each node at the stage
+        /// (none when the volume's material does not load the body force).
+        /// </summary>
+        private List<double> ru_pore_pressures(IMesh3D mesh, List<int> face, GeometryNode volume, Stage s, double ru)
+        {
+            var mat = volume.AppliedProperties[s] as MaterialData;
+            if (mat == null || !(mat.InitialConditions.InitialElementLoading == InitialElementLoading.BODY_FORCE_ONLY ||
+                mat.InitialConditions.InitialElementLoading == InitialElementLoading.BOTH_FIELD_AND_BODY))
+                return face.Select(n => 0.0).ToList();
+            if (!_ru_stresses.TryGetValue(volume.UID, out StressBuilderForRU builder))
+            {
+                builder = new StressBuilderForRU(_project);
+                builder.Configure(false, mesh.GetMeshElements(volume.UID).ToList());
+                _ru_stresses.Add(volume.UID, builder);
+            }
+            int index = _project.getIndex(s);
+            var stresses = builder.CalculateStress(face.Select(n => Tuple.Create(n, index, mat)).ToList(), true);
+            return face.Select(n => stresses.TryGetValue(n, out var stress) ? -stress.sigzz * ru : 0.0).ToList();
         }
     }
 

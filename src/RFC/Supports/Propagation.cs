@@ -55,9 +55,15 @@ namespace RFC
     /// </summary>
     public class BulkImprint
     {
+        /// <summary>
+        /// Splitting triangles along the tools is the CAD kernel's work: as a plain stand-in the
+        /// imprinted surface keeps the target's triangles (a copy), each lying on itself, so the
+        /// pieces the tools mark are the target's whole triangles.
+        /// </summary>
         public BulkImprint(Mesh target, List<Mesh> tools)
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            output_mesh = (Mesh)target.Clone();
+            output_mapping = Enumerable.Range(0, target.Triangles.Length).ToList();
         }
 
         /// <summary>
@@ -163,11 +169,14 @@ namespace RFC
         public IReadOnlyDictionary<string, GeometryNode> UID2IGN { get; private set; }
 
         /// <summary>
-        /// The map of the nodes' boundaries, or null when it cannot be built.
+        /// The map of the nodes' boundaries, or null when it cannot be built: for no nodes, or for a
+        /// node without faces (no sub-entities).
         /// </summary>
         public static GeometryBoundaryMap Create(HashSet<GeometryNode> nodes)
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            if (nodes == null || nodes.Count == 0 || nodes.Any(n => n?.Sub == null))
+                return null;
+            return new GeometryBoundaryMap(nodes.ToDictionary(n => n.UID, n => n));
         }
     }
 
@@ -180,6 +189,12 @@ namespace RFC
         protected FidMappedOperationNode(string uid, string name, CAD3DGraph graph) : base(uid, name, graph)
         {
         }
+
+        /// <summary>
+        /// For each face of the results, (result UID, face index), the faces of the inputs it came
+        /// from, (input UID, face index); filled by perform.
+        /// </summary>
+        public KeyedHashset<(string, int), (string, int)> FaceOrigins { get; } = new KeyedHashset<(string, int), (string, int)>();
     }
 
     /// <summary>
@@ -192,7 +207,18 @@ namespace RFC
         /// </summary>
         public static bool ConcatFid2Uidx(this IEnumerable<FidMappedOperationNode> nodes, ref KeyedHashset<(string, int), (string, int)> fid2uidx)
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            // Each input face with the result faces that came from it; an operation that recorded
+            // nothing (not performed) breaks the chain.
+            fid2uidx = fid2uidx ?? new KeyedHashset<(string, int), (string, int)>();
+            foreach (FidMappedOperationNode node in nodes)
+            {
+                if (node.FaceOrigins.Count == 0)
+                    return false;
+                foreach (var result in node.FaceOrigins)
+                    foreach ((string, int) origin in result.Value)
+                        fid2uidx.Add(origin, result.Key);
+            }
+            return true;
         }
 
         /// <summary>
@@ -202,7 +228,35 @@ namespace RFC
         public static bool MapFidsToEndNode(GeometryNode start, Dictionary<string, GeometryNode> uid2IGN, KeyedHashset<(string, int), (string, int)> fid2uidx,
             Func<CAD3DNode, bool> isEndNode, ref KeyedHashset<(string, int), (string, int)> uidx2uidPair)
         {
-            throw new NotImplementedException("Supports, boundary conditions, joints and dynamics");
+            // Each face of the start follows the map from face to face until it reaches faces of
+            // end nodes (found among the map's nodes, else in the graph); a face that leads nowhere
+            // maps to nothing.
+            uidx2uidPair = uidx2uidPair ?? new KeyedHashset<(string, int), (string, int)>();
+            bool resolved = false;
+            foreach (EntityPiece face in start.Sub?.GetFaceEntityPieces() ?? new List<EntityPiece>())
+            {
+                var from = (start.UID, face.RefID);
+                var seen = new HashSet<(string, int)> { from };
+                var pending = new Queue<(string, int)>();
+                pending.Enqueue(from);
+                while (pending.Count > 0)
+                {
+                    if (!fid2uidx.TryGetValue(pending.Dequeue(), out HashSet<(string, int)> next))
+                        continue;
+                    foreach ((string, int) to in next.Where(seen.Add))
+                    {
+                        CAD3DNode node = uid2IGN.TryGetValue(to.Item1, out GeometryNode g) ? g : start.GeomGraph?.getNodeFromID(to.Item1);
+                        if (node != null && isEndNode(node))
+                        {
+                            uidx2uidPair.Add(from, to);
+                            resolved = true;
+                        }
+                        else
+                            pending.Enqueue(to);
+                    }
+                }
+            }
+            return resolved;
         }
     }
 

@@ -54,6 +54,11 @@ namespace RFC
         /// The kind, as the import of properties tells it.
         /// </summary>
         public override string PropertyType => "PWPPointSetData";
+
+        /// <summary>
+        /// The pore pressure at each point of the set, in the order of the set's points.
+        /// </summary>
+        public List<double> PorePressures { get; set; } = new List<double>();
     }
 
     /// <summary>
