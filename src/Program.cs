@@ -88,12 +88,18 @@ namespace RS3
         }
 
         /// <summary>
-        /// Meshes the model's volumes with the project's mesh settings and prints the mesh's size.
+        /// Meshes the model's volumes with the project's mesh settings (after propagating the boundary
+        /// conditions onto them) and prints the mesh's size.
         /// </summary>
         public void Mesh()
         {
             RS3Project p = Project ?? throw new InvalidOperationException("no project: run new or open first");
             RS3ModelGraph graph = p.RS3ModelGraph;
+            // The boundary conditions' primitives are imprinted on the volumes, and the conditions
+            // mapped onto the imprinted geometry, before the volumes are meshed.
+            var propagation = new BCPropagation();
+            propagation.PropagateGeometry(p);
+            propagation.PropagateBCOperations(p);
             List<GeometryNode> volumes = graph.getModelLeaves().Where(RS3ModelGraph.IsGeometryNodeMeshable).ToList();
             MeshOperationNode op = null;
             string log = "";

@@ -363,7 +363,10 @@ namespace RS3
                         if (a.AppliedProperty != null)
                             used.Add(a.AppliedProperty);
                 }
-                return PropertyLibrary.Where(used.Contains).ToList();
+                List<PropertyData> library = PropertyLibrary.Where(used.Contains).ToList();
+                // A pile's beam is its own, not a library property; its elements name it among the used beams.
+                library.AddRange(library.OfType<PFPData>().Select(pfp => pfp.BeamMaterial).Where(b => b != null).Distinct().ToList());
+                return library;
             }
         }
 

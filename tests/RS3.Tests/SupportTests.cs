@@ -420,6 +420,9 @@ namespace RS3.Tests
             Assert.Contains(forepoles, l => l.StartsWith((end.eID + 1) + " type: spring material: pile2 ") && l.Contains(" nodes: " + (beams.Last().nIDs[1] + 1) + " "));
             Assert.Contains(forepoles, l => l.StartsWith((head.eID + 1) + " type: rigid material: pile1 e: " + (plate.eID + 1) + " nodes: " + (beams[0].nIDs[0] + 1) + " fixity: 1"));
             Assert.Equal(new[] { "n: " + (beams.Last().nIDs[1] + 1) + " fx: 0 fy: 0 fz: -10" }, StageBlock(lines, 0, "forces:"));
+            // The pile's own beam is a used beam material, and its elements name it.
+            Assert.Contains("material 1:", StageBlock(lines, 0, "beam material types:"));
+            Assert.All(StageBlock(lines, 0, "add elements:").Where(l => l.Contains("material: beam")), l => Assert.Contains("material: beam1 ", l));
 
             runner.Run("save");
             runner.Run("open");
