@@ -106,6 +106,28 @@ namespace RS3
     }
 
     /// <summary>
+    /// A result node at the mesh nodes of a model geometry.
+    /// </summary>
+    public abstract class ModelGeometryResultNode : QueryNode
+    {
+        protected ModelGeometryResultNode(string uid, string name, Entity entity, ModelGeometryResultOperationNode parent, LabelModel label, CAD3DGraph graph,
+            bool initializeLater)
+            : base(uid, name, entity, parent, label, graph, parent.ResultMaterial, initializeLater)
+        {
+        }
+
+        /// <summary>
+        /// The mesh nodes of the geometry's volume are sampled, each with the volume's elements
+        /// that hold it; a geometry that is not a meshed volume is sampled as any query.
+        /// </summary>
+        public override void IntersectWithMesh()
+        {
+            if (!locateNodesOf((ParentOperation as ModelGeometryResultOperationNode)?.Geometry))
+                base.IntersectWithMesh();
+        }
+    }
+
+    /// <summary>
     /// Makes the displacement vectors at the nodes of a model geometry (its one child, a <see cref="DisplacementVectorsNode"/>).
     /// </summary>
     public class DisplacementVectorsOperationNode : ModelGeometryResultOperationNode
@@ -124,22 +146,12 @@ namespace RS3
     /// <summary>
     /// Displacement vectors at the nodes of a model geometry.
     /// </summary>
-    public class DisplacementVectorsNode : QueryNode
+    public class DisplacementVectorsNode : ModelGeometryResultNode
     {
         public DisplacementVectorsNode(string uid, string name, Entity entity, DisplacementVectorsOperationNode parent, LabelModel label, CAD3DGraph graph,
             bool initializeLater)
-            : base(uid, name, entity, parent, label, graph, parent.ResultMaterial, initializeLater)
+            : base(uid, name, entity, parent, label, graph, initializeLater)
         {
-        }
-
-        /// <summary>
-        /// The mesh nodes of the geometry's volume are sampled, each with the volume's elements
-        /// that hold it; a geometry that is not a meshed volume is sampled as any query.
-        /// </summary>
-        public override void IntersectWithMesh()
-        {
-            if (!locateNodesOf((ParentOperation as ModelGeometryResultOperationNode)?.Geometry))
-                base.IntersectWithMesh();
         }
 
         /// <summary>
@@ -171,22 +183,12 @@ namespace RS3
     /// <summary>
     /// A model geometry deformed by the computed displacements.
     /// </summary>
-    public class DeformationNode : QueryNode
+    public class DeformationNode : ModelGeometryResultNode
     {
         public DeformationNode(string uid, string name, Entity entity, DeformationOperationNode parent, LabelModel label, CAD3DGraph graph,
             bool initializeLater)
-            : base(uid, name, entity, parent, label, graph, parent.ResultMaterial, initializeLater)
+            : base(uid, name, entity, parent, label, graph, initializeLater)
         {
-        }
-
-        /// <summary>
-        /// The mesh nodes of the geometry's volume are sampled, each with the volume's elements
-        /// that hold it; a geometry that is not a meshed volume is sampled as any query.
-        /// </summary>
-        public override void IntersectWithMesh()
-        {
-            if (!locateNodesOf((ParentOperation as ModelGeometryResultOperationNode)?.Geometry))
-                base.IntersectWithMesh();
         }
 
         /// <summary>
@@ -218,22 +220,12 @@ namespace RS3
     /// <summary>
     /// Discharge velocity vectors at the nodes of a model geometry.
     /// </summary>
-    public class DischargeVelocityNode : QueryNode
+    public class DischargeVelocityNode : ModelGeometryResultNode
     {
         public DischargeVelocityNode(string uid, string name, Entity entity, DischargeVelocityOperationNode parent, LabelModel label, CAD3DGraph graph,
             bool initializeLater)
-            : base(uid, name, entity, parent, label, graph, parent.ResultMaterial, initializeLater)
+            : base(uid, name, entity, parent, label, graph, initializeLater)
         {
-        }
-
-        /// <summary>
-        /// The mesh nodes of the geometry's volume are sampled, each with the volume's elements
-        /// that hold it; a geometry that is not a meshed volume is sampled as any query.
-        /// </summary>
-        public override void IntersectWithMesh()
-        {
-            if (!locateNodesOf((ParentOperation as ModelGeometryResultOperationNode)?.Geometry))
-                base.IntersectWithMesh();
         }
 
         /// <summary>
