@@ -252,34 +252,43 @@ namespace RS3
     }
 
     /// <summary>
-    /// Isotropic elastic stiffness (Young's modulus and Poisson's ratio).
+    /// A stiffness with one set of values while loading and another while unloading.
     /// </summary>
-    public class IsotropicStiffness : MaterialStiffness
+    public abstract class LoadingUnloadingStiffness<TData> : MaterialStiffness where TData : StiffnessData
     {
-        public IsotropicStiffness(MaterialData m) : base(m)
+        protected LoadingUnloadingStiffness(MaterialData m, System.Func<MaterialData, string, TData> create) : base(m)
         {
-            LoadingData = new IsotropicStiffnessData(m, "Loading.");
-            UnloadingData = new IsotropicStiffnessData(m, "Unloading.");
+            LoadingData = create(m, "Loading.");
+            UnloadingData = create(m, "Unloading.");
         }
 
         /// <summary>
         /// The values while loading.
         /// </summary>
-        public IsotropicStiffnessData LoadingData { get; private set; }
+        public TData LoadingData { get; private set; }
 
         /// <summary>
         /// The values while unloading (used when <see cref="MaterialStiffness.UseUnloading"/> is set).
         /// </summary>
-        public IsotropicStiffnessData UnloadingData { get; private set; }
+        public TData UnloadingData { get; private set; }
 
         protected override IEnumerable<StiffnessData> Parts => new StiffnessData[] { LoadingData, UnloadingData };
 
         protected override void RebindParts(MaterialData m)
         {
-            LoadingData = (IsotropicStiffnessData)LoadingData.Clone(m);
-            UnloadingData = (IsotropicStiffnessData)UnloadingData.Clone(m);
+            LoadingData = (TData)LoadingData.Clone(m);
+            UnloadingData = (TData)UnloadingData.Clone(m);
         }
+    }
 
+    /// <summary>
+    /// Isotropic elastic stiffness (Young's modulus and Poisson's ratio).
+    /// </summary>
+    public class IsotropicStiffness : LoadingUnloadingStiffness<IsotropicStiffnessData>
+    {
+        public IsotropicStiffness(MaterialData m) : base(m, (d, prefix) => new IsotropicStiffnessData(d, prefix))
+        {
+        }
     }
 
     /// <summary>
@@ -347,32 +356,11 @@ namespace RS3
     /// <summary>
     /// Transversely isotropic elastic stiffness.
     /// </summary>
-    public class TransverselyIsotropicStiffness : MaterialStiffness
+    public class TransverselyIsotropicStiffness : LoadingUnloadingStiffness<TransverselyIsotropicStiffnessData>
     {
-        public TransverselyIsotropicStiffness(MaterialData m) : base(m)
+        public TransverselyIsotropicStiffness(MaterialData m) : base(m, (d, prefix) => new TransverselyIsotropicStiffnessData(d, prefix))
         {
-            LoadingData = new TransverselyIsotropicStiffnessData(m, "Loading.");
-            UnloadingData = new TransverselyIsotropicStiffnessData(m, "Unloading.");
         }
-
-        /// <summary>
-        /// The values while loading.
-        /// </summary>
-        public TransverselyIsotropicStiffnessData LoadingData { get; private set; }
-
-        /// <summary>
-        /// The values while unloading (used when <see cref="MaterialStiffness.UseUnloading"/> is set).
-        /// </summary>
-        public TransverselyIsotropicStiffnessData UnloadingData { get; private set; }
-
-        protected override IEnumerable<StiffnessData> Parts => new StiffnessData[] { LoadingData, UnloadingData };
-
-        protected override void RebindParts(MaterialData m)
-        {
-            LoadingData = (TransverselyIsotropicStiffnessData)LoadingData.Clone(m);
-            UnloadingData = (TransverselyIsotropicStiffnessData)UnloadingData.Clone(m);
-        }
-
     }
 
     /// <summary>
@@ -472,32 +460,11 @@ namespace RS3
     /// <summary>
     /// Orthotropic elastic stiffness.
     /// </summary>
-    public class OrthotropicStiffness : MaterialStiffness
+    public class OrthotropicStiffness : LoadingUnloadingStiffness<OrthotropicStiffnessData>
     {
-        public OrthotropicStiffness(MaterialData m) : base(m)
+        public OrthotropicStiffness(MaterialData m) : base(m, (d, prefix) => new OrthotropicStiffnessData(d, prefix))
         {
-            LoadingData = new OrthotropicStiffnessData(m, "Loading.");
-            UnloadingData = new OrthotropicStiffnessData(m, "Unloading.");
         }
-
-        /// <summary>
-        /// The values while loading.
-        /// </summary>
-        public OrthotropicStiffnessData LoadingData { get; private set; }
-
-        /// <summary>
-        /// The values while unloading (used when <see cref="MaterialStiffness.UseUnloading"/> is set).
-        /// </summary>
-        public OrthotropicStiffnessData UnloadingData { get; private set; }
-
-        protected override IEnumerable<StiffnessData> Parts => new StiffnessData[] { LoadingData, UnloadingData };
-
-        protected override void RebindParts(MaterialData m)
-        {
-            LoadingData = (OrthotropicStiffnessData)LoadingData.Clone(m);
-            UnloadingData = (OrthotropicStiffnessData)UnloadingData.Clone(m);
-        }
-
     }
 
     /// <summary>
@@ -882,30 +849,10 @@ namespace RS3
     /// <summary>
     /// Stiffness given as a table of Young's modulus (and Poisson's ratio) against a stress measure.
     /// </summary>
-    public class CustomFunctionStiffness : MaterialStiffness
+    public class CustomFunctionStiffness : LoadingUnloadingStiffness<CustomFunctionStiffnessData>
     {
-        public CustomFunctionStiffness(MaterialData m) : base(m)
+        public CustomFunctionStiffness(MaterialData m) : base(m, (d, prefix) => new CustomFunctionStiffnessData(d, prefix))
         {
-            LoadingData = new CustomFunctionStiffnessData(m, "Loading.");
-            UnloadingData = new CustomFunctionStiffnessData(m, "Unloading.");
-        }
-
-        /// <summary>
-        /// The values while loading.
-        /// </summary>
-        public CustomFunctionStiffnessData LoadingData { get; private set; }
-
-        /// <summary>
-        /// The values while unloading (used when <see cref="MaterialStiffness.UseUnloading"/> is set).
-        /// </summary>
-        public CustomFunctionStiffnessData UnloadingData { get; private set; }
-
-        protected override IEnumerable<StiffnessData> Parts => new StiffnessData[] { LoadingData, UnloadingData };
-
-        protected override void RebindParts(MaterialData m)
-        {
-            LoadingData = (CustomFunctionStiffnessData)LoadingData.Clone(m);
-            UnloadingData = (CustomFunctionStiffnessData)UnloadingData.Clone(m);
         }
 
         /// <summary>

@@ -73,6 +73,7 @@ namespace RS3.Tests
             ((GardnerModel)material.Hydraulic.Model).GardnerA = 7;
             material.Hydraulic.Permeability = 1e-6;
             material.InitialConditions.UnitWeight = 0.021;
+            ((IsotropicStiffness)material.Stiffness).UnloadingData.YoungsModulus = 35000;
             runner.Run("save");
 
             CommandRunner opened = Runner(file);
@@ -88,6 +89,7 @@ namespace RS3.Tests
             Assert.Equal(7, ((GardnerModel)m.Hydraulic.Model).GardnerA);
             Assert.Equal(1e-6, m.Hydraulic.Permeability);
             Assert.Equal(0.021, m.InitialConditions.UnitWeight);
+            Assert.Equal(35000, ((IsotropicStiffness)m.Stiffness).UnloadingData.YoungsModulus);
         }
 
         [Fact]

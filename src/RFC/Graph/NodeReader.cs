@@ -150,7 +150,7 @@ namespace RFC
                 return ok;
             }
             catch (Exception e) when (e is IOException || e is InvalidDataException || e is FormatException || e is TargetInvocationException
-                || e is InvalidCastException || e is ArgumentException || e is NotImplementedException)
+                || e is InvalidCastException || e is ArgumentException)
             {
                 messages.Add("The geometry could not be read: " + (e is TargetInvocationException && e.InnerException != null ? e.InnerException.Message : e.Message));
                 log = string.Join(Environment.NewLine, messages);
