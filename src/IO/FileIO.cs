@@ -300,7 +300,7 @@ namespace RS3.IO
         /// <param name="path">This is the path the file will be loaded from.</param>
         /// <param name="project">This is the project stored into the file.</param>
         /// <returns>The tuple with success true or false and the error message as the second item in the tuple or empty string meaning there was no error.</returns>
-        public static (bool,string) save_overwrite(string path, RS3Project project)
+        public static (bool success, string error_msg) save_overwrite(string path, RS3Project project)
         {
             // A read-only target is refused before any backup or transaction starts. The message
             // points the user to Save As.

@@ -26,6 +26,33 @@ namespace RFC
         /// Whether the boundary applies on the other side of its faces (against their normals).
         /// </summary>
         public bool IsFlipped { get; set; }
+
+        /// <summary>
+        /// The kind of sub-entity the geometry was applied on, from its entity: a surface is a
+        /// face, a line an edge, points a point cloud.
+        /// </summary>
+        public EntityLevel AppliedOn
+        {
+            get
+            {
+                switch (CleanEntity)
+                {
+                    case Mesh _:
+                    case Region _:
+                    case Surface _:
+                        return EntityLevel.FACE;
+                    case LinearPath _:
+                    case MultiLinearPath _:
+                    case Curve _:
+                        return EntityLevel.EDGE;
+                    case Point _:
+                    case FastPointCloud _:
+                        return EntityLevel.POINTCLOUD;
+                    default:
+                        return EntityLevel.VOLUME;
+                }
+            }
+        }
     }
 
     /// <summary>

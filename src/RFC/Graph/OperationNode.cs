@@ -70,6 +70,26 @@ namespace RFC
         /// The index of the face, edge or vertex in the node's sub-entities.
         /// </summary>
         public int RefID { get; private set; }
+
+        /// <summary>
+        /// The node the piece is part of.
+        /// </summary>
+        public CAD3DNode Node => ViewIndependentNode;
+
+        /// <summary>
+        /// The piece's geometry: the face or edge from its node's sub-entities, or the node's
+        /// whole geometry when the node has none.
+        /// </summary>
+        public devDept.Eyeshot.Entities.Entity Entity
+        {
+            get
+            {
+                GeometryNode node = ViewIndependentNode;
+                if (node == null)
+                    return null;
+                return node.Sub != null ? node.Sub.GetEntity(EntityLevel, RefID) : node.CleanEntity;
+            }
+        }
     }
 
     /// <summary>
