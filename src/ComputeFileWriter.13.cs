@@ -733,7 +733,7 @@ namespace RS3
             // for bolts: case from the paper - bolt connects a lining to rock
             return bolts.Where(bg => !((bg.ParentOperation as PropertyApplicatorNode).Duration.InstallationStage > s)
                                   && (bg.ParentOperation as PropertyApplicatorNode).Duration.InstallationStage <= s
-                                  && (bg.ParentOperation as PropertyApplicatorNode).Duration.RemovalStage != s).ToList();
+                                  && (bg.ParentOperation as PropertyApplicatorNode).Duration.RemovalStage >= s).ToList();
         }
     }
 }

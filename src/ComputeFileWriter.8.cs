@@ -438,7 +438,7 @@ namespace RS3
             if (s == p.Stages.First()) { return; }
             // A geometry is only examined when its applied material differs from the previous
             // stage. The ID comparison then filters out different instances that share an ID.
-            foreach (GeometryNode g in fe.Where(g => g.AppliedMaterial != (MaterialData)g.AppliedProperties[p.previous(s)]))
+            foreach (GeometryNode g in fe.Where(g => g.AppliedMaterial != g.AppliedProperties[p.previous(s)] as MaterialData))
             {
                 MaterialData m_curr = g.AppliedProperties[s] as MaterialData;
                 MaterialData m_prev = g.AppliedProperties[p.previous(s)] as MaterialData;

@@ -261,7 +261,7 @@ namespace RS3.Tests
         [Fact]
         public void TunnelIsTheProfileSweptAlongItsPathExcavatedInItsStage()
         {
-            CommandRunner runner = NewProject(2);
+            CommandRunner runner = NewProject(3);
             RS3Project project = runner.Project;
             TunnelSequenceOperationNode op = AddTunnel(project, project.Stages[1], Math.PI / 2, out string log);
             Assert.Equal("", log);
@@ -282,8 +282,10 @@ namespace RS3.Tests
             }
             Assert.Equal(100 * 100 * 100, Enumerable.Range(0, mesh.Elements.Count).Sum(e => Volume(Corners(mesh, e))), 6);
 
-            // The tunnel keeps the ground's material in stage 1 and is excavated (material 0) in stage 2.
+            // The tunnel keeps the ground's material in stage 1, is excavated (material 0) in stage 2
+            // and nothing changes in stage 3.
             Assert.Empty(Block(StageLines(lines, 1), "change element material:"));
+            Assert.Empty(Block(StageLines(lines, 3), "change element material:"));
             string change = Block(StageLines(lines, 2), "change element material:").Single();
             Assert.Equal("e: " + string.Join(",", inside.Select(e => e + 1)) + " material: material0", change);
             Assert.All(Block(lines, "elements:"), l => Assert.EndsWith("material: material1", l));

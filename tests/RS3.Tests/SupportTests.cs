@@ -61,12 +61,12 @@ namespace RS3.Tests
             return property;
         }
 
-        private static BoltOperationNode Bolt(CommandRunner runner, BoltType type, Stage install, double length = 30)
+        private static BoltOperationNode Bolt(CommandRunner runner, BoltType type, Stage install, double length = 30, Stage remove = null)
         {
             RS3Project p = runner.Project;
             var bolt = Library(runner, new RS3BoltData(p) { Name = "Bolt 1", BoltType = type });
             return p.RS3ModelGraph.addBoltToGraph(Face(runner, 2, 0), new BoltApplicationProperties { Length = length }, new Point3D(37.3, 41.9, 0), bolt,
-                new BoundaryApplicationDuration(install, Stage.AFTER_LAST), null);
+                new BoundaryApplicationDuration(install, remove ?? Stage.AFTER_LAST), null);
         }
 
         [Fact]
@@ -102,11 +102,11 @@ namespace RS3.Tests
         }
 
         [Fact]
-        public void BoltInstalledInTheSecondStageIsOnlyWrittenThere()
+        public void BoltInstalledInTheSecondStageIsOnlyWrittenThereAndDeletedInItsRemovalStage()
         {
-            CommandRunner runner = NewProject(2);
+            CommandRunner runner = NewProject(4);
             runner.Run("mesh");
-            Bolt(runner, BoltType.CABLE_BOLT_PLAIN, runner.Project.Stages[1], 20);
+            Bolt(runner, BoltType.CABLE_BOLT_PLAIN, runner.Project.Stages[1], 20, runner.Project.Stages[2]);
             List<string> lines = Compute(runner);
 
             runner.Run("save");
@@ -120,6 +120,13 @@ namespace RS3.Tests
             List<string> bolts = StageBlock(lines, 1, "shear bolts:");
             Assert.Equal(bolts.Count(l => l.Contains("material: bolt1 ")), bolts.Count(l => l.Contains("material: bolQ1 ")));
             Assert.True(bolts.Count >= 2);
+
+            // Removed in stage 3, every element written in stage 2 is deleted there, and none after.
+            var written = bolts.Select(l => int.Parse(l.Split(' ')[0])).OrderBy(e => e);
+            Assert.Equal(written, StageBlock(lines, 2, "delete elements:").Single().Substring(3).Split(',').Select(int.Parse).OrderBy(e => e));
+            Assert.Empty(StageBlock(lines, 2, "shear bolts:"));
+            Assert.Empty(StageBlock(lines, 3, "shear bolts:"));
+            Assert.Empty(StageBlock(lines, 3, "delete elements:"));
         }
 
         [Fact]
@@ -234,15 +241,15 @@ namespace RS3.Tests
 
         /// <summary>
         /// A joint on a square at z = -50 inside the box (10 to 90 in x and y), installed in the
-        /// first stage; the box is meshed after it.
+        /// stage with that index (the first by default); the box is meshed after it.
         /// </summary>
-        private static void Joint(CommandRunner runner)
+        private static void Joint(CommandRunner runner, int install = 0)
         {
             RS3Project p = runner.Project;
             Mesh plane = Square(10, 90, -50);
             GeometryNode surface = p.RS3ModelGraph.addPrimitive(plane, plane, "Joint plane", CAD3DGraph.GEOLOGY_ROLE, null, null, true, false);
             var joint = Library(runner, new InterfaceData(p, "Joint 1"));
-            Assert.NotNull(p.RS3ModelGraph.addJointSurfaceOperationNode(new[] { surface }, joint, p.Stages[0], null, out _));
+            Assert.NotNull(p.RS3ModelGraph.addJointSurfaceOperationNode(new[] { surface }, joint, p.Stages[install], null, out _));
             runner.Run("mesh");
         }
 
@@ -266,24 +273,26 @@ namespace RS3.Tests
         }
 
         [Fact]
-        public void HorizontalJointDoublesItsNodesAndWritesAJointElementPerFacePair()
+        public void HorizontalJointDoublesItsNodesAndWritesAJointElementPerFacePairInItsStage()
         {
-            CommandRunner runner = NewProject();
-            Joint(runner);
+            CommandRunner runner = NewProject(2);
+            Joint(runner, 1);
             List<string> lines = Compute(runner);
+            Assert.Empty(StageBlock(lines, 0, "add nodes:"));
+            Assert.Empty(StageBlock(lines, 0, "add elements:"));
 
             IMesh3D mesh = runner.Project.RS3ModelGraph.FEMeshNode.Msh;
             var inner = Enumerable.Range(0, mesh.Nodes.Count).Where(n => mesh.Nodes[n].Z == -50 && mesh.Nodes[n].X > 10 && mesh.Nodes[n].X < 90
                 && mesh.Nodes[n].Y > 10 && mesh.Nodes[n].Y < 90).ToList();
             Assert.NotEmpty(inner);
-            Assert.Equal(inner.Count, StageBlock(lines, 0, "add nodes:").Count);
-            Assert.Equal(inner.OrderBy(n => n), StageBlock(lines, 0, "slave:").Select(l => int.Parse(l.Split(' ')[1]) - 1).OrderBy(n => n));
+            Assert.Equal(inner.Count, StageBlock(lines, 1, "add nodes:").Count);
+            Assert.Equal(inner.OrderBy(n => n), StageBlock(lines, 1, "slave:").Select(l => int.Parse(l.Split(' ')[1]) - 1).OrderBy(n => n));
             var faces = new HashSet<string>();
             for (int e = 0; e < mesh.Elements.Count; e++)
                 foreach (var f in new[] { new[] { 1, 2, 3 }, new[] { 0, 2, 3 }, new[] { 0, 1, 3 }, new[] { 0, 1, 2 } })
                     if (f.All(i => mesh.Nodes[mesh.Elements[e][i]].Z == -50) && f.Select(i => mesh.Nodes[mesh.Elements[e][i]]).All(q => q.X >= 10 && q.X <= 90 && q.Y >= 10 && q.Y <= 90))
                         faces.Add(string.Join(",", f.Select(i => mesh.Elements[e][i]).OrderBy(n => n)));
-            List<string> added = StageBlock(lines, 0, "add elements:");
+            List<string> added = StageBlock(lines, 1, "add elements:");
             Assert.Equal(faces.Count, added.Count);
             Assert.All(added, l => Assert.Contains("type: JOINT_CSF_3D_T6_D_E", l));
 
