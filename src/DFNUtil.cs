@@ -315,7 +315,7 @@ namespace RS3
             DFNApplicationSettings dfn_settings,
             IReadOnlyList<DFNData> dfn_data)
         {
-            // The bounding box is updated before BoxMin is read as the placement reference below.
+            // The fractures are clipped to the set's box, whose BoxMin is the placement reference below.
             dfn_settings.DFN.DoClipToBoundingBox();
 
             // get the volumes today.

@@ -169,7 +169,7 @@ namespace RS3
             foreach (DFN3DModel.DFNSetModel set in DFNUtil.GetDefaultDFNSets(p))
             {
                 var settings = new DFNApplicationSettings { DFN = set };
-                foreach (GeometryNode v in graph.getModelLeaves().Where(RS3ModelGraph.IsGeometryNodeMeshable))
+                foreach (GeometryNode v in graph.getModelLeaves().Where(g => Geometer.IsVolume(g.CleanEntity)))
                     settings.MaterialVolumesID2Name[v.UID] = v.Name;
                 set.DoClipToBoundingBox();
                 settings.LocationSmCoords = set.BoxMin;

@@ -72,8 +72,8 @@ namespace DFN3DModel
         public List<DFNItem> DFNItems { get; } = new List<DFNItem>();
 
         /// <summary>
-        /// Clips the fractures to the set's box (those left with nothing are dropped) and shrinks the
-        /// box to the fractures that remain; with none left the box stays as it was.
+        /// Clips the fractures to the set's box (those left with nothing are dropped); the box stays
+        /// as it was defined.
         /// </summary>
         public void DoClipToBoundingBox()
         {
@@ -86,11 +86,6 @@ namespace DFN3DModel
             }
             DFNItems.Clear();
             DFNItems.AddRange(kept);
-            if (kept.Any())
-            {
-                BoxMin = kept.Select(i => i.Fracture.BoxMin).Aggregate(Aux.GetMinComponents);
-                BoxMax = kept.Select(i => i.Fracture.BoxMax).Aggregate(Aux.GetMaxComponents);
-            }
         }
 
         /// <summary>

@@ -153,16 +153,57 @@ namespace RS3.Tests
         {
             var output = new StringWriter();
             CommandRunner runner = NewProject(output);
-            // One inclined fracture (x = z) filling a 40 box: 3 × 3 × 3 copies cover the 100 × 100 × 100 model.
-            runner.Project.DFNLibrary.Add(Set("inclined", new Point3D(-10, -10, -10), new Point3D(60, 60, 60),
-                Quad(new Point3D(0, 0, 0), new Vector3D(40, 0, 40), new Vector3D(0, 40, 0))));
+            // One inclined fracture (x = z, 40 wide) in a 70 box: its box, not the fracture, is the period; 2 × 2 × 2 copies cover the model.
+            DFNSetModel set = Set("inclined", new Point3D(-10, -10, -10), new Point3D(60, 60, 60),
+                Quad(new Point3D(0, 0, 0), new Vector3D(40, 0, 40), new Vector3D(0, 40, 0)));
+            runner.Project.DFNLibrary.Add(set);
             runner.Run("dfn");
 
-            Assert.Contains("DFN inclined: 27 fractures", output.ToString());
+            Assert.Contains("DFN inclined: 8 fractures", output.ToString());
+            Assert.Equal((new Point3D(-10, -10, -10), new Point3D(60, 60, 60)), (set.BoxMin, set.BoxMax));
             List<Mesh> fractures = runner.Project.RS3ModelGraph.Nodes.OfType<DFNGeometryNode>().Select(n => (Mesh)n.CleanEntity).ToList();
-            Assert.All(fractures.SelectMany(f => f.Vertices), p => Assert.True(p.X >= 0 && p.X <= 100 && p.Y >= 0 && p.Y <= 100 && p.Z >= -100 && p.Z <= 0 && Math.Abs((p.X - p.Z) % 40 - 20) < 1e-9));
-            // The planes x − z = 20, 60, 100, 140, 180 cross the model over 20 + 60 + 100 + 60 + 20 along x, each 100 deep in y.
-            Assert.Equal(260 * Math.Sqrt(2) * 100, fractures.Sum(Area), 6);
+            Assert.All(fractures.SelectMany(f => f.Vertices), p => Assert.True(p.X >= 0 && p.X <= 100 && p.Y >= 0 && p.Y <= 100 && p.Z >= -100 && p.Z <= 0 && Math.Abs((p.X - p.Z) % 70 - 30) < 1e-9));
+            // The planes x − z = 30, 100, 170 cross the model over 20 + 40 + 20 + 20 along x, and 40 + 20 deep in y.
+            Assert.Equal(100 * Math.Sqrt(2) * 60, fractures.Sum(Area), 6);
+        }
+
+        /// <summary>
+        /// Bedding joints 25 × 25 every 5 m at z = −2.5 … −22.5, in the box (0, 0, −25)–(25, 25, 0).
+        /// </summary>
+        private static DFNSetModel Bedding()
+        {
+            return Set("bedding", new Point3D(0, 0, -25), new Point3D(25, 25, 0),
+                Enumerable.Range(0, 5).Select(i => Quad(new Point3D(0, 0, -2.5 - 5 * i), new Vector3D(25, 0, 0), new Vector3D(0, 25, 0))).ToArray());
+        }
+
+        [Fact]
+        public void TheDfnCommandRepeatsABeddingSetByItsBoxWithNoPlaneDoubledOrOnTheModelsFaces()
+        {
+            CommandRunner runner = NewProject();
+            runner.Project.DFNLibrary.Add(Bedding());
+            runner.Run("dfn");
+
+            // 20 planes at z = −97.5 … −2.5, each once across the 100 × 100 model.
+            var planes = runner.Project.RS3ModelGraph.Nodes.OfType<DFNGeometryNode>().Select(n => (Mesh)n.CleanEntity)
+                .GroupBy(m => Math.Round(m.Vertices[0].Z, 9)).OrderBy(g => g.Key).ToList();
+            Assert.Equal(Enumerable.Range(0, 20).Select(i => -97.5 + 5 * i), planes.Select(g => g.Key));
+            Assert.All(planes, g => Assert.Equal(10000, g.Sum(Area), 6));
+        }
+
+        [Fact]
+        public void ASecondSetInTheSameRunIsClippedToTheModelsVolumesOnly()
+        {
+            CommandRunner runner = NewProject();
+            DFNSetModel vertical = Set("vertical", new Point3D(0, 0, -50), new Point3D(50, 50, 0), Quad(new Point3D(25, 0, -50), new Vector3D(0, 50, 0), new Vector3D(0, 0, 50)));
+            DFNSetModel bedding = Bedding();
+            runner.Project.DFNLibrary.Add(vertical);
+            runner.Project.DFNLibrary.Add(bedding);
+            runner.Run("dfn");
+
+            double SetArea(DFNSetModel set) => runner.Project.RS3ModelGraph.Nodes.OfType<DFNOperationNode>().Where(o => o.Settings.DFN == set)
+                .SelectMany(o => o.Children).Sum(n => Area((Mesh)((GeometryNode)n).CleanEntity));
+            Assert.Equal(2 * 10000, SetArea(vertical), 6);
+            Assert.Equal(20 * 10000, SetArea(bedding), 6);
         }
 
         [Fact]
