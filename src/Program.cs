@@ -89,7 +89,7 @@ namespace RS3
 
         /// <summary>
         /// Meshes the model's volumes with the project's mesh settings (after propagating the boundary
-        /// conditions onto them) and prints the mesh's size.
+        /// conditions onto them), marks the refinement regions used and prints the mesh's size.
         /// </summary>
         public void Mesh()
         {
@@ -107,6 +107,7 @@ namespace RS3
             Handler.DoLongAction((sender, e) => op = graph.addMesh(volumes, p.MeshSetting, out log, null, sender as RFCBackgroundWorker));
             if (op == null)
                 throw new InvalidOperationException("meshing failed: " + log?.Trim());
+            graph.complete_create_refine_mesh(true, false);
             IMesh3D mesh = op.MeshGeomNode.Msh;
             Output.WriteLine("Mesh: " + mesh.Nodes.Count + " nodes, " + mesh.Elements.Count + " elements");
             foreach (GeometryNode v in volumes)

@@ -1,7 +1,8 @@
 // Stand-in for the native meshers behind the framework's CM2IGLMesher (the CM2 mesher) and
 // TetGenMesher (the TetGen library), which no registry serves. Both hand on to Debian's `tetgen`
 // program: the volumes' boundary triangles go to a .poly file in a temporary folder, one region
-// attribute a volume, and the .node and .ele files that tetgen writes are read back.
+// attribute a volume, and the .node and .ele files that tetgen writes are read back; refinement passes
+// (tetgen -r -a) make the mesh finer in the refinement regions.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -37,7 +38,7 @@ namespace RFC.Meshers
 
         protected override bool tetrahedralize(IReadOnlyList<Mesh> volumes, out List<int> element_volumes, out string error)
         {
-            return TetGenProgram.Run(volumes, _settings, _nodes, _elements, out element_volumes, out error, _constraint_surfaces);
+            return TetGenProgram.Run(volumes, _settings, _nodes, _elements, out element_volumes, out error, _constraint_surfaces, _mesh_refinement?.OfType<MeshRefinementNode>());
         }
     }
 
@@ -65,7 +66,7 @@ namespace RFC.Meshers
 
         protected override bool tetrahedralize(IReadOnlyList<Mesh> volumes, out List<int> element_volumes, out string error)
         {
-            return TetGenProgram.Run(volumes, _settings, _nodes, _elements, out element_volumes, out error, _constraint_surfaces);
+            return TetGenProgram.Run(volumes, _settings, _nodes, _elements, out element_volumes, out error, _constraint_surfaces, _mesh_refinement);
         }
     }
 
@@ -82,9 +83,11 @@ namespace RFC.Meshers
         /// <summary>
         /// Meshes the volumes with quality tetrahedra (10-node ones when the settings ask for
         /// quadratic elements) into the nodes and elements; each element's volume index is given.
+        /// Refinement passes then split the elements that reach into a refinement region's box
+        /// until none of them has an edge longer than the region's mesh size.
         /// </summary>
         public static bool Run(IReadOnlyList<Mesh> volumes, MeshSettings settings, List<Point3D> nodes, List<List<int>> elements,
-            out List<int> element_volumes, out string error, IReadOnlyList<Mesh> surfaces = null)
+            out List<int> element_volumes, out string error, IReadOnlyList<Mesh> surfaces = null, IEnumerable<MeshRefinementNode> refinements = null)
         {
             element_volumes = new List<int>();
             string folder = Path.Combine(Path.GetTempPath(), "rs3-tetgen-" + Guid.NewGuid().ToString("N"));
@@ -93,29 +96,20 @@ namespace RFC.Meshers
             {
                 File.WriteAllText(Path.Combine(folder, "model.poly"), Poly(volumes, surfaces));
                 bool quadratic = settings?.ElementType == MeshSettings.ElementShape.QuadraticTetrahedron;
-                var info = new ProcessStartInfo("tetgen", "-pqAzQ" + (quadratic ? "o2" : "") + " model.poly")
+                string mesh = "model.1";
+                int exit_code = Tetgen(folder, "-pqAzQ" + (quadratic ? "o2" : "") + " model.poly");
+                for (int pass = 2; exit_code == 0 && Refine(Path.Combine(folder, mesh), refinements); pass++)
                 {
-                    WorkingDirectory = folder,
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true,
-                    UseShellExecute = false,
-                };
-                int exit_code;
-                using (Process tetgen = Process.Start(info))
-                {
-                    var stderr = tetgen.StandardError.ReadToEndAsync();
-                    tetgen.StandardOutput.ReadToEnd();
-                    stderr.Wait();
-                    tetgen.WaitForExit();
-                    exit_code = tetgen.ExitCode;
+                    exit_code = Tetgen(folder, "-rqaAzQ" + (quadratic ? "o2" : "") + " " + mesh);
+                    mesh = "model." + pass;
                 }
-                string ele_file = Path.Combine(folder, "model.1.ele");
+                string ele_file = Path.Combine(folder, mesh + ".ele");
                 if (exit_code != 0 || !File.Exists(ele_file))
                 {
                     error = "The mesher failed: tetgen stopped with exit code " + exit_code + " (are the volumes closed, and apart or sharing whole faces?).";
                     return false;
                 }
-                Read(Path.Combine(folder, "model.1.node"), ele_file, volumes.Count, nodes, elements, element_volumes);
+                Read(Path.Combine(folder, mesh + ".node"), ele_file, volumes.Count, nodes, elements, element_volumes);
                 error = "";
                 return true;
             }
@@ -128,6 +122,54 @@ namespace RFC.Meshers
             {
                 Directory.Delete(folder, true);
             }
+        }
+
+        /// <summary>
+        /// Runs tetgen in the folder and gives its exit code.
+        /// </summary>
+        private static int Tetgen(string folder, string arguments)
+        {
+            var info = new ProcessStartInfo("tetgen", arguments)
+            {
+                WorkingDirectory = folder,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false,
+            };
+            using (Process tetgen = Process.Start(info))
+            {
+                var stderr = tetgen.StandardError.ReadToEndAsync();
+                tetgen.StandardOutput.ReadToEnd();
+                stderr.Wait();
+                tetgen.WaitForExit();
+                return tetgen.ExitCode;
+            }
+        }
+
+        /// <summary>
+        /// Writes the mesh's .vol file for a refinement pass (tetgen -r -a): an element whose box
+        /// reaches into a region's box and that has an edge longer than the region's mesh size gets
+        /// half its volume as its bound, the others none (-1). False when no element needs one.
+        /// </summary>
+        private static bool Refine(string mesh, IEnumerable<MeshRefinementNode> refinements)
+        {
+            if (refinements == null || !refinements.Any())
+                return false;
+            List<Point3D> points = Rows(mesh + ".node").Select(Point).ToList();
+            var bounds = new List<string>();
+            foreach (string[] r in Rows(mesh + ".ele"))
+            {
+                Point3D[] p = r.Skip(1).Take(4).Select(n => points[int.Parse(n)]).ToArray();
+                Point3D min = new Point3D(p.Min(q => q.X), p.Min(q => q.Y), p.Min(q => q.Z)), max = new Point3D(p.Max(q => q.X), p.Max(q => q.Y), p.Max(q => q.Z));
+                double longest = Math.Sqrt(Edges.Max(e => Distance2(p[e[0]], p[e[1]])));
+                bool refine = refinements.Any(g => longest > g.Settings.MeshSize && min.X < g.CleanEntity.BoxMax.X && max.X > g.CleanEntity.BoxMin.X
+                    && min.Y < g.CleanEntity.BoxMax.Y && max.Y > g.CleanEntity.BoxMin.Y && min.Z < g.CleanEntity.BoxMax.Z && max.Z > g.CleanEntity.BoxMin.Z);
+                Vector3D u = new Vector3D(p[1].X - p[0].X, p[1].Y - p[0].Y, p[1].Z - p[0].Z), v = new Vector3D(p[2].X - p[0].X, p[2].Y - p[0].Y, p[2].Z - p[0].Z);
+                double volume = Math.Abs(Vector3D.Dot(Vector3D.Cross(u, v), new Vector3D(p[3].X - p[0].X, p[3].Y - p[0].Y, p[3].Z - p[0].Z))) / 6;
+                bounds.Add(r[0] + " " + (refine ? Number(volume / 2) : "-1"));
+            }
+            File.WriteAllText(mesh + ".vol", bounds.Count + "\n" + string.Join("\n", bounds) + "\n");
+            return bounds.Any(b => !b.EndsWith(" -1"));
         }
 
         /// <summary>
@@ -204,8 +246,7 @@ namespace RFC.Meshers
         /// </summary>
         private static void Read(string node_file, string ele_file, int volume_count, List<Point3D> nodes, List<List<int>> elements, List<int> element_volumes)
         {
-            var points = Rows(node_file).Select(r => new Point3D(double.Parse(r[1], CultureInfo.InvariantCulture),
-                double.Parse(r[2], CultureInfo.InvariantCulture), double.Parse(r[3], CultureInfo.InvariantCulture))).ToList();
+            var points = Rows(node_file).Select(Point).ToList();
             var renumber = new Dictionary<int, int>();
             foreach (string[] r in Rows(ele_file))
             {
@@ -228,6 +269,9 @@ namespace RFC.Meshers
                 element_volumes.Add(volume);
             }
         }
+
+        private static Point3D Point(string[] r) => new Point3D(double.Parse(r[1], CultureInfo.InvariantCulture),
+            double.Parse(r[2], CultureInfo.InvariantCulture), double.Parse(r[3], CultureInfo.InvariantCulture));
 
         private static double Distance2(Point3D a, Point3D b) => Math.Pow(a.X - b.X, 2) + Math.Pow(a.Y - b.Y, 2) + Math.Pow(a.Z - b.Z, 2);
 

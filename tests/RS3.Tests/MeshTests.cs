@@ -66,6 +66,28 @@ namespace RS3.Tests
         }
 
         [Fact]
+        public void MeshCommandRefinesTheMeshInARefinementRegion()
+        {
+            CommandRunner runner = NewProject();
+            RS3ModelGraph graph = runner.Project.RS3ModelGraph;
+            MeshRefinementNode region = graph.addMeshRefinementGeometryNode(Box(new Point3D(0, 0, -30), new Point3D(30, 30, 0)), "Refinement",
+                new MeshRefinementSettings(10, 2, MeshRefinementSettings.DistributionType.PERCENT, 50, MeshRefinementSettings.MetricType.MAXIMUM));
+            runner.Run("mesh");
+
+            IMesh3D mesh = graph.FEMeshNode.Msh;
+            double Longest(List<int> e) => e.SelectMany(a => e.Select(b => mesh.Nodes[a].DistanceTo(mesh.Nodes[b]))).Max();
+            Point3D Centre(List<int> e) => 0.25 * (mesh.Nodes[e[0]] + mesh.Nodes[e[1]] + mesh.Nodes[e[2]] + mesh.Nodes[e[3]]);
+            List<List<int>> inside = mesh.Elements.Where(e => Centre(e) is var c && c.X < 30 && c.Y < 30 && c.Z > -30).ToList();
+            Assert.NotEmpty(inside);
+            Assert.All(inside, e => Assert.True(Longest(e) <= 10));
+            Assert.Equal(1e6, mesh.Elements.Sum(e => Volume(mesh.Nodes, e)), 6);
+            List<List<int>> far = mesh.Elements.Where(e => Centre(e) is var c && c.X + c.Y - c.Z > 150).ToList();
+            Assert.NotEmpty(far);
+            Assert.All(far, e => Assert.True(Longest(e) > 10));
+            Assert.True(region.IsUsed);
+        }
+
+        [Fact]
         public void TwoVolumesSharingAFaceShareItsNodes()
         {
             RS3Project project = NewProject().Project;

@@ -63,7 +63,8 @@ namespace RFC
     }
 
     /// <summary>
-    /// Geometry that cannot be used as input to other geometry operations (a mesh's skin).
+    /// Geometry that cannot be used as input to other geometry operations (a mesh's skin, a
+    /// refinement region).
     /// </summary>
     public interface IUnusableGeometryNode
     {

@@ -7,9 +7,10 @@ using devDept.Geometry;
 namespace RFC
 {
     /// <summary>
-    /// A region of the model, drawn by the user, in which the mesh is made finer.
+    /// A region of the model, drawn by the user, in which the mesh is made finer; it is no
+    /// volume of the model.
     /// </summary>
-    public partial class MeshRefinementNode : GeometryNode, IMeshRefinement
+    public partial class MeshRefinementNode : GeometryNode, IMeshRefinement, IUnusableGeometryNode
     {
         public MeshRefinementNode(string uid, string name, Entity cleanEnt, MeshRefinementSettings settings, CAD3DGraph graph)
             : base(uid, name, cleanEnt, cleanEnt, graph)
