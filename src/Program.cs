@@ -236,8 +236,8 @@ namespace RS3
 
         /// <summary>
         /// Reads the results of each stage whose result files are in the project's results folder
-        /// and prints each data type's range; the engine log's problem, if any, is printed instead
-        /// of the ranges of the stages it did not compute.
+        /// and prints each data type's range, the solids' then the joints'; the engine log's
+        /// problem, if any, is printed instead of the ranges of the stages it did not compute.
         /// </summary>
         public void PrintResults()
         {
@@ -269,6 +269,8 @@ namespace RS3
                     if (stats.num_data > 0)
                         Output.WriteLine("  " + Results.DataTypeToName(Results.Material.SOLIDS, type, p.Units, true) + ": " + stats.min + " to " + stats.max);
                 }
+                foreach (var joint in results.Joints.SummaryStats.Where(s => s.Value.num_data > 0))
+                    Output.WriteLine("  " + Results.DataTypeToName(Results.Material.JOINTS, joint.Key, p.Units, true) + ": " + joint.Value.min + " to " + joint.Value.max);
             }
         }
 

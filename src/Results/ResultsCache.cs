@@ -142,20 +142,21 @@ namespace RS3
         private bool[] _extraElasticElements;
 
         /// <summary>
-        /// The position of a mesh node (0-based index).
+        /// The position of a node of the result files (0-based index): a mesh node, or a jointed
+        /// copy, which stands on the node it doubles.
         /// </summary>
         public Point3D getMeshPoint(ulong nodeIndex)
         {
-            return (Project.RS3ModelGraph.FEMeshNode.Msh as IMesher3D).Nodes[(int)nodeIndex];
+            return (Project.RS3ModelGraph.FEMeshNode.Msh as IMesher3D).Nodes[getMeshNodeIDFromNonMeshNodeID((int)nodeIndex + 1) - 1];
         }
 
         /// <summary>
         /// The mesh node (1-based ID) that a node of the result files stands on: the node itself when
-        /// it is a mesh node, -1 when it is not.
+        /// it is a mesh node, the node a joint element's jointed copy doubles, otherwise -1.
         /// </summary>
         public int getMeshNodeIDFromNonMeshNodeID(int nodeID)
         {
-            return nodeID <= (Project.RS3ModelGraph.FEMeshNode.Msh as IMesher3D).Nodes.Count ? nodeID : -1;
+            return nodeID <= (Project.RS3ModelGraph.FEMeshNode.Msh as IMesher3D).Nodes.Count ? nodeID : JointsResultsMetaData.getMeshNodeID(nodeID);
         }
 
         /// <summary>

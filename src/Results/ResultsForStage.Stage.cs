@@ -37,12 +37,31 @@ namespace RS3
         public SRFValue CurrentSRF { get; private set; }
 
         /// <summary>
-        /// The number of nodes of the project's mesh: the number of records of the node sections.
+        /// The number of records of the node sections: the node count of the stage's misc file
+        /// header (the mesh's nodes and those the compute file adds, such as jointed copies), or
+        /// the mesh's node count while that file cannot be read.
         /// </summary>
         public ulong TotalNumNodes
         {
-            get { return (ulong)(Cache.Project.RS3ModelGraph.FEMeshNode.Msh as IMesher3D).Nodes.Count; }
+            get
+            {
+                if (_totalNumNodes == null)
+                {
+                    var misc = new TokenFileReader();
+                    if (!misc.Open(Results.getResultsMiscFilename(Cache.BaseFileName, CurrentStage, CurrentSRF, Cache.Project, Cache.SRFValueToIndex)))
+                        return (ulong)(Cache.Project.RS3ModelGraph.FEMeshNode.Msh as IMesher3D).Nodes.Count;
+                    misc.SeekToToken("HEADER");
+                    misc.Reader.ReadDouble();
+                    misc.Reader.ReadUInt64();
+                    misc.Reader.ReadUInt64();
+                    _totalNumNodes = misc.Reader.ReadUInt64();
+                    misc.Close();
+                }
+                return _totalNumNodes.Value;
+            }
         }
+
+        private ulong? _totalNumNodes;
 
         /// <summary>
         /// The solid and groundwater results; null until <see cref="readResults"/> ran.

@@ -9,7 +9,7 @@ namespace RS3
 {
     /// <summary>
     /// The metadata of joint (interface) results: their data types with names, units and icons,
-    /// and the results file names.
+    /// the results file names, and the layers of the meshed joints that the joints files give.
     /// </summary>
     public class ResultsJointsMetaData
     {
@@ -156,13 +156,14 @@ namespace RS3
             /// </summary>
             public const int NUM_QUAD_NODES = 6;
 
-            private readonly JointNodeIDs _jointNodeIDs;
+            private readonly IReadOnlyDictionary<Stage, JointNodeIDs> _jointNodeIDs;
 
             /// <summary>
-            /// The element with its nodes, installed at one stage and removed at another
-            /// (<see cref="Stage.AFTER_LAST"/> for never).
+            /// The element with its nodes from each stage they change in (its installation stage
+            /// first), installed at one stage and removed at another (<see cref="Stage.AFTER_LAST"/>
+            /// for never).
             /// </summary>
-            public JointPlanarStackSectionLayerElement(JointPlanarStackSectionLayerElementIdentifier elementID, JointNodeIDs jointNodeIDs, Stage installationStage, Stage removalStage)
+            public JointPlanarStackSectionLayerElement(JointPlanarStackSectionLayerElementIdentifier elementID, IReadOnlyDictionary<Stage, JointNodeIDs> jointNodeIDs, Stage installationStage, Stage removalStage)
             {
                 this.elementID = elementID;
                 _jointNodeIDs = jointNodeIDs;
@@ -186,15 +187,16 @@ namespace RS3
             public Stage removalStage { get; private set; }
 
             /// <summary>
-            /// The element's node IDs at the stage; null when the element is not in the mesh then
-            /// (before its installation stage, or from its removal stage on).
+            /// The element's node IDs at the stage (those of the last stage not after it that gives
+            /// them); null when the element is not in the mesh then (before its installation stage,
+            /// or from its removal stage on).
             /// </summary>
             public JointNodeIDs getJointNodeIDsForStage(IStagedProject project, Stage stage)
             {
                 var staged = project as StagedProject;
                 if (staged.lessThan(stage, installationStage) || staged.lessThanOrEqual(removalStage, stage))
                     return null;
-                return _jointNodeIDs;
+                return _jointNodeIDs.Where(s => staged.lessThanOrEqual(s.Key, stage)).OrderBy(s => staged.getIndex(s.Key)).Last().Value;
             }
         }
 
@@ -253,8 +255,9 @@ namespace RS3
             }
         }
 
-        private readonly JointPlanarStackSectionLayerCollection _layers = new JointPlanarStackSectionLayerCollection();
+        private JointPlanarStackSectionLayerCollection _layers;
         private readonly Dictionary<int, JointPlanarStackSectionLayerElement> _elements = new Dictionary<int, JointPlanarStackSectionLayerElement>();
+        private readonly Dictionary<int, int> _meshNodeIDs = new Dictionary<int, int>();
 
         public ResultsJointsMetaData(ResultsCache cache)
         {
@@ -262,13 +265,109 @@ namespace RS3
         }
 
         /// <summary>
-        /// Adds a layer of the meshed joints and its elements.
+        /// The layers of the meshed joints, made on first use (see <see cref="buildLayers"/>).
         /// </summary>
-        public void addLayer(JointPlanarStackSectionLayer layer)
+        private JointPlanarStackSectionLayerCollection Layers
         {
-            _layers.Add(layer);
-            foreach (var element in layer.elements)
-                _elements.Add(element.elementID.Item5, element);
+            get
+            {
+                if (_layers == null)
+                    buildLayers();
+                return _layers;
+            }
+        }
+
+        /// <summary>
+        /// The joint elements of the layers by their IDs, made with the layers.
+        /// </summary>
+        private Dictionary<int, JointPlanarStackSectionLayerElement> Elements
+        {
+            get
+            {
+                if (_layers == null)
+                    buildLayers();
+                return _elements;
+            }
+        }
+
+        /// <summary>
+        /// Makes the layers from the joint elements that the project's compute file writes, each
+        /// with its ID there (the joints file's): a layer for each plane of each joint surface,
+        /// whose normal points from the nodes its first element lists first. An element's own nodes
+        /// are those of its face on the side the normal points from, its jointed copies those of the
+        /// other face, at each stage the compute file gives them. The joint surface gives the
+        /// interface property and the stages.
+        /// </summary>
+        private void buildLayers()
+        {
+            _layers = new JointPlanarStackSectionLayerCollection();
+            IMesh3D mesh = CachedResults.Project.GetFEMesh;
+            var joints = new List<string>();
+            var sections = new List<(JointPlanarStackSectionLayerIdentifier id, JointSurfaceOperationNode op, List<JointPlanarStackSectionLayerElement> elements)>();
+            Tuple<int, int, int, int, int, int> six(IEnumerable<int> face)
+            {
+                var f = face.Concat(Enumerable.Repeat(-1, 3)).ToList();
+                return Tuple.Create(f[0], f[1], f[2], f[3], f[4], f[5]);
+            }
+            // A mesh read from a file may not keep the joint elements of its compute file: writing
+            // that file again, to a scratch file, numbers them as it did.
+            if (mesh is IJointedMesher3D && ((IJointedMesher3D)mesh).JointElements?.Stage2NewJointElements.Count is null or 0 && CachedResults.Project.RS3ModelGraph.AnyIStrictlyJointableNode())
+            {
+                string scratch = System.IO.Path.GetTempFileName();
+                ComputeFileWriter.SaveComputeFile(scratch, CachedResults.Project);
+                System.IO.File.Delete(scratch);
+            }
+            var written = (mesh as IJointedMesher3D)?.JointElements?.Stage2NewJointElements.Values.SelectMany(jes => jes).Where(je => je.eID >= 0);
+            foreach (JointElement je in written ?? Enumerable.Empty<JointElement>())
+            {
+                var op = (JointSurfaceOperationNode)((GeometryNode)CachedResults.Project.RS3ModelGraph.getNodeFromID(je.uID)).ParentOperation;
+                if (!joints.Contains(je.uID))
+                    joints.Add(je.uID);
+                int joint = joints.IndexOf(je.uID);
+                // The compute file lists the nodes of face 1, then those of face 0: the face of the
+                // first element at the face. The element's normal points into that element.
+                Point3D a = mesh.Nodes[je.Unjointed[0]];
+                List<int> first = mesh.Elements[mesh.GetElementsConnectedToFace(je.Unjointed)[0]];
+                var into = new Vector3D(a, new Point3D(first.Average(n => mesh.Nodes[n].X), first.Average(n => mesh.Nodes[n].Y), first.Average(n => mesh.Nodes[n].Z)));
+                Vector3D normal = Vector3D.Cross(new Vector3D(a, mesh.Nodes[je.Unjointed[1]]), new Vector3D(a, mesh.Nodes[je.Unjointed[2]]));
+                normal.Normalize();
+                if (Vector3D.Dot(into, normal) < 0)
+                    normal = -1 * normal;
+                int section = sections.FindIndex(s => s.id.Item1 == joint && Math.Abs(Vector3D.Dot(s.id.getJointLayerNormal(null), normal)) > 1 - 1e-9);
+                if (section < 0)
+                {
+                    section = sections.Count;
+                    sections.Add((new JointPlanarStackSectionLayerIdentifier(joint, section, 0, section, normal), op, new List<JointPlanarStackSectionLayerElement>()));
+                }
+                bool ownFace0 = Vector3D.Dot(normal, sections[section].id.getJointLayerNormal(null)) < 0;
+                int count = je.Unjointed.Count;
+                var nodeIDs = new Dictionary<Stage, JointNodeIDs>();
+                foreach (var stage in je.StageToNIDs)
+                {
+                    List<int> ids = stage.Value.Select(n => n + 1).ToList();
+                    nodeIDs.Add(stage.Key, ownFace0 ? new JointNodeIDs(six(ids.Skip(count)), six(ids.Take(count))) : new JointNodeIDs(six(ids.Take(count)), six(ids.Skip(count))));
+                    for (int i = 0; i < ids.Count; i++)
+                        if (ids[i] != je.Unjointed[i % count] + 1)
+                            _meshNodeIDs[ids[i]] = je.Unjointed[i % count] + 1;
+                }
+                var element = new JointPlanarStackSectionLayerElement(new JointPlanarStackSectionLayerElementIdentifier(sections[section].id, je.eID + 1), nodeIDs,
+                    op.InstallationStage, op.RemovalStage ?? Stage.AFTER_LAST);
+                sections[section].elements.Add(element);
+                _elements.Add(je.eID + 1, element);
+            }
+            foreach (var section in sections)
+                _layers.Add(new JointPlanarStackSectionLayer(section.id, section.op.InterfaceProperty, section.elements, section.op.InstallationStage, section.op.RemovalStage ?? Stage.AFTER_LAST));
+        }
+
+        /// <summary>
+        /// The mesh node (1-based ID) that a jointed copy in the joint elements doubles; -1 for
+        /// any other node.
+        /// </summary>
+        public int getMeshNodeID(int nodeID)
+        {
+            if (_layers == null)
+                buildLayers();
+            return _meshNodeIDs.TryGetValue(nodeID, out int meshNodeID) ? meshNodeID : -1;
         }
 
         /// <summary>
@@ -284,7 +383,7 @@ namespace RS3
         /// </summary>
         public int getNumJointPlanarStackSectionLayers()
         {
-            return _layers.Count;
+            return Layers.Count;
         }
 
         /// <summary>
@@ -293,7 +392,7 @@ namespace RS3
         public IEnumerable<int> getElementIDsForStage(Stage stage)
         {
             var project = CachedResults.Project as StagedProject;
-            return _elements.Values.Where(e => !project.lessThan(stage, e.installationStage) && !project.lessThanOrEqual(e.removalStage, stage))
+            return Elements.Values.Where(e => !project.lessThan(stage, e.installationStage) && !project.lessThanOrEqual(e.removalStage, stage))
                                    .Select(e => e.elementID.Item5).ToList();
         }
 
@@ -303,7 +402,7 @@ namespace RS3
         public IEnumerable<JointPlanarStackSectionLayerIdentifier> getLayerIDsForStage(Stage stage)
         {
             var project = CachedResults.Project as StagedProject;
-            return _layers.Where(l => !project.lessThan(stage, l.installationStage) && !project.lessThanOrEqual(l.removalStage, stage))
+            return Layers.Where(l => !project.lessThan(stage, l.installationStage) && !project.lessThanOrEqual(l.removalStage, stage))
                           .Select(l => l.layerID).ToList();
         }
 
@@ -312,7 +411,7 @@ namespace RS3
         /// </summary>
         public JointPlanarStackSectionLayer getLayerFromLayerID(JointPlanarStackSectionLayerIdentifier layerID)
         {
-            return _layers[layerID];
+            return Layers[layerID];
         }
 
         /// <summary>
@@ -320,7 +419,7 @@ namespace RS3
         /// </summary>
         public JointPlanarStackSectionLayerElement getElementFromElementID(int elementID)
         {
-            return _elements[elementID];
+            return Elements[elementID];
         }
 
         /// <summary>
@@ -328,7 +427,7 @@ namespace RS3
         /// </summary>
         public InterfaceData getPropertyDataInLayer(JointPlanarStackSectionLayerIdentifier layerID)
         {
-            return _layers[layerID].Property;
+            return Layers[layerID].Property;
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace RS3.Tests
             runner.Project.addStage(new RS3Stage("Stage 2"));
             runner.Run("mesh");
             runner.Run("compute");
-            ResultFiles.WriteStage(runner.Project, 0, n => new[] { n.X / 100, 0, 0 }, n => new[] { 3.0, 2, 1, 2, 1, 3, 0, 0, 0, 2, 1 }, n => 0, 0, failures);
+            ResultFiles.WriteStage(runner.Project, 0, n => new[] { n.X / 100, 0, 0 }, n => new[] { 3.0, 2, 1, 2, 1, 3, 0, 0, 0, 2, 1 }, n => 0, 0, null, failures);
             return runner.Project;
         }
 

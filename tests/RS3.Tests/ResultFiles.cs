@@ -58,18 +58,20 @@ namespace RS3.Tests
         /// Writes misc, solids and gw files of the stage: each node's displacement and pore
         /// pressure and each node-material pair's stress record (s1, s2, s3, sxx, syy, szz, syz,
         /// sxz, sxy, mean, deviatoric) as functions of the node's position, zero strains, flux and
-        /// gradients, the failures given and the compute file's CRC in the misc header.
+        /// gradients, the failures given and the compute file's CRC in the misc header. The nodes the
+        /// compute file adds after the mesh's get the displacements given (no material, no pressure).
         /// </summary>
         public static void WriteStage(RS3Project p, int stage, Func<Point3D, double[]> displacement, Func<Point3D, double[]> stress,
-            Func<Point3D, double> porePressure, ulong crc = 0, params (ulong element, Point3D point, ulong flags)[] failures)
+            Func<Point3D, double> porePressure, ulong crc = 0, IReadOnlyList<double[]> added = null, params (ulong element, Point3D point, ulong flags)[] failures)
         {
             ResultsCache cache = p.CachedResults;
             Stage s = p.Stages[stage];
             IReadOnlyList<Point3D> nodes = p.RS3ModelGraph.FEMeshNode.Msh.Nodes;
             var nm = NodeMaterials(p);
+            added ??= new double[0][];
             void Doubles(BinaryWriter w, IEnumerable<double> values) { foreach (double v in values) w.Write(v); }
             WriteTokenFile(Results.getResultsMiscFilename(cache.BaseFileName, s, SRFValue.SRFNONE, p, cache.SRFValueToIndex),
-                ("HEADER", w => { w.Write(VERSION); w.Write(0UL); w.Write(crc); w.Write((ulong)nodes.Count); }),
+                ("HEADER", w => { w.Write(VERSION); w.Write(0UL); w.Write(crc); w.Write((ulong)(nodes.Count + added.Count)); }),
                 ("NODE_MATERIALS", w =>
                 {
                     foreach (var g in nm.GroupBy(x => x.node))
@@ -77,6 +79,7 @@ namespace RS3.Tests
                         w.Write((ulong)g.Count());
                         foreach (var x in g) w.Write((ulong)x.material);
                     }
+                    foreach (double[] a in added) w.Write(0UL);
                 }));
             WriteTokenFile(ResultsSolidsMetaData.getResultsSolidsFilename(cache.BaseFileName, s, SRFValue.SRFNONE, p, cache.SRFValueToIndex),
                 ("HEADER", w => { w.Write(VERSION); w.Write(0UL); w.Write(0UL); w.Write(1.0); }),
@@ -85,13 +88,13 @@ namespace RS3.Tests
                     foreach (var f in failures) { w.Write(f.element); Doubles(w, new[] { f.point.X, f.point.Y, f.point.Z }); w.Write(f.flags); }
                 }),
                 ("GAUSS_POINT_DATA_Anisotropic_Failure_Condensed", w => { }),
-                ("DISPLACEMENT", w => { foreach (Point3D n in nodes) Doubles(w, displacement(n)); }),
+                ("DISPLACEMENT", w => { foreach (Point3D n in nodes) Doubles(w, displacement(n)); foreach (double[] a in added) Doubles(w, a); }),
                 ("STRESS", w => { foreach (var x in nm) Doubles(w, stress(nodes[x.node])); }),
                 ("STRAIN", w => { foreach (var x in nm) Doubles(w, new double[11]); }));
             WriteTokenFile(ResultsSolidsMetaData.getResultsGroundwaterFilename(cache.BaseFileName, s, SRFValue.SRFNONE, p, cache.SRFValueToIndex),
                 ("HEADER", w => { w.Write(VERSION); w.Write(0UL); w.Write(0UL); w.Write(0UL); w.Write(1.0); }),
                 ("DISCHARGE_SECTION_DATA", w => { }),
-                ("PORE_WATER_PRESSURE", w => { foreach (Point3D n in nodes) w.Write(porePressure(n)); }),
+                ("PORE_WATER_PRESSURE", w => { foreach (Point3D n in nodes) w.Write(porePressure(n)); foreach (double[] a in added) w.Write(0.0); }),
                 ("DISCHARGE_VELOCITY", w => { foreach (var x in nm) Doubles(w, new double[3]); }),
                 ("HYDRAULIC_GRADIENT", w => { foreach (var x in nm) Doubles(w, new double[3]); }));
         }

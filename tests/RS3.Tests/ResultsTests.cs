@@ -93,7 +93,7 @@ namespace RS3.Tests
             RS3Project p = Computed().Project;
             var point = new Point3D(10, 20, -30);
             // Shear (bit 0) and joint 2 tension (bit 6).
-            ResultFiles.WriteStage(p, 0, Disp(1), Stress, Pwp, 0, (3UL, point, 65UL));
+            ResultFiles.WriteStage(p, 0, Disp(1), Stress, Pwp, 0, null, (3UL, point, 65UL));
             ResultsSolidsForStage solids = Read(p, 0, (ulong)ResultsSolidsMetaData.SOLID_DATA_TYPES.ELEMENT_YIELDS).Solids;
 
             Assert.Equal(new ulong[] { 3 }, solids.getFailedElementIDs());
