@@ -12,17 +12,6 @@ namespace RS3.Tests
 {
     public class BoundaryConditionTests
     {
-        private static CommandRunner NewProject(int stages = 1)
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "rs3-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var runner = new CommandRunner(Path.Combine(folder, "model.rs3v3"), TextWriter.Null);
-            runner.Run("new");
-            for (int i = 2; i <= stages; i++)
-                runner.Project.addStage(new RS3Stage("Stage " + i));
-            return runner;
-        }
-
         private static List<string> MeshAndCompute(CommandRunner runner)
         {
             runner.Run("mesh");
@@ -86,7 +75,7 @@ namespace RS3.Tests
         /// </summary>
         private static CommandRunner GroundwaterProject(GWMethod method, params GWMethod[] stages)
         {
-            CommandRunner runner = NewProject(stages.Length);
+            CommandRunner runner = TestProject.New(stages.Length);
             runner.Project.GWSetting.Method = method;
             runner.Project.GWSetting.PWPMethodByStage = true;
             for (int i = 0; i < stages.Length; i++)
@@ -130,7 +119,7 @@ namespace RS3.Tests
         [Fact]
         public void FixedBaseRestrainsEveryNodeOfTheBaseAndNoOther()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             RS3Project project = runner.Project;
             RS3ModelGraph graph = project.RS3ModelGraph;
             Assert.NotNull(graph.addDisplacement(new List<GeometryNode> { graph.External }, new List<EntityPiece> { Face(graph, 0) },
@@ -146,7 +135,7 @@ namespace RS3.Tests
         [Fact]
         public void RemovedRestraintFreesItsNodesAndIsNotWrittenAfter()
         {
-            CommandRunner runner = NewProject(3);
+            CommandRunner runner = TestProject.New(3);
             RS3Project project = runner.Project;
             RS3ModelGraph graph = project.RS3ModelGraph;
             graph.addDisplacement(new List<GeometryNode> { graph.External }, new List<EntityPiece> { Face(graph, 4) },
@@ -166,7 +155,7 @@ namespace RS3.Tests
         [Fact]
         public void RestraintsOnAVertexAndAnEdgeAddUpAtTheirCommonNode()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             RS3Project project = runner.Project;
             RS3ModelGraph graph = project.RS3ModelGraph;
             var parents = new List<GeometryNode> { graph.External };
@@ -184,7 +173,7 @@ namespace RS3.Tests
         [Fact]
         public void UniformLoadOnTheTopPushesEachTopFaceDownInItsStage()
         {
-            CommandRunner runner = NewProject(3);
+            CommandRunner runner = TestProject.New(3);
             RS3Project project = runner.Project;
             RS3ModelGraph graph = project.RS3ModelGraph;
             var load = new RS3LoadConditions(project) { Name = "Surcharge" };
@@ -268,7 +257,7 @@ namespace RS3.Tests
         [Fact]
         public void ConditionsOnImprintedGeometryEachKeepTheirOwnEdgesAndFaces()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             RS3Project project = runner.Project;
             RS3ModelGraph graph = project.RS3ModelGraph;
             var material = project.PropertyLibrary[0];
@@ -400,7 +389,7 @@ namespace RS3.Tests
         [Fact]
         public void FailedWickDrainOrWaterLoadLeavesNoOperationOnItsParents()
         {
-            CommandRunner runner = NewProject(2);
+            CommandRunner runner = TestProject.New(2);
             RS3Project project = runner.Project;
             RS3ModelGraph graph = project.RS3ModelGraph;
             var backwards = new BoundaryApplicationDuration(project.Stages[1], project.Stages[0]);
@@ -419,7 +408,7 @@ namespace RS3.Tests
         [Fact]
         public void SpringsOnTheBaseAreAddedOncePerNodeAndDeletedAtRemovalWithSeismicFromStageTwo()
         {
-            CommandRunner runner = NewProject(3);
+            CommandRunner runner = TestProject.New(3);
             RS3Project project = runner.Project;
             RS3ModelGraph graph = project.RS3ModelGraph;
             var springs = new RS3LoadConditions(project) { Name = "Springs" };
@@ -471,7 +460,7 @@ namespace RS3.Tests
         [Fact]
         public void TransientPressureOnTheTopStartsInStageTwoWithItsUserFunction()
         {
-            CommandRunner runner = NewProject(2);
+            CommandRunner runner = TestProject.New(2);
             RS3Project project = runner.Project;
             project.GWSetting.Method = GWMethod.Transient;
             RS3ModelGraph graph = project.RS3ModelGraph;
@@ -495,7 +484,7 @@ namespace RS3.Tests
         [Fact]
         public void LinerConditionSitsOnTheLinersFacesOnlyInValidStages()
         {
-            CommandRunner runner = NewProject(2);
+            CommandRunner runner = TestProject.New(2);
             RS3Project project = runner.Project;
             RS3ModelGraph graph = project.RS3ModelGraph;
             LinerOperationNode liner = graph.addLiningToGraph(new List<GeometryNode> { graph.External }, new List<EntityPiece> { Face(graph, 1) },
@@ -515,7 +504,7 @@ namespace RS3.Tests
         [Fact]
         public void LoadThroughAWallIsImprintedOnThePartOfTheTopInsideTheWall()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             RS3Project project = runner.Project;
             RS3ModelGraph graph = project.RS3ModelGraph;
             var load = new RS3LoadConditions(project) { Name = "Wall load" };
@@ -546,7 +535,7 @@ namespace RS3.Tests
         [Fact]
         public void WallAndDomePrimitivesAreClosedVolumesAndVertexSelectionHasNone()
         {
-            RS3Project project = NewProject().Project;
+            RS3Project project = TestProject.New().Project;
             var dome = new BCApplicationWizardParameters { mode = BCGeometryApplicationMode.DOME, extent = 10, outline = new List<Point3D> { new Point3D(50, 50, 0) } };
             var profile = new BCApplicationWizardParameters(new BCApplicationWizardParameters
             {
@@ -567,7 +556,7 @@ namespace RS3.Tests
         [Fact]
         public void PwpPointSetGivesTheNodesPressuresInterpolatedFromItsPointsWhileApplied()
         {
-            CommandRunner runner = NewProject(3);
+            CommandRunner runner = TestProject.New(3);
             RS3Project project = runner.Project;
             RS3ModelGraph graph = project.RS3ModelGraph;
             var data = new PWPPointSetData { Name = "Piezometers", PorePressures = new List<double> { 100, 300 } };
@@ -602,7 +591,7 @@ namespace RS3.Tests
         [Fact]
         public void BoreholesGiveTheirLayerBoundariesAndWaterTableWhenTheVolumeIsSet()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             RS3Project project = runner.Project;
             RS3ModelGraph graph = project.RS3ModelGraph;
             var settings = new WaterSurfaceData { Name = "Borehole water", ID = Guid.NewGuid().ToString(), is_borehole_setting = true };
@@ -643,7 +632,7 @@ namespace RS3.Tests
         [Fact]
         public void ConditionOnATunnelFollowsItsFaceOntoTheGeometryThatReplacedIt()
         {
-            CommandRunner runner = NewProject(2);
+            CommandRunner runner = TestProject.New(2);
             RS3Project project = runner.Project;
             RS3ModelGraph graph = project.RS3ModelGraph;
             var design = new TunnelDesigner.TunnelDesignModel

@@ -11,15 +11,6 @@ namespace RS3.Tests
 {
     public class ComputeFileTests
     {
-        private static CommandRunner NewProject()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "rs3-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var runner = new CommandRunner(Path.Combine(folder, "model.rs3v3"), TextWriter.Null);
-            runner.Run("new");
-            return runner;
-        }
-
         /// <summary>
         /// Meshes and writes the compute file through the start's commands; its lines.
         /// </summary>
@@ -65,7 +56,7 @@ namespace RS3.Tests
         [Fact]
         public void ComputeCommandWritesTheMeshedModel()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             List<string> lines = MeshAndCompute(runner);
             IMesh3D mesh = runner.Project.RS3ModelGraph.FEMeshNode.Msh;
 
@@ -82,7 +73,7 @@ namespace RS3.Tests
         [Fact]
         public void GravityStressIsTheWeightOfTheLayersAbove()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             RS3Project project = runner.Project;
             RS3ModelGraph graph = project.RS3ModelGraph;
             var heavy = (MaterialData)project.PropertyLibrary[0];
@@ -109,7 +100,7 @@ namespace RS3.Tests
         [Fact]
         public void ConstantFieldStressHasThePrincipalStressesAlongTheirDirections()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             FieldStress field = runner.Project.FldStress;
             field.StressType = FieldStress.FieldStressType.FIELD_STRESS_CONSTANT;
             field.ConstantStress.Sigma1 = 10;
@@ -135,7 +126,7 @@ namespace RS3.Tests
         [Fact]
         public void StageTwoWritesTheStageFactorsAndRuPorePressures()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             RS3Project project = runner.Project;
             project.addStage(new RS3Stage("Stage 2"));
             var material = (MaterialData)project.PropertyLibrary[0];
@@ -167,7 +158,7 @@ namespace RS3.Tests
         [Fact]
         public void ShansepElementsGetTheirVerticalStressAndTheOcrAtTheirElevation()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             var material = (MaterialData)runner.Project.PropertyLibrary[0];
             material.StrengthType = MaterialStrengthType.SHANSEP;
             var shansep = (ShansepStrength)material.Strength;
@@ -191,7 +182,7 @@ namespace RS3.Tests
         [Fact]
         public void OnlyTheMaterialsInUseAreNumbered()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             RS3Project project = runner.Project;
             var unused = new MaterialData(project) { ID = Guid.NewGuid().ToString(), Name = "Unused" };
             unused.restoreDefaults(project.Units);
@@ -207,7 +198,7 @@ namespace RS3.Tests
         [Fact]
         public void AnisotropicSurfaceNormalIsTheNearestTrianglesNormal()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             runner.Run("mesh");
             RS3ModelGraph graph = runner.Project.RS3ModelGraph;
             var v = new[] { new Point3D(0, 0, -50), new Point3D(100, 0, -30), new Point3D(100, 100, -30), new Point3D(0, 100, -50) };
@@ -225,7 +216,7 @@ namespace RS3.Tests
         [Fact]
         public void ComputeWithoutAMeshEndsInTheWritersMessage()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             ComputeFileWriterResult result = ComputeFileWriter.SaveComputeFile(Path.ChangeExtension(runner.FileName, ".rs3compute"), runner.Project);
             Assert.False(result.Success);
             Assert.NotEmpty(result.ErrorMessage);

@@ -12,15 +12,6 @@ namespace RS3.Tests
 {
     public class DfnTests
     {
-        private static CommandRunner NewProject(TextWriter output = null)
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "rs3-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var runner = new CommandRunner(Path.Combine(folder, "model.rs3v3"), output ?? TextWriter.Null);
-            runner.Run("new");
-            return runner;
-        }
-
         /// <summary>
         /// A flat quadrilateral fracture of two triangles, from the corner along the two sides.
         /// </summary>
@@ -57,7 +48,7 @@ namespace RS3.Tests
         [Fact]
         public void PlacedFracturesAreClippedToTheNewProjectsBoxAndAddedToTheGraph()
         {
-            RS3Project project = NewProject().Project;
+            RS3Project project = TestProject.New().Project;
             RS3ModelGraph graph = project.RS3ModelGraph;
             DFNUtil.GetExternalBoundingBox(project, out Point3D bmin, out Point3D bmax);
             Assert.Equal(new Point3D(0, 0, -100), bmin);
@@ -114,7 +105,7 @@ namespace RS3.Tests
         [Fact]
         public void DefineDFNActionDoAndUndoRestoreTheLibrary()
         {
-            RS3Project project = NewProject().Project;
+            RS3Project project = TestProject.New().Project;
             DFNSetModel old = Set("old", new Point3D(0, 0, 0), new Point3D(1, 1, 1));
             DFNSetModel a = Set("a", new Point3D(0, 0, 0), new Point3D(1, 1, 1)), b = Set("b", new Point3D(0, 0, 0), new Point3D(1, 1, 1));
             project.DFNLibrary.Add(old);
@@ -136,7 +127,7 @@ namespace RS3.Tests
         [Fact]
         public void TheLicenceStepRefusesOnAnEmptyLibraryAndALibrarySetIsGivenAsACopy()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             Assert.Throws<UnauthorizedAccessException>(() => runner.Run("dfn"));
             Assert.Throws<UnauthorizedAccessException>(() => DFNUtil.GetDefaultDFNSets(runner.Project));
             Assert.Empty(runner.Project.DFNLibrary);
@@ -152,7 +143,7 @@ namespace RS3.Tests
         public void TheDfnCommandExtendsALibrarySetOverTheModel()
         {
             var output = new StringWriter();
-            CommandRunner runner = NewProject(output);
+            CommandRunner runner = TestProject.New(output: output);
             // One inclined fracture (x = z, 40 wide) in a 70 box: its box, not the fracture, is the period; 2 × 2 × 2 copies cover the model.
             DFNSetModel set = Set("inclined", new Point3D(-10, -10, -10), new Point3D(60, 60, 60),
                 Quad(new Point3D(0, 0, 0), new Vector3D(40, 0, 40), new Vector3D(0, 40, 0)));
@@ -179,7 +170,7 @@ namespace RS3.Tests
         [Fact]
         public void TheDfnCommandRepeatsABeddingSetByItsBoxWithNoPlaneDoubledOrOnTheModelsFaces()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             runner.Project.DFNLibrary.Add(Bedding());
             runner.Run("dfn");
 
@@ -193,7 +184,7 @@ namespace RS3.Tests
         [Fact]
         public void ASecondSetInTheSameRunIsClippedToTheModelsVolumesOnly()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             DFNSetModel vertical = Set("vertical", new Point3D(0, 0, -50), new Point3D(50, 50, 0), Quad(new Point3D(25, 0, -50), new Vector3D(0, 50, 0), new Vector3D(0, 0, 50)));
             DFNSetModel bedding = Bedding();
             runner.Project.DFNLibrary.Add(vertical);
@@ -209,7 +200,7 @@ namespace RS3.Tests
         [Fact]
         public void GetAddDFNActionAddsTheSetsAndUndoesThem()
         {
-            RS3Project project = NewProject().Project;
+            RS3Project project = TestProject.New().Project;
             RS3ModelGraph graph = project.RS3ModelGraph;
             var settings = new DFNApplicationSettings { DFN = Set("set", new Point3D(0, 0, 0), new Point3D(10, 10, 10)) };
             settings.MaterialVolumesID2Name[graph.External.UID] = "External";
@@ -235,7 +226,7 @@ namespace RS3.Tests
         [Fact]
         public void EachVolumeClipsTheWholeFractureAndVolumesWithoutGeometryGiveNothing()
         {
-            RS3Project project = NewProject().Project;
+            RS3Project project = TestProject.New().Project;
             RS3ModelGraph graph = project.RS3ModelGraph;
             GeometryNode left = graph.addDFNControlVolume(Box(new Point3D(0, 0, -100), new Point3D(50, 100, 0)), "left", graph);
             GeometryNode right = graph.addDFNControlVolume(Box(new Point3D(50, 0, -100), new Point3D(100, 100, 0)), "right", graph);
@@ -299,7 +290,7 @@ namespace RS3.Tests
         [Fact]
         public void TheDfnLibrarySurvivesSaveAndOpenAndAnEmptiedOneStaysEmpty()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             DFNSetModel set = Set("joints", new Point3D(0, 0, -50), new Point3D(10.5, 10, 0), Quad(new Point3D(0.1, 0, -5), new Vector3D(10, 0, 0), new Vector3D(0, 10, 0)));
             runner.Project.DFNLibrary.Add(set);
             runner.Run("save");

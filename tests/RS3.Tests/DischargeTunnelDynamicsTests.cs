@@ -11,17 +11,6 @@ namespace RS3.Tests
 {
     public class DischargeTunnelDynamicsTests
     {
-        private static CommandRunner NewProject(int stages = 1)
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "rs3-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var runner = new CommandRunner(Path.Combine(folder, "model.rs3v3"), TextWriter.Null);
-            runner.Run("new");
-            for (int i = 2; i <= stages; i++)
-                runner.Project.addStage(new RS3Stage("Stage " + i));
-            return runner;
-        }
-
         private static List<string> MeshAndCompute(CommandRunner runner)
         {
             runner.Run("mesh");
@@ -80,7 +69,7 @@ namespace RS3.Tests
         [Fact]
         public void DischargeSectionListsTheElementsItsPlaneCutsUnderTheSurface()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             runner.Project.GWSetting.Method = GWMethod.SteadyState;
             AddSection(runner.Project.RS3ModelGraph, PlaneX(50, 0, 25), "Quarter");
             List<string> lines = MeshAndCompute(runner);
@@ -110,7 +99,7 @@ namespace RS3.Tests
         {
             // A face of the mesh in the plane (the box's side x = 0, the normal +x pointing into
             // the box) counts once, for the element in front of it.
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             RS3ModelGraph graph = runner.Project.RS3ModelGraph;
             AddSection(graph, PlaneX(0, 0, 100), "Side");
             AddSection(graph, PlaneX(50, 0, 100), "Middle");
@@ -148,7 +137,7 @@ namespace RS3.Tests
         /// </summary>
         private static (CommandRunner runner, DynamicLoadData load) DynamicProject()
         {
-            CommandRunner runner = NewProject(2);
+            CommandRunner runner = TestProject.New(2);
             RS3Project project = runner.Project;
             project.DynamicSetting.is_dynamic_on = true;
             ((RS3Stage)project.Stages[1]).IsDynamic = true;
@@ -261,7 +250,7 @@ namespace RS3.Tests
         [Fact]
         public void TunnelIsTheProfileSweptAlongItsPathExcavatedInItsStage()
         {
-            CommandRunner runner = NewProject(3);
+            CommandRunner runner = TestProject.New(3);
             RS3Project project = runner.Project;
             TunnelSequenceOperationNode op = AddTunnel(project, project.Stages[1], Math.PI / 2, out string log);
             Assert.Equal("", log);

@@ -19,11 +19,7 @@ namespace RS3.Tests
         /// </summary>
         private static RS3Project Computed(params (ulong element, Point3D point, ulong flags)[] failures)
         {
-            string folder = Path.Combine(Path.GetTempPath(), "rs3-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var runner = new CommandRunner(Path.Combine(folder, "model.rs3v3"), TextWriter.Null);
-            runner.Run("new");
-            runner.Project.addStage(new RS3Stage("Stage 2"));
+            var runner = TestProject.New(2);
             runner.Run("mesh");
             runner.Run("compute");
             ResultFiles.WriteStage(runner.Project, 0, n => new[] { n.X / 100, 0, 0 }, n => new[] { 3.0, 2, 1, 2, 1, 3, 0, 0, 0, 2, 1 }, n => 0, 0, null, failures);
@@ -172,10 +168,7 @@ namespace RS3.Tests
         /// </summary>
         private static RS3Project WithSupports(out BoltGeometryNode bolt)
         {
-            string folder = Path.Combine(Path.GetTempPath(), "rs3-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var runner = new CommandRunner(Path.Combine(folder, "model.rs3v3"), TextWriter.Null);
-            runner.Run("new");
+            var runner = TestProject.New();
             runner.Run("mesh");
             RS3Project p = runner.Project;
             RS3ModelGraph graph = p.RS3ModelGraph;
@@ -256,8 +249,7 @@ namespace RS3.Tests
         [Fact]
         public void DischargeSectionGetsOneQueryOnItsSurface()
         {
-            var runner = new CommandRunner(Path.Combine(Path.GetTempPath(), "rs3-tests-" + Guid.NewGuid().ToString("N"), "model.rs3v3"), TextWriter.Null);
-            runner.Run("new");
+            var runner = TestProject.New();
             RS3ModelGraph graph = runner.Project.RS3ModelGraph;
             var v = new[] { new Point3D(50.5, 0, -100), new Point3D(50.5, 100, -100), new Point3D(50.5, 100, 0), new Point3D(50.5, 0, 0) };
             var plane = new Mesh(v, new[] { new IndexTriangle(0, 1, 2), new IndexTriangle(0, 2, 3) });

@@ -27,11 +27,8 @@ namespace RS3.Tests
         [Fact]
         public void ResultsCommandPrintsTheRangesOfTheJointsOfAComputedModel()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "rs3-joints-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
             var output = new StringWriter();
-            var runner = new CommandRunner(Path.Combine(folder, "joint.rs3v3"), output);
-            runner.Run("new");
+            var runner = TestProject.New(output: output);
             RS3Project p = runner.Project;
             var corners = new List<Point3D> { new Point3D(10, 10, -50), new Point3D(90, 10, -50), new Point3D(90, 90, -50), new Point3D(10, 90, -50) };
             var square = new Mesh(corners, new List<IndexTriangle> { new IndexTriangle(0, 1, 2), new IndexTriangle(0, 2, 3) });

@@ -11,13 +11,6 @@ namespace RS3.Tests
 {
     public class MeshTests
     {
-        private static CommandRunner NewProject(TextWriter output = null)
-        {
-            var runner = new CommandRunner("test.rs3v3", output ?? TextWriter.Null);
-            runner.Run("new");
-            return runner;
-        }
-
         private static double Volume(IReadOnlyList<Point3D> n, IReadOnlyList<int> e)
         {
             Point3D a = n[e[0]], b = n[e[1]], c = n[e[2]], d = n[e[3]];
@@ -39,7 +32,7 @@ namespace RS3.Tests
         public void MeshCommandMeshesTheNewProjectsBox()
         {
             var output = new StringWriter();
-            CommandRunner runner = NewProject(output);
+            CommandRunner runner = TestProject.New(output: output);
             runner.Run("mesh");
             runner.Run("info");
 
@@ -68,7 +61,7 @@ namespace RS3.Tests
         [Fact]
         public void MeshCommandRefinesTheMeshInARefinementRegion()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             RS3ModelGraph graph = runner.Project.RS3ModelGraph;
             MeshRefinementNode region = graph.addMeshRefinementGeometryNode(Box(new Point3D(0, 0, -30), new Point3D(30, 30, 0)), "Refinement",
                 new MeshRefinementSettings(10, 2, MeshRefinementSettings.DistributionType.PERCENT, 50, MeshRefinementSettings.MetricType.MAXIMUM));
@@ -90,7 +83,7 @@ namespace RS3.Tests
         [Fact]
         public void TwoVolumesSharingAFaceShareItsNodes()
         {
-            RS3Project project = NewProject().Project;
+            RS3Project project = TestProject.New().Project;
             RS3ModelGraph graph = project.RS3ModelGraph;
             Mesh lower = Box(new Point3D(0, 0, -100), new Point3D(100, 100, -40)), upper = Box(new Point3D(0, 0, -40), new Point3D(100, 100, 0));
             var pieces = new List<GeometryNode>
@@ -124,7 +117,7 @@ namespace RS3.Tests
         [Fact]
         public void OlderMeshMakesQuadraticElementsWithTheirMidSideNodes()
         {
-            RS3Project project = NewProject().Project;
+            RS3Project project = TestProject.New().Project;
             RS3ModelGraph graph = project.RS3ModelGraph;
             var settings = new MeshSettings { ElementType = MeshSettings.ElementShape.QuadraticTetrahedron };
             var op = new MeshOperationNode2017(Guid.NewGuid().ToString(), "<mesh>", new List<GeometryNode> { graph.External }, settings, project);
@@ -152,7 +145,7 @@ namespace RS3.Tests
             // A right-angled corner tetrahedron: 3 r / R = 3 (3 - √3) / 6 / (√3 / 2).
             Assert.Equal((3 - Math.Sqrt(3)) / Math.Sqrt(3), MeshQualityMetric.RadiusRatio(new Point3D(0, 0, 0), new Point3D(1, 0, 0), new Point3D(0, 1, 0), new Point3D(0, 0, 1)), 12);
 
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             runner.Run("mesh");
             MeshGeometryNode meshNode = runner.Project.RS3ModelGraph.FEMeshNode;
             MeshQualityOperationNode quality = runner.Project.RS3ModelGraph.addMeshQuality(meshNode);
@@ -164,7 +157,7 @@ namespace RS3.Tests
         [Fact]
         public void MeshingAgainKeepsOneLinkPerVolume()
         {
-            RS3Project project = NewProject().Project;
+            RS3Project project = TestProject.New().Project;
             RS3ModelGraph graph = project.RS3ModelGraph;
             MeshOperationNode op = graph.addMesh(new List<GeometryNode> { graph.External }, project.MeshSetting, out string log);
             Assert.True(op.perform());
@@ -178,7 +171,7 @@ namespace RS3.Tests
         [Fact]
         public void MeshingFailsWithTheReasonInTheLog()
         {
-            RS3Project project = NewProject().Project;
+            RS3Project project = TestProject.New().Project;
             RS3ModelGraph graph = project.RS3ModelGraph;
             Assert.Null(graph.addMesh(new List<GeometryNode>(), project.MeshSetting, out string log));
             Assert.Equal("There are no volumes to mesh.", log.Trim());

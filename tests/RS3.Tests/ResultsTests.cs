@@ -17,11 +17,7 @@ namespace RS3.Tests
         /// </summary>
         private static CommandRunner Computed(TextWriter output = null)
         {
-            string folder = Path.Combine(Path.GetTempPath(), "rs3-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var runner = new CommandRunner(Path.Combine(folder, "model.rs3v3"), output ?? TextWriter.Null);
-            runner.Run("new");
-            runner.Project.addStage(new RS3Stage("Stage 2"));
+            var runner = TestProject.New(2, output);
             runner.Run("mesh");
             runner.Run("compute");
             return runner;

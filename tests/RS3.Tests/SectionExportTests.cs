@@ -11,15 +11,6 @@ namespace RS3.Tests
 {
     public class SectionExportTests
     {
-        private static CommandRunner NewProject(StringWriter output = null)
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "rs3-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var runner = new CommandRunner(Path.Combine(folder, "model.rs3v3"), (TextWriter)output ?? TextWriter.Null);
-            runner.Run("new");
-            return runner;
-        }
-
         private static T Add<T>(RS3Project project, T property) where T : PropertyData
         {
             property.ID = Guid.NewGuid().ToString();
@@ -63,7 +54,7 @@ namespace RS3.Tests
         [Fact]
         public void SectionCommandWritesTheMaterialRecords()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             RS3Project project = runner.Project;
             var mc = (MohrCoulombStrength)((MaterialData)project.PropertyLibrary[0]).Strength;
             MaterialData rock = AddMaterial(project, "Rock");
@@ -98,7 +89,7 @@ namespace RS3.Tests
         [InlineData("1,1,0", 22.2076)] // at 45° to it: the apparent dip, atan(tan 30° cos 45°)
         public void TransverselyIsotropicPlaneGetsItsAngleInTheSection(string normal, double dipDegrees)
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             MaterialData layered = AddMaterial(runner.Project, "Layered");
             layered.StiffnessType = MaterialStiffnessType.TRANSVERSELY_ISOTROPIC;
             // The plane of isotropy dips 30° to the east (+x); seen looking along the section's
@@ -114,7 +105,7 @@ namespace RS3.Tests
         public void K1AlongTheSectionNormalIsAnIssue()
         {
             var output = new StringWriter();
-            CommandRunner runner = NewProject(output);
+            CommandRunner runner = TestProject.New(output: output);
             RS3Project project = runner.Project;
             project.GWSetting.Method = GWMethod.FULLY_SATURATED_STEADY_STATE;
             MaterialData vertical = AddMaterial(project, "Vertical K1");
@@ -133,7 +124,7 @@ namespace RS3.Tests
         [Fact]
         public void BoltsOfEachTypeAreWrittenFromTheirOwnValues()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             RS3Project project = runner.Project;
             RS3BoltData Bolt(string name, BoltType type) => Add(project, new RS3BoltData(project) { Name = name, BoltType = type });
             var end = (EndAnchoredBolt)Bolt("End", BoltType.END_ANCHORED).GetBoltByType(BoltType.END_ANCHORED);
@@ -174,7 +165,7 @@ namespace RS3.Tests
         [Fact]
         public void WaterSurfacesAreNumberedByFirstUse()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             RS3Project project = runner.Project;
             project.addStage(new RS3Stage("Stage 2"));
             foreach (var (name, uid) in new[] { ("A", "ws-2"), ("B", "ws-1"), ("C", null), ("D", "ws-2") })
@@ -196,7 +187,7 @@ namespace RS3.Tests
         [InlineData("0,0,0", "0,0,0")]
         public void SectionWithoutAGoodPointAndNormalIsAnError(params string[] arguments)
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             Assert.Throws<ArgumentException>(() => runner.Run("section", new Queue<string>(arguments)));
         }
     }

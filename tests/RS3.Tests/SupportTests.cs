@@ -11,17 +11,6 @@ namespace RS3.Tests
 {
     public class SupportTests
     {
-        private static CommandRunner NewProject(int stages = 1)
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "rs3-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var runner = new CommandRunner(Path.Combine(folder, "model.rs3v3"), TextWriter.Null);
-            runner.Run("new");
-            for (int i = 2; i <= stages; i++)
-                runner.Project.addStage(new RS3Stage("Stage " + i));
-            return runner;
-        }
-
         private static List<string> Compute(CommandRunner runner)
         {
             runner.Run("compute");
@@ -72,7 +61,7 @@ namespace RS3.Tests
         [Fact]
         public void BondedBoltFromTheTopGetsAnElementPerTetrahedronCrossed()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             runner.Run("mesh");
             BoltOperationNode op = Bolt(runner, BoltType.FULLY_BONDED, runner.Project.Stages[0], 90);
             List<string> lines = Compute(runner);
@@ -104,7 +93,7 @@ namespace RS3.Tests
         [Fact]
         public void BoltInstalledInTheSecondStageIsOnlyWrittenThereAndDeletedInItsRemovalStage()
         {
-            CommandRunner runner = NewProject(4);
+            CommandRunner runner = TestProject.New(4);
             runner.Run("mesh");
             Bolt(runner, BoltType.CABLE_BOLT_PLAIN, runner.Project.Stages[1], 20, runner.Project.Stages[2]);
             List<string> lines = Compute(runner);
@@ -132,7 +121,7 @@ namespace RS3.Tests
         [Fact]
         public void PileBeamAndLinerAreWrittenForTheirStages()
         {
-            CommandRunner runner = NewProject(2);
+            CommandRunner runner = TestProject.New(2);
             RS3Project p = runner.Project;
             runner.Run("mesh");
             GeometryNode box = p.RS3ModelGraph.getExternalVolumeLeaves().First();
@@ -176,7 +165,7 @@ namespace RS3.Tests
         [Fact]
         public void CompositeLinerLayersKeepTheirOwnStages()
         {
-            CommandRunner runner = NewProject(3);
+            CommandRunner runner = TestProject.New(3);
             RS3Project p = runner.Project;
             runner.Run("mesh");
             GeometryNode box = p.RS3ModelGraph.getExternalVolumeLeaves().First();
@@ -206,7 +195,7 @@ namespace RS3.Tests
         [Fact]
         public void LinerInterfaceAddsTheNodesItsPlatesStandOn()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             RS3Project p = runner.Project;
             runner.Run("mesh");
             var lining = Library(runner, new LiningData(p) { Name = "Lined" });
@@ -256,7 +245,7 @@ namespace RS3.Tests
         [Fact]
         public void JointUnderAWaterSurfaceCarriesItsPressureOnBothFaces()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             RS3Project p = runner.Project;
             var water = new WaterSurfaceGeometryNode(Guid.NewGuid().ToString(), "Water", Square(-1, 101, -20), p.RS3ModelGraph);
             p.RS3ModelGraph.addExistingNodes(new CAD3DNode[] { water });
@@ -275,7 +264,7 @@ namespace RS3.Tests
         [Fact]
         public void HorizontalJointDoublesItsNodesAndWritesAJointElementPerFacePairInItsStage()
         {
-            CommandRunner runner = NewProject(2);
+            CommandRunner runner = TestProject.New(2);
             Joint(runner, 1);
             List<string> lines = Compute(runner);
             Assert.Empty(StageBlock(lines, 0, "add nodes:"));
@@ -312,7 +301,7 @@ namespace RS3.Tests
         [InlineData("interpolation")]
         public void JointTractionsFollowTheVolumesWater(string water)
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             RS3Project p = runner.Project;
             var material = (MaterialData)p.RS3ModelGraph.getExternalVolumeLeaves().First().AppliedProperties[p.Stages[0]];
             var pc = new PhreaticCondition { Type = PhreaticCondition.WaterType.USER_DEFINED_VALUE, UserDefinedValue = water == "ru" ? 0.5 : 120 };
@@ -342,7 +331,7 @@ namespace RS3.Tests
         [Fact]
         public void AnisotropicSurfaceGivesTheElementsItsNormal()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             RS3Project p = runner.Project;
             Mesh plane = Square(10, 90, -50);
             GeometryNode surface = p.RS3ModelGraph.addPrimitive(plane, plane, "Bedding", CAD3DGraph.GEOLOGY_ROLE, null, null, true, false);
@@ -380,7 +369,7 @@ namespace RS3.Tests
         [Fact]
         public void BoltThroughALinerAndAJointGetsAHingeAndABondedCrossing()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             RS3Project p = runner.Project;
             Joint(runner);
             LinerOperationNode liner = TopLiner(runner);
@@ -408,7 +397,7 @@ namespace RS3.Tests
         [Fact]
         public void PileGetsAnEndSpringAndItsHeadIsConnectedToTheLiner()
         {
-            CommandRunner runner = NewProject();
+            CommandRunner runner = TestProject.New();
             RS3Project p = runner.Project;
             runner.Run("mesh");
             LinerOperationNode liner = TopLiner(runner);
