@@ -164,8 +164,7 @@ namespace RFC.Meshers
                 double longest = Math.Sqrt(Edges.Max(e => Distance2(p[e[0]], p[e[1]])));
                 bool refine = refinements.Any(g => longest > g.Settings.MeshSize && min.X < g.CleanEntity.BoxMax.X && max.X > g.CleanEntity.BoxMin.X
                     && min.Y < g.CleanEntity.BoxMax.Y && max.Y > g.CleanEntity.BoxMin.Y && min.Z < g.CleanEntity.BoxMax.Z && max.Z > g.CleanEntity.BoxMin.Z);
-                Vector3D u = new Vector3D(p[1].X - p[0].X, p[1].Y - p[0].Y, p[1].Z - p[0].Z), v = new Vector3D(p[2].X - p[0].X, p[2].Y - p[0].Y, p[2].Z - p[0].Z);
-                double volume = Math.Abs(Vector3D.Dot(Vector3D.Cross(u, v), new Vector3D(p[3].X - p[0].X, p[3].Y - p[0].Y, p[3].Z - p[0].Z))) / 6;
+                double volume = Math.Abs(Vector3D.Dot(Vector3D.Cross(new Vector3D(p[0], p[1]), new Vector3D(p[0], p[2])), new Vector3D(p[0], p[3]))) / 6;
                 bounds.Add(r[0] + " " + (refine ? Number(volume / 2) : "-1"));
             }
             File.WriteAllText(mesh + ".vol", bounds.Count + "\n" + string.Join("\n", bounds) + "\n");
