@@ -199,6 +199,12 @@ namespace RS3
                                                                         ty = magnitude * loadDir.Y * useThis;
                                                                         tz = magnitude * loadDir.Z * useThis;
                                                                     }
+                                                                    else
+                                                                    {
+                                                                        tx = 0;
+                                                                        ty = 0;
+                                                                        tz = 0;
+                                                                    }
                                                                     thisForceString += $" tx{i + 1}: {tx} ty{i + 1}: {ty} tz{i + 1}: {tz} ";
                                                                 }
                                                             }
