@@ -447,9 +447,17 @@ namespace RS3
                                 }
                             case EntityLevel.Node:
                                 {
-                                    // Only one id is removed for a node load, even when
-                                    // installation wrote several node springs.
-                                    springs_to_remove.Add(eid + 1);
+                                    // One id is removed for each node spring written at
+                                    // installation.
+                                    if (!femsh.GetNodesAndNormalsOn(curr_lgn, ref nodeIDs, ref normals_nd, false))
+                                    {
+                                        break;
+                                    }
+                                    for (int i = 0; i < nodeIDs.Count(); ++i)
+                                    {
+                                        springs_to_remove.Add(eid + 1);
+                                        eid++;
+                                    }
                                     break;
                                 }
                         }
