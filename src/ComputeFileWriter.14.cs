@@ -33,6 +33,7 @@ namespace RS3
 							if (bolt_elements3 != null)
 							{
 								int i = 0;
+								IBoltElement prevBolt = null;
 								foreach (var bolt_element in bolt_elements3)
 								{
 									// include bolt element if it is staged to be installed at this stage
@@ -81,7 +82,7 @@ namespace RS3
 													// the first element allocates a fresh start node.
 													// This needs nIDs to hold at least two entries and i
 													// to count only elements actually written.
-													nID_for_this_bolt_node = bolt_elements3[i - 1].nIDs[1];
+													nID_for_this_bolt_node = prevBolt.nIDs[1];
 												}
 												bolt_element.nIDs.Add(nID_for_this_bolt_node);
 											}
@@ -132,6 +133,7 @@ namespace RS3
 												// i advances only when an element was written, so
 												// the shared-node lookup above always refers to the
 												// last element added at this stage on this line.
+												prevBolt = bolt_element;
 												i++;
 											}
 										}
@@ -341,9 +343,8 @@ namespace RS3
 								forceSgn = pastFraction - currentFraction;
 								if (Math.Abs(forceSgn) < 1.490116119385e-08)
 								{
-									// This break leaves the whole location loop for this bolt
-									// geometry, not just the current location.
-									break;
+									// Skip only the current location.
+									continue;
 								}
 							}
 							// Pretension points from the first node to the last node of the first
