@@ -317,7 +317,7 @@ namespace RS3
                     IPFPElement pfpElement = pfpi_elements[i];
                     if (!(pfpElement is PFPElement))
                     {
-                        pileElement = pfpi_elements[i - 1];
+                        pileElement = pfpi_elements[Math.Max(i - 1, 0)];
                         break;
                     }
                     else if (i == (pfpi_elements.Count() - 1))
