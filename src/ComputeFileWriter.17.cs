@@ -247,7 +247,6 @@ namespace RS3
                     x_string += " id: " + x_id.ToString();
                     y_string += " id: " + y_id.ToString();
                     z_string += " id: " + z_id.ToString();
-                    return retval;
                 }
 
                 if (dbc.is_x)

@@ -175,7 +175,8 @@ namespace RS3.Tests
             var external = new List<GeometryNode> { graph.External };
             var absorb = new DynamicBCData(project, "Absorb", DynamicBCType.Absorb) { ID = Guid.NewGuid().ToString() };
             var transmit = new DynamicBCData(project, "Transmit", DynamicBCType.Transmit) { ID = Guid.NewGuid().ToString() };
-            Assert.NotNull(graph.addDynamicLoad(external, Face(graph, 0), load, FromStage2(project)));
+            project.addStage(new RS3Stage("Stage 3") { IsDynamic = true });
+            Assert.NotNull(graph.addDynamicLoad(external, Face(graph, 0), load, new BoundaryApplicationDuration(project.Stages[1], project.Stages[2])));
             Assert.NotNull(graph.addDynamicBC(external, Face(graph, 4), absorb, FromStage2(project), out string log));
             Assert.NotNull(graph.addDynamicBC(external, Face(graph, 5), transmit, FromStage2(project), out log));
             List<string> lines = MeshAndCompute(runner);
@@ -188,6 +189,7 @@ namespace RS3.Tests
             Assert.Equal(NodesWhere(mesh, p => p.X == 0), dashpots.Select(l => int.Parse(Field(l, "nodes:").Trim('[', ']'))).OrderBy(n => n));
             Assert.Equal(100 * 100, dashpots.Sum(l => Number(Field(l, "area:"))), 6);
             Assert.Equal(NodesWhere(mesh, p => p.Z == -100).Select(n => "n: " + n + " id: 1 vx: 1"), Block(stage2, "dynamic velocities:"));
+            Assert.Equal(NodesWhere(mesh, p => p.Z == -100).Select(n => "n: " + n + " id: 1"), Block(StageLines(lines, 3), "dynamic velocities:"));
 
             List<string> freefield = Block(stage2, "freefield:");
             List<int> bottom = NodesWhere(mesh, p => p.X == 100 && p.Z == -100);
