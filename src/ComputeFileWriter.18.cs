@@ -277,12 +277,12 @@ namespace RS3
             // For dynamics file
             Dictionary<int, List<string>> node_id_forces = new Dictionary<int, List<string>>();
             Dictionary<List<int>, List<string>> element_id_forces = new Dictionary<List<int>, List<string>>();
-            Dictionary<List<int>, List<string>> element_id_delete_forces = new Dictionary<List<int>, List<string>>();
+            Dictionary<List<int>, List<string>> element_id_delete_forces = new Dictionary<List<int>, List<string>>(new FaceNodeIDsComparer());
             Dictionary<int, List<string>> node_id_disps = new Dictionary<int, List<string>>();
             Dictionary<int, List<string>> node_id_vels = new Dictionary<int, List<string>>();
             Dictionary<int, List<string>> node_id_acc = new Dictionary<int, List<string>>();
-            Dictionary<List<int>, List<string>> element_id_vels = new Dictionary<List<int>, List<string>>();
-            Dictionary<List<int>, List<string>> element_id_acc = new Dictionary<List<int>, List<string>>();
+            Dictionary<List<int>, List<string>> element_id_vels = new Dictionary<List<int>, List<string>>(new FaceNodeIDsComparer());
+            Dictionary<List<int>, List<string>> element_id_acc = new Dictionary<List<int>, List<string>>(new FaceNodeIDsComparer());
             // Dictionary for ids of hydro dashpots already present in dynamic_bcs.dat file
             Dictionary<int, string> dyn_bcs_already_written_ids = new Dictionary<int, string>();
             bool delete_stage = false;
@@ -333,7 +333,7 @@ namespace RS3
                                     int target_elem1 = -1;
                                     var elems1 = project.GetFEMesh.FaceNodeIDs_To_AdjElementIDs[face1];
                                     if (!getNonExcavatedElementID(elems1, s, out target_elem1))
-                                        break;
+                                        continue;
                                     List<int> sorted_face1 = face1.ToList();
                                     sorted_face1.Sort();
                                     List<int> id_list1 = face1.ToList();
@@ -464,7 +464,7 @@ namespace RS3
                                         non_exc = getNonExcavatedElementID(elements, s, out non_excavated_elem);
                                     }
                                     if (!non_exc)
-                                        break;
+                                        continue;
 
                                     List<int> sorted_edge = edge.ToList();
                                     sorted_edge.Sort();
@@ -525,7 +525,7 @@ namespace RS3
                                 var adjacent1 = femsh.GetElementsConnectedToNode(node1).ToList();
                                 int target_elem1 = -1;
                                 if (!getNonExcavatedElementID(adjacent1, target_stage1, out target_elem1))
-                                    break;
+                                    continue;
                                 var dir2    = normals2[i];
                                 List<int> node_single = new List<int>();
                                 node_single.Add(node1);

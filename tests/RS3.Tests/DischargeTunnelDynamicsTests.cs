@@ -308,14 +308,17 @@ namespace RS3.Tests
             Assert.Equal(before, File.ReadAllLines(Path.ChangeExtension(runner.FileName, ".rs3compute")).ToList());
         }
 
-        [Fact]
-        public void CompliantBaseTakesTheMotionThroughDashpotsOnTheBase()
+        [Theory]
+        [InlineData(1)]
+        [InlineData(2)]
+        public void CompliantBaseTakesTheMotionThroughDashpotsOnTheBase(int applications)
         {
             var (runner, load) = DynamicProject();
             load.compliant_base = true;
             RS3Project project = runner.Project;
             RS3ModelGraph graph = project.RS3ModelGraph;
-            Assert.NotNull(graph.addDynamicLoad(new List<GeometryNode> { graph.External }, Face(graph, 0), load, FromStage2(project)));
+            for (int i = 0; i < applications; i++)
+                Assert.NotNull(graph.addDynamicLoad(new List<GeometryNode> { graph.External }, Face(graph, 0), load, FromStage2(project)));
             List<string> stage2 = StageLines(MeshAndCompute(runner), 2);
             IMesh3D mesh = graph.FEMeshNode.Msh;
 
