@@ -171,13 +171,16 @@ namespace RS3
                     }
                 }
             }
-            Dictionary<int, Tuple<int, double>> node_pairings = null;
-            // Each surface replaces node_pairings outright, so only the pairings of the last
-            // surface in the loop are written.
+            Dictionary<int, Tuple<int, double>> node_pairings = new Dictionary<int, Tuple<int, double>>();
+            // The pairings of every surface are merged into node_pairings. A node paired by
+            // several surfaces keeps the pairing of the last surface in the loop.
             foreach (KeyValuePair<string, List<GeometryNode>> kv in pwp_interpolation_surface)
             {
                 GeometryNode gn = project.GeomGraph.getNodeFromID(kv.Key) as GeometryNode;
-                node_pairings = get_node_pairings_from_pwp_interpolation_surface(gn, kv.Value);
+                foreach (KeyValuePair<int, Tuple<int, double>> pairing in get_node_pairings_from_pwp_interpolation_surface(gn, kv.Value))
+                {
+                    node_pairings[pairing.Key] = pairing.Value;
+                }
             }
             var pwp_method = get_gw_method_by_stage(s as RS3Stage);
             bool has_constraints = sjt?.ActiveSolidNID2JIDs != null && sjt.ActiveSolidNID2JIDs.Any();

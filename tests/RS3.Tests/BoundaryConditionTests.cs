@@ -333,19 +333,35 @@ namespace RS3.Tests
             Assert.Empty(Blocks(Stages(lines)[1], "wick drains:"));
         }
 
-        [Fact]
-        public void PwpInterpolationSurfacePairsEachNodeWithTheSurfaceNodeAboveIt()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void PwpInterpolationSurfacePairsEachNodeWithTheSurfaceNodeAboveIt(bool surfacePerLayer)
         {
             CommandRunner runner = GroundwaterProject(GWMethod.SteadyState, GWMethod.SteadyState);
             RS3Project project = runner.Project;
             RS3ModelGraph graph = project.RS3ModelGraph;
-            PWPInterpolationSurfaceOperationNode op = graph.addPWPInterpolationSurface(new List<GeometryNode> { graph.External },
-                new List<EntityPiece> { Face(graph, 1) }, new PWPInterpolationSurfaceData { Name = "Interpolation" }, From(project, 1));
-            ((MaterialData)project.PropertyLibrary[0]).Hydraulic.Phreatic = new PhreaticCondition
+            var materials = new List<MaterialData> { (MaterialData)project.PropertyLibrary[0] };
+            if (surfacePerLayer)
             {
-                Type = PhreaticCondition.WaterType.PWP_INTERPOLATION_SURFACE,
-                UID = op.Children.Single().UID,
-            };
+                materials.Add(new MaterialData(project) { ID = Guid.NewGuid().ToString(), Name = "Upper" });
+                materials[1].restoreDefaults(project.Units);
+                project.PropertyLibrary.Add(materials[1]);
+                Mesh lower = Box(-100, -40), upper = Box(-40, 0);
+                graph.addPredividedExternalPiece(lower, lower, "Lower", CAD3DGraph.GEOLOGY_ROLE, materials[0], false);
+                graph.addPredividedExternalPiece(upper, upper, "Upper", CAD3DGraph.GEOLOGY_ROLE, materials[1], false);
+                graph.External.Role = CAD3DGraph.CONSTRUCTION_ROLE;
+            }
+            foreach (MaterialData material in materials)
+            {
+                PWPInterpolationSurfaceOperationNode op = graph.addPWPInterpolationSurface(new List<GeometryNode> { graph.External },
+                    new List<EntityPiece> { Face(graph, 1) }, new PWPInterpolationSurfaceData { Name = "Interpolation " + material.Name }, From(project, 1));
+                material.Hydraulic.Phreatic = new PhreaticCondition
+                {
+                    Type = PhreaticCondition.WaterType.PWP_INTERPOLATION_SURFACE,
+                    UID = op.Children.Single().UID,
+                };
+            }
 
             List<string> pairs = Blocks(MeshAndCompute(runner), "pwp interpolation surface:");
             IMesh3D mesh = graph.FEMeshNode.Msh;
