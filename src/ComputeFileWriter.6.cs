@@ -369,8 +369,9 @@ namespace RS3
                 fw.WriteLine(ults_line);
             }
             // This blank line closes the plate block that the regular and relative writers left
-            // open when plastic-region liners exist.
-            fw.WriteLine();
+            // open when plastic-region liners exist, unless plastic-region relative liners follow.
+            if (!_PlasticStudyRegion.ElasticRelativeLinerLayerData.Any() || (s != fs && !stage_to_usedRelativeLiners.ContainsKey(s)))
+                fw.WriteLine();
         }
 
         private void write_plastic_region_relative_liner_properties(Stage s)
