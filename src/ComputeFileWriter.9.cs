@@ -53,7 +53,8 @@ namespace RS3
                     {
                         // Free and Custom presets are not applied to volume nodes. Only the first
                         // geometry of the next family is used.
-                        if (curdd.Displacement.Preset != DisplacementType.Free && curdd.Displacement.Preset != DisplacementType.Custom)
+                        DisplacementData presetData = curdd ?? prevdd;
+                        if (presetData.Displacement.Preset != DisplacementType.Free && presetData.Displacement.Preset != DisplacementType.Custom)
                         {
                             List<IGraphGeometryNode> nextFamily = d.GetNextFamilyGeometry(true, true);
                             if (femsh.GetNodesInVolume(nextFamily.First() as GeometryNode, out List<int> volumeNids) && volumeNids.Any())
