@@ -128,19 +128,21 @@ namespace RS3
                 var x = a.Strength as GeneralizedAnisotropicStrength;
                 var y = b.Strength as GeneralizedAnisotropicStrength;
                 // Both are anisotropic
-                if (!_anisotropic_functions.ContainsKey(x.SelectedFunctionID) || !_anisotropic_functions.ContainsKey(y.SelectedFunctionID)) // this covers missing or null
-                    return 1;
+                bool hasX = _anisotropic_functions.ContainsKey(x.SelectedFunctionID);
+                bool hasY = _anisotropic_functions.ContainsKey(y.SelectedFunctionID);
+                if (!hasX || !hasY) // this covers missing or null
+                    return hasY.CompareTo(hasX);
                 // Find returns null when no material has the base ID.
                 var baseMatA = _baseMaterials.Find(m_ => m_.ID == _anisotropic_functions[x.SelectedFunctionID].BaseMaterialID);
                 var baseMatB = _baseMaterials.Find(m_ => m_.ID == _anisotropic_functions[y.SelectedFunctionID].BaseMaterialID);
 
                 // a is before b if a's base is NOT anisotropic and b's base IS anisotropic
-                if (baseMatA.StrengthType != MaterialStrengthType.GENERALIZED_ANISOTROPIC
-                    && baseMatB.StrengthType == MaterialStrengthType.GENERALIZED_ANISOTROPIC)
+                if (baseMatA?.StrengthType != MaterialStrengthType.GENERALIZED_ANISOTROPIC
+                    && baseMatB?.StrengthType == MaterialStrengthType.GENERALIZED_ANISOTROPIC)
                     return -1;
 
                 // a is after b if a's base is anisotropic and b's base IS NOT anisotropic
-                if (baseMatA.StrengthType == MaterialStrengthType.GENERALIZED_ANISOTROPIC && baseMatB.StrengthType != MaterialStrengthType.GENERALIZED_ANISOTROPIC)
+                if (baseMatA?.StrengthType == MaterialStrengthType.GENERALIZED_ANISOTROPIC && baseMatB?.StrengthType != MaterialStrengthType.GENERALIZED_ANISOTROPIC)
                     return 1;
                 // Both bases are anisotropic, or neither is. The pair is treated as equal.
                 return 0;
