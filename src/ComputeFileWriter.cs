@@ -255,17 +255,16 @@ namespace RS3
 
                     if (my_project.RS3ModelGraph.FEMeshNode == null)
                     {
-                        // With no mesh node the stage is written as an empty block and the writer
-                        // is closed, yet the loop goes on to the write_* calls below, which then
-                        // write to a closed stream and throw; the resulting exception is caught in
-                        // create_worker and the file removed.
+                        // With no mesh node the stage is written as an empty block and the write_*
+                        // calls below are skipped for this stage; the writer stays open for the
+                        // following stages.
                         this.fw.WriteLine("material types: " + Environment.NewLine);
                         this.fw.WriteLine("nodes: "          + Environment.NewLine);
                         this.fw.WriteLine("elements: "       + Environment.NewLine);
                         this.fw.WriteLine("solid restraints: " + Environment.NewLine);
                         this.fw.WriteLine("END STAGE " + Environment.NewLine);
                         this.fw.WriteLine("#=========================================================== " + Environment.NewLine);
-                        this.fw.Close();
+                        continue;
                     }
 
                     this.write_solid_materials(stage);
