@@ -42,7 +42,7 @@ namespace RS3
         {
             var name = e.PropertyName;
 
-            if (e.PropertyName == "type")
+            if (e.PropertyName == "type" && sender != this)
             {
                 RaisePropertyChanged("type");
             }
