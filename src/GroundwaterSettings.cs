@@ -340,7 +340,7 @@ namespace RS3
 
             is_auto_time = true;
             max_num_iterations = 0x1F4;
-            is_auto_time = true;
+            is_scale_tolerance = true;
             is_add_fluid_body_force = true;
             // The backing fields are set directly here, so no PropertyChanged is raised for the
             // cutoff flag or the cutoff value. Listeners bound to them are not told about the

@@ -13,8 +13,9 @@ namespace RS3.Tests
         public void SettingsDefaultSaveConvertAndGiveTheMethodAtAStage()
         {
             var (project, stage, _) = MaterialTests.StagedMaterial();
-            var settings = new RS3GroundwaterSettings(project);
+            var settings = new RS3GroundwaterSettings(project) { is_scale_tolerance = false };
             settings.restoreDefaults(KPa);
+            Assert.True(settings.is_scale_tolerance);
             Assert.Equal(9.81, settings.PoreFluidWeight);
             Assert.Equal(2.2e6, settings.fluid_bulk_modulus);
             Assert.Equal(0.001, settings.Tolerance);
