@@ -205,7 +205,7 @@ namespace RS3
 
         /// <summary>
         /// Writes stress at stage 0 when a material exists, or on a later stage when the material
-        /// instance changes, unless the previous material resets element stress on change.
+        /// instance changes, only when the previous material resets element stress on change.
         /// </summary>
         private void check_write_element_stress(int stage_index, NodeData node_data, out bool write_this_element, out bool stage_reset)
         {
@@ -235,7 +235,7 @@ namespace RS3
                 write_this_element = has_cur_mat | has_changed_mat;
                 if (prev_mat != null)
                 {
-                    write_this_element &= !prev_mat.ResetElementStressOnMaterialChange;
+                    write_this_element &= prev_mat.ResetElementStressOnMaterialChange;
                     // A reset is flagged only on a real change between two non-null materials.
                     stage_reset = has_changed_mat && cur_mat != null && prev_mat != null &&  prev_mat.ResetElementStressOnMaterialChange;
                 }

@@ -155,6 +155,28 @@ namespace RS3.Tests
             Assert.All(pressures, l => Assert.EndsWith(" p: 0.81", l));
         }
 
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void MaterialChangeResetsTheElementStressOnlyWhenThePreviousMaterialSaysSo(bool reset)
+        {
+            CommandRunner runner = TestProject.New(2);
+            RS3Project project = runner.Project;
+            var first = (MaterialData)project.PropertyLibrary[0];
+            first.ResetElementStressOnMaterialChange = reset;
+            var next = new MaterialData(project) { ID = Guid.NewGuid().ToString(), Name = "Next" };
+            next.restoreDefaults(project.Units);
+            project.PropertyLibrary.Add(next);
+            project.RS3ModelGraph.getExternalVolumeLeaves().First().AppliedProperties[project.Stages[1]] = next;
+
+            List<string> stage2 = MeshAndCompute(runner).SkipWhile(l => !l.StartsWith("END STAGE")).ToList();
+            int elements = project.RS3ModelGraph.FEMeshNode.Msh.Elements.Count;
+            if (reset)
+                Assert.Equal(Enumerable.Range(1, elements).Select(e => "e: " + e + " sxx: 0 syy: 0 szz: 0 syz: 0 sxz: 0 sxy: 0"), Block(stage2, "stresses:"));
+            else
+                Assert.DoesNotContain("stresses:", stage2);
+        }
+
         [Fact]
         public void ShansepElementsGetTheirVerticalStressAndTheOcrAtTheirElevation()
         {
