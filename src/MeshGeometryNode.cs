@@ -59,7 +59,7 @@ namespace RS3
         public override void ThemeChange()
         {
             base.ThemeChange();
-            (Entity as EdgyMesh).UpdateEdgeColor();
+            (Entity as EdgyMesh)?.UpdateEdgeColor();
             this.setCleanEntity(this.Skin, false, true);
         }
 
