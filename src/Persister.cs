@@ -259,8 +259,13 @@ namespace RS3
 												bw.LongActionHandler.KeepAlive(1000);
 											}
 										}
-										catch (Exception)
+										catch (Exception ex)
 										{
+											string readLog = String.Format("Could not read \"{0}\"" +
+												"\n\nSystem returned the following error:" +
+												"\n{1}",
+												proj_file_loc, ex.Message);
+											longActionLog = String.IsNullOrEmpty(longActionLog) ? readLog : longActionLog + Environment.NewLine + readLog;
 										}
 									}
 								}
