@@ -308,6 +308,7 @@ namespace RS3
 
             for (int i = 0; i < shear_normal_funcs.Count; ++i)
             {
+                _fw.StartSection(i.ToString());
                 // The name is wrapped in double quotes so that names containing spaces stay one
                 // value.
                 _fw.Item("fnName", "\"" + shear_normal_funcs[i].Name + "\"");
@@ -328,6 +329,7 @@ namespace RS3
                     string new_point = string.Format("{0}, {1}, {2}", shear_normal_funcs[i].DataPoints[j].Normal, shear_normal_funcs[i].DataPoints[j].Shear, shear_normal_funcs[i].DataPoints[j].ResidualShear);
                     _fw.Item("point" + j.ToString(), new_point);
                 }
+                _fw.EndSection();
                 _fw.EndSection();
             }
 
@@ -530,7 +532,7 @@ namespace RS3
                         {                            
                             VAL_OVERRIDE_WITH_PROPERTY = end_anchored_bolt.Diameter;
                             SHEAR_MODULUS = end_anchored_bolt.Modulus;
-                            PULL_OUT_FORCE = cable_bolt.CablePeak;
+                            PULL_OUT_FORCE = end_anchored_bolt.TensileCapacity;
                             GROUT_STRESS_OVERRIDE_WITH_PROPERTY = cable_bolt.WaterCementRatio;
                             DIAMETER_OVERRIDE_WITH_PROPERTY = end_anchored_bolt.Diameter;
                             BOREHOLE_OVERRIDE_WITH_PROPERTY = cable_bolt.BoreholeDiameter;

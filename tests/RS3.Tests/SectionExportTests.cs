@@ -129,6 +129,7 @@ namespace RS3.Tests
             RS3BoltData Bolt(string name, BoltType type) => Add(project, new RS3BoltData(project) { Name = name, BoltType = type });
             var end = (EndAnchoredBolt)Bolt("End", BoltType.END_ANCHORED).GetBoltByType(BoltType.END_ANCHORED);
             end.BoltDiameter = 0.025;
+            end.TensileCapacity = 0.15;
             var bonded = (FullyBondedBolt)Bolt("Bonded", BoltType.FULLY_BONDED).GetBoltByType(BoltType.FULLY_BONDED);
             bonded.TensileCapacity = 0.2;
             bonded.IsJointShear = true;
@@ -154,7 +155,7 @@ namespace RS3.Tests
             Assert.Equal(new[] { "End", "Bonded", "Cable", "Swellex", "TieBack" }, bolts.Where((l, i) => i % 2 == 0));
             Assert.All(bolts.Where((l, i) => i % 2 == 1), l => Assert.Equal(32, l.Split(' ').Length));
             double[] e = Record(bolts, "End"), b = Record(bolts, "Bonded"), c = Record(bolts, "Cable"), s = Record(bolts, "Swellex"), t = Record(bolts, "TieBack");
-            Assert.Equal(new[] { (double)BoltType.END_ANCHORED, 0.025 }, e.Take(2));
+            Assert.Equal(new[] { (double)BoltType.END_ANCHORED, 0.025, 0.15 }, new[] { e[0], e[1], e[3] });
             Assert.Equal(new[] { (double)BoltType.FULLY_BONDED, 0.2, 1 }, new[] { b[0], b[3], b[29] });
             Assert.Equal(new[] { (double)BoltType.PlainStrandCable, 0.3, 0.3 }, new[] { c[0], c[3], c[10] });
             Assert.Equal(new[] { (double)BoltType.SWELLex, 2 }, new[] { s[0], s[11] });
