@@ -570,7 +570,7 @@ namespace RS3
                                     var allDataTypeFillerResults = _elementResults[resultsVectorIndex];
                                     var currentQuadElementResults = allDataTypeFillerResults[elementInThisQuadGroup.elementID.Item5];
 
-                                    Tuple<double, double, double, double, double, double> newResults = null;
+                                    Tuple<double, double, double, double, double, double> newResults = currentQuadElementResults;
 
                                     // A primary node and its jointed partner at the same corner
                                     // write to the same tuple slot.
