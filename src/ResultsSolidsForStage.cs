@@ -510,7 +510,7 @@ namespace RS3
 
             // Unknown section IDs return the defaults set above: section ID -1 and MaxValue for
             // every quantity.
-            if (_dischargeSectionResults.Contains(sectionID))
+            if (null != _dischargeSectionResults && _dischargeSectionResults.Contains(sectionID))
             {
                 retval = _dischargeSectionResults[sectionID];
             }
