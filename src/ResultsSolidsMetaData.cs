@@ -757,7 +757,7 @@ namespace RS3
                 default:
                     // A user data type's requirements are the stored types its expression
                     // variables refer to.
-                    if (dataType >= (UInt64)SOLID_DATA_TYPES.TOTAL_DATA_TYPES)    // then it's a userdata type
+                    if (dataType >= (UInt64)SOLID_DATA_TYPES.TOTAL_DATA_TYPES && !IsSolidTypeADynamicDataType(dataType))    // then it's a userdata type
                     {
                         set = getUserDataRequiredDataTypes(dataType);
                     }
