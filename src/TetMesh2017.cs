@@ -283,12 +283,13 @@ namespace RS3
 
 
         /// <summary>
-        /// The result of base.PostMesh is not checked; success depends only on jointing, and errmsg
-        /// is overwritten on both paths.
+        /// A failed base.PostMesh is returned with its message; otherwise success depends on
+        /// jointing, and errmsg is overwritten on both paths.
         /// </summary>
         protected override bool PostMesh(out string errmsg, RFCBackgroundWorker bw = null)
         {
-            base.PostMesh(out errmsg, bw);
+            if (!base.PostMesh(out errmsg, bw))
+                return false;
             this.SolidJointer = StagedSolidJointer.Create(this, _cad_graph, bw);
             if (this.SolidJointer == null || !this.SolidJointer.JointMesh())
             {
