@@ -108,28 +108,28 @@ namespace RS3
 					// Inside the MOHR_COULOMB case this flag is always false, because StrengthType
 					// was just matched as MOHR_COULOMB. The "MC_Jointed" keyword is therefore
 					// never produced here.
-					bool flag = m.StrengthType == MaterialStrengthType.JOINTED_MOHR_COULOMB;
-					if (!mohrCoulombStrength.IsPlastic && !flag)
+					bool isJointed = m.StrengthType == MaterialStrengthType.JOINTED_MOHR_COULOMB;
+					if (!mohrCoulombStrength.IsPlastic && !isJointed)
 					{
 						material = material + "Non";
 					}
 					else
 					{
-						string text = (flag ? "MC_Jointed" : "MohrCoulomb");
-						double val = mohrCoulombStrength.TensileStrengthAtStage(stage);
+						string keyword = (isJointed ? "MC_Jointed" : "MohrCoulomb");
+						double tensileStrength = mohrCoulombStrength.TensileStrengthAtStage(stage);
 						// double.MaxValue marks an unlimited tensile strength. It is replaced by
 						// veryLargeDouble before writing, so the solver receives a finite number
 						// instead of the MaxValue text.
-						if (val == double.MaxValue)
+						if (tensileStrength == double.MaxValue)
 						{
-							val = veryLargeDouble;
+							tensileStrength = veryLargeDouble;
 						}
-						double val2 = mohrCoulombStrength.TensileStrengthResidualAtStage(stage);
-						if (val2 == double.MaxValue)
+						double residualTensileStrength = mohrCoulombStrength.TensileStrengthResidualAtStage(stage);
+						if (residualTensileStrength == double.MaxValue)
 						{
-							val2 = veryLargeDouble;
+							residualTensileStrength = veryLargeDouble;
 						}
-						material = material + text + System.Environment.NewLine + "  C: " + mohrCoulombStrength.CohesionAtStage(stage) + " phi: " + mohrCoulombStrength.FrictionAngleAtStage(stage) + " dil: " + mohrCoulombStrength.DilationAngleAtStage(stage) + " T: " + val + " Cr: " + mohrCoulombStrength.CohesionResidualAtStage(stage) + " phir: " + mohrCoulombStrength.FrictionAngleResidualAtStage(stage) + " Tr: " + val2 + " Apply_SSR: " + (m.UseSSR ? 1 : 0);
+						material = material + keyword + System.Environment.NewLine + "  C: " + mohrCoulombStrength.CohesionAtStage(stage) + " phi: " + mohrCoulombStrength.FrictionAngleAtStage(stage) + " dil: " + mohrCoulombStrength.DilationAngleAtStage(stage) + " T: " + tensileStrength + " Cr: " + mohrCoulombStrength.CohesionResidualAtStage(stage) + " phir: " + mohrCoulombStrength.FrictionAngleResidualAtStage(stage) + " Tr: " + residualTensileStrength + " Apply_SSR: " + (m.UseSSR ? 1 : 0);
 						// Phi_b and Air_Entry are appended only when unsaturated parameters are
 						// used. Otherwise the line ends at Apply_SSR.
 						if (mohrCoulombStrength.UseUnsaturatedParameters)
@@ -150,7 +150,7 @@ namespace RS3
 				// The newline after Base_Material is "\n" rather than Environment.NewLine, so one
 				// section mixes line endings on Windows.
 				material = material + "MultiYieldGeneralSurface" + System.Environment.NewLine + " Base_Material: " + (jointedMohrCoulombStrength.BaseMatID + 1) + "\n Number_of_Joints: " + m.JointsCount;
-				int num11 = 0;
+				int jointIndex = 0;
 				// At most min(JointsCount, Joints.Length) joint lines are written.
 				// Number_of_Joints still reports JointsCount, so the header can claim more joints
 				// than follow.
@@ -164,7 +164,7 @@ namespace RS3
 					// Joint materials are numbered to follow the base consecutively. With
 					// BaseMatID = 4, the base is written as 5 and joint i as 6 + i (6, 7, ...).
 					// A1/B1/A2/B2 and SurfaceID are fixed at 0.
-					material = material + "\n  SurfaceID: 0 A1: 0 B1: 0 A2: 0 B2: 0 Joint_Material: " + (jointedMohrCoulombStrength.BaseMatID + 1 + num11++ + 1) + " Nx: " + normal.X + " Ny: " + normal.Y + " Nz: " + normal.Z + " Apply_SSR: " + (m.UseSSR ? 1 : 0);
+					material = material + "\n  SurfaceID: 0 A1: 0 B1: 0 A2: 0 B2: 0 Joint_Material: " + (jointedMohrCoulombStrength.BaseMatID + 1 + jointIndex++ + 1) + " Nx: " + normal.X + " Ny: " + normal.Y + " Nz: " + normal.Z + " Apply_SSR: " + (m.UseSSR ? 1 : 0);
 				}
 				break;
 			}
@@ -177,7 +177,7 @@ namespace RS3
 					break;
 				}
 				material = material + "MultiYieldGeneralSurface" + System.Environment.NewLine + " Base_Material: " + (jointedGeneralizedHoekBrownStrength.BaseMatID + 1) + "\n Number_of_Joints: " + m.JointsCount;
-				int num12 = 0;
+				int jointIndex = 0;
 				for (int j = 0; j < m.JointsCount; j++)
 				{
 					if (j >= jointedGeneralizedHoekBrownStrength.Joints.Length)
@@ -187,7 +187,7 @@ namespace RS3
 					Vector3D normal2 = jointedGeneralizedHoekBrownStrength.Joints[j].slipCriterion.GetSelectedJointOrientation().getNormal();
 					// Same numbering as the jointed Mohr-Coulomb case: the joint written at
 					// position j gets material BaseMatID + 2 + j.
-					material = material + "\n  SurfaceID: 0 A1: 0 B1: 0 A2: 0 B2: 0 Joint_Material: " + (jointedGeneralizedHoekBrownStrength.BaseMatID + 1 + num12++ + 1) + " Nx: " + normal2.X + " Ny: " + normal2.Y + " Nz: " + normal2.Z + " Apply_SSR: " + (m.UseSSR ? 1 : 0);
+					material = material + "\n  SurfaceID: 0 A1: 0 B1: 0 A2: 0 B2: 0 Joint_Material: " + (jointedGeneralizedHoekBrownStrength.BaseMatID + 1 + jointIndex++ + 1) + " Nx: " + normal2.X + " Ny: " + normal2.Y + " Nz: " + normal2.Z + " Apply_SSR: " + (m.UseSSR ? 1 : 0);
 				}
 				break;
 			}
@@ -240,69 +240,69 @@ namespace RS3
 			case MaterialStrengthType.DISCRETE_FUNCTION:
 			{
 				DiscreteFunctionStrength discreteFunctionStrength = m.Strength as DiscreteFunctionStrength;
-				int num9 = 0;
+				int functionIndex = 0;
 				// When no function is selected, the error is logged and added to the warnings, and
 				// index 0 is used. The first discrete function is then written in its place.
 				if (!string.IsNullOrEmpty(discreteFunctionStrength.SelectedFunctionID))
 				{
 					// The index is used as-is. A negative return from get_index_of_function would
 					// make the DiscreteFunctions access below throw.
-					num9 = project.PropertyFunctions.get_index_of_function(discreteFunctionStrength.SelectedFunctionID, false);
+					functionIndex = project.PropertyFunctions.get_index_of_function(discreteFunctionStrength.SelectedFunctionID, false);
 				}
 				else
 				{
 					Serilog.Log.Error("ComputeFileWriter: material property {MaterialName} doesn't have a discrete function selection.", m.Name);
 					Result.WarningMessage += "Error in compute file: material property " + m.Name + " doesn't have a discrete function selection." + System.Environment.NewLine;
 				}
-				// If the function at this index is not an RS3DiscreteFunctionStrengthFunction, obj
-				// is null and the field reads below throw.
-				RS3DiscreteFunctionStrengthFunction obj = project.PropertyFunctions.DiscreteFunctions[num9] as RS3DiscreteFunctionStrengthFunction;
+				// If the function at this index is not an RS3DiscreteFunctionStrengthFunction,
+				// discreteFunction is null and the field reads below throw.
+				RS3DiscreteFunctionStrengthFunction discreteFunction = project.PropertyFunctions.DiscreteFunctions[functionIndex] as RS3DiscreteFunctionStrengthFunction;
 				// C, phi and phir are written as 1 and dil as 0. Only the tensile values and the
 				// residual factor come from the function.
-				material = material + "discrete_function" + System.Environment.NewLine + "  C: 1 phi: 1 dil: 0 T: " + obj.TensileStrength + " Cr: " + obj.ResidualStrengthFactor + " phir: 1 Tr: " + obj.TensileStrengthResidual + " Apply_SSR: " + (m.UseSSR ? 1 : 0) + " Phi_b: 0 Air_Entry: 0";
+				material = material + "discrete_function" + System.Environment.NewLine + "  C: 1 phi: 1 dil: 0 T: " + discreteFunction.TensileStrength + " Cr: " + discreteFunction.ResidualStrengthFactor + " phir: 1 Tr: " + discreteFunction.TensileStrengthResidual + " Apply_SSR: " + (m.UseSSR ? 1 : 0) + " Phi_b: 0 Air_Entry: 0";
 				break;
 			}
 			case MaterialStrengthType.MOHR_COULOMB_WITH_CAP:
 			{
 				MohrCoulombWithCapStrength mohrCoulombWithCapStrength = m.Strength as MohrCoulombWithCapStrength;
 				// ConeType is 0 only for an elliptical cap and -1 for every other cap type.
-				int num13 = ((mohrCoulombWithCapStrength.Cap == CapType.ELLIPTICAL) ? 0 : (-1));
-				int num14 = 0;
+				int coneType = ((mohrCoulombWithCapStrength.Cap == CapType.ELLIPTICAL) ? 0 : (-1));
+				int capExist = 0;
 				// Cap types maps PLASTIC_POTENTIAL to -1, VERTICAL to 0 and ELLIPTICAL to 1. Any
 				// other cap type keeps the default 0, the same value as VERTICAL.
 				if (mohrCoulombWithCapStrength.Cap == CapType.PLASTIC_POTENTIAL)
 				{
-					num14 = -1;
+					capExist = -1;
 				}
 				else if (mohrCoulombWithCapStrength.Cap == CapType.VERTICAL)
 				{
-					num14 = 0;
+					capExist = 0;
 				}
 				else if (mohrCoulombWithCapStrength.Cap == CapType.ELLIPTICAL)
 				{
-					num14 = 1;
+					capExist = 1;
 				}
 				// CapHardening is -1 for an exponential cap and 1 for a tabular cap.
-				int num15 = (mohrCoulombWithCapStrength.CapIsExponential ? (-1) : 1);
-				double num16 = 1.0;
-				double num18;
-				double num17;
+				int capHardening = (mohrCoulombWithCapStrength.CapIsExponential ? (-1) : 1);
+				double e0 = 1.0;
+				double inputP0;
+				double lambdaKappa;
 				// Both branches set input_p0 to InitialMeanStress. Lambda_Kappa is used only for
 				// an exponential cap and is otherwise written as 0.
 				if (mohrCoulombWithCapStrength.CapIsExponential)
 				{
-					num18 = mohrCoulombWithCapStrength.InitialMeanStress;
-					num17 = mohrCoulombWithCapStrength.LambdaKappa;
+					inputP0 = mohrCoulombWithCapStrength.InitialMeanStress;
+					lambdaKappa = mohrCoulombWithCapStrength.LambdaKappa;
 				}
 				else
 				{
-					num18 = mohrCoulombWithCapStrength.InitialMeanStress;
-					num17 = 0.0;
+					inputP0 = mohrCoulombWithCapStrength.InitialMeanStress;
+					lambdaKappa = 0.0;
 				}
 				// e0 is fixed at 1 and p0 at 100, and n15 through n20 are written as zero.
 				// n_Tabular_P0 must match the number of rows that follow, so it is 0 exactly when
 				// no TabularValues_P0 block is written.
-				material = material + "ConeCap" + System.Environment.NewLine + "  Cohesion: " + mohrCoulombWithCapStrength.CohesionAtStage(stage) + " phiF: " + mohrCoulombWithCapStrength.FrictionAngleAtStage(stage) + " dilation: " + mohrCoulombWithCapStrength.DilationAngleAtStage(stage) + " T: " + mohrCoulombWithCapStrength.TensileStrengthAtStage(stage) + " ConeType: " + num13 + " ConePlasticPotential: " + (-1) + " ConeHardening: " + (-1) + " Beta: " + 0 + " CapExist: " + num14 + " CapHardening: " + num15 + " Lambda_Kappa: " + num17 + " e0: " + num16 + " p0: " + 100 + " input_p0: " + num18 + " n15: " + 0 + " n16: " + 0 + " n17: " + 0 + " n18: " + 0 + " n19: " + 0 + " n20: " + 0 + " n_Tabular_fi: " + 0 + " n_Tabular_c: " + 0 + " n_Tabular_P0: " + (mohrCoulombWithCapStrength.CapIsExponential ? 0 : mohrCoulombWithCapStrength.MeanStressPoints.Count);
+				material = material + "ConeCap" + System.Environment.NewLine + "  Cohesion: " + mohrCoulombWithCapStrength.CohesionAtStage(stage) + " phiF: " + mohrCoulombWithCapStrength.FrictionAngleAtStage(stage) + " dilation: " + mohrCoulombWithCapStrength.DilationAngleAtStage(stage) + " T: " + mohrCoulombWithCapStrength.TensileStrengthAtStage(stage) + " ConeType: " + coneType + " ConePlasticPotential: " + (-1) + " ConeHardening: " + (-1) + " Beta: " + 0 + " CapExist: " + capExist + " CapHardening: " + capHardening + " Lambda_Kappa: " + lambdaKappa + " e0: " + e0 + " p0: " + 100 + " input_p0: " + inputP0 + " n15: " + 0 + " n16: " + 0 + " n17: " + 0 + " n18: " + 0 + " n19: " + 0 + " n20: " + 0 + " n_Tabular_fi: " + 0 + " n_Tabular_c: " + 0 + " n_Tabular_P0: " + (mohrCoulombWithCapStrength.CapIsExponential ? 0 : mohrCoulombWithCapStrength.MeanStressPoints.Count);
 				// The tabular P0 block follows only for a non-exponential cap. Each row is a
 				// "plastic strain, mean stress" pair, and the last row has no trailing newline.
 				if (!mohrCoulombWithCapStrength.CapIsExponential)
@@ -319,62 +319,62 @@ namespace RS3
 			{
 				SofteningHardeningStrength softeningHardeningStrength = m.Strength as SofteningHardeningStrength;
 				// Cap codes use the same mapping as the Mohr-Coulomb with cap case above.
-				int num = ((softeningHardeningStrength.Cap == CapType.ELLIPTICAL) ? 0 : (-1));
-				int num2 = 0;
+				int coneType = ((softeningHardeningStrength.Cap == CapType.ELLIPTICAL) ? 0 : (-1));
+				int capExist = 0;
 				if (softeningHardeningStrength.Cap == CapType.PLASTIC_POTENTIAL)
 				{
-					num2 = -1;
+					capExist = -1;
 				}
 				else if (softeningHardeningStrength.Cap == CapType.VERTICAL)
 				{
-					num2 = 0;
+					capExist = 0;
 				}
 				else if (softeningHardeningStrength.Cap == CapType.ELLIPTICAL)
 				{
-					num2 = 1;
+					capExist = 1;
 				}
-				int num3 = (softeningHardeningStrength.CapIsExponential ? (-1) : 1);
+				int capHardening = (softeningHardeningStrength.CapIsExponential ? (-1) : 1);
 				// e0 is fixed at 0.9 here, while the cap model above uses 1.0.
-				double val3 = 0.9;
+				double e0 = 0.9;
 				// p0 is 1 expressed in the project's pressure unit, not a fixed 100.
-				double val4 = project.Units.convert_pressure(1.0, project.Units.pressure);
-				double num5;
-				double num4;
+				double p0 = project.Units.convert_pressure(1.0, project.Units.pressure);
+				double inputP0;
+				double lambdaKappa;
 				if (softeningHardeningStrength.CapIsExponential)
 				{
-					num5 = softeningHardeningStrength.InitialMeanStress;
-					num4 = softeningHardeningStrength.LambdaKappa;
+					inputP0 = softeningHardeningStrength.InitialMeanStress;
+					lambdaKappa = softeningHardeningStrength.LambdaKappa;
 				}
 				else
 				{
-					num5 = softeningHardeningStrength.InitialMeanStress;
-					num4 = 0.0;
+					inputP0 = softeningHardeningStrength.InitialMeanStress;
+					lambdaKappa = 0.0;
 				}
 				// Tabular counts must agree with the blocks written below. Friction angle and
 				// cohesion tables are written only when the cone is not hardening, and the P0
 				// table only when the cap is not exponential.
-				material = material + "ConeCap" + System.Environment.NewLine + "  Cohesion: " + softeningHardeningStrength.CohesionAtStage(stage) + " phiF: " + softeningHardeningStrength.FrictionAngleAtStage(stage) + " dilation: " + softeningHardeningStrength.DilationAngleAtStage(stage) + " T: " + softeningHardeningStrength.TensileStrengthAtStage(stage) + " ConeType: " + num + " ConePlasticPotential: " + (softeningHardeningStrength.ConeIsCompactDilation ? 0 : (-1)) + " ConeHardening: " + (softeningHardeningStrength.ConeIsHardening ? 0 : 1) + " Beta: " + softeningHardeningStrength.HardeningPropertyAtStage(stage) + " CapExist: " + num2 + " CapHardening: " + num3 + " Lambda_Kappa: " + num4 + " e0: " + val3 + " p0: " + val4 + " input_p0: " + num5 + " n15: " + 0 + " n16: " + 0 + " n17: " + 0 + " n18: " + 0 + " n19: " + 0 + " n20: " + 0 + " n_Tabular_fi: " + (softeningHardeningStrength.ConeIsHardening ? 0 : softeningHardeningStrength.FrictionAnglePoints.Count) + " n_Tabular_c: " + (softeningHardeningStrength.ConeIsHardening ? 0 : softeningHardeningStrength.CohesionPoints.Count) + " n_Tabular_P0: " + (softeningHardeningStrength.CapIsExponential ? 0 : softeningHardeningStrength.MeanStressPoints.Count);
+				material = material + "ConeCap" + System.Environment.NewLine + "  Cohesion: " + softeningHardeningStrength.CohesionAtStage(stage) + " phiF: " + softeningHardeningStrength.FrictionAngleAtStage(stage) + " dilation: " + softeningHardeningStrength.DilationAngleAtStage(stage) + " T: " + softeningHardeningStrength.TensileStrengthAtStage(stage) + " ConeType: " + coneType + " ConePlasticPotential: " + (softeningHardeningStrength.ConeIsCompactDilation ? 0 : (-1)) + " ConeHardening: " + (softeningHardeningStrength.ConeIsHardening ? 0 : 1) + " Beta: " + softeningHardeningStrength.HardeningPropertyAtStage(stage) + " CapExist: " + capExist + " CapHardening: " + capHardening + " Lambda_Kappa: " + lambdaKappa + " e0: " + e0 + " p0: " + p0 + " input_p0: " + inputP0 + " n15: " + 0 + " n16: " + 0 + " n17: " + 0 + " n18: " + 0 + " n19: " + 0 + " n20: " + 0 + " n_Tabular_fi: " + (softeningHardeningStrength.ConeIsHardening ? 0 : softeningHardeningStrength.FrictionAnglePoints.Count) + " n_Tabular_c: " + (softeningHardeningStrength.ConeIsHardening ? 0 : softeningHardeningStrength.CohesionPoints.Count) + " n_Tabular_P0: " + (softeningHardeningStrength.CapIsExponential ? 0 : softeningHardeningStrength.MeanStressPoints.Count);
 				// The Fi and C tables are written together, and both are driven by
 				// ConeIsHardening.
 				if (!softeningHardeningStrength.ConeIsHardening)
 				{
 					material = material + System.Environment.NewLine + " TabularValues_Fi" + System.Environment.NewLine;
-					foreach (FrictionAnglePoint item2 in softeningHardeningStrength.FrictionAnglePoints)
+					foreach (FrictionAnglePoint point in softeningHardeningStrength.FrictionAnglePoints)
 					{
-						material = material + item2.PlasticStrain + " " + item2.FrictionAngle + ((item2 == softeningHardeningStrength.FrictionAnglePoints.Last()) ? "" : System.Environment.NewLine);
+						material = material + point.PlasticStrain + " " + point.FrictionAngle + ((point == softeningHardeningStrength.FrictionAnglePoints.Last()) ? "" : System.Environment.NewLine);
 					}
 					material = material + System.Environment.NewLine + " TabularValues_C" + System.Environment.NewLine;
-					foreach (CohesionPoint item3 in softeningHardeningStrength.CohesionPoints)
+					foreach (CohesionPoint point in softeningHardeningStrength.CohesionPoints)
 					{
-						material = material + item3.PlasticStrain + " " + item3.Cohesion + ((item3 == softeningHardeningStrength.CohesionPoints.Last()) ? "" : System.Environment.NewLine);
+						material = material + point.PlasticStrain + " " + point.Cohesion + ((point == softeningHardeningStrength.CohesionPoints.Last()) ? "" : System.Environment.NewLine);
 					}
 				}
 				if (!softeningHardeningStrength.CapIsExponential)
 				{
 					material = material + System.Environment.NewLine + " TabularValues_P0" + System.Environment.NewLine;
-					foreach (MeanStressPoint item4 in softeningHardeningStrength.MeanStressPoints)
+					foreach (MeanStressPoint point in softeningHardeningStrength.MeanStressPoints)
 					{
-						material = material + item4.PlasticStrain + " " + item4.MeanStress + ((item4 == softeningHardeningStrength.MeanStressPoints.Last()) ? "" : System.Environment.NewLine);
+						material = material + point.PlasticStrain + " " + point.MeanStress + ((point == softeningHardeningStrength.MeanStressPoints.Last()) ? "" : System.Environment.NewLine);
 					}
 				}
 				break;
@@ -517,26 +517,26 @@ namespace RS3
 			}
 			case MaterialStrengthType.GENERALIZED_ANISOTROPIC:
 			{
-				AR aR = new AR();
+				AnisotropicBaseMaterialFinder baseMaterialFinder = new AnisotropicBaseMaterialFinder();
 				GeneralizedAnisotropicStrength generalizedAnisotropicStrength = m.Strength as GeneralizedAnisotropicStrength;
 				// The dictionary indexer throws if SelectedFunctionID has no entry in
 				// _anisotropic_functions.
-				aR.anisotropic_function = _anisotropic_functions[generalizedAnisotropicStrength.SelectedFunctionID];
+				baseMaterialFinder.anisotropic_function = _anisotropic_functions[generalizedAnisotropicStrength.SelectedFunctionID];
 				// Only usedSolidMaterials is searched here, unlike the interface branch above,
 				// which also searches base materials. A material that is not found falls back to
 				// index 0.
-				MaterialData materialData = usedSolidMaterials.Find(aR.FindByID);
-				int num10 = ((materialData == null) ? 0 : usedSolidMaterials.IndexOf(materialData));
+				MaterialData materialData = usedSolidMaterials.Find(baseMaterialFinder.FindByID);
+				int baseMaterialIndex = ((materialData == null) ? 0 : usedSolidMaterials.IndexOf(materialData));
 				// Number_of_Joints counts every data point, including those skipped below when the
 				// definition is neither SURFACE nor GEOMETRIC.
-				material = material + "MultiYieldGeneralSurface" + System.Environment.NewLine + " Base_Material: " + (num10 + 1) + System.Environment.NewLine + " Number_of_Joints: " + aR.anisotropic_function.DataPoints.Count + System.Environment.NewLine;
-				foreach (GeneralizedAnisotropicPoint dataPoint in aR.anisotropic_function.DataPoints)
+				material = material + "MultiYieldGeneralSurface" + System.Environment.NewLine + " Base_Material: " + (baseMaterialIndex + 1) + System.Environment.NewLine + " Number_of_Joints: " + baseMaterialFinder.anisotropic_function.DataPoints.Count + System.Environment.NewLine;
+				foreach (GeneralizedAnisotropicPoint dataPoint in baseMaterialFinder.anisotropic_function.DataPoints)
 				{
-					if (aR.anisotropic_function.anisotropyDefinition == eAnisotropyDefinition.SURFACE)
+					if (baseMaterialFinder.anisotropic_function.anisotropyDefinition == eAnisotropyDefinition.SURFACE)
 					{
 						material = material + "  SurfaceID: " + (usedAnisotropicSurfaceID[dataPoint.SurfaceID] + 1) + " ";
 					}
-					else if (aR.anisotropic_function.anisotropyDefinition == eAnisotropyDefinition.GEOMETRIC)
+					else if (baseMaterialFinder.anisotropic_function.anisotropyDefinition == eAnisotropyDefinition.GEOMETRIC)
 					{
 						material += "  SurfaceID: 0 ";
 					}
@@ -547,12 +547,12 @@ namespace RS3
 					// The joint material index also comes from usedSolidMaterials alone, 1-based,
 					// with a fallback to 0 when the material is missing.
 					MaterialData materialData2 = usedSolidMaterials.Find((MaterialData m_) => m_.ID == dataPoint.MaterialID);
-					int value = ((materialData2 == null) ? 0 : usedSolidMaterials.IndexOf(materialData2));
+					int jointMaterialIndex = ((materialData2 == null) ? 0 : usedSolidMaterials.IndexOf(materialData2));
 					PlanarDirection planarDirection2 = new PlanarDirection();
 					planarDirection2.DirectionType = PlanarDirectionType.Normal;
 					planarDirection2.Dip = dataPoint.GetDip();
 					planarDirection2.DipDirection = dataPoint.GetDipDirection();
-					material = material + "A1: " + dataPoint.A1 + " B1: " + dataPoint.B1 + " A2: " + dataPoint.A2 + " B2: " + dataPoint.B2 + " Joint_Material: " + (value + 1) + " Nx: " + planarDirection2.NormalDirection.X + " Ny: " + planarDirection2.NormalDirection.Y + " Nz: " + planarDirection2.NormalDirection.Z + " SSR: " + (m.UseSSR ? 1 : 0) + ((dataPoint == aR.anisotropic_function.DataPoints.Last()) ? "" : System.Environment.NewLine);
+					material = material + "A1: " + dataPoint.A1 + " B1: " + dataPoint.B1 + " A2: " + dataPoint.A2 + " B2: " + dataPoint.B2 + " Joint_Material: " + (jointMaterialIndex + 1) + " Nx: " + planarDirection2.NormalDirection.X + " Ny: " + planarDirection2.NormalDirection.Y + " Nz: " + planarDirection2.NormalDirection.Z + " SSR: " + (m.UseSSR ? 1 : 0) + ((dataPoint == baseMaterialFinder.anisotropic_function.DataPoints.Last()) ? "" : System.Environment.NewLine);
 				}
 				break;
 			}
@@ -566,19 +566,19 @@ namespace RS3
 			case MaterialStrengthType.SHEAR_NORMAL_FUNCTION:
 			{
 				ShearNormalStrength shearNormalStrength = m.Strength as ShearNormalStrength;
-				int num23 = 0;
+				int functionIndex = 0;
 				// A missing function selection is logged and reported, and index 0 is used, the
 				// same as for discrete functions.
 				if (!string.IsNullOrEmpty(shearNormalStrength.SelectedFunctionID))
 				{
-					num23 = project.PropertyFunctions.get_index_of_function(shearNormalStrength.SelectedFunctionID, false);
+					functionIndex = project.PropertyFunctions.get_index_of_function(shearNormalStrength.SelectedFunctionID, false);
 				}
 				else
 				{
 					Serilog.Log.Error("ComputeFileWriter: material property {MaterialName} doesn't have a Shear/Normal function selection.", m.Name);
 					Result.WarningMessage += "Error in compute file: material property " + m.Name + " doesn't have a Shear/Normal function selection." + System.Environment.NewLine;
 				}
-				RS3ShearNormalStrengthFunction rS3ShearNormalStrengthFunction = project.PropertyFunctions.ShearNormalFunctions[num23];
+				RS3ShearNormalStrengthFunction rS3ShearNormalStrengthFunction = project.PropertyFunctions.ShearNormalFunctions[functionIndex];
 				if (!rS3ShearNormalStrengthFunction.IsPlastic)
 				{
 					material = material + "Non";

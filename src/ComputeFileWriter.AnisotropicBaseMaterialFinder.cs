@@ -6,7 +6,7 @@ namespace RS3
         /// Finds the base material of a generalized anisotropic function (a closure's state, kept
         /// as the strength writer uses it).
         /// </summary>
-        private class AR
+        private class AnisotropicBaseMaterialFinder
         {
             public GeneralizedAnisotropicStrengthFunction anisotropic_function;
 
