@@ -29,7 +29,7 @@ namespace RS3
             string nodal_string = "e: " + (element_id + 1).ToString() + " numnodes: " + node_ids.Count.ToString() + " n:";
             foreach (int n in node_ids)
             {
-                nodal_string += " " + ((int)(n + 1)).ToString();
+                nodal_string += " " + (n + 1).ToString();
             }
 
             // A normal load gives one line whose traction direction is the face orientation.
@@ -88,7 +88,7 @@ namespace RS3
             string nodal_string = "e: " + (element_id + 1).ToString() + " numnodes: " + node_ids.Count.ToString() + " n:";
             foreach (int n in node_ids)
             {
-                nodal_string += " " + ((int)(n + 1)).ToString();
+                nodal_string += " " + (n + 1).ToString();
             }
 
             if (dbc.is_normal)
@@ -215,7 +215,7 @@ namespace RS3
 
             List<string> retval = new List<string>();
             int n = node_id;
-            string nodal_string = "n: " + ((int)(n + 1)).ToString();
+            string nodal_string = "n: " + (n + 1).ToString();
 
             if (dbc.is_normal)
             {
@@ -304,7 +304,7 @@ namespace RS3
             string translation_string = "e: " + (element_id + 1).ToString() + " numnodes: " + node_ids.Count.ToString() + " n:";
             foreach (int n in node_ids)
             {
-                translation_string += " " + ((int)(n + 1)).ToString();
+                translation_string += " " + (n + 1).ToString();
             }
             translation_string += " tx: " + orientation.X.ToString() + " ty: " + orientation.Y.ToString() + " tz: " + orientation.Z.ToString();
 
@@ -317,7 +317,7 @@ namespace RS3
         /// </summary>
         private string nodal_mass_to_string(int node, DynamicBCData data)
         {
-            string translation_string = "n: " + ((int)(node + 1)).ToString();
+            string translation_string = "n: " + (node + 1).ToString();
             translation_string += " " + data.NodalMass.x.ToString() + " " + data.NodalMass.y.ToString() + " " + data.NodalMass.z.ToString();
 
             return translation_string;
@@ -635,7 +635,6 @@ namespace RS3
 
                         for (int i = 0; i < out_all_faces.Count(); i++)
                         {
-                            Vector3D normalOrientation = out_all_normals[i];
                             foreach (var face in out_all_faces[i])
                             {
                                 foreach (int faceNodes in face)

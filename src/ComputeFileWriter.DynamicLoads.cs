@@ -24,7 +24,6 @@ namespace RS3
             List<Dictionary<int,string>> dynamic_hydro_mass_strings = new List<Dictionary<int,string>>();
             List<string> hydroMassWaterHBaseList = new List<string>();
             Dictionary<int,string> dynamic_nodal_mass_strings = new Dictionary<int,string>();
-            var seen = new HashSet<int>();
 
             foreach (var bc in matching_nodes)
             {

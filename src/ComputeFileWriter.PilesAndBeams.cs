@@ -484,7 +484,6 @@ namespace RS3
 				return;
 
 			var stagedproject = (RFC.StagedProject)project;
-			var mesher = project.GetFEMesh;
 			var beam_geom_nodes = project.RS3ModelGraph.getLeaves(false).OfType<BeamGeometryNode>().ToList();
 			SortedDictionary<int, devDept.Geometry.Point3D> node_data = new SortedDictionary<int, devDept.Geometry.Point3D>();
 			List<string> element_data = new List<string>();

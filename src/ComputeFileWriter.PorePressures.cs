@@ -339,7 +339,6 @@ namespace RS3
         private static Dictionary<int, double> GetPorePressureFromWaterSurface(RS3Project proj, GeometryNode wn, List<int> nodes)
         {
             Dictionary<int, double> pore_pressures = new Dictionary<int, double>();
-            var pw = proj.GWSetting.PoreFluidWeight;
             // An empty node list, or a node that is not a water surface, gives an empty result.
             if (!nodes.Any() || !(wn is WaterSurfaceGeometryNode || wn is WaterSurfaceByLocationNode))
             {
@@ -377,7 +376,6 @@ namespace RS3
         private Dictionary<int, double> get_pore_pressures_from_water_surface(GeometryNode wn, List<GeometryNode> gn)
         {
             Dictionary<int, double> pore_pressures = new Dictionary<int, double>();
-            var pw = project.GWSetting.PoreFluidWeight;
 
             if (gn == null || !gn.Any())
             {
@@ -386,7 +384,6 @@ namespace RS3
 
             // A HashSet is used so nodes shared by neighbouring volumes are computed only once.
             HashSet<int> nodes = new HashSet<int>();
-            var fe_mesh = project.GetFEMesh;
             foreach (var geoNode in gn)
             {
                 // If any one volume cannot give its nodes, the whole group gives no pressures.
@@ -410,7 +407,6 @@ namespace RS3
             //Basically we are going to apply a point data set without any regards for radius of effect
             Dictionary<int, double> pore_pressures = new Dictionary<int, double>();
             HashSet<int> nodes = new HashSet<int>();
-            var fe_mesh = project.GetFEMesh;
             if (!femsh.GetNodesInVolume(gn, out var lEnt))
             {
                 return pore_pressures;

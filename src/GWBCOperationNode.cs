@@ -40,8 +40,6 @@ namespace RS3
 
         private void GWBCOperationNode_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            var name = e.PropertyName;
-
             if (e.PropertyName == "type" && sender != this)
             {
                 RaisePropertyChanged("type");

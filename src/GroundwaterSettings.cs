@@ -323,12 +323,10 @@ namespace RS3
 
         private void OnPreviewStagesChange(object sender, NotifyCollectionChangedEventArgs e)
         {
-            var method = this.Method;
         }
 
         private void OnStagesChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            var method = this.Method;
         }
 
         public void restoreDefaults(RFC.Units units)
