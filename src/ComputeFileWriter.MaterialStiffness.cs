@@ -248,7 +248,7 @@ namespace RS3
                         DuncanChangHyperbolicStiffness durman = stiffness as DuncanChangHyperbolicStiffness;
                         MohrCoulombStrength strength = m.Strength as MohrCoulombStrength;
 
-                        int flag = strength.IsPlastic ? 1 : 0;
+                        int plasticBehavior = strength.IsPlastic ? 1 : 0;
 
                         stype += "Duncan_Chang" + System.Environment.NewLine +
                                             "  ke: " + durman.ModulusNumberAtStage(stage).ToString() +
@@ -262,7 +262,7 @@ namespace RS3
                                             " Rf: " + durman.FailureRatioRFAtStage(stage).ToString() +
                                             " phi: " + strength.FrictionAngleAtStage(stage).ToString() +
                                             " C: " + strength.CohesionAtStage(stage).ToString() +
-                                            " Plastic_Behavior: " + flag.ToString();
+                                            " Plastic_Behavior: " + plasticBehavior.ToString();
                         break;
                     }
 
@@ -278,7 +278,7 @@ namespace RS3
                         // useOCR is 0 when the initial state is given as a preconsolidation
                         // pressure, and 1 when it is given as an OCR. valp carries the value that
                         // matches that choice.
-                        double flag = strength.InitialStateOfConsolidation == CamClayStrength.InitialStateOfConsolidationType.PRECONSOLIDATION_PRESSURE_PO ? 0 : 1;
+                        double useOCR = strength.InitialStateOfConsolidation == CamClayStrength.InitialStateOfConsolidationType.PRECONSOLIDATION_PRESSURE_PO ? 0 : 1;
                         double valp = strength.InitialStateOfConsolidation == CamClayStrength.InitialStateOfConsolidationType.PRECONSOLIDATION_PRESSURE_PO ? strength.PreconsolidationStressAtStage(stage) : strength.OverconsolidationRatioAtStage(stage);
 
                         // N is used as entered when it is supplied directly. Otherwise it is
@@ -297,7 +297,7 @@ namespace RS3
                                             " p1: " + (1.0).ToString() +
                                             " N: " + N.ToString() +
                                             " Pc/OCR: " + valp.ToString() +
-                                            " useOCR: " + flag.ToString() +
+                                            " useOCR: " + useOCR.ToString() +
 
                                             " GModulus: " + (isotropicStiffness.ElasticParameters == IsotropicStiffnessForCamClay.ElasticParameterType.CONSTANT_POISSON_RATIO ? 0.0 : isotropicStiffness.ShearModulusAtStage(stage)).ToString() +
                                             " nu: " + isotropicStiffness.PoissonsRatioAtStage(stage).ToString() +
