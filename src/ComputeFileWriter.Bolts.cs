@@ -80,8 +80,8 @@ namespace RS3
 													// node: every element after the first reuses the
 													// second node ID of the element before it, so only
 													// the first element allocates a fresh start node.
-													// This needs nIDs to hold at least two entries and i
-													// to count only elements actually written.
+													// This needs the previous element's nIDs to hold at
+													// least two entries.
 													nID_for_this_bolt_node = prevBolt.nIDs[1];
 												}
 												bolt_element.nIDs.Add(nID_for_this_bolt_node);
@@ -130,8 +130,8 @@ namespace RS3
 														addNodes.Add(node.Item1, node.Item2);
 													}
 												}
-												// i advances only when an element was written, so
-												// the shared-node lookup above always refers to the
+												// prevBolt and i advance only when an element was
+												// written, so the shared-node lookup above refers to the
 												// last element added at this stage on this line.
 												prevBolt = bolt_element;
 												i++;
@@ -336,7 +336,7 @@ namespace RS3
 							{
 								// The result of previous is not used. Both fractions are 1.0, so
 								// forceSgn is 0 for any stage other than install or remove, and
-								// that bolt is skipped.
+								// that location is skipped.
 								project.previous(s);
 								double pastFraction = 1.0;
 								double currentFraction = 1.0;
@@ -438,8 +438,8 @@ namespace RS3
 							forceSgn = pastFraction - currentFraction;
 							if (Math.Abs(forceSgn) < 1.490116119385e-08)
 							{
-								// Here continue skips only this location, unlike the break used in
-								// the pretension method.
+								// Here continue skips only this location, as in the pretension
+								// method.
 								continue; // do nothing
 							}
 						}
