@@ -285,6 +285,7 @@ namespace RS3
             // Dictionary for ids of hydro dashpots already present in dynamic_bcs.dat file
             Dictionary<int, string> dyn_bcs_already_written_ids = new Dictionary<int, string>();
             bool delete_stage = false;
+            bool any_removed = false;
 
 
 
@@ -298,13 +299,10 @@ namespace RS3
                 if (s != installation_stage && s != removal_stage)
                     continue;
 
-                if (s == removal_stage)
-                {
-                    // Once any bc is removed at this stage, this flag stays true for the rest of
-                    // the loop. Bcs handled later get delete_stage true, earlier ones keep false,
-                    // and the tractions header at the end uses the final value.
-                    delete_stage = true;
-                }
+                // Each bc's strings are built as removals only when it is removed at this stage;
+                // any removal switches the tractions header at the end.
+                delete_stage = s == removal_stage;
+                any_removed |= delete_stage;
 
                 PropertyData g = (bc.ParentOperation as PropertyApplicatorNode).AppliedProperty;
 
@@ -567,9 +565,8 @@ namespace RS3
             }
 
 
-            // Delete_stage here holds its value after the whole loop, so one removal switches the
-            // header for every traction.
-            write_dynamic_loads_tractions_dictionary(element_id_delete_forces, element_id_forces, delete_stage ? "delete dynamic tractions:" : "dynamic tractions:");
+            // One removal switches the header for every traction.
+            write_dynamic_loads_tractions_dictionary(element_id_delete_forces, element_id_forces, any_removed ? "delete dynamic tractions:" : "dynamic tractions:");
 
             write_dynamic_nodal_loads_dictionary(node_id_forces, "dynamic force:");
 

@@ -185,8 +185,8 @@ namespace RS3
                             double elevation = 0.0;
                             if (ss_shansepStrength.StressHistoryTypeMethod == eStressHistoryTypeMethod.DataPointsFXDepth)
                             {
-                                // For the depth method the total vertical stress from the stress
-                                // builder is used as the key looked up against the data-point
+                                // For the depth method the total depth from the stress builder
+                                // (its second output) is the key looked up against the data-point
                                 // depths.
                                 elevation = temp_v_total;
                                 points = ss_shansepStrength.DataPoints.Select(x => new Tuple<double, double>(x.Depth, ss_shansepStrength.StressHistoryType == eStressHistoryType.OverconsolidationRatio ? x.OverconsolidationRatio : x.Pc)).ToList();

@@ -2,6 +2,7 @@ using RFC;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 
 
 namespace RS3
@@ -115,10 +116,9 @@ namespace RS3
                 this.BaseMaterialID = tmp.BaseMaterialID;
                 this.BaseMaterialName = tmp.BaseMaterialName;
                 this.anisotropyDefinition = tmp.anisotropyDefinition;
-                // The new points are added to the existing collection instead of replacing it, so
-                // bindings held on DataPoints stay valid; the point objects themselves are shared
-                // with the source.
-                DataPoints.ClearAndAddRange(tmp.DataPoints);
+                // Copies of the points are added to the existing collection instead of replacing
+                // it, so bindings held on DataPoints stay valid.
+                DataPoints.ClearAndAddRange(tmp.DataPoints.Select(p => new GeneralizedAnisotropicPoint { Dip = p.Dip, DipDir = p.DipDir, A1 = p.A1, B1 = p.B1, A2 = p.A2, B2 = p.B2, SurfaceID = p.SurfaceID, MaterialID = p.MaterialID }));
             }
         }
 

@@ -40,8 +40,8 @@ namespace RS3
 
         public HydraulicData(MaterialData m)
         {
-            initialize();
             _material = m;//very important to set reference to the material
+            initialize();
 
             _phreatic = new PhreaticCondition();
             apply_initial_water = false;

@@ -40,7 +40,7 @@ namespace RS3
 				// from version 4.0 - there is only one file
 
 
-				var project = FileIO.load(original_file_location, long_action_handler);
+				var project = FileIO.load(original_file_location, long_action_handler, out log);
 				return project; // handles logs etc
 			}
 			else

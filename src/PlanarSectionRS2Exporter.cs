@@ -317,7 +317,8 @@ namespace RS3
                         E2 = transversIsoStiff.LoadingData.E2;
                         v12 = transversIsoStiff.LoadingData.V12;
                         v13 = transversIsoStiff.LoadingData.V13;
-                        v23 = transversIsoStiff.LoadingData.V13;
+                        // With 1 and 3 in the plane of isotropy, v23 equals v21 = v12·E2/E1.
+                        v23 = transversIsoStiff.LoadingData.V12 * E2 / E1;
                         // When the E2 direction cannot be turned into an in-section angle, an
                         // issue is recorded and export continues.
                         if (!PlaneNormalToAngleCCWFromHorizon(transversIsoStiff.LoadingData.E2Direction, _sectionData,

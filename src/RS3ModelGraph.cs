@@ -920,7 +920,7 @@ namespace RS3
                     action.Affects["Results"] = r;
                 else
                     action.Affects.Add("Results", r);
-                action.Affects.Add(CAD3DProject.AFFECTS_MATERIAL_OVERLAY, true);
+                action.Affects[CAD3DProject.AFFECTS_MATERIAL_OVERLAY] = true;
             }
 
             else if (action is ExtrudeGeomAction)

@@ -81,13 +81,12 @@ namespace RS3
                                         }
                                     }
                                 }
-
-                                // Added per leaf, so an interval shared by two leaves counts
-                                // twice; e.g. length 2, gamma 18, factor 1 adds 36 for each leaf.
-                                double length = (Math.Abs(boundary.Item2 - boundary.Item1));
-                                vertical_stress += length * max_gamma * scale_factor;
-                                totaldepth += length;
                             }
+
+                            // Added once per interval; e.g. length 2, gamma 18, factor 1 adds 36.
+                            double length = (Math.Abs(boundary.Item2 - boundary.Item1));
+                            vertical_stress += length * max_gamma * scale_factor;
+                            totaldepth += length;
                         }
 
                    

@@ -49,8 +49,9 @@ namespace RS3.IO
         }
 
         // Returns null if project can't be read.
-        public static RS3Project load(string path, ILongActionHandler long_action_handler)
+        public static RS3Project load(string path, ILongActionHandler long_action_handler, out string log)
         {
+            log = null;
             if (!File.Exists(path))
                 return null;
 
@@ -200,9 +201,10 @@ namespace RS3.IO
 
                     long_action_handler.SetupLongAction("Loading mesh...");
 
+                    string meshLoadingError = "";
                     long_action_handler.DoLongAction((sender, args) =>
                     {
-                        MeshIO.load_mesh_in_database(archive, project, rs3_reader, out string meshLoadingError, sender as RFCBackgroundWorker, mesher_version);
+                        MeshIO.load_mesh_in_database(archive, project, rs3_reader, out meshLoadingError, sender as RFCBackgroundWorker, mesher_version);
                     }, null);
 
                     project.RS3ModelGraph.load_leaf_nodes_when_changed = true;
@@ -211,8 +213,12 @@ namespace RS3.IO
                     var compute_flag_path = Path.ChangeExtension(project.Location, "rs3compute");
                     project.IsComputeFileValid = RFC.IOCore.Persister.LoadComputeFileValidFlag(compute_flag_path);
 
+                    // The mesh's and the load's messages are handed on as the open's log.
+                    if (!string.IsNullOrEmpty(meshLoadingError))
+                        inputGeometryLoadingError = string.IsNullOrEmpty(inputGeometryLoadingError) ? meshLoadingError : inputGeometryLoadingError + Environment.NewLine + meshLoadingError;
                     project.notifyAfterLoad(
                         ref inputGeometryLoadingError);
+                    log = inputGeometryLoadingError;
 
                 }
             }

@@ -177,17 +177,21 @@ namespace RS3.Tests
                 Assert.DoesNotContain("stresses:", stage2);
         }
 
-        [Fact]
-        public void ShansepElementsGetTheirVerticalStressAndTheOcrAtTheirElevation()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)] // by depth, in a material without body force: no weight, but the depth counts
+        public void ShansepElementsGetTheirVerticalStressAndTheOcrAtTheirElevationOrDepth(bool byDepth)
         {
             CommandRunner runner = TestProject.New();
             var material = (MaterialData)runner.Project.PropertyLibrary[0];
             material.StrengthType = MaterialStrengthType.SHANSEP;
             var shansep = (ShansepStrength)material.Strength;
-            shansep.StressHistoryTypeMethod = eStressHistoryTypeMethod.DataPointsFXElevation;
+            shansep.StressHistoryTypeMethod = byDepth ? eStressHistoryTypeMethod.DataPointsFXDepth : eStressHistoryTypeMethod.DataPointsFXElevation;
             shansep.StressHistoryType = eStressHistoryType.OverconsolidationRatio;
-            shansep.DataPoints.Add(new ShansepStressHistoryPoint { Elevation = -100, OverconsolidationRatio = 4 });
-            shansep.DataPoints.Add(new ShansepStressHistoryPoint { Elevation = 0, OverconsolidationRatio = 1 });
+            shansep.DataPoints.Add(new ShansepStressHistoryPoint { Elevation = -100, Depth = 100, OverconsolidationRatio = 4 });
+            shansep.DataPoints.Add(new ShansepStressHistoryPoint { Elevation = 0, Depth = 0, OverconsolidationRatio = 1 });
+            if (byDepth)
+                material.InitialConditions.InitialElementLoading = InitialElementLoading.FIELD_STRESS_ONLY;
 
             List<string> elements = Block(MeshAndCompute(runner), "elements:");
             IMesh3D mesh = runner.Project.RS3ModelGraph.FEMeshNode.Msh;
@@ -196,9 +200,25 @@ namespace RS3.Tests
                 string[] f = elements[e].Split(' ');
                 double V(string key) => double.Parse(f[Array.IndexOf(f, key) + 1], System.Globalization.CultureInfo.InvariantCulture);
                 double z = Centre(mesh, e).Z;
-                Assert.Equal(0.027 * z, V("SHANSEP_Vertical_Stress:"), 9);
+                Assert.Equal(byDepth ? 0 : 0.027 * z, V("SHANSEP_Vertical_Stress:"), 9);
                 Assert.Equal(1 - 3 * z / 100, V("SHANSEP_OCR:"), 9);
             }
+        }
+
+        [Fact]
+        public void SwellingRockWritesItsOwnSwellingValues()
+        {
+            CommandRunner runner = TestProject.New();
+            var material = (MaterialData)runner.Project.PropertyLibrary[0];
+            material.StrengthType = MaterialStrengthType.SWELLING_ROCK;
+            material.StiffnessType = MaterialStiffnessType.SWELLING_ROCK;
+            var swelling = (SwellingRockStrength)material.Strength;
+            swelling.AElastic = 0.02;
+            swelling.MaxVolumetricStrainAPlastic = 0.3;
+
+            string line = MeshAndCompute(runner).Single(l => l.Contains("Maximum_Plastic_Strain:"));
+            Assert.Contains(" A_Elastic: 0.02 ", line);
+            Assert.Contains(" Maximum_Plastic_Strain: 0.3 ", line);
         }
 
         [Fact]

@@ -177,19 +177,26 @@ namespace RS3.Tests
             var transmit = new DynamicBCData(project, "Transmit", DynamicBCType.Transmit) { ID = Guid.NewGuid().ToString() };
             project.addStage(new RS3Stage("Stage 3") { IsDynamic = true });
             Assert.NotNull(graph.addDynamicLoad(external, Face(graph, 0), load, new BoundaryApplicationDuration(project.Stages[1], project.Stages[2])));
+            // Installed in the stage that removes the first, and handled after it.
+            var lift = new DynamicLoadData(project) { ID = Guid.NewGuid().ToString(), Name = "Lift", type = DynamicLoadType.Velocity, is_z = true };
+            lift.z_points.points.Add(new DynamicLoadPoint(0, 1));
+            project.PropertyLibrary.Add(lift);
+            Assert.NotNull(graph.addDynamicLoad(external, Face(graph, 1), lift, new BoundaryApplicationDuration(project.Stages[2], Stage.AFTER_LAST)));
             Assert.NotNull(graph.addDynamicBC(external, Face(graph, 4), absorb, FromStage2(project), out string log));
             Assert.NotNull(graph.addDynamicBC(external, Face(graph, 5), transmit, FromStage2(project), out log));
             List<string> lines = MeshAndCompute(runner);
             IMesh3D mesh = graph.FEMeshNode.Msh;
 
-            Assert.Equal(new[] { "ID: 1 Npairs: 3 drift: 0", "0 0", "0.1 0.5", "0.2 0" }, Block(StageLines(lines, 1), "dynamic function:"));
+            Assert.Equal(new[] { "ID: 1 Npairs: 3 drift: 0", "0 0", "0.1 0.5", "0.2 0", "ID: 2 Npairs: 1 drift: 0", "0 1" }, Block(StageLines(lines, 1), "dynamic function:"));
             Assert.Empty(Block(StageLines(lines, 1), "add elements:"));
             List<string> stage2 = StageLines(lines, 2);
             List<string> dashpots = Block(stage2, "add elements:");
             Assert.Equal(NodesWhere(mesh, p => p.X == 0), dashpots.Select(l => int.Parse(Field(l, "nodes:").Trim('[', ']'))).OrderBy(n => n));
             Assert.Equal(100 * 100, dashpots.Sum(l => Number(Field(l, "area:"))), 6);
             Assert.Equal(NodesWhere(mesh, p => p.Z == -100).Select(n => "n: " + n + " id: 1 vx: 1"), Block(stage2, "dynamic velocities:"));
-            Assert.Equal(NodesWhere(mesh, p => p.Z == -100).Select(n => "n: " + n + " id: 1"), Block(StageLines(lines, 3), "dynamic velocities:"));
+            List<string> stage3 = Block(StageLines(lines, 3), "dynamic velocities:");
+            Assert.Equal(NodesWhere(mesh, p => p.Z == -100).Select(n => "n: " + n + " id: 1"), stage3.Where(l => !l.EndsWith(" vz: 1")));
+            Assert.Equal(NodesWhere(mesh, p => p.Z == 0), stage3.Where(l => l.EndsWith(" vz: 1")).Select(l => int.Parse(Field(l, "n:"))).OrderBy(n => n));
 
             List<string> freefield = Block(stage2, "freefield:");
             List<int> bottom = NodesWhere(mesh, p => p.X == 100 && p.Z == -100);

@@ -65,6 +65,9 @@ namespace RS3.Tests
             Assert.Equal(1e-7, read.PermeabilityAtStage(stage));
             material.UseGWStageFactors = true;
             Assert.Equal(2e-7, read.PermeabilityAtStage(stage));
+            // The material's own hydraulic models take its stage factors too.
+            material.StageFactors[stage]["VanGnuN"] = 2;
+            Assert.Equal(6, ((VanGenuchtenModel)data.Model).VanGnuNAtStage(stage));
         }
 
         private static double[,] Tensor(HydraulicData data)

@@ -101,6 +101,8 @@ namespace RS3.Tests
             var copy = (GeneralizedAnisotropicStrengthFunction)f.clone();
             Assert.Equal(f.UUID, copy.UUID);
             Assert.Equal(2, copy.DataPoints.Count);
+            copy.DataPoints[1].A1 = 7;
+            Assert.Equal(5, f.DataPoints[1].A1);
 
             var read = RoundTrip(f, new GeneralizedAnisotropicStrengthFunction());
             Assert.Equal(f.UUID, read.UUID);

@@ -169,8 +169,10 @@ namespace RS3.Tests
 
             var delete = new DeleteNodeAction("delete", new[] { CAD3DGraph.CONSTRUCTION_ROLE });
             delete.Affects["Mesh"] = true;
+            delete.Affects[CAD3DProject.AFFECTS_MATERIAL_OVERLAY] = false;
             graph.SetAffectsFlagsForCommonActions(delete);
             Assert.False(delete.Affects["Mesh"]);
+            Assert.True(delete.Affects[CAD3DProject.AFFECTS_MATERIAL_OVERLAY]);
             Assert.False(delete.Affects["Results"]);
 
             var extrude = new ExtrudeGeomAction("extrude");

@@ -135,6 +135,21 @@ namespace RS3.Tests
             Assert.StartsWith("File is readonly", log);
             Assert.Equal("old", File.ReadAllText(runner.FileName));
             File.SetAttributes(runner.FileName, FileAttributes.Normal);
+
+            // A mesh that does not read back is in the open's log.
+            CommandRunner meshed = Runner(Path.Combine(folder, "meshed.rs3v3"));
+            meshed.Run("new");
+            meshed.Run("mesh");
+            meshed.Run("save");
+            using (var db = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + meshed.FileName + ";Pooling=False"))
+            {
+                db.Open();
+                using var delete = db.CreateCommand();
+                delete.CommandText = "DELETE FROM " + RFC.IO.MeshIO.MeshNodesTable + " WHERE rowid = (SELECT MIN(rowid) FROM " + RFC.IO.MeshIO.MeshNodesTable + ")";
+                Assert.Equal(1, delete.ExecuteNonQuery());
+            }
+            Assert.NotNull(Persister.OpenProject(meshed.FileName, new ConsoleLongActionHandler(TextWriter.Null), out log));
+            Assert.Contains("The mesh in the file is incomplete.", log);
         }
     }
 }

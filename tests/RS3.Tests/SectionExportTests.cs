@@ -70,6 +70,7 @@ namespace RS3.Tests
             var ti = ((TransverselyIsotropicStiffness)layered.Stiffness).LoadingData;
             ti.E1E3 = 30000;
             ti.E2 = 10000;
+            ti.V13 = 0.2;
 
             List<string> block = Block(Section(runner, "50,50,-50", "0,1,0"), "material properties:");
 
@@ -82,6 +83,7 @@ namespace RS3.Tests
             Assert.Equal(new[] { 0.026, 80, 2.5, 0.002 }, new[] { r[1], r[21], r[23], r[26] });
             Assert.Equal((int)MaterialStiffnessType.TRANSVERSELY_ISOTROPIC, t[2]);
             Assert.Equal(new double[] { 30000, 10000, 30000 }, t.Skip(7).Take(3));
+            Assert.Equal(new[] { ti.V12, 0.2, ti.V12 * 10000 / 30000 }, t.Skip(10).Take(3)); // v12, v13, v23 = v21
         }
 
         [Theory]
